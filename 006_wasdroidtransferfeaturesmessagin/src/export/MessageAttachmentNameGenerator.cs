@@ -1,0 +1,39 @@
+using was.droidtransfer.features.messaging.data;
+
+namespace was.droidtransfer.features.messaging.export
+{
+    public class MessageAttachmentNameGenerator
+    {
+        /// <summary>
+        /// Counts across every Generate call on this instance, so names stay unique for the whole
+        /// export and the count never resets here.
+        /// </summary>
+        int increment = 0;
+
+        #region Properties
+        public IMessageDetail MessageDetail { get; set; }
+
+        #endregion
+
+        #region Methods
+        public string Generate()
+        {
+            increment++;
+            
+            // Without color-messaging access only the four-digit counter is used, for example
+            // "0003".
+            if (!FeatureHelper.CanAccessColorMessaging())
+            {
+                return increment.ToString("0000");
+            }
+
+            var md = MessageDetail;
+            var dt = md?.GetDate() ?? default;
+
+            // With a known date the name becomes, for example, "0003. IMG_20240115_093012"; a
+            // missing detail or default date falls back to the bare counter.
+            return dt != default ? $"{increment:0000}. IMG_{dt:yyyyMMdd_HHmmss}" : increment.ToString("0000");
+        }
+        #endregion
+    }
+}

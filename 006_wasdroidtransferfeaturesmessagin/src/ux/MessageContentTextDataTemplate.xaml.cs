@@ -1,0 +1,149 @@
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Controls.Primitives;
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media.Animation;
+using System;
+using System.CodeDom.Compiler;
+using System.Diagnostics;
+using WinRT;
+using was.droidtransfer.features.messaging.data;
+
+namespace was.droidtransfer.features.messaging.ux;
+
+public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConnector
+{
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    private bool contentLoaded;
+
+    public MessageContentTextDataTemplate()
+    {
+        ComponentLoader.ebd(this);
+    }
+
+    private async void OnTextLoaded(object sender, RoutedEventArgs args)
+    {
+        TextBlock textBlock = sender as TextBlock;
+        if (textBlock == null) return;
+        MessageContentLoader loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
+        if (loader == null) return;
+        string text = (await ContentTextLoader.dzv(loader)) as string;
+        if (text != null)
+        {
+            textBlock.Text = text;
+        }
+    }
+
+    private void OnTextDataContextChanged(FrameworkElement sender, DataContextChangedEventArgs args)
+    {
+        TextBlock textBlock = sender as TextBlock;
+        if (textBlock == null) return;
+        IMessageContent content = ((FrameworkElement)textBlock).DataContext as IMessageContent;
+        MessageContentLoader loader;
+        if (content == null)
+        {
+            MessageContentLoader previousLoader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
+            if (previousLoader != null)
+            {
+                ContentHandleReleaser.dyp(previousLoader);
+                ((FrameworkElement)textBlock).Tag = null;
+            }
+        }
+        else
+        {
+            loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
+            if (loader != null)
+            {
+                if ((object)ContentHandleResolver.dyr(loader) == (object)content) return;
+                ContentHandleReleaser.dyp(loader);
+                loader = ContentHandleFactory.dyt(content);
+                textBlock.Text = string.Empty;
+                ((FrameworkElement)textBlock).Tag = loader;
+            }
+            else
+            {
+                textBlock.Text = string.Empty;
+                ((FrameworkElement)textBlock).Tag = ContentHandleFactory.dyt(content);
+            }
+        }
+    }
+
+    private void OnTextUnloaded(object sender, RoutedEventArgs args)
+    {
+        TextBlock textBlock = sender as TextBlock;
+        MessageContentLoader loader;
+        if ((textBlock == null) || ((loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader) == null) || ContentHandleValidator.dyz(loader)) return;
+        ContentHandleCloser.dzb(loader);
+    }
+
+    private void OnBorderLoaded(object sender, RoutedEventArgs args)
+    {
+        Border border = sender as Border;
+        if (border == null) return;
+        Storyboard storyboard = ((FrameworkElement)border).Tag as Storyboard;
+        if (storyboard != null)
+        {
+            if (storyboard.GetCurrentState() == ClockState.Active)
+            {
+                storyboard.Resume();
+                return;
+            }
+            else
+            {
+                storyboard.Begin();
+                return;
+            }
+        }
+        Storyboard newStoryboard = StoryboardFactory.dxx(border);
+        newStoryboard.Begin();
+        ((FrameworkElement)border).Tag = newStoryboard;
+    }
+
+    private void OnBorderUnloaded(object sender, RoutedEventArgs args)
+    {
+        Border border = sender as Border;
+        if (border == null) return;
+        Storyboard storyboard = ((FrameworkElement)border).Tag as Storyboard;
+        if (storyboard == null) return;
+        if (storyboard.GetCurrentState() != ClockState.Stopped) storyboard.Stop();
+    }
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    [DebuggerNonUserCode]
+    public void InitializeComponent()
+    {
+        if (contentLoaded) return;
+        contentLoaded = true;
+        Uri resourceLocator = new Uri(StringResources.LookupString(24658));
+        Application.LoadComponent(this, resourceLocator, ComponentResourceLocation.Nested);
+    }
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    [DebuggerNonUserCode]
+    public void Connect(int connectionId, object target)
+    {
+        switch (connectionId)
+        {
+            case 3:
+                TextBlock textBlock = target.As<TextBlock>();
+                ((FrameworkElement)textBlock).DataContextChanged += new Windows.Foundation.TypedEventHandler<Microsoft.UI.Xaml.FrameworkElement, Microsoft.UI.Xaml.DataContextChangedEventArgs>(OnTextDataContextChanged);
+                ((FrameworkElement)textBlock).Loaded += new RoutedEventHandler(OnTextLoaded);
+                ((FrameworkElement)textBlock).Unloaded += new RoutedEventHandler(OnTextUnloaded);
+                break;
+            case 4:
+                Border border = target.As<Border>();
+                ((FrameworkElement)border).Loaded += new RoutedEventHandler(OnBorderLoaded);
+                ((FrameworkElement)border).Unloaded += new RoutedEventHandler(OnBorderUnloaded);
+                break;
+        }
+
+        contentLoaded = true;
+    }
+
+    [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+    [DebuggerNonUserCode]
+    public IComponentConnector GetBindingConnector(int connectionId, object target)
+    {
+        return null;
+    }
+}

@@ -1,0 +1,289 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+
+using was.android.communication.client;
+using was.android.communication.client.Streaming;
+using was.android.connect.common;
+using was.android.connect.common.media;
+using was.droidtransfer.features.copying;
+using was.droidtransfer.features.music.data;
+using was.droidtransfer.features.utilities;
+using was.azure.applicationinsights;
+using static was.android.connect.common.AndroidJsonRequests;
+using static was.android.connect.common.AndroidJsonRequests.EMethodName;
+
+using Queue = System.Collections.Generic.Queue<was.droidtransfer.features.music.export.MusicExportContainer>;
+
+#pragma warning disable RCS1235, S3358
+
+namespace was.droidtransfer.features.music.export;
+
+/// <summary>
+/// Drains the queue of containers, one subfolder per container, and raises progress events per
+/// track. Cancellation works through RequestCancelOperation.
+/// </summary>
+internal class MusicExportWorker : CollectionOperationWorker<MusicExportContainer>, ICancellableOperation
+{
+    private readonly AndroidClient _client;
+
+    public MusicExportWorker(AndroidClient e, IEnumerable<MusicExportContainer> x)
+    {
+        _client = e;
+        ItemQueue = new Queue(x);
+        // Total counts tracks, not containers: containers with 3 and 4 tracks give 7.
+        TotalItemCount = x.Sum(container => container.mediaEntryItems.Count);
+        NumberOfItemsCopied = 0;
+    }
+
+    public async Task ExportAllAsync(string e, MusicExportOptions x)
+    {
+        // Reset status
+        SuccessCount = 0;
+        FailureCount = 0;
+        DestinationPath = e;
+        // A blank destination marks the run cancelled up front, so the final event reports
+        // Cancelled whatever happens below.
+        RequestCancelOperation = string.IsNullOrWhiteSpace(e);
+        var copyStatus = ECopyStatus.Unknown;
+
+        try
+        {
+            // The outer finally turns background mode off even when the inner catch itself fails.
+            try
+            {
+                // Enable background
+                await _client.SendAsync(new AndroidRequest(BackgroundMode, new object[] { "enabled", true }));
+
+                // Process each container
+                await export(ensureDirectoryExists(e), x);
+            }
+            catch (Exception exception2)
+            {
+                ApplicationInsights.TrackException(exception2);
+                copyStatus = ECopyStatus.Failed;
+            }
+        }
+        finally
+        {
+            // Disable background
+            await _client.SendAsync(new AndroidRequest(BackgroundMode, new object[] { "enabled", false }));
+        }
+
+        // Set status
+        if (copyStatus == ECopyStatus.Unknown)
+        {
+            copyStatus = ECopyStatus.Complete;
+        }
+
+        // Forces progress to full, even after a cancel or failures.
+        NumberOfItemsCopied = TotalItemCount;
+
+        OnAllCopyingComplete(this,
+                             new CopyEventArgs(e)
+                             {
+                                 CopyStatus = RequestCancelOperation ? ECopyStatus.Cancelled : copyStatus,
+                                 DestinationPath = e
+                             });
+    }
+
+    private static string ensureDirectoryExists(string e)
+    {
+        // Ensure the destination folder exists
+        if (!Directory.Exists(e))
+        {
+            Directory.CreateDirectory(e);
+        }
+
+        return e;
+    }
+
+    private async Task<ECopyStatus> export(string e, MusicExportOptions x)
+    {
+        var copyStatus = ECopyStatus.Complete;
+
+        // Cancellation is checked per container and per track. Containers not yet dequeued stay in
+        // the queue.
+        while (!RequestCancelOperation && ItemQueue != null && ItemQueue.TryDequeue(out var container))
+        {
+            try
+            {
+                // Folder name for this container
+                var safeFolderName = FileSystemUtilities.GetSafeFileName(container.Name) ?? UnknownId;
+
+                // Export
+                foreach (var trackDetail in container.GetTrackDetailCollection())
+                {
+                    // A false result ends this container only. The while condition stops the run
+                    // when a cancel was requested.
+                    if (RequestCancelOperation || !export(trackDetail, e))
+                    {
+                        break;
+                    }
+
+                    // Export track
+                    if (await export(_client, e, safeFolderName, trackDetail, x) == ECopyStatus.Failed)
+                    {
+                        FailureCount++;
+                        copyStatus = ECopyStatus.Failed;
+                    }
+                    else
+                    {
+                        SuccessCount++;
+                    }
+                }
+            }
+            catch (Exception exception2)
+            {
+                // An exception here ends the whole run, not just this container.
+                ApplicationInsights.TrackException(exception2);
+                return ECopyStatus.Failed;
+            }
+        }
+
+        return copyStatus;
+    }
+
+    private bool export(TrackDetail e, string x)
+    {
+        try
+        {
+            // Set item start and show status
+            NumberOfItemsCopied++;
+            CopyEventArgs copyEventArgs = new(x)
+            {
+                Title = e.getName() ?? "Unknown",
+                ItemIndex = NumberOfItemsCopied,
+                MaximumItemIndex = TotalItemCount
+            };
+            OnCopyItemStart(this, copyEventArgs);
+
+            // User requested cancel?
+            if (copyEventArgs.ShouldCancel)
+            {
+                RequestCancelOperation = true;
+                return false;
+            }
+
+            // export enabled
+            return true;
+        }
+        catch (Exception)
+        {
+            // A throwing handler ends this container without counting the track as a success or a
+            // failure.
+            return false;
+        }
+    }
+
+    private static async Task<ECopyStatus> export(AndroidClient client, string destinationPath, string safeFolderPath, TrackDetail trackDetail,
+                                                  MusicExportOptions exportOptions)
+    {
+        // Verify destination folder exists or can be created
+        (string? safeFolderPath1, string name) = exportOptions.ExportFileStructure.GetNameWithPath(destinationPath, trackDetail, safeFolderPath);
+
+        if (!Directory.Exists(safeFolderPath1) &&
+            !Directory.CreateDirectory(safeFolderPath1).Exists)
+        {
+            ReportMusicExportProgress(trackDetail.GetUniqueId(), EMusicExportStatus.ExportFailed);
+            return ECopyStatus.Failed;
+        }
+
+        // Ensure file extension
+        var extension = Path.GetExtension(trackDetail.getFileName()) ?? string.Empty;
+        // Appends the source extension only when it is missing, ignoring case: "Song" becomes
+        // "Song.mp3", while "Song.MP3" stays as it is.
+        if (extension.Length > 0 && !name.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
+        {
+            name += extension;
+        }
+
+        // Copy media
+        var destinationPath1 = Path.Combine(safeFolderPath1, exportOptions.AllowsOverwrite ? name : FileSystemUtilities.GetUniqueSafeFileName(name, safeFolderPath1));
+
+        // Retrieve Media
+        AudioMediaEntry audioMediaEntry = new()
+        {
+            Id = trackDetail.GetUniqueId(),
+            Title = trackDetail.getName() ?? string.Empty,
+            Track = trackDetail.GetTrackInfo(),
+            IsMusic = true,
+            Artist = trackDetail.GetArtistName() ?? string.Empty,
+            Album = trackDetail.getAlbumTitle() ?? string.Empty,
+            AlbumId = long.TryParse(trackDetail.getAlbumId(), out var parsedResult) && parsedResult != -1 ? parsedResult : 0,
+            Duration = trackDetail.GetDurationMilliseconds(),
+            Size = trackDetail.GetFileSizeBytes()
+        };
+
+        // Retrieve music
+        try
+        {
+            if (!await MediaNetworkStream.StreamFromClient(audioMediaEntry, destinationPath1, client))
+            {
+                return ECopyStatus.Failed;
+            }
+
+            // Retrieve Artwork
+            if (exportOptions.ExportMusicArtwork)
+            {
+                // Artwork errors are swallowed, so they never fail a track that has already been
+                // copied.
+                await RetrieveMusicArtwork(client, audioMediaEntry, safeFolderPath1);
+            }
+
+            return ECopyStatus.Complete;
+        }
+        catch (IOException exception)
+        {
+            ApplicationInsights.TrackException(exception);
+            return ECopyStatus.Failed;
+        }
+        catch (Exception exception)
+        {
+            ApplicationInsights.TrackException(exception);
+            return ECopyStatus.Failed;
+        }
+    }
+
+    /// <summary>
+    /// Saves one "&lt;album&gt;.png" per album per folder. Tracks with no album get no artwork.
+    /// </summary>
+    private static async Task RetrieveMusicArtwork(AndroidClient client, AudioMediaEntry audioMediaEntry, string safeFolderPath)
+    {
+        if (string.IsNullOrWhiteSpace(audioMediaEntry.Album))
+        {
+            return;
+        }
+
+        try
+        {
+            string artworkExportPath = Path.Combine(safeFolderPath, $"{FileSystemUtilities.RemoveIllegalChars(audioMediaEntry.Album)}.png");
+
+            // Album artwork already retrieved?
+            if (File.Exists(artworkExportPath))
+            {
+                return;
+            }
+
+            // Get album artwork
+            var requestModeDecoratedMedia = await client.SendAsync(new AndroidRequest(getMediaMusicArtwork, new object[] { audioMediaEntry.Id, false })
+                                                                  , new RequestMode(RequestLevel.NoRetries, TimeSpan.FromSeconds(5)));
+            if (requestModeDecoratedMedia?.Status != true)
+            {
+                return;
+            }
+
+            // Write album artwork if available
+            if (requestModeDecoratedMedia.responseObject is byte[] bytes)
+            {
+                File.WriteAllBytes(artworkExportPath, bytes);
+            }
+        }
+        catch (Exception)
+        {
+            // Ignore
+        }
+    }
+}

@@ -1,0 +1,160 @@
+using Ical.Net;
+using Ical.Net.CalendarComponents;
+using was.droidtransfer.features.copying;
+using was.droidtransfer.features.contacts.export;
+using was.droidtransfer.features.calendars.data;
+using was.azure.applicationinsights;
+using CalendarEvent = Ical.Net.CalendarComponents.CalendarEvent;
+
+namespace was.droidtransfer.features.calendars.export
+{
+    /// <summary>
+    /// Exports whole calendars rather than single events, so every count and progress index here is
+    /// per calendar.
+    /// </summary>
+    internal class CalendarExporter : CollectionOperationWorker<CalendarEvent>
+    {
+        internal async Task ExportAsync(
+            IList<Ical.Net.Calendar> calendarsTosave,
+            ExportFormat saveDestination,
+            DateTime fromDate,
+            CalendarEventViewMode calendarEventViewMode,
+            Func<Task<(DateTime, CalendarEventViewMode)?>> viewModeChanged)
+        {
+            // Copied once so every calendar in this run is filtered against the same start date.
+            DateTime initialSinceDate;
+            initialSinceDate = fromDate;
+            this.SuccessCount = 0;
+            this.FailureCount = 0;
+            this.NumberOfItemsCopied = 0;
+            // Progress runs from 1 to the number of calendars, even when some hold no events after
+            // the start date.
+            this.TotalItemCount = calendarsTosave.Count;
+            bool exportFailed = false;
+
+            try
+            {
+                var destinationPath = DestinationPath;
+                if (string.IsNullOrWhiteSpace(destinationPath))
+                {
+                    throw new InvalidOperationException(nameof(DestinationPath) + " was not set.");
+                }
+
+                // Choosing the writer once up front means an unknown format throws before any file
+                // is written or progress is raised.
+                ICalendarExporter recurrenceIeCalendarProvider = saveDestination switch
+                {
+                    ExportFormat.IntoSingleIcsFile => new RecurrenceIeCalendarProvider(),
+                    ExportFormat.IntoMultipleIcsFiles => new RecurrenceIeCalendarObjectProvider(),
+                    _ => throw new InvalidOperationException("Unknown value for " + nameof(ExportFormat) + ".")
+                };
+
+                foreach (var calendar in calendarsTosave)
+                {
+                    // A cancel request takes effect only between calendars, never in the middle of
+                    // one.
+                    if (RequestCancelOperation)
+                    {
+                        break;
+                    }
+
+                    var saveSuccessful = false;
+                    try
+                    {
+                        // The index is raised before the save, so a failed calendar still advances
+                        // progress and the complete event reports the same index.
+                        this.OnCopyItemStart(sender: this, new CopyEventArgs(destinationPath)
+                        {
+                            ItemIndex = ++this.NumberOfItemsCopied,
+                            MaximumItemIndex = TotalItemCount
+                        });
+
+                        List<CalendarEvent>? eventsToSave = null;
+                        if (saveDestination == ExportFormat.IntoMultipleIcsFiles)
+                        {
+                            // Only the multi-file format expands recurrences from the start date;
+                            // the single-file format keeps each event as stored.
+                            eventsToSave = new[] { calendar }.ExpandEventsWithRecurrencesv2(
+                                    initialSinceDate,
+                                    calendarEventViewMode,
+                                    saveDestination == ExportFormat.IntoMultipleIcsFiles)
+                                .SelectMany(x => x)
+                                .ToList();
+                        }
+                        else
+                        {
+                            // An event with no start gives a null comparison, which is false, so
+                            // it is dropped.
+                            eventsToSave = calendar.Events
+                                .Where(x => x.Start?.Value >= initialSinceDate)
+                                .ToList();
+                        }
+
+                        // Saving a fresh calendar keeps the caller's calendar unchanged while it
+                        // carries only the filtered events and the source's properties.
+                        var calendarCopy = new Ical.Net.Calendar();
+                        calendarCopy.Events.AddRange(eventsToSave);
+                        foreach (var property in calendar.Properties.OfType<CalendarProperty>())
+                        {
+                            calendarCopy.AddProperty(property);
+                        }
+
+                        saveSuccessful = recurrenceIeCalendarProvider.AddCalendarAndSave(calendarCopy, destinationPath);
+                        if (!saveSuccessful)
+                        {
+                            exportFailed = true;
+                            FailureCount++;
+                        }
+                        else if (saveSuccessful)
+                        {
+                            SuccessCount++;
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        exportFailed = true;
+                        this.FailureCount++;
+                        ApplicationInsights.TrackException(e);
+                    }
+                    finally
+                    {
+                        this.OnCopyItemComplete(
+                            sender: this,
+                            e: new(destinationPath)
+                            {
+                                ItemIndex = this.NumberOfItemsCopied,
+                                MaximumItemIndex = this.TotalItemCount,
+                                CopyStatus = saveSuccessful ? ECopyStatus.Success : ECopyStatus.Failure
+                            });
+                    }
+
+                    // A fixed pause after each calendar, cancelled or not, so 10 calendars add
+                    // about 2 seconds.
+                    await Task.Delay(200);
+                }
+            }
+            catch (Exception e)
+            {
+                // Reached when setup fails, such as an unset destination or an unknown format,
+                // before any calendar is processed.
+                exportFailed = true;
+                ApplicationInsights.TrackException(e);
+            }
+            finally
+            {
+                // Cancellation outranks failure, so a run that both fails and is cancelled reports
+                // Canceled.
+                OnAllCopyingComplete(
+                    sender: this,
+                    e: new CopyEventArgs(DestinationPath)
+                    {
+                        CopyStatus = RequestCancelOperation
+                            ? ECopyStatus.Canceled
+                            : exportFailed
+                                ? ECopyStatus.Failure
+                                : ECopyStatus.Success
+                    });
+            }
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using was.std.android.contacts.data;
+
+namespace was.std.android.contacts.services
+{
+    internal static class ContactService
+    {
+        public static void ProcessContacts(List<VCardContent> items)
+        {
+            foreach (var item in items)
+            {
+                ProcessAllDefinitions(item);
+            }
+        }
+
+        public static void ProcessContacts(IEnumerable<VCardContent> items)
+        {
+            foreach (var item in items)
+            {
+                ProcessAllDefinitions(item);
+            }
+        }
+
+        public static void ProcessContacts(params VCardContent[] items)
+        {
+            foreach (var item in items)
+            {
+                ProcessAllDefinitions(item);
+            }
+        }
+
+        /// <summary>
+        /// Removes repeated phones, emails and addresses within one contact; null lists are
+        /// skipped.
+        /// </summary>
+        public static void ProcessAllDefinitions(VCardContent v_item)
+        {
+            if (v_item.Phones != null)
+                NormalizeTelDefinitionList(v_item.Phones);
+            if (v_item.EmailAddresses != null)
+                NormalizeEmailDefinitionList(v_item.EmailAddresses);
+            if (v_item.Addresses != null)
+                NormalizeAdrDefinitionList(v_item.Addresses);
+        }
+
+        private static void NormalizeTelDefinitionList(List<TelDefinition> v_list)
+        {
+            // Zero or one item cannot contain a repeat.
+            if (v_list.Count < 2)
+                return;
+
+            // Holds the items kept so far, so the first occurrence wins and later matches are
+            // removed from v_list in place.
+            List<TelDefinition> v_new_list = new(v_list.Count);
+            for (int i = 0; i < v_list.Count; ++i)
+            {
+                var v_item = v_list[i];
+                if (v_new_list.Find((a) => StaticsStrategy.IsPhoneEqual(a.PhoneNumber, v_item.PhoneNumber)) != null)
+                {
+                    // The decrement makes the loop revisit the index now held by the next item
+                    // after the removal shifts it.
+                    v_list.RemoveAt(i--);
+                    continue;
+                }
+                v_new_list.Add(v_item);
+            }
+            return;
+        }
+
+        private static void NormalizeEmailDefinitionList(List<EmailDefinition> v_list)
+        {
+            if (v_list.Count < 2)
+                return;
+
+            List<EmailDefinition> v_new_list = new(v_list.Count);
+            for (int i = 0; i < v_list.Count; ++i)
+            {
+                var v_item = v_list[i];
+                if (v_new_list.Find((a) => StaticsStrategy.IsEmailEqual(a.EmailAddress, v_item.EmailAddress)) != null)
+                {
+                    v_list.RemoveAt(i--);
+                    continue;
+                }
+                v_new_list.Add(v_item);
+            }
+            return;
+        }
+
+        private static void NormalizeAdrDefinitionList(List<AdrDefinition> v_list)
+        {
+            if (v_list.Count < 2)
+                return;
+
+            List<AdrDefinition> v_new_list = new(v_list.Count);
+            for (int i = 0; i < v_list.Count; ++i)
+            {
+                var v_item = v_list[i];
+                if (v_new_list.Find((a) => IsAdrEqual(a, v_item)) != null)
+                {
+                    v_list.RemoveAt(i--);
+                    continue;
+                }
+                v_new_list.Add(v_item);
+            }
+            return;
+        }
+
+        /// <summary>
+        /// Two addresses match only when all eight fields match under IsEqual.
+        /// </summary>
+        private static bool IsAdrEqual(AdrDefinition a1, AdrDefinition a2)
+        {
+            if (!IsEqual(a1.PostOfficeBox, a2.PostOfficeBox)) return false;
+            if (!IsEqual(a1.ExtendedAddress, a2.ExtendedAddress)) return false;
+            if (!IsEqual(a1.Street, a2.Street)) return false;
+            if (!IsEqual(a1.City, a2.City)) return false;
+            if (!IsEqual(a1.Region, a2.Region)) return false;
+            if (!IsEqual(a1.PostalCode, a2.PostalCode)) return false;
+            if (!IsEqual(a1.Country, a2.Country)) return false;
+            if (!IsEqual(a1.AndroidCustomLabel, a2.AndroidCustomLabel)) return false;
+            return true;
+        }
+
+        static bool IsEqual(string s1, string s2)
+        {
+            // Outer spaces and trailing commas are removed first, so " Paris," equals "paris".
+            s1 = s1?.Trim()?.TrimEnd(',');
+            s2 = s2?.Trim()?.TrimEnd(',');
+            // Two blank or null values count as equal; a blank value never equals a non-blank one;
+            // otherwise the comparison ignores case.
+            return string.IsNullOrWhiteSpace(s1) switch
+            {
+                false when !string.IsNullOrWhiteSpace(s2) => string.Equals(s1, s2, StringComparison.OrdinalIgnoreCase),
+                true when string.IsNullOrWhiteSpace(s2) => true,
+                _ => false,
+            };
+        }
+    }
+}
