@@ -158,7 +158,7 @@ namespace was.ai.tools
 				int baseIndex = t * hidden;
 				for ( int h = 0; h < hidden; h++ )
 				{
-					pooled[h] += flat.GetAt( ( uint )( baseIndex + h ) );
+					pooled[h] += flat[baseIndex + h];
 				}
 			}
 			// Guards against division by zero when nothing is masked in.
