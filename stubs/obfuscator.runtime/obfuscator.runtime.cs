@@ -1,0 +1,14 @@
+// Replaces the obfuscator's runtime stream helpers that the hidden-string tables call
+// (001 StringResources: StreamDecorator.Decorate; 003 StringTable: du.bcd).
+// They decode nothing: each hands the stream on unchanged (DESIGN.md section 5).
+using System.IO;
+
+public static class StreamDecorator
+{
+    public static Stream Decorate(Stream stream) => stream;
+}
+
+public static class du
+{
+    public static Stream bcd(Stream stream) => stream;
+}

@@ -1,0 +1,17 @@
+// Replaces the maker's library was.winui.extensions: only the disposal helper 009 BackupWriter calls.
+namespace was.winui.extensions;
+
+public static class DisposableExtensions
+{
+    /// <summary>Disposes the object if there is one; a failure while disposing is swallowed.</summary>
+    public static void TryDispose(this IDisposable disposable)
+    {
+        try
+        {
+            disposable?.Dispose();
+        }
+        catch (Exception)
+        {
+        }
+    }
+}

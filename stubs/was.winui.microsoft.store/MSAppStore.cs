@@ -1,0 +1,15 @@
+// Replaces the maker's Microsoft Store library (was.winui.microsoft.store), called by 009
+// StoreRatings. This stand-in is no Store: the app runs in no Store product context (nothing bought,
+// no Store licence), so there is nothing to rate through it. Nothing sets it otherwise.
+using Microsoft.UI.Xaml;
+
+namespace was.winui.microsoft.store;
+
+public static class MSAppStore
+{
+    /// <summary>Whether the app runs with a valid Store product licence: never here.</summary>
+    public static bool LocalProductContextValidity => false;
+
+    /// <summary>Asks the Store to show its rating prompt; with no Store, no rating is made: false.</summary>
+    public static Task<bool> RequestRatingWithPromptAsync(Window window, string productId, string title) => Task.FromResult(false);
+}
