@@ -434,7 +434,7 @@ namespace was.std.adbwrapper
                     EAndroidDebugWrapperStatus.DeviceInformation, ConnectedDeviceSerialNumber ?? "",
                     "New session of device by reboot or other necessary reasons.")
                 {
-                    CompanionStatus = EAndroidDebugWrapperCompanionStatus.LaunchingCompanion
+                    CompanionStatus = EAndroidDebugWrapperCompanionStatus.LaunchingApplication
                 });
 
                 if (!await IsDeviceReachableAsync(StringTable.Lookup(6175)))

@@ -241,7 +241,7 @@ namespace droid_transfer.DeviceConnection
 
                 switch (status)
                 {
-                    case EAndroidDebugWrapperStatus.DeviceDetected:
+                    case EAndroidDebugWrapperStatus.DeviceConnected:
 
                         // UI updates go through the dispatcher because this event may arrive off
                         // the UI thread, while telemetry and the client call below run on the
@@ -262,7 +262,7 @@ namespace droid_transfer.DeviceConnection
                         App.AndroidClient?.InformADBNotificationConnectionRequest();
                         break;
 
-                    case EAndroidDebugWrapperStatus.ADBDeviceInformation:
+                    case EAndroidDebugWrapperStatus.DeviceInformation:
 
                         dispatcherQueue.TryEnqueue(() =>
                         {
@@ -290,7 +290,7 @@ namespace droid_transfer.DeviceConnection
 
                         break;
 
-                    case EAndroidDebugWrapperStatus.ADBPermissionsRequested:
+                    case EAndroidDebugWrapperStatus.PermissionRequested:
                         dispatcherQueue.TryEnqueue(() =>
                         {
                             textBlockStatus.Text = Properties.Strings.DeviceRequestingUSBDebugPermissions;
@@ -451,7 +451,7 @@ namespace droid_transfer.DeviceConnection
 
                         break;
 
-                    case EAndroidDebugWrapperStatus.AdbCriticalError:
+                    case EAndroidDebugWrapperStatus.ADBCriticalError:
                         dispatcherQueue.TryEnqueue(() =>
                         {
                             textBlockStatus.Text = Properties.Strings.DeviceAdbCriticalError;
