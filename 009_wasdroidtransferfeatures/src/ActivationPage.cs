@@ -38,12 +38,12 @@ namespace was.droidtransfer.features
 
         public ActivationPage()
         {
-            global::PageBootstrapper.dbs(this);
+            InitializeComponent();
             _ActivationControl.OnActivatedSuccessfully += new global::System.EventHandler(ActivationControl_OnActivatedSuccessfully);
             _ActivationControl.OnDeactivation += new global::System.EventHandler(ActivationControl_OnDeactivation);
             _ActivationControl.OnCloseRegistration += new global::System.EventHandler(ActivationControl_OnCloseRegistration);
             _ActivationControl.OnOldActivationCodeEntered += new global::System.EventHandler(ActivationControl_OnOldActivationCodeEntered);
-            global::ControlSwitchBinder.dbu(_PriorActivationCodeEnteredControl, new global::System.EventHandler(PriorActivationCodeEnteredControl_OnReturn));
+            _PriorActivationCodeEnteredControl.GoBackToActivationRequested += new global::System.EventHandler(PriorActivationCodeEnteredControl_OnReturn);
         }
 
         /// <summary>

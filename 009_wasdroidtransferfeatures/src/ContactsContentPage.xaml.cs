@@ -177,7 +177,7 @@ public sealed partial class ContactsContentPage : Page, INotifyPropertyChanged
          {
             try
             {
-               var t = Process.Start(new ProcessStartInfo("http://" + uri) { UseShellExecute = true });
+               var t = Process.Start(new ProcessStartInfo("mailto:" + uri) { UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -24,8 +24,7 @@ public sealed partial class FeatureLoadingPage : Page {
         InitializeComponent();
         SelectedFeature = $"⋯";
         ProgressNotifier = new ProgressNotifier {
-            IsIndeterminate = true,
-            IsActive = false
+            IsIndeterminate = true
         };
     }
 

@@ -19,6 +19,7 @@ namespace was.droidtransfer.features {
   using was.azure.applicationinsights;
   using was.droidtransfer.features.copying;
   using was.droidtransfer.features.dialogs;
+  using was.droidtransfer.features.settings;
   using was.winui.dna;
 
   public class FeaturePage : Page {
@@ -135,11 +136,11 @@ namespace was.droidtransfer.features {
 
     public FeaturePage() {
       var pn = new ProgressNotifier();
-      pn.IsLongRunning = true;
-      pn.SetDispatcherQueue(DispatcherQueue.GetForCurrentThread());
+      pn.IsIndeterminate = true;
+      pn.DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
       _progressNotifier = pn;
       TrialModeMediaCopyLimitReachedFormat =
-          @"The app is running in trial mode. It will only {0} {2} empty and up to {5} {3} with total size of {6} for testing purposes. On completion, the app's main window shall display a license dialog to obtain a full license.";
+          @"The app is running in trial mode. It will only copy up to {0} items for testing purposes. On completion, the app's main window shall display a license dialog to obtain a full license.";
       DataContext = this;
       // Required keeps the page instance when navigating away, so the picker state, status and
       // info bar survive returning to the page.
@@ -200,8 +201,7 @@ namespace was.droidtransfer.features {
       // returned. The folder from settings is used if present, else a folder named after the entry
       // assembly under the Desktop, created when it does not exist.
       try {
-        AppSettings.dsx(true);
-        var folderPath = qp.dsz();
+        var folderPath = SettingsCopyToPCPage.SavePath;
         if (string.IsNullOrEmpty(folderPath)) {
           folderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), Assembly.GetEntryAssembly()?.GetName().Name ?? ResourceStrings.cxg(12133));
         }

@@ -26,8 +26,8 @@ namespace was.droidtransfer.features
 
 		public static was.android.communication.client.AndroidClient AndroidClient
 		{
-			get => ClientProvider.AndroidClient;
-			set => ClientProvider.AndroidClient = value;
+			get => ClientFilePreviewImage.AndroidClient;
+			set => ClientFilePreviewImage.AndroidClient = value;
 		}
 
 		private IPreviewImage displayedPreviewImage;
@@ -135,8 +135,7 @@ namespace was.droidtransfer.features
 		}
 
 		/// <summary>
-		/// When no image has been selected, this does nothing. Failures while refreshing the item's
-		/// info text are ignored.
+		/// When no image has been selected, this does nothing.
 		/// </summary>
 		private void SetInfoText(string text = null)
 		{
@@ -146,15 +145,6 @@ namespace was.droidtransfer.features
 				return;
 
 			videoPreview.SetInfoText(text);
-
-			try
-			{
-				if (previewImage.InfoText != text)
-					previewImage.UpdateInfoText();
-			}
-			catch (Exception)
-			{
-			}
 		}
 
 		public async Task SetPreviewImageSourceAsync(IClientFile clientFile)
@@ -215,7 +205,7 @@ namespace was.droidtransfer.features
 					return;
 
 				imageFileLoadingPanel.Visibility = Visibility.Collapsed;
-				imageFileLoadingInformation.Text = previewImage.LocalizedFileTypeDescription ?? ristext.MessageFilePreviewNotAvailable;
+				imageFileLoadingInformation.Text = previewImage.ErrorText ?? ristext.MessageFilePreviewNotAvailable;
 				imageFileLoadingInformation.Visibility = Visibility.Visible;
 			}
 
@@ -226,7 +216,7 @@ namespace was.droidtransfer.features
 			imageFileLoadingProgress.Visibility = Visibility.Collapsed;
 			imageFileLoadingProgress.Text = String.Empty;
 			imageFileLoadingPanel.Visibility = Visibility.Visible;
-			SetInfoText(previewImage.IsVideo ? previewImage.InfoText : null);
+			SetInfoText(previewImage.IsVideo ? previewImage.ErrorText : null);
 
 			// A newer selection may have cancelled this one already. It then stops before making
 			// the page visible.
@@ -249,7 +239,7 @@ namespace was.droidtransfer.features
 
 				toggleButtonShowImageAsSourceResolution.Visibility = Visibility.Visible;
 
-				object media = await previewImage.GetMediaFileAsync(cancellationToken);
+				object media = await previewImage.GetImageSourceAsync(cancellationToken);
 
 				// A null result means no preview is possible, unless the load was cancelled.
 				if (media == null)
@@ -327,7 +317,7 @@ namespace was.droidtransfer.features
 					return;
 
 				imageFileLoadingPanel.Visibility = Visibility.Collapsed;
-				imageFileLoadingInformation.Text = previewImage.LocalizedFileTypeDescription ?? ristext.MessageFilePreviewNotAvailable;
+				imageFileLoadingInformation.Text = previewImage.ErrorText ?? ristext.MessageFilePreviewNotAvailable;
 				imageFileLoadingInformation.Visibility = Visibility.Visible;
 			}
 
@@ -338,7 +328,7 @@ namespace was.droidtransfer.features
 					return;
 
 				videoPreview.Visibility = Visibility.Visible;
-				videoPreview.SetMedia(filePath);
+				videoPreview.FilePath = filePath;
 				scrollViewer.Visibility = Visibility.Collapsed;
 				imageFileLoadingPanel.Visibility = Visibility.Collapsed;
 			}
@@ -351,15 +341,15 @@ namespace was.droidtransfer.features
 			var reportProgress = previewImage as IReportProgress;
 
 			if (reportProgress != null)
-				reportProgress.ProgressEvent += ReportFileProgress;
+				reportProgress.Progressed += ReportFileProgress;
 
 			// Anything other than a string path is treated as no preview.
-			filePath = await previewImage.GetMediaFileAsync(cancellationToken) as string;
+			filePath = await previewImage.GetImageSourceAsync(cancellationToken) as string;
 
 			if (filePath == null)
 			{
 				if (reportProgress != null)
-					reportProgress.ProgressEvent -= ReportFileProgress;
+					reportProgress.Progressed -= ReportFileProgress;
 
 				if (cancellationToken.IsCancellationRequested)
 					return;
@@ -369,7 +359,7 @@ namespace was.droidtransfer.features
 			}
 
 			if (reportProgress != null)
-				reportProgress.ProgressEvent -= ReportFileProgress;
+				reportProgress.Progressed -= ReportFileProgress;
 
 			// The selection or Close stamped a newer time while the download ran, so this file is
 			// no longer wanted. It is deleted instead of shown, and any delete failure is ignored.
@@ -399,7 +389,7 @@ namespace was.droidtransfer.features
 			// null-conditional skips the update when there is no dispatcher queue.
 			imageFileLoadingProgress.DispatcherQueue?.TryEnqueue(() =>
 			{
-				imageFileLoadingProgress.Text = ristext.Downloading + " ... " + e.ToLargeByteString();
+				imageFileLoadingProgress.Text = ristext.Downloading + " ... " + e.Status;
 				imageFileLoadingProgress.Visibility = Visibility.Visible;
 			});
 		}
@@ -419,7 +409,7 @@ namespace was.droidtransfer.features
 			// The progress handler is detached from the image being replaced so that a stale
 			// download cannot write into the progress text of the next item.
 			if (DisplayedPreviewImage is IReportProgress reportProgress)
-				reportProgress.ProgressEvent -= ReportFileProgress;
+				reportProgress.Progressed -= ReportFileProgress;
 		}
 
 		private void UpdateNavigationButtons()

@@ -39,7 +39,7 @@ namespace was.droidtransfer.features
             if (MSAppStore.LocalProductContextValidity == true)
             {
                 // Present the rating control if we should and also have a window
-                if (ShouldProcessRequest() && App.MainWindow is Window mainWindow)
+                if (ShouldProcessRequest() && FeaturePage.AppWindow is Window mainWindow)
                 {
                     // Get the rating request product ID from a custom resource.
                     var ratingCommonId = Application.Current.Resources["rating_product"] as string;

@@ -165,6 +165,15 @@ namespace was.droidtransfer.features
         }
 
         /// <summary>
+        /// Reports a failure of the allowance store, throttled like ApplicationInsightsUtilities.TrackException:
+        /// at most trackLimit reports of one kind of exception within timeLimit.
+        /// </summary>
+        private static void WriteVerificationException(Exception exception, Dictionary<string, string>? properties, TimeSpan timeLimit, int trackLimit)
+        {
+            utilities.ApplicationInsightsUtilities.TrackException(exception, properties, timeLimit, trackLimit);
+        }
+
+        /// <summary>
         /// Writes a collection of strings to a machine-scoped isolated storage file in XML format.
         /// </summary>
         /// <param name="val"></param>

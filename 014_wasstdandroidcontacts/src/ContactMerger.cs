@@ -23,7 +23,7 @@ namespace was.std.android.contacts
                     continue;
                 }
                 // A repeated entry is folded into the survivor only when it has no nicknames.
-                if (item.NickName == null || item.NickName.Count == 0)
+                if (item.Nickname == null || item.Nickname.Count == 0)
                 {
                     MergeVCard(item, dict_rmv[v_n_key]);
                 }
@@ -36,12 +36,12 @@ namespace was.std.android.contacts
         {
             // The key is the lowercased given name followed by the family name, e.g. "Ann" + "Lee"
             // gives "annlee".
-            var v_n_key = (string.IsNullOrWhiteSpace(item.Name.GivenName) ? string.Empty : item.Name.GivenName.ToLower())
-                            + (string.IsNullOrWhiteSpace(item.Name.FamilyName) ? string.Empty : item.Name.FamilyName.ToLower());
+            var v_n_key = (string.IsNullOrWhiteSpace(item.N.GivenName) ? string.Empty : item.N.GivenName.ToLower())
+                            + (string.IsNullOrWhiteSpace(item.N.FamilyName) ? string.Empty : item.N.FamilyName.ToLower());
             if (string.IsNullOrWhiteSpace(v_n_key))
             {
-                if (item.NickName != null && item.NickName.Count > 0 && item.NickName[0] != null && !string.IsNullOrWhiteSpace(item.NickName[0]))
-                    v_n_key = item.NickName[0].ToLower();
+                if (item.Nickname != null && item.Nickname.Count > 0 && item.Nickname[0] != null && !string.IsNullOrWhiteSpace(item.Nickname[0]))
+                    v_n_key = item.Nickname[0].ToLower();
                 else
                     v_n_key = DateTime.Now.Ticks.ToString();
             }
@@ -87,40 +87,40 @@ namespace was.std.android.contacts
 
         static void MergeVCardTels(VCardContent v_item, VCardContent v_dict)
         {
-            if (v_item.Phones == null || v_item.Phones.Count == 0) return;
+            if (v_item.Tel == null || v_item.Tel.Count == 0) return;
             // The ??= stores the new list on the survivor first, so the merge writes into the
             // survivor's own list.
-            MergeItems(v_item.Phones, v_dict.Phones ??= new List<TelDefinition>());
-            v_item.Phones = null;
+            MergeItems(v_item.Tel, v_dict.Tel ??= new List<TelDefinition>());
+            v_item.Tel = null;
         }
 
         static void MergeVCardAdrs(VCardContent v_item, VCardContent v_dict)
         {
-            if (v_item.Addresses == null || v_item.Addresses.Count == 0) return;
-            MergeItems(v_item.Addresses, v_dict.Addresses ??= new List<AdrDefinition>());
-            v_item.Addresses = null;
+            if (v_item.Adr == null || v_item.Adr.Count == 0) return;
+            MergeItems(v_item.Adr, v_dict.Adr ??= new List<AdrDefinition>());
+            v_item.Adr = null;
         }
 
         static void MergeVCardEmails(VCardContent v_item, VCardContent v_dict)
         {
-            if (v_item.EmailAddresses == null || v_item.EmailAddresses.Count == 0) return;
-            MergeItems(v_item.EmailAddresses, v_dict.EmailAddresses ??= new List<EmailDefinition>());
-            v_item.EmailAddresses = null;
+            if (v_item.Email == null || v_item.Email.Count == 0) return;
+            MergeItems(v_item.Email, v_dict.Email ??= new List<EmailDefinition>());
+            v_item.Email = null;
         }
 
         static void MergeVCardNickName(VCardContent v_item, VCardContent v_dict)
         {
-            if (v_item.NickName == null || v_item.NickName.Count == 0) return;
-            MergeItems(v_item.NickName, v_dict.NickName ??= new List<string>());
-            v_item.NickName = null;
+            if (v_item.Nickname == null || v_item.Nickname.Count == 0) return;
+            MergeItems(v_item.Nickname, v_dict.Nickname ??= new List<string>());
+            v_item.Nickname = null;
         }
 
         static void MergeVCardOther(VCardContent v_item, VCardContent v_dict)
         {
-            // Revision, Photo and AndroidCustomFields are taken only when the survivor's value is
+            // Revision, PictureData and AndroidCustomFields are taken only when the survivor's value is
             // zero, null or empty.
-            if (v_dict.Revision == 0 && v_item.Revision != 0) v_dict.Revision = v_item.Revision;
-            if (v_dict.Photo == null && v_item.Photo != null) v_dict.Photo = v_item.Photo;
+            if (string.IsNullOrEmpty(v_dict.Revision) && !string.IsNullOrEmpty(v_item.Revision)) v_dict.Revision = v_item.Revision;
+            if (v_dict.PictureData == null && v_item.PictureData != null) v_dict.PictureData = v_item.PictureData;
             // Distinct sounds are joined with ';', e.g. "a.wav" then "b.wav" gives "a.wav;b.wav";
             // a case-insensitive match is skipped.
             if (!string.IsNullOrEmpty(v_item.Sound) && !string.Equals(v_item.Sound, v_dict.Sound, StringComparison.OrdinalIgnoreCase)) v_dict.Sound = string.IsNullOrEmpty(v_dict.Sound) ? v_item.Sound : $"{v_dict.Sound};{v_item.Sound}";

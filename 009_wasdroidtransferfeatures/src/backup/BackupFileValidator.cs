@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Threading.Tasks;
 using System.Threading;
-using was.android.connect.common.Io.DataStream;
 using was.android.connect.common;
 
 namespace was.droidtransfer.features.backup
@@ -41,7 +40,7 @@ namespace was.droidtransfer.features.backup
                 return false;
             }
             // open the file
-            using (DataStream stream = FileStreamFactory.Create(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true))
+            using (DataStream stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true))
             {
                 // check the file's contents
                 try
@@ -54,7 +53,7 @@ namespace was.droidtransfer.features.backup
                         throw new InvalidDataException(ResourceStrings.Get(4377));
                     }
                     // read the header
-                    if (IdentifierReader.Read(stream, 4) != formatIdentifier || LengthReader.Read(stream) < 12)
+                    if (stream.ReadString(4) != formatIdentifier || stream.ReadInt32() < 12)
                     {
                         // Both a wrong identifier and a length under 12 end here, so the caller
                         // cannot tell which of the two checks failed. The exception is caught
@@ -62,7 +61,7 @@ namespace was.droidtransfer.features.backup
                         throw new InvalidDataException(ResourceStrings.Get(4349));
                     }
                     // read the major file version
-                    versionMajor = VersionReader.Read(stream);
+                    versionMajor = (ushort)stream.ReadInt16();
                     // indicate success
                     exception = null;
                     // versionMajor holds the value read from the file only on this path. Every
@@ -104,7 +103,7 @@ namespace was.droidtransfer.features.backup
                 throw new FileNotFoundException(ResourceStrings.Get(4168), path);
             }
             // open the file
-            using (DataStream stream = FileStreamFactory.Create(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true))
+            using (DataStream stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true))
             {
                 // make sure the file can be read
                 if (stream == null || !stream.CanRead)
@@ -113,7 +112,7 @@ namespace was.droidtransfer.features.backup
                     throw new InvalidDataException(ResourceStrings.Get(4129));
                 }
                 // read the header
-                if (await AsyncIdentifierReader.ReadAsync(stream, 4, cancellationToken) != formatIdentifier || await AsyncLengthReader.ReadAsync(stream, cancellationToken) < 12)
+                if (await stream.ReadStringAsync(4, cancellationToken) != formatIdentifier || await stream.ReadInt32Async(cancellationToken) < 12)
                 {
                     // Same header rule as the synchronous check: a four-character identifier equal
                     // to formatIdentifier, then a length of at least 12. The || stops early, so
@@ -121,7 +120,7 @@ namespace was.droidtransfer.features.backup
                     throw new InvalidDataException(ResourceStrings.Get(4101));
                 }
                 // read the major file version
-                return await AsyncVersionReader.ReadAsync(stream, cancellationToken);
+                return (ushort)await stream.ReadInt16Async(cancellationToken);
             }
         }
     }

@@ -79,7 +79,7 @@ public abstract class BackupReader : IDisposable {
     // Decryption is keyed by the byte's file offset, so the offset is taken after the read and
     // moved back by its length. For example, 4 bytes read ending at position 20 decrypt from
     // offset 16.
-    _cryptoKey.DecryptStream(ref data, (int)_stream.Position - length);
+    _cryptoKey.Decrypt(ref data, (int)_stream.Position - length);
     return data;
   }
 
@@ -90,7 +90,7 @@ public abstract class BackupReader : IDisposable {
   protected async Task<byte[]> ParseDataAsync(Stream stream, int length, int delta, CancellationToken cancellationToken = new()) {
     byte[] data = new byte[length];
     await stream.ReadAsync(data.AsMemory(0, length), cancellationToken);
-    _cryptoKey.DecryptStream(ref data, delta);
+    _cryptoKey.Decrypt(ref data, delta);
     return data;
   }
 

@@ -1,6 +1,5 @@
 using System.IO;
 
-using was.std.android.@base.extensions;
 using was.std.android.connect.extensions;
 using was.winui.extensions;
 
@@ -88,7 +87,7 @@ namespace was.droidtransfer.features.backup
         /// </summary>
         protected async ValueTask<(long position, int byteSize)> BeginBlockAsync(string type, CancellationToken cancellationToken = default)
         {
-            await _stream.WriteAsync(type, cancellationToken);
+            await WriteStringAsync(type, cancellationToken);
 
             //placeholder for size
             await _stream.WriteIntAsync(0, cancellationToken);
@@ -120,7 +119,7 @@ namespace was.droidtransfer.features.backup
             if (data.Length == 0)
                 return 0;
 
-            await _stream.WriteAsync(type, cancellationToken);
+            await WriteStringAsync(type, cancellationToken);
             await _stream.WriteIntAsync(data.Length, cancellationToken);
 
             _cryptoKey.Encrypt(ref data, (int)_stream.Position);

@@ -90,10 +90,10 @@ public sealed partial class AudioFileViewerUserControl
                     return;
                 }
 
-                // The cache name is built from Id, DateModified and the original extension. For
-                // example, Id 42, DateModified D and "a.mp3" give "42-D.mp3". A changed
+                // The cache name is built from Id, DateUtc ticks and the original extension. For
+                // example, Id 42, DateUtc ticks D and "a.mp3" give "42-D.mp3". A changed
                 // modification value produces a new name, so an older cached copy is not reused.
-                var filenameOnDevice = $@"{clientFile.Id}-{clientFile.DateModified}{Path.GetExtension(clientFile.Path)}";
+                var filenameOnDevice = $@"{clientFile.Id}-{clientFile.DateUtc.Ticks}{Path.GetExtension(clientFile.DataPath)}";
 
                 var localFolder = ApplicationData.Current.TemporaryFolder;
                 var storageFolder = await localFolder.CreateFolderAsync("AudioCache", CreationCollisionOption.OpenIfExists);
@@ -110,7 +110,7 @@ public sealed partial class AudioFileViewerUserControl
                     if (!await FileNetworkStream.StreamFromClient(
                         new FileSummary()
                         {
-                            Path = clientFile.Path,
+                            Path = clientFile.DataPath,
                             IsFile = true
                         },
                         Path.Combine(storageFolder.Path, filenameOnDevice),

@@ -116,7 +116,7 @@ namespace was.droidtransfer.features.controls
                 const string TemporaryFolderName = "temp";
                 // The cache name combines media ID and last-modified time, so a changed phone file
                 // gets a new name instead of reusing stale content.
-                string tempFilename = $"{clientFile.MediaID}{ResourceStrings.cxg(4428)}{clientFile.LastModified}{Path.GetExtension(clientFile.Filename)}";
+                string tempFilename = $"{clientFile.Id}{ResourceStrings.cxg(4428)}{clientFile.DateUtc.Ticks}{Path.GetExtension(clientFile.DataPath)}";
 
                 StorageFolder tempFolder = ApplicationData.Current.TemporaryFolder;
                 tempFolder = await tempFolder.CreateFolderAsync(TemporaryFolderName, CreationCollisionOption.OpenIfExists);
@@ -140,7 +140,7 @@ namespace was.droidtransfer.features.controls
                 .StreamFromClient(
                 new was.android.connect.common.files.FileSummary()
                 {
-                    Path = clientFile.Filename,
+                    Path = clientFile.DataPath,
                     IsFile = true,
                 },
                     Path.Combine(tempFolder.Path, tempFilename),
@@ -201,6 +201,15 @@ namespace was.droidtransfer.features.controls
             {
                 isCurrentlyDisplayingVideo = false;
             }
+        }
+
+        /// <summary>
+        /// Shows a line of text over the video, or hides it for null or empty text.
+        /// </summary>
+        public void SetInfoText(string text)
+        {
+            infoText.Text = text ?? string.Empty;
+            infoText.Visibility = string.IsNullOrEmpty(text) ? Visibility.Collapsed : Visibility.Visible;
         }
 
         void SetVideo(string file)

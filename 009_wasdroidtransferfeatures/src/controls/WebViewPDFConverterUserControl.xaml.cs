@@ -65,8 +65,8 @@ public sealed partial class WebViewPDFConverterUserControl : UserControl
 	{
 		var options = new WebViewPDFConverterOptions()
 		{
+			DestinationPath = pdfFile
 		};
-		options.SetDestination(pdfFile);
 
 		return await SaveAsPdfAsync(htmlFile, options, cancellationToken);
 
@@ -125,7 +125,7 @@ public sealed partial class WebViewPDFConverterUserControl : UserControl
 				catch (Exception)
 				{
 				}
-				string pdf = _htmlFile.Replace(".htmlx", ".pdf");
+				string pdf = Path.ChangeExtension(_htmlFile, ".pdf");
 				if (!File.Exists(pdf))
 				{
 					ApplicationInsights.TrackException(new FileNotFoundException("Did not find PDF at " + pdf, pdf));
@@ -137,7 +137,7 @@ public sealed partial class WebViewPDFConverterUserControl : UserControl
 				}
 				try
 				{
-					var destPath = _options.FilePath;
+					var destPath = _options.DestinationPath;
 					if (destPath != null)
 					{
 						var destFileName = Path.GetFileName(destPath);
@@ -180,18 +180,17 @@ public sealed partial class WebViewPDFConverterUserControl : UserControl
 				return;
 			}
 
-			// The PDF is written over the loaded page's own local path; SaveAsPdfAsync then looks
-			// for it by swapping ".htmlx" for ".pdf" in that path, so a source without that
-			// extension leaves no PDF where it is expected.
-			Uri destPath = new(sender.Source.Replace("file:///", ""));
+			// The PDF is written beside the loaded page, under its name with the ".pdf" extension,
+			// where SaveAsPdfAsync looks for it.
+			Uri destPath = new(Path.ChangeExtension(sender.Source.Replace("file:///", ""), ".pdf"));
 
-			if (options.IsFramed() || options.HasFooterCenter)
+			if (options.IncludePageNumbers || options.UseBatesNumbering)
 			{
 
 				string infoText;
-				if (options.HasFooterCenter)
+				if (options.UseBatesNumbering)
 				{
-					infoText = @" <div style='width:100%; text-align:center;'>" + Html(options.FooterCenterText) + @"</div>";
+					infoText = @" <div style='width:100%; text-align:center;'>" + Html(options.BatesNumberingPrefix) + @"</div>";
 				} else
 				{
 					// Page-number footer: Chromium fills the pageNumber and totalPages classes

@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using was.winui.dna;
+using was.droidtransfer.features.data;
 
 namespace was.droidtransfer.features.converters;
 

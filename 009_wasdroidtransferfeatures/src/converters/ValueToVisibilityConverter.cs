@@ -91,7 +91,7 @@ public class ValueToVisibilityConverter : IValueConverter {
 		}
 
 		if (value.GetType() == typeof(DateFilterOptions)) {
-			if (!((DateFilterOptions)value).IsExplicit()) {
+			if (!((DateFilterOptions)value).HasRange) {
 				return falseValue;
 			}
 

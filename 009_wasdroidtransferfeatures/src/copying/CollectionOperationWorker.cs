@@ -267,16 +267,16 @@ namespace was.droidtransfer.features.copying
                 if (!File.Exists(path))
                 {
                     this.FailureCount++;
-                    return ECopyStatus.ErrorsDetected;
+                    return ECopyStatus.Fail;
                 }
 
                 var fileInfo = new FileInfo(path);
                 // A zero-length file counts as a failure, so a copy that only created an empty
-                // destination file is reported as ErrorsDetected.
+                // destination file is reported as Fail.
                 if (fileInfo.Length <= 0)
                 {
                     this.FailureCount++;
-                    return ECopyStatus.ErrorsDetected;
+                    return ECopyStatus.Fail;
                 }
 
                 this.SuccessCount++;
@@ -287,7 +287,7 @@ namespace was.droidtransfer.features.copying
                 // Any I/O or access exception while checking the file becomes a counted failure
                 // instead of propagating to the caller.
                 this.FailureCount++;
-                return ECopyStatus.ErrorsDetected;
+                return ECopyStatus.Fail;
             }
         }
     }

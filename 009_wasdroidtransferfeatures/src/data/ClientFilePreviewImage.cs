@@ -11,6 +11,7 @@ using was.android.communication.client;
 using was.android.communication.client.Streaming;
 using was.android.connect.common;
 using was.android.connect.common.files;
+using was.droidtransfer.features.extensions;
 
 namespace was.droidtransfer.features.data
 {
@@ -184,7 +185,7 @@ namespace was.droidtransfer.features.data
 			// Math.Max avoids dividing by zero for a size of 0; e.g. 25 MB of 100 MB gives 25.
 			int percentage = (int)((double)targetFile.Length / Math.Max(1, fileSize) * 100);
 
-			Progressed?.Invoke(this, new ProgressEventArgs($"{targetFile.Length.GetReadableFileSize()} / {fileSize.GetReadableFileSize()} ({percentage} %)", percentage, 100));
+			Progressed?.Invoke(this, new ProgressEventArgs($"{targetFile.Length.ToFormattedFileSize()} / {fileSize.ToFormattedFileSize()} ({percentage} %)", percentage, 100));
 		}
 
 		/// <summary>

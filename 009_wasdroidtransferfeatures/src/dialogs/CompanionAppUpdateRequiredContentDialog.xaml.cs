@@ -2,6 +2,7 @@ using System;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System.Threading.Tasks;
+using was.droidtransfer.features.data;
 
 namespace was.droidtransfer.features.dialogs
 {

@@ -3,6 +3,7 @@ using Microsoft.UI.Xaml.Documents;
 using System;
 using System.Collections.Generic;
 using was.azure.applicationinsights;
+using was.droidtransfer.features.settings;
 using Windows.System;
 
 namespace was.droidtransfer.features.dialogs;
@@ -125,7 +126,7 @@ public sealed partial class CopyCompleteContentDialog : ContentDialog
     private void DoNotShowAgain_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
         // The setting stores the opposite of the box: checked means the dialog is not shown again.
-        AppSettings.SetShowCopyCompleteDialog(!doNotShowAgain.IsChecked.GetValueOrDefault());
+        SettingsCopyToPCPage.DisplayCopyCompleteMessage = !doNotShowAgain.IsChecked.GetValueOrDefault();
     }
 
     /// <summary>

@@ -15,9 +15,9 @@ public sealed partial class DateFilterContentDialog : ContentDialog, INotifyProp
         set
         {
             dateFilterOptions = value;
-            // The To picker gets After and the From picker gets Before.
-            toDate.Date = value?.After;
-            fromDate.Date = value?.Before;
+            // The From picker gets the start and the To picker the end, as the Apply button builds them.
+            fromDate.Date = value?.StartDate;
+            toDate.Date = value?.EndDate;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("DateFilterOptions"));
         }
     }

@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using was.azure.applicationinsights;
-using was.droidtransfer.license;
+using was.droidtransfer.features.data;
 using Windows.System;
 
 namespace was.droidtransfer.features.dialogs;
@@ -51,9 +51,9 @@ public sealed partial class TrialFeatureUserControl : ContentDialog, INotifyProp
 
         bool result = false;
         // Store builds return inside this branch and never reach the upgrade-site path below.
-        if (storePlatform == Installation.WindowsStorePlatform)
+        if (storePlatform == Constants.StoreMode.StoreContext)
         {
-            if (WindowProvider.GetMainWindow() == null)
+            if (FeaturePage.AppWindow == null)
                 return;
 
             string appStorePageUrl = Application.Current.Resources["AppStoreIdUrl"] as string;

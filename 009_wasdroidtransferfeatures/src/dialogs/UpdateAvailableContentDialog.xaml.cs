@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using was.droidtransfer.features.settings;
 
 namespace was.droidtransfer.features.dialogs
 {
@@ -24,19 +25,19 @@ namespace was.droidtransfer.features.dialogs
 
             this.InitializeComponent();
 
-            this.checkboxNotifyAboutNewVersion.IsChecked = ApplicationSettings.GetNotifyAboutNewVersion();
+            this.checkboxNotifyAboutNewVersion.IsChecked = SettingsUpdatePage.CheckForUpdatesOnStart;
             this.checkboxNotifyAboutNewVersion.Checked += CheckboxNotifyAboutNewVersion_Checked;
             this.checkboxNotifyAboutNewVersion.Unchecked += CheckboxNotifyAboutNewVersion_Unchecked;
         }
 
         private void CheckboxNotifyAboutNewVersion_Checked(object sender, RoutedEventArgs e)
         {
-            ApplicationSettings.SetNotifyAboutNewVersion(true);
+            SettingsUpdatePage.CheckForUpdatesOnStart = true;
         }
 
         private void CheckboxNotifyAboutNewVersion_Unchecked(object sender, RoutedEventArgs e)
         {
-            ApplicationSettings.SetNotifyAboutNewVersion(false);
+            SettingsUpdatePage.CheckForUpdatesOnStart = false;
         }
     }
 }

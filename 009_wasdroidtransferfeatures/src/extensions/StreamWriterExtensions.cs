@@ -58,8 +58,8 @@ namespace was.droidtransfer.features.extensions
                 if (carryOver != null && carryOver.Length > 0)
                 {
                     dataToProcess = new byte[bytesRead + carryOver.Length];
-                    Buffer.BlockCopy(carryOver, 0, dataToProcess, 0, carryOver.Length);
-                    Buffer.BlockCopy(buffer, 0, dataToProcess, carryOver.Length, bytesRead);
+                    System.Buffer.BlockCopy(carryOver, 0, dataToProcess, 0, carryOver.Length);
+                    System.Buffer.BlockCopy(buffer, 0, dataToProcess, carryOver.Length, bytesRead);
                 }
                 else
                 {
@@ -79,7 +79,7 @@ namespace was.droidtransfer.features.extensions
                 {
                     carryOver = new byte[remainingBytesCount];
                     // Copied out because buffer is overwritten by the next read.
-                    Buffer.BlockCopy(dataToProcess, processLength, carryOver, 0, remainingBytesCount);
+                    System.Buffer.BlockCopy(dataToProcess, processLength, carryOver, 0, remainingBytesCount);
                 }
                 else
                 {

@@ -24,7 +24,7 @@ namespace was.droidtransfer.features.settings
             this.ucActivation.OnDeactivation += UserControl3_OnDeactivation;
             this.ucActivation.OnOldActivationCodeEntered += Activation_OnOldActivationCode;
             // The retry button switches back from the old-code notice to the activation control.
-            this.ucOldActivationCodeEntered.TryToActivateButtonClicked += this.TryAgain;
+            this.ucOldActivationCodeEntered.GoBackToActivationRequested += this.TryAgain;
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -75,11 +75,11 @@ namespace was.droidtransfer.features.settings
         {
             if (e.NewSize.Width < 800)
             {
-                this.ucOldActivationCodeEntered.SetSmallerMargins(true);
+                this.ucOldActivationCodeEntered.IsCompact = true;
             }
             else
             {
-                this.ucOldActivationCodeEntered.SetSmallerMargins(false);
+                this.ucOldActivationCodeEntered.IsCompact = false;
             }
         }
     }

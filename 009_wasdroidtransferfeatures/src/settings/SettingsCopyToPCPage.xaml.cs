@@ -55,6 +55,14 @@ namespace was.droidtransfer.features.settings
       set => ApplicationData.Current.LocalSettings.Values["AlwaysSelectSavePathOnSave"] = value;
     }
 
+    /// <summary>
+    /// File-type choices the save picker offers for one copied text or HTML item.
+    /// </summary>
+    public static string HtmlDescription => "HTML";
+    public static string TextDescription => "Text";
+    public static string HtmlFileExtension => ".html";
+    public static string TxtFileExtension => ".txt";
+
     public SettingsCopyToPCPage()
     {
       InitializeComponent();

@@ -36,7 +36,7 @@ namespace was.droidtransfer.features.settings
           return;
         }
 
-        ApplicationData.Current.LocalSettings.Values["engInfoFlag"] = value;
+        ApplicationData.Current.LocalSettings.Values["AllowSendEngineeringInformation"] = value;
         // The event is static, so the sender is null.
         PropertyChanged?.Invoke(null, new PropertyChangedEventArgs("AllowSendEngineeringInformation"));
       }
@@ -62,7 +62,7 @@ namespace was.droidtransfer.features.settings
           return;
         }
 
-        ApplicationData.Current.LocalSettings.Values["allowUsageInfo"] = value;
+        ApplicationData.Current.LocalSettings.Values["UsageData"] = value;
         // The event is static, so the sender is null.
         PropertyChanged?.Invoke(null, new PropertyChangedEventArgs("AllowSendUsageData"));
       }

@@ -2,7 +2,6 @@ using Microsoft.UI.Xaml.Controls;
 using was.android.communication.client;
 using was.android.connect.common;
 using was.android.connect.common.files;
-using was.winui.dna.settings;
 
 namespace was.droidtransfer.features.utilities
 {

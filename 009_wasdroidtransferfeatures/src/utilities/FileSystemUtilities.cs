@@ -8,6 +8,9 @@ namespace was.droidtransfer.features.utilities;
 
 public class FileSystemUtilities
 {
+    /// <summary>The extension of a vCard file.</summary>
+    public const string VCfExtension = ".vcf";
+
     /// <summary>
     /// Remove characters which are illegal on the filesystem https://docs.microsoft.com/en-us/dotnet/api/system.io.path.getinvalidpathchars
     /// </summary>

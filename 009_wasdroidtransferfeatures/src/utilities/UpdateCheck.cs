@@ -1,5 +1,5 @@
 using was.azure.applicationinsights;
-using was.droidtransfer.core;
+using was.droidtransfer.features.data;
 using Windows.ApplicationModel;
 using Windows.System;
 

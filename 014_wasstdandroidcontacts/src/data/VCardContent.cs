@@ -1,7 +1,4 @@
-using Microsoft.UI.Xaml.Media;
 using was.android.communication.client;
-using was.android.communication.common;
-using was.android.connect.common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -9,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using was.std.android.contacts.services;
 
 namespace was.std.android.contacts.data
 {
@@ -64,7 +62,7 @@ namespace was.std.android.contacts.data
             }
         }
 
-        public List<AdrDefinition> Addresses { get; set; }
+        public List<AdrDefinition> Adr { get; set; }
         public List<string> Categories { get; set; }
         public List<string> Class { get; set; }
         public long ContactId { get; set; }
@@ -77,19 +75,17 @@ namespace was.std.android.contacts.data
         {
             get
             {
-                var structuredName = StaticHolder090.ahd(this);
-                if (!StaticHolder001.aag(ref structuredName))
+                if (!N.IsEmpty)
                 {
-                    structuredName = StaticHolder090.ahd(this);
-                    return StaticHolder091.ahf(ref structuredName);
+                    return N.FullName;
                 }
-                else if (!string.IsNullOrWhiteSpace(StaticHolder092.ahh(this)))
+                else if (!string.IsNullOrWhiteSpace(Fn))
                 {
-                    return StaticHolder092.ahh(this);
+                    return Fn;
                 }
-                else if (StaticHolder093.ahj(this) != null)
+                else if (Email != null)
                 {
-                    var email = StaticHolder093.ahj(this).FirstOrDefault();
+                    var email = Email.FirstOrDefault()?.EmailAddress;
                     // A blank first entry stops the email fallback; later entries in the list are
                     // not tried.
                     if ((email != null) && !string.IsNullOrWhiteSpace(email))
@@ -98,9 +94,9 @@ namespace was.std.android.contacts.data
                     }
                 }
 
-                if (StaticHolder094.ahl(this) != null)
+                if (Tel != null)
                 {
-                    string phone = StaticHolder094.ahl(this).FirstOrDefault();
+                    string phone = Tel.FirstOrDefault()?.TelephoneNumber;
                     if ((phone != null) && !string.IsNullOrWhiteSpace(phone))
                     {
                         return phone;
@@ -115,27 +111,26 @@ namespace was.std.android.contacts.data
         {
             get
             {
-                var structuredName = StaticHolder090.ahd(this);
-                if (!StaticHolder001.aag(ref structuredName))
+                if (!N.IsEmpty)
                 {
                     var displayName = new StringBuilder();
                     // The family name leads only in LastThenFirst order and only when it is not
                     // blank. Any order other than the two named ones never adds a family name.
-                    if ((StaticHolder095.ahn() == VCardNameOrder.LastThenFirst) && !String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).FamilyName))
+                    if ((DisplayNameOrder == VCardNameOrder.LastThenFirst) && !String.IsNullOrWhiteSpace(N.FamilyName))
                     {
-                        displayName.Append(StaticHolder090.ahd(this).FamilyName);
-                        if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).HonorificSuffixes)) displayName.Append(' ').Append(StaticHolder090.ahd(this).HonorificSuffixes);
-                        displayName.Append(StringTable.ry(9601));
+                        displayName.Append(N.FamilyName);
+                        if (!String.IsNullOrWhiteSpace(N.HonorificSuffixes)) displayName.Append(' ').Append(N.HonorificSuffixes);
+                        displayName.Append(StringTable.Lookup(9601));
                     }
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).HonorificPrefixes)) displayName.Append(StaticHolder090.ahd(this).HonorificPrefixes).Append(' ');
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).GivenName)) displayName.Append(StaticHolder090.ahd(this).GivenName).Append(' ');
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).AdditionalNames)) displayName.Append(StaticHolder090.ahd(this).AdditionalNames).Append(' ');
+                    if (!String.IsNullOrWhiteSpace(N.HonorificPrefixes)) displayName.Append(N.HonorificPrefixes).Append(' ');
+                    if (!String.IsNullOrWhiteSpace(N.GivenName)) displayName.Append(N.GivenName).Append(' ');
+                    if (!String.IsNullOrWhiteSpace(N.AdditionalNames)) displayName.Append(N.AdditionalNames).Append(' ');
                     // In FirstThenLast the family name comes after the given and additional names,
                     // with the suffixes last and no trailing space.
-                    if (StaticHolder095.ahn() == VCardNameOrder.FirstThenLast)
+                    if (DisplayNameOrder == VCardNameOrder.FirstThenLast)
                     {
-                        if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).FamilyName)) displayName.Append(StaticHolder090.ahd(this).FamilyName).Append(' ');
-                        if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).HonorificSuffixes)) displayName.Append(StaticHolder090.ahd(this).HonorificSuffixes);
+                        if (!String.IsNullOrWhiteSpace(N.FamilyName)) displayName.Append(N.FamilyName).Append(' ');
+                        if (!String.IsNullOrWhiteSpace(N.HonorificSuffixes)) displayName.Append(N.HonorificSuffixes);
                     }
 
                     // Strips whatever trailing spaces or commas the last appended part left. For
@@ -150,22 +145,22 @@ namespace was.std.android.contacts.data
                     if (displayName.Length > 0) return displayName.ToString();
                 }
 
-                if (!string.IsNullOrWhiteSpace(StaticHolder092.ahh(this)))
+                if (!string.IsNullOrWhiteSpace(Fn))
                 {
-                    return StaticHolder092.ahh(this);
+                    return Fn;
                 }
-                else if (StaticHolder093.ahj(this) != null)
+                else if (Email != null)
                 {
-                    var email = StaticHolder093.ahj(this).FirstOrDefault();
+                    var email = Email.FirstOrDefault()?.EmailAddress;
                     if ((email != null) && !string.IsNullOrWhiteSpace(email))
                     {
                         return email;
                     }
                 }
 
-                if (StaticHolder094.ahl(this) != null)
+                if (Tel != null)
                 {
-                    string phone = StaticHolder094.ahl(this).FirstOrDefault();
+                    string phone = Tel.FirstOrDefault()?.TelephoneNumber;
                     if ((phone != null) && !string.IsNullOrWhiteSpace(phone))
                     {
                         return phone;
@@ -180,51 +175,50 @@ namespace was.std.android.contacts.data
         {
             get
             {
-                var structuredName = StaticHolder090.ahd(this);
-                if (!StaticHolder001.aag(ref structuredName))
+                if (!N.IsEmpty)
                 {
-                    if (!string.IsNullOrWhiteSpace(StaticHolder090.ahd(this).GivenName) && !string.IsNullOrWhiteSpace(StaticHolder090.ahd(this).FamilyName))
+                    if (!string.IsNullOrWhiteSpace(N.GivenName) && !string.IsNullOrWhiteSpace(N.FamilyName))
                     {
-                        if (StaticHolder095.ahn() == VCardNameOrder.FirstThenLast)
+                        if (DisplayNameOrder == VCardNameOrder.FirstThenLast)
                         {
                             // Index 0 exists because the whitespace checks above rule out empty
                             // strings. ToUpperInvariant keeps the result independent of the
                             // current culture.
-                            return $"{StaticHolder090.ahd(this).GivenName[0]}{StringTable.ry(9623)}{StaticHolder090.ahd(this).FamilyName[0]}".ToUpperInvariant();
+                            return $"{N.GivenName[0]}{StringTable.Lookup(9623)}{N.FamilyName[0]}".ToUpperInvariant();
                         }
                         else
                         {
-                            return $"{StaticHolder090.ahd(this).FamilyName[0]}{StringTable.ry(9623)}{StaticHolder090.ahd(this).GivenName[0]}".ToUpperInvariant();
+                            return $"{N.FamilyName[0]}{StringTable.Lookup(9623)}{N.GivenName[0]}".ToUpperInvariant();
                         }
                     }
-                    else if (!string.IsNullOrWhiteSpace(StaticHolder090.ahd(this).GivenName))
+                    else if (!string.IsNullOrWhiteSpace(N.GivenName))
                     {
-                        return StaticHolder090.ahd(this).GivenName[0].ToString().ToUpperInvariant();
+                        return N.GivenName[0].ToString().ToUpperInvariant();
                     }
-                    else if (!string.IsNullOrWhiteSpace(StaticHolder090.ahd(this).FamilyName))
+                    else if (!string.IsNullOrWhiteSpace(N.FamilyName))
                     {
-                        return StaticHolder090.ahd(this).FamilyName[0].ToString().ToUpperInvariant();
+                        return N.FamilyName[0].ToString().ToUpperInvariant();
                     }
                 }
 
-                if (!string.IsNullOrWhiteSpace(StaticHolder092.ahh(this)))
+                if (!string.IsNullOrWhiteSpace(Fn))
                 {
                     // Trim comes before indexing so leading blanks are not taken as the initial.
                     // The whitespace check guarantees at least one character survives.
-                    return StaticHolder092.ahh(this).Trim()[0].ToString().ToUpperInvariant();
+                    return Fn.Trim()[0].ToString().ToUpperInvariant();
                 }
-                else if (StaticHolder093.ahj(this) != null)
+                else if (Email != null)
                 {
-                    var email = StaticHolder093.ahj(this).FirstOrDefault();
+                    var email = Email.FirstOrDefault()?.EmailAddress;
                     if ((email != null) && !string.IsNullOrWhiteSpace(email))
                     {
                         return email[0].ToString().ToUpperInvariant();
                     }
                 }
 
-                if (StaticHolder094.ahl(this) != null)
+                if (Tel != null)
                 {
-                    string phone = StaticHolder094.ahl(this).FirstOrDefault();
+                    string phone = Tel.FirstOrDefault()?.TelephoneNumber;
                     if ((phone != null) && !string.IsNullOrWhiteSpace(phone))
                     {
                         return phone[0].ToString().ToUpperInvariant();
@@ -236,10 +230,10 @@ namespace was.std.android.contacts.data
         }
 
         public List<EmailDefinition> Email { get; set; }
-        public string FormattedName { get; set; }
+        public string Fn { get; set; }
         public List<LabelDefinition> Label { get; set; }
         public string Mailer { get; set; }
-        public NDefinition StructuredName { get; set; }
+        public NDefinition N { get; set; }
         public long NameRawContactId { get; internal set; }
         public List<string> Nickname { get; set; }
         public string Note { get; set; }
@@ -259,7 +253,7 @@ namespace was.std.android.contacts.data
             set
             {
                 mOrg = value;
-                mPropertyChanged?.Invoke(this, new PropertyChangedEventArgs(StringTable.ry(9594)));
+                mPropertyChanged?.Invoke(this, new PropertyChangedEventArgs(StringTable.Lookup(9594)));
             }
         }
 
@@ -272,10 +266,10 @@ namespace was.std.android.contacts.data
         /// </summary>
         public async Task RetrievePictureAsync(AndroidClient androidClient)
         {
-            if (StaticHolder109.aip(this) == null)
+            if (PictureBitmapImage == null)
             {
-                StaticHolder111.ait(this, await StaticHolder110.air(this, androidClient));
-                mPropertyChanged?.Invoke(this, new PropertyChangedEventArgs(StringTable.ry(9621)));
+                PictureBitmapImage = await ContactPhotoLoader.LoadContactPhotoAsync(this, androidClient);
+                mPropertyChanged?.Invoke(this, new PropertyChangedEventArgs(StringTable.Lookup(9621)));
             }
         }
 
@@ -292,23 +286,22 @@ namespace was.std.android.contacts.data
         {
             get
             {
-                var structuredName = StaticHolder090.ahd(this);
-                if (!StaticHolder001.aag(ref structuredName))
+                if (!N.IsEmpty)
                 {
                     var displayName = new StringBuilder();
-                    if ((StaticHolder096.ahp() == VCardNameOrder.LastThenFirst) && !String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).FamilyName))
+                    if ((SortOrder == VCardNameOrder.LastThenFirst) && !String.IsNullOrWhiteSpace(N.FamilyName))
                     {
-                        displayName.Append(StaticHolder090.ahd(this).FamilyName).Append(' ');
+                        displayName.Append(N.FamilyName).Append(' ');
                     }
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).GivenName)) displayName.Append(StaticHolder090.ahd(this).GivenName).Append(' ');
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).AdditionalNames)) displayName.Append(StaticHolder090.ahd(this).AdditionalNames).Append(' ');
-                    if (StaticHolder096.ahp() == VCardNameOrder.FirstThenLast)
+                    if (!String.IsNullOrWhiteSpace(N.GivenName)) displayName.Append(N.GivenName).Append(' ');
+                    if (!String.IsNullOrWhiteSpace(N.AdditionalNames)) displayName.Append(N.AdditionalNames).Append(' ');
+                    if (SortOrder == VCardNameOrder.FirstThenLast)
                     {
-                        if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).FamilyName)) displayName.Append(StaticHolder090.ahd(this).FamilyName).Append(' ');
+                        if (!String.IsNullOrWhiteSpace(N.FamilyName)) displayName.Append(N.FamilyName).Append(' ');
                     }
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).HonorificPrefixes)) displayName.Append(StaticHolder090.ahd(this).HonorificPrefixes);
+                    if (!String.IsNullOrWhiteSpace(N.HonorificPrefixes)) displayName.Append(N.HonorificPrefixes);
                     // Suffixes are appended straight after prefixes with no space between them.
-                    if (!String.IsNullOrWhiteSpace(StaticHolder090.ahd(this).HonorificSuffixes)) displayName.Append(StaticHolder090.ahd(this).HonorificSuffixes);
+                    if (!String.IsNullOrWhiteSpace(N.HonorificSuffixes)) displayName.Append(N.HonorificSuffixes);
 
                     while ((displayName.Length > 0) && ((displayName[^1] == ' ') || (displayName[^1] == ',')))
                     {
@@ -318,22 +311,22 @@ namespace was.std.android.contacts.data
                 }
 
 
-                if (!string.IsNullOrWhiteSpace(StaticHolder092.ahh(this)))
+                if (!string.IsNullOrWhiteSpace(Fn))
                 {
-                    return StaticHolder092.ahh(this);
+                    return Fn;
                 }
-                else if (StaticHolder093.ahj(this) != null)
+                else if (Email != null)
                 {
-                    var email = StaticHolder093.ahj(this).FirstOrDefault();
+                    var email = Email.FirstOrDefault()?.EmailAddress;
                     if ((email != null) && !string.IsNullOrWhiteSpace(email))
                     {
                         return email;
                     }
                 }
 
-                if (StaticHolder094.ahl(this) != null)
+                if (Tel != null)
                 {
-                    string phone = StaticHolder094.ahl(this).FirstOrDefault();
+                    string phone = Tel.FirstOrDefault()?.TelephoneNumber;
                     if ((phone != null) && !string.IsNullOrWhiteSpace(phone))
                     {
                         return phone;
@@ -346,10 +339,25 @@ namespace was.std.android.contacts.data
 
         public string SortString { get; set; }
 
-        public List<TelDefinition> Telephones { get; set; }
+        public List<TelDefinition> Tel { get; set; }
 
         public string Title { get; set; }
         public string Uid { get; set; }
+
+        // Further vCard properties: VCardReader fills the X- and IMPP values, VCardWriter writes
+        // the dates, gender and time zone, and ContactMerger carries Sound and the Android fields.
+        public string AndroidCustomFields { get; set; }
+        public string AnniversaryDay { get; set; }
+        public string BirthDay { get; set; }
+        public string BirthPlace { get; set; }
+        public string DeathDay { get; set; }
+        public List<string> Gender { get; set; }
+        public string Impp { get; set; }
+        public string Sound { get; set; }
+        public string Timezone { get; set; }
+        public List<string> X_Mastodon { get; set; }
+        public List<string> X_Xmpp { get; set; }
+        public string XTwitter { get; set; }
 
         /// <summary>
         /// Never throws: an empty source gives null, and a string the Uri constructor rejects is
@@ -361,7 +369,7 @@ namespace was.std.android.contacts.data
             {
                 try
                 {
-                    return string.IsNullOrEmpty(StaticHolder097.ahr(this)) ? null : new Uri(StaticHolder097.ahr(this));
+                    return string.IsNullOrEmpty(UrlString) ? null : new Uri(UrlString);
                 }
                 catch (Exception)
                 {
@@ -387,9 +395,9 @@ namespace was.std.android.contacts.data
 
                 // A prefix is added only when the value starts with neither of the two accepted
                 // prefixes, so setting an already prefixed value does not double it.
-                if ((!mUrlString.StartsWith(StringTable.ry(9538)) && (!mUrlString.StartsWith(StringTable.ry(9567)))))
+                if ((!mUrlString.StartsWith(StringTable.Lookup(9538)) && (!mUrlString.StartsWith(StringTable.Lookup(9567)))))
                 {
-                    mUrlString = StringTable.ry(9538) + mUrlString;
+                    mUrlString = StringTable.Lookup(9538) + mUrlString;
                 }
             }
         }
@@ -402,13 +410,12 @@ namespace was.std.android.contacts.data
         {
             get
             {
-                var structuredName = StaticHolder090.ahd(this);
-                if (!StaticHolder001.aag(ref structuredName))
+                if (!N.IsEmpty)
                 {
                     return false;
                 }
                 // An email list that exists but has no entries counts as empty.
-                if ((StaticHolder093.ahj(this) != null) && (StaticHolder093.ahj(this).Count > 0))
+                if ((Email != null) && (Email.Count > 0))
                 {
                     return false;
                 }
@@ -423,7 +430,7 @@ namespace was.std.android.contacts.data
         {
             // A null other is passed to string.Compare as null, which sorts before any string, so
             // a non-null key ranks after a null contact.
-            return string.Compare(StaticHolder098.aht(this), other != null ? StaticHolder098.aht(other) : null, StringComparison.InvariantCultureIgnoreCase);
+            return string.Compare(SortName, other != null ? other.SortName : null, StringComparison.InvariantCultureIgnoreCase);
         }
 
         public bool Equals(VCardContent other)
@@ -433,95 +440,93 @@ namespace was.std.android.contacts.data
                 return false;
             }
 
-            var structuredName = StaticHolder090.ahd(this);
-            string structuredNameText = StaticHolder091.ahf(ref structuredName);
-            structuredName = ContactNames.wq(other);
+            string structuredNameText = N.FullName;
             // string.Compare here uses the current culture and is case-sensitive, unlike the
             // invariant, case-insensitive CompareTo. Two contacts may therefore order as equal yet
             // not be Equal.
-            if (string.Compare(structuredNameText, StaticHolder091.ahf(ref structuredName)) != 0)
+            if (string.Compare(structuredNameText, other.N.FullName) != 0)
             {
                 return false;
             }
-            if (string.Compare(StaticHolder092.ahh(this), StaticHolder029.ack(other)) != 0)
+            if (string.Compare(Fn, other.Fn) != 0)
             {
                 return false;
             }
-            if (string.Compare(StaticHolder099.ahv(this), StaticHolder036.acy(other)) != 0)
+            if (string.Compare(Note, other.Note) != 0)
             {
                 return false;
             }
-            if (string.Compare(StaticHolder100.ahx(this), OtherTitleReader.xy(other)) != 0)
+            if (string.Compare(Title, other.Title) != 0)
             {
                 return false;
             }
             // Photos are compared only by byte length, and only when both sides have data. If one
             // side has no photo, this check passes.
-            if ((StaticHolder101.ahz(this) != null) && (ContactPhotoData.xu(other) != null) && (StaticHolder101.ahz(this).Length != ContactPhotoData.xu(other).Length))
+            if ((PictureData != null) && (other.PictureData != null) && (PictureData.Length != other.PictureData.Length))
             {
                 return false;
             }
 
             // Exactly one side having a list means not equal. Both null counts as equal, and the
             // next block is skipped.
-            if ((StaticHolder102.aib(this) != null) != (ContactEmails.xk(other) != null))
+            if ((Email != null) != (other.Email != null))
             {
                 return false;
             }
-            if ((StaticHolder102.aib(this) != null) && (ContactEmails.xk(other) != null))
+            if ((Email != null) && (other.Email != null))
             {
-                if (StaticHolder102.aib(this).Count != ContactEmails.xk(other).Count)
+                if (Email.Count != other.Email.Count)
                 {
                     return false;
                 }
 
                 // Items are paired by index, so the same emails in a different order make the
                 // contacts unequal.
-                for (int i = 0; i < StaticHolder102.aib(this).Count; i++)
+                for (int i = 0; i < Email.Count; i++)
                 {
-                    if (!StaticHolder103.aid(StaticHolder102.aib(this)[i],ContactEmails.xk(other)[i]))
+                    if (!Email[i].Equals(other.Email[i]))
                     {
                         return false;
                     }
                 }
             }
 
-            if ((StaticHolder104.aif(this) != null) != (AddressAccessor.xg(other) != null))
+            if ((Adr != null) != (other.Adr != null))
             {
                 return false;
             }
-            if ((StaticHolder104.aif(this) != null ) && (AddressAccessor.xg(other) != null))
+            if ((Adr != null ) && (other.Adr != null))
             {
-                if (StaticHolder104.aif(this).Count != AddressAccessor.xg(other).Count)
+                if (Adr.Count != other.Adr.Count)
                 {
                     return false;
                 }
 
                 // Addresses are paired by index, like the emails.
-                for (int i = 0; i < StaticHolder104.aif(this).Count; i++)
+                for (int i = 0; i < Adr.Count; i++)
                 {
-                    if (!StaticHolder105.aih(StaticHolder104.aif(this)[i],AddressAccessor.xg(other)[i]))
+                    if (!Adr[i].Equals(other.Adr[i]))
                     {
                         return false;
                     }
                 }
             }
 
-            if ((StaticHolder106.aij(this) != null ) != (ContactPhones.xc(other) != null))
+            if ((Tel != null ) != (other.Tel != null))
             {
                 return false;
             }
-            if ((StaticHolder106.aij(this) != null) && (ContactPhones.xc(other) != null))
+            if ((Tel != null) && (other.Tel != null))
             {
-                if (StaticHolder106.aij(this).Count != ContactPhones.xc(other).Count)
+                if (Tel.Count != other.Tel.Count)
                 {
                     return false;
                 }
 
                 // Phones are paired by index, like the emails and addresses.
-                for (int i = 0; i < StaticHolder106.aij(this).Count; i++)
+                for (int i = 0; i < Tel.Count; i++)
                 {
-                    if (!StaticHolder107.ail(StaticHolder106.aij(this)[i],ContactPhones.xc(other)[i]))
+                    if (!Tel[i].Equals(other.Tel[i]))
                     {
                         return false;
                     }
@@ -533,14 +538,13 @@ namespace was.std.android.contacts.data
 
         public override string ToString()
         {
-            var structuredName = StaticHolder090.ahd(this);
-            return $"{StaticHolder091.ahf(ref structuredName)}{StringTable.ry(9558)}{StaticHolder092.ahh(this)}{StringTable.ry(9558)}{StaticHolder099.ahv(this)}{StringTable.ry(9558)}{StaticHolder100.ahx(this)}{StringTable.ry(9558)}";
+            return $"{N.FullName}{StringTable.Lookup(9558)}{Fn}{StringTable.Lookup(9558)}{Note}{StringTable.Lookup(9558)}{Title}{StringTable.Lookup(9558)}";
         }
 
         public override bool Equals(object obj)
         {
             // A non-VCardContent argument becomes null through the as cast.
-            return StaticHolder108.ain(this,obj as VCardContent);
+            return Equals(obj as VCardContent);
         }
 
         public override int GetHashCode()

@@ -131,10 +131,10 @@ public static class VCardReader
                             break;
 
                         case VCFConstants.NAME:
-                            // SetName receives only the first ';'-separated component. Split
+                            // Fn receives only the first ';'-separated component. Split
                             // always returns at least one element, so values[0] exists.
                             if (content != null)
-                                content.SetName(values[0]);
+                                content.Fn = values[0];
                             break;
 
                         // Missing N components stay empty strings. With "Doe;John" the family name
@@ -157,7 +157,7 @@ public static class VCardReader
                                     n.HonorificPrefixes = values[3];
                                 if (values.Length >= 5)
                                     n.HonorificSuffixes = values[4];
-                                content.StructuredName = n;
+                                content.N = n;
                             }
 
                             break;
@@ -191,9 +191,9 @@ public static class VCardReader
                                 if (values.Length >= 1)
                                     name.Address = values[0];
 
-                                if (content.LabelList == null)
-                                    content.LabelList = new List<LabelDefinition>();
-                                content.LabelList.Add(name);
+                                if (content.Label == null)
+                                    content.Label = new List<LabelDefinition>();
+                                content.Label.Add(name);
                             }
                             break;
 
@@ -210,11 +210,11 @@ public static class VCardReader
                                         t.IsVoiceMessageCapable = true;
 
                                     if (ContainsIgnoreCase(type, VCFConstants.LOCATION_HOME))
-                                        t.SetLocationType(Location.Home);
+                                        t.LocationType = Location.Home;
                                     if (ContainsIgnoreCase(type, VCFConstants.LOCATION_WORK))
-                                        t.SetLocationType(Location.Work);
+                                        t.LocationType = Location.Work;
                                     if (ContainsIgnoreCase(type, VCFConstants.TEL_CAR))
-                                        t.SetLocationType(Location.Car);
+                                        t.LocationType = Location.Car;
 
                                     if (ContainsIgnoreCase(type, VCFConstants.TEL_VOICE))
                                         t.IsVoice = true;
@@ -237,12 +237,12 @@ public static class VCardReader
                                 }
 
                                 if (values.Length >= 1)
-                                    t.Number = values[0];
+                                    t.TelephoneNumber = values[0];
 
-                                if (content.TelList == null)
-                                    content.TelList = new List<TelDefinition>();
+                                if (content.Tel == null)
+                                    content.Tel = new List<TelDefinition>();
 
-                                content.TelList.Add(t);
+                                content.Tel.Add(t);
                             }
                             break;
 
@@ -259,16 +259,16 @@ public static class VCardReader
                                         email.IsPref = true;
 
                                     if (ContainsIgnoreCase(type, VCFConstants.EMAIL_INTERNET))
-                                        email.Type = EmailType.Internet;
+                                        email.EmailType = EmailType.Internet;
                                     if (ContainsIgnoreCase(type, VCFConstants.EMAIL_X400))
-                                        email.Type = EmailType.X400;
+                                        email.EmailType = EmailType.X400;
                                 }
 
                                 if (values.Length >= 1)
-                                    email.Address = values[0];
+                                    email.EmailAddress = values[0];
 
-                                content.EmailList ??= new List<EmailDefinition>();
-                                content.EmailList?.Add(email);
+                                content.Email ??= new List<EmailDefinition>();
+                                content.Email?.Add(email);
                             }
                             break;
 
@@ -325,18 +325,18 @@ public static class VCardReader
                                 if (values.Length >= 7)
                                     postalCode = values[6];
 
-                                if (content.AdrList == null)
-                                    content.AdrList = new List<AdrDefinition>();
-                                var add = VCard.FormattedStructAddress(label, delivType, deliveryTypePhysical,
+                                if (content.Adr == null)
+                                    content.Adr = new List<AdrDefinition>();
+                                var add = new AdrDefinition(label, delivType, deliveryTypePhysical,
                                     ext, locality, locType, pobox, post, region, street, postalCode);
-                                content.AdrList.Add(add);
+                                content.Adr.Add(add);
                             }
                             break;
 
                         case VCFConstants.URL:
                             if (content != null && values.Length > 0)
                             {
-                                content.SetUrl(values[0]);
+                                content.UrlString = values[0];
                             }
 
                             break;
@@ -353,9 +353,9 @@ public static class VCardReader
                                 {
                                     // The initial capacity only sets the list's starting size. It
                                     // does not limit how many nicknames the list can hold.
-                                    content.Nicknames ??= new List<string>(values.Length);
+                                    content.Nickname ??= new List<string>(values.Length);
                                     foreach (var nickname in nicknames)
-                                        content.Nicknames.Add(nickname);
+                                        content.Nickname.Add(nickname);
                                 }
                             }
 
@@ -364,7 +364,25 @@ public static class VCardReader
                         case VCFConstants.TITLE:
                             if (content != null && values.Length > 0)
                             {
-                                content.SetTitle(values[0]);
+                                content.Title = values[0];
+                            }
+
+                            break;
+
+                        // One ORG line adds one organisation, so repeated lines keep every one.
+                        case VCFConstants.ORG:
+                            if (content != null && values.Length > 0)
+                            {
+                                content.Org ??= new List<string>();
+                                content.Org.Add(values[0]);
+                            }
+
+                            break;
+
+                        case VCFConstants.NOTE:
+                            if (content != null && values.Length > 0)
+                            {
+                                content.Note = values[0];
                             }
 
                             break;
@@ -372,7 +390,7 @@ public static class VCardReader
                         case VCFConstants.IMPP:
                             if (content != null && values.Length > 0)
                             {
-                                content.SetImpp(values[0]);
+                                content.Impp = values[0];
                             }
 
                             break;
@@ -396,7 +414,7 @@ public static class VCardReader
                         case VCFConstants.X_TWITTER:
                             if (content != null && values.Length > 0)
                             {
-                                content.SetXTwitter(values[0]);
+                                content.XTwitter = values[0];
                             }
 
                             break;
@@ -433,7 +451,7 @@ public static class VCardReader
                         case VCFConstants.X_ANDROID_CUSTOM:
                             if (content != null && values.Length > 0)
                             {
-                                content.SetAndroidCustomType(values[0]);
+                                content.AndroidCustomFields = values[0];
                             }
 
                             break;

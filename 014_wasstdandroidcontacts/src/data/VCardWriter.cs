@@ -57,6 +57,22 @@ public static class VCardWriter
         await contentWriter.WriteAsync(vCardString);
     }
 
+    /// <summary>
+    /// Writes each card to its own file in the folder, named after its display name; characters a
+    /// file name can't hold become '_', and a repeated name gets " (2)", " (3)"… appended.
+    /// </summary>
+    public static async Task WriteMultipleAsync(string folder, IEnumerable<VCardContent> vCards)
+    {
+        var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        foreach (var vCard in vCards)
+        {
+            var baseName = string.Concat(vCard.DisplayName.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
+            var name = baseName;
+            for (var i = 2; !usedNames.Add(name); i++) name = $"{baseName} ({i})";
+            await WriteAsync(Path.Combine(folder, name + ".vcf"), vCard);
+        }
+    }
+
     public static string CreateString(VCardContent vCard)
     {
         var sb = new StringBuilder(512);
@@ -65,19 +81,19 @@ public static class VCardWriter
         sb.Append(@"BEGIN:VCARD" + "\r\n" + "VERSION:3.0" + "\r\n");
         // The components follow the N order: family, given, additional, prefixes, suffixes. Empty
         // ones still keep their semicolons, so the field count stays at five.
-        sb.Append(@"N:").Append(UnicodeToUTF8(vCard.Name.FamilyName)).Append(';').Append(UnicodeToUTF8(vCard.Name.GivenName)).Append(';')
-            .Append(UnicodeToUTF8(vCard.Name.AdditionalNames)).Append(';').Append(UnicodeToUTF8(vCard.Name.HonorificPrefixes)).Append(';')
-            .Append(UnicodeToUTF8(vCard.Name.HonorificSuffixes)).Append("\r\n");
+        sb.Append(@"N:").Append(UnicodeToUTF8(vCard.N.FamilyName)).Append(';').Append(UnicodeToUTF8(vCard.N.GivenName)).Append(';')
+            .Append(UnicodeToUTF8(vCard.N.AdditionalNames)).Append(';').Append(UnicodeToUTF8(vCard.N.HonorificPrefixes)).Append(';')
+            .Append(UnicodeToUTF8(vCard.N.HonorificSuffixes)).Append("\r\n");
         sb.Append(@"FN:");
-        if (string.IsNullOrWhiteSpace(vCard.FormattedName))
+        if (string.IsNullOrWhiteSpace(vCard.Fn))
         {
-            // Used only when FormattedName is blank. Given "Ann" and family "Lee" give "Ann Lee".
+            // Used only when Fn is blank. Given "Ann" and family "Lee" give "Ann Lee".
             // If both are null the line is "FN: ".
-            sb.Append(EncodeVCValue(vCard.Name.GivenName)).Append(' ').Append(EncodeVCValue(vCard.Name.FamilyName));
+            sb.Append(EncodeVCValue(vCard.N.GivenName)).Append(' ').Append(EncodeVCValue(vCard.N.FamilyName));
         }
         else
         {
-            sb.Append(EncodeVCValue(UnicodeToUTF8(vCard.FormattedName)));
+            sb.Append(EncodeVCValue(UnicodeToUTF8(vCard.Fn)));
         }
         sb.Append("\r\n");
         if (vCard.Categories != null && vCard.Categories.Count > 0)
@@ -90,24 +106,24 @@ public static class VCardWriter
         // One buffer is shared by the ADR, LABEL, TEL and EMAIL loops. It must be cleared after
         // each property, or the next line would repeat the previous one.
         var tempSb = new StringBuilder(128);
-        if (vCard.Addresses != null && vCard.Addresses.Count > 0)
+        if (vCard.Adr != null && vCard.Adr.Count > 0)
         {
-            foreach (AdrDefinition address in vCard.Addresses)
+            foreach (AdrDefinition address in vCard.Adr)
             {
                 tempSb.Append(@"ADR");
-                if (address.Location != Location.NONE || address.DeliveryTypeGeo != DeliveryTypeGeo.NONE ||
-                    address.DeliveryTypePhysical != DeliveryTypePhysical.NONE)
+                if (address.LocationType != Location.None || address.DeliveryTypeGeo != DeliveryTypeGeo.None ||
+                    address.DeliveryTypePhysical != DeliveryTypePhysical.None)
                 {
                     tempSb.Append(@";TYPE=");
-                    if (address.Location != Location.NONE)
+                    if (address.LocationType != Location.None)
                     {
-                        tempSb.Append(EncodeVCValue(address.Location.ToString().ToLower())).Append(',');
+                        tempSb.Append(EncodeVCValue(address.LocationType.ToString().ToLower())).Append(',');
                     }
-                    if (address.DeliveryTypeGeo != DeliveryTypeGeo.NONE)
+                    if (address.DeliveryTypeGeo != DeliveryTypeGeo.None)
                     {
                         tempSb.Append(EncodeVCValue(address.DeliveryTypeGeo.ToString().ToLower())).Append(',');
                     }
-                    if (address.DeliveryTypePhysical != DeliveryTypePhysical.NONE)
+                    if (address.DeliveryTypePhysical != DeliveryTypePhysical.None)
                     {
                         tempSb.Append(EncodeVCValue(address.DeliveryTypePhysical.ToString().ToLower())).Append(',');
                     }
@@ -117,35 +133,35 @@ public static class VCardWriter
                     if (tempSb[tempSb.Length - 1] == ',') tempSb.Remove(tempSb.Length - 1, 1);
                 }
                 tempSb.Append(':');
-                tempSb.Append(EncodeVCValue(address.PoBox)).Append(';').Append(EncodeVCParamValue(address.Extended, ',')).Append(EncodeVCParamValue(address.HouseNumber, ',')).Append(';')
-                    .Append(EncodeVCValue(address.Street)).Append(';').Append(EncodeVCValue(address.City)).Append(';')
-                    .Append(EncodeVCValue(address.Pcode)).Append(';').Append(EncodeVCValue(address.Country)).Append("\r\n");
+                tempSb.Append(EncodeVCValue(address.PoBox)).Append(';').Append(EncodeVCValue(address.ExtendedAddress)).Append(';')
+                    .Append(EncodeVCValue(address.StreetAddress)).Append(';').Append(EncodeVCValue(address.Locality)).Append(';').Append(EncodeVCValue(address.Region)).Append(';')
+                    .Append(EncodeVCValue(address.PostCode)).Append(';').Append(EncodeVCValue(address.Country)).Append("\r\n");
                 sb.Append(UnicodeToUTF8(tempSb.ToString()));
                 tempSb.Clear();
             }
         }
-        if (vCard.Labels != null && vCard.Labels.Count > 0)
+        if (vCard.Label != null && vCard.Label.Count > 0)
         {
             Location loc;
             DeliveryTypeGeo geo;
             DeliveryTypePhysical phys;
-            foreach (LabelDefinition label in vCard.Labels)
+            foreach (LabelDefinition label in vCard.Label)
             {
                 tempSb.Append(@"LABEL");
-                if (label.LocationType != Location.NONE || label.DeliveryTypeGeo != DeliveryTypeGeo.NONE || label.DeliveryTypePhysical != DeliveryTypePhysical.NONE)
+                if (label.LocationType != Location.None || label.DeliveryTypeGeo != DeliveryTypeGeo.None || label.DeliveryTypePhysical != DeliveryTypePhysical.None)
                 {
                     tempSb.Append(@";TYPE=");
-                    if (label.LocationType != Location.NONE)
+                    if (label.LocationType != Location.None)
                     {
                         loc = (label.LocationType);
                         tempSb.Append(EncodeVCValue((loc).ToString().ToLower())).Append(',');
                     }
-                    if (label.DeliveryTypeGeo != DeliveryTypeGeo.NONE)
+                    if (label.DeliveryTypeGeo != DeliveryTypeGeo.None)
                     {
                         geo = (label.DeliveryTypeGeo);
                         tempSb.Append(EncodeVCValue((geo).ToString().ToLower())).Append(',');
                     }
-                    if (label.DeliveryTypePhysical != DeliveryTypePhysical.NONE)
+                    if (label.DeliveryTypePhysical != DeliveryTypePhysical.None)
                     {
                         phys = (label.DeliveryTypePhysical);
                         tempSb.Append(EncodeVCValue((phys).ToString().ToLower())).Append(',');
@@ -157,15 +173,15 @@ public static class VCardWriter
                 tempSb.Clear();
             }
         }
-        if (vCard.Telephones != null && vCard.Telephones.Count > 0)
+        if (vCard.Tel != null && vCard.Tel.Count > 0)
         {
-            foreach (TelDefinition tel in vCard.Telephones)
+            foreach (TelDefinition tel in vCard.Tel)
             {
                 tempSb.Append(@"TEL");
                 // TYPE is written only if some flag or a location is set. Flags are upper case;
                 // the location is lower case.
                 if (tel.IsBbs || tel.IsCell || tel.IsFax || tel.IsIsdn || tel.IsModem || tel.IsPager || tel.IsPcs || tel.IsVideo ||
-                    tel.IsVoice || tel.IsVoiceMessageCapable || tel.Content.Location != Location.NONE)
+                    tel.IsVoice || tel.IsVoiceMessageCapable || tel.LocationType != Location.None)
                 {
                     tempSb.Append(@";TYPE=");
                     if (tel.IsBbs) tempSb.Append(@"BBS,");
@@ -178,38 +194,40 @@ public static class VCardWriter
                     if (tel.IsVideo) tempSb.Append(@"VIDEO,");
                     if (tel.IsVoice) tempSb.Append(@"VOICE,");
                     if (tel.IsVoiceMessageCapable) tempSb.Append(@"MSG,");
-                    if (tel.Content.Location != Location.NONE)
+                    if (tel.LocationType != Location.None)
                     {
-                        tempSb.Append(EncodeVCValue(tel.Content.Location.ToString().ToLower())).Append(',');
+                        tempSb.Append(EncodeVCValue(tel.LocationType.ToString().ToLower())).Append(',');
                     }
                     if (tempSb[tempSb.Length - 1] == ',') tempSb.Remove(tempSb.Length - 1, 1);
                 }
-                // Non-breaking spaces in the number become plain spaces. A null StringValue gives
+                // Non-breaking spaces in the number become plain spaces. A null TelephoneNumber gives
                 // an empty value.
-                tempSb.Append(':').Append(EncodeVCValue(tel.Data.StringValue?.Replace('\u00a0', ' '))).Append("\r\n");
+                tempSb.Append(':').Append(EncodeVCValue(tel.TelephoneNumber?.Replace('\u00a0', ' '))).Append("\r\n");
                 sb.Append(UnicodeToUTF8(tempSb.ToString()));
                 tempSb.Clear();
             }
         }
-        if (vCard.Emails != null && vCard.Emails.Count > 0)
+        if (vCard.Email != null && vCard.Email.Count > 0)
         {
-            foreach (EmailDefinition email in vCard.Emails)
+            foreach (EmailDefinition email in vCard.Email)
             {
                 tempSb.Append(@"EMAIL");
                 // PREF is written as a bare parameter, after TYPE when both are present.
-                if (email.EmailAddressType != EmailAddressType.NONE) tempSb.Append(@";TYPE=").Append(EncodeVCValue(email.EmailAddressType.ToString().ToLower()));
+                if (email.EmailType != EmailType.None) tempSb.Append(@";TYPE=").Append(EncodeVCValue(email.EmailType.ToString().ToLower()));
                 if (email.IsPref)
                 {
                     tempSb.Append(@";PREF");
                 }
-                tempSb.Append(':').Append(EncodeVCValue(email.Data.StringValue)).Append("\r\n");
+                tempSb.Append(':').Append(EncodeVCValue(email.EmailAddress)).Append("\r\n");
                 sb.Append(UnicodeToUTF8(tempSb.ToString()));
                 tempSb.Clear();
             }
         }
-        if (!string.IsNullOrWhiteSpace(vCard.Organization))
+        if (vCard.Org != null)
         {
-            sb.Append(@"ORG:").Append(EncodeVCValue(vCard.Organization)).Append("\r\n");
+            // One ORG line per non-blank organisation.
+            foreach (var org in vCard.Org.Where(o => !string.IsNullOrWhiteSpace(o)))
+                sb.Append(@"ORG:").Append(EncodeVCValue(org)).Append("\r\n");
         }
         if (!string.IsNullOrWhiteSpace(vCard.Note))
         {
@@ -221,9 +239,9 @@ public static class VCardWriter
         }
         if (vCard.Nickname != null)
         {
-            var tempSemiStr = string.Join(';', vCard.Nickname.Where(c => !string.IsNullOrWhiteSpace(c)));
+            var tempSemiStr = string.Join(',', vCard.Nickname.Where(c => !string.IsNullOrWhiteSpace(c)));
             if (tempSemiStr.Length > 0)
-                sb.Append("CATEGORIES:").Append(UnicodeToUTF8(tempSemiStr)).Append("\r\n");
+                sb.Append("NICKNAME:").Append(UnicodeToUTF8(tempSemiStr)).Append("\r\n");
         }
         if (vCard.Gender != null)
         {
@@ -251,17 +269,14 @@ public static class VCardWriter
         {
             sb.Append(@"DEATHDATE:").Append(EncodeVCValue(vCard.DeathDay)).Append("\r\n");
         }
-        if (vCard.Roles != null)
+        if (!string.IsNullOrWhiteSpace(vCard.Role))
         {
-            foreach (var role in vCard.Roles)
-            {
-                sb.Append(@"ROLE:").Append(EncodeVCValue(role)).Append("\r\n");
-            }
+            sb.Append(@"ROLE:").Append(EncodeVCValue(vCard.Role)).Append("\r\n");
         }
-        if (vCard.Image != null && vCard.Image.Length > 0)
+        if (vCard.PictureData != null && vCard.PictureData.Length > 0)
         {
             // The whole image goes on one line as Base64. An empty image writes no PHOTO line.
-            sb.Append(@"PHOTO:").Append(Convert.ToBase64String(vCard.Image.ToArray())).Append("\r\n");
+            sb.Append(@"PHOTO:").Append(Convert.ToBase64String(vCard.PictureData)).Append("\r\n");
         }
         sb.Append(@"END:VCARD" + "\r\n");
         return sb.ToString();

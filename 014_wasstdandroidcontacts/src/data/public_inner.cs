@@ -1,6 +1,7 @@
 namespace was.std.android.contacts.data {
 
     public enum Location {
+        None = 0,
         Home = 1,  
         Work,      
         Car,       
@@ -23,6 +24,7 @@ namespace was.std.android.contacts.data {
     }
 
     public enum EmailType {  // the type of electronic messaging account. 
+        None = 0,
         Internet = 1,         // 1 Specifies that the electronic messaging account uses Internet e-mail addressing.
         /// <summary>
         /// Value 2, following Internet.
@@ -32,14 +34,13 @@ namespace was.std.android.contacts.data {
     }
 
     /// <summary>
-    /// A default LabelDefinition holds 0 in all three enum fields, and 0 is not a named member of
-    /// Location, DeliveryTypeGeo or DeliveryTypePhysical.
+    /// A default LabelDefinition holds None in all three enum fields.
     /// </summary>
     public struct LabelDefinition {
         public Location LocationType;
 
         /// <summary>
-        /// 0 can mark this as unset, since the members start at 1.
+        /// None marks this as unset.
         /// </summary>
         public DeliveryTypeGeo DeliveryTypeGeo;  // OPTIONAL
         public DeliveryTypePhysical DeliveryTypePhysical;
@@ -48,10 +49,12 @@ namespace was.std.android.contacts.data {
 
     }
     public enum DeliveryTypeGeo {
+        None = 0,
         Dom = 1,
         Intl = 2
     }
     public enum DeliveryTypePhysical {
+        None = 0,
         Postal = 1,
         Parcel = 2
     }    

@@ -38,22 +38,23 @@ namespace was.std.android.contacts.extensions
         public static VCardContent AsVCardContent(this ContactDetail contactDetail)
         {
             VCardContent vCardContent = new();
-            vCardContent.SetId(contactDetail.Id);
-            vCardContent.SetUid(contactDetail.Id);
-            vCardContent.SetPhotoId(contactDetail.PhotoId);
-            vCardContent.SetDisplayName(contactDetail.DisplayName);
+            vCardContent.ContactId = contactDetail.Id;
+            vCardContent.NameRawContactId = contactDetail.Id;
+            vCardContent.PhotoId = contactDetail.PhotoId;
+            vCardContent.Fn = contactDetail.DisplayName;
             // The structured name is split from the display name alone, so a contact with a
             // display name but no parts still gets given and family names.
-            vCardContent.SetNames(ContactDetailExtensions.HydrateName(contactDetail.DisplayName));
-            vCardContent.SetNicknames(ContactDetailExtensions.HydrateName(contactDetail.Nickname));
-            vCardContent.SetAddresses(ContactDetailExtensions.HydrateAddresses(contactDetail.Addresses));
-            vCardContent.SetPhones(ContactDetailExtensions.HydratePhones(contactDetail.PhoneNumbers));
-            vCardContent.SetEmails(ContactDetailExtensions.HydrateEmails(contactDetail.EMails));
-            vCardContent.SetUrls(ContactDetailExtensions.HydrateUrl(contactDetail.WebSites));
-            vCardContent.SetNote(contactDetail.Note);
+            vCardContent.N = ContactDetailExtensions.HydrateName(contactDetail.DisplayName);
+            vCardContent.Nickname = ContactDetailExtensions.HydrateName(contactDetail.Nickname);
+            vCardContent.Adr = ContactDetailExtensions.HydrateAddresses(contactDetail.Addresses);
+            vCardContent.Tel = ContactDetailExtensions.HydratePhones(contactDetail.PhoneNumbers);
+            vCardContent.Email = ContactDetailExtensions.HydrateEmails(contactDetail.EMails);
+            vCardContent.UrlString = ContactDetailExtensions.HydrateUrl(contactDetail.WebSites);
+            vCardContent.Note = contactDetail.Note;
             (string title, List<string>? organizaiton) = ContactDetailExtensions.HydrateOrganization(contactDetail.Organization);
-            vCardContent.SetOrg(title);
-            vCardContent.SetOrgs(organizaiton);
+            // The job title is kept in Role, as the CSV importer and exporters do.
+            vCardContent.Role = title;
+            vCardContent.Org = organizaiton;
             return vCardContent;
         }
 
@@ -204,7 +205,7 @@ namespace was.std.android.contacts.extensions
                     continue;
                 }
 
-                TelDefinition telephone = new TelDefinition().SetTelephone(cp.Number!);
+                TelDefinition telephone = new TelDefinition { TelephoneNumber = cp.Number! };
                 // The unchecked cast means a null Type throws here instead of falling through to
                 // the default case.
                 switch ((ContactPhoneType)cp.Type!)
@@ -212,52 +213,52 @@ namespace was.std.android.contacts.extensions
                     case ContactPhoneType.Work:
                     case ContactPhoneType.CarWork:
                     case ContactPhoneType.CompanyMain:
-                        telephone.SetLocation(Location.Work);
+                        telephone.LocationType = Location.Work;
                         break;
 
                     case ContactPhoneType.Car:
-                        telephone.SetLocation(Location.Car);
+                        telephone.LocationType = Location.Car;
                         break;
 
                     case ContactPhoneType.OtherFax:
-                        telephone.SetLocation(Location.Home);
+                        telephone.LocationType = Location.Home;
                         telephone.IsFax = true;
                         break;
 
                     case ContactPhoneType.WorkFax:
-                        telephone.SetLocation(Location.Work);
+                        telephone.LocationType = Location.Work;
                         telephone.IsFax = true;
                         break;
 
                     case ContactPhoneType.Mobile:
-                        telephone.SetLocation(Location.Home);
+                        telephone.LocationType = Location.Home;
                         telephone.IsCell = true;
                         break;
 
                     // MainNumber is written as a home fax, which the reverse mapping only turns
                     // back into MainNumber when the location is neither Home, Work nor Car.
                     case ContactPhoneType.MainNumber:
-                        telephone.SetLocation(Location.Home);
+                        telephone.LocationType = Location.Home;
                         telephone.IsFax = true;
                         break;
 
                     case ContactPhoneType.Pager:
-                        telephone.SetLocation(Location.Home);
+                        telephone.LocationType = Location.Home;
                         telephone.IsPager = true;
                         break;
 
                     case ContactPhoneType.WorkMobile:
-                        telephone.SetLocation(Location.Work);
+                        telephone.LocationType = Location.Work;
                         telephone.IsCell = true;
                         break;
 
                     case ContactPhoneType.WorkPager:
-                        telephone.SetLocation(Location.Work);
+                        telephone.LocationType = Location.Work;
                         telephone.IsPager = true;
                         break;
 
                     default:
-                        telephone.SetLocation(Location.Home);
+                        telephone.LocationType = Location.Home;
                         break;
                 }
                 definitions.Add(telephone);
@@ -283,9 +284,11 @@ namespace was.std.android.contacts.extensions
                     continue;
                 }
                 definitions.Add(
-                    new EmailDefinition()
-                    .SetEmail(email.Address)
-                    .SetLocation(email.Type == (int)ContactEmailType.Work ? Location.Work : Location.Home));
+                    new EmailDefinition
+                    {
+                        EmailAddress = email.Address,
+                        LocationType = email.Type == (int)ContactEmailType.Work ? Location.Work : Location.Home
+                    });
             }
 
             return definitions;

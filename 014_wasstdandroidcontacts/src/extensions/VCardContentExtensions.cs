@@ -23,35 +23,35 @@ namespace was.std.android.contacts.extensions
         {
             ContactDetail result = new ContactDetail
             {
-                Id = vCardContent.GetId() != 0 ? vCardContent.GetId() : vCardContent.GetUid(),
-                PhotoId = vCardContent.GetPhotoId(),
+                Id = vCardContent.ContactId != 0 ? vCardContent.ContactId : vCardContent.NameRawContactId,
+                PhotoId = vCardContent.PhotoId,
                 DisplayName =
-                    VCardContentExtensions.HydrateAttributeName(vCardContent.GetNames(), vCardContent.GetDisplayName()),
+                    VCardContentExtensions.HydrateAttributeName(vCardContent.N, vCardContent.Fn),
                 PhoneNumbers =
-                    VCardContentExtensions.HydrateVCardPhone(vCardContent.GetPhones()),
+                    VCardContentExtensions.HydrateVCardPhone(vCardContent.Tel),
                 Addresses =
-                    VCardContentExtensions.HydrateVCardAddresses(vCardContent.GetAddresses()),
+                    VCardContentExtensions.HydrateVCardAddresses(vCardContent.Adr),
                 EMails =
-                    VCardContentExtensions.HydrateVCardEmail(vCardContent.GetEmails()),
-                WebSites = VCardContentExtensions.HydrateVCardUrl(vCardContent.GetUrl())
+                    VCardContentExtensions.HydrateVCardEmail(vCardContent.Email),
+                WebSites = VCardContentExtensions.HydrateVCardUrl(vCardContent.UrlString)
             };
             ContactOrganization? organization =
                 VCardContentExtensions.HydrateOrganization(
-                    vCardContent.GetOrg(),
-                    vCardContent.GetTitle(),
-                    vCardContent.GetOrgs());
+                    vCardContent.Role,
+                    vCardContent.Title,
+                    vCardContent.Org);
             if (organization is not null)
             {
                 result.Organization = organization;
             }
-            ContactNickname? nickname = VCardContentExtensions.HydrateNickname(vCardContent.GetNicknames());
+            ContactNickname? nickname = VCardContentExtensions.HydrateNickname(vCardContent.Nickname);
             if (nickname is not null)
             {
                 result.Nickname = nickname;
             }
-            if (!string.IsNullOrWhiteSpace(vCardContent.GetNote()))
+            if (!string.IsNullOrWhiteSpace(vCardContent.Note))
             {
-                result.Note = vCardContent.GetNote();
+                result.Note = vCardContent.Note;
             }
             return result;
         }
@@ -64,8 +64,8 @@ namespace was.std.android.contacts.extensions
         {
             // could be an update with ContactDetail information from the remote
             if (!string.Equals(
-                    vCardContent.GetDisplayName(),
-                    other.GetDisplayName(),
+                    vCardContent.Fn,
+                    other.Fn,
                     StringComparison.OrdinalIgnoreCase))
             {
                 return false;
@@ -83,15 +83,15 @@ namespace was.std.android.contacts.extensions
             }
 
             if (VCardContentExtensions.Matches(
-                vCardContent.GetNicknames(),
-                other.GetNicknames()))
+                vCardContent.Nickname,
+                other.Nickname))
             {
                 return true;
             }
 
             if (VCardContentExtensions.Matches(
-                vCardContent.GetOrgs(),
-                other.GetOrgs()))
+                vCardContent.Org,
+                other.Org))
             {
                 return true;
             }
@@ -99,8 +99,8 @@ namespace was.std.android.contacts.extensions
             // Two null notes compare equal here, so cards with equal names and no notes match at
             // this step even if other fields differ.
             if (string.Equals(
-                vCardContent.GetNote(),
-                other.GetNote(),
+                vCardContent.Note,
+                other.Note,
                 StringComparison.OrdinalIgnoreCase))
             {
                 return true;
@@ -109,15 +109,15 @@ namespace was.std.android.contacts.extensions
             // Numbers are compared by their digits only and cut to ten digits, so formatting
             // differences do not stop a match.
             if (VCardContentExtensions.Matches(
-                        vCardContent.GetPhones()?.Select(VCardContentExtensions.SimplifyTelDefinition).OfType<string>(),
-                        other.GetPhones()?.Select(VCardContentExtensions.SimplifyTelDefinition).OfType<string>()))
+                        vCardContent.Tel?.Select(VCardContentExtensions.SimplifyTelDefinition).OfType<string>(),
+                        other.Tel?.Select(VCardContentExtensions.SimplifyTelDefinition).OfType<string>()))
             {
                 return true;
             }
 
             if (VCardContentExtensions.Matches(
-                vCardContent.GetEmails()?.Select(vCard => vCard.GetEmail()).OfType<string>(),
-                other.GetEmails()?.Select(vCard => vCard.GetEmail()).OfType<string>()))
+                vCardContent.Email?.Select(vCard => vCard.EmailAddress).OfType<string>(),
+                other.Email?.Select(vCard => vCard.EmailAddress).OfType<string>()))
             {
                 return true;
             }
@@ -125,22 +125,22 @@ namespace was.std.android.contacts.extensions
             // An address only takes part when it has both a street and a postal code, compared as
             // "street postcode".
             if (VCardContentExtensions.Matches(
-                vCardContent.GetAddresses()?
-                    .Where(vCard => !string.IsNullOrWhiteSpace(vCard.GetStreetAddress()) &&
-                                    !string.IsNullOrWhiteSpace(vCard.GetPostalCode()))
-                    .Select(vCard => $"{vCard.GetStreetAddress()} {vCard.GetPostalCode()}"),
-                other.GetAddresses()?
-                    .Where(vCard => !string.IsNullOrWhiteSpace(vCard.GetStreetAddress()) &&
-                                    !string.IsNullOrWhiteSpace(vCard.GetPostalCode()))
-                    .Select(vCard => $"{vCard.GetStreetAddress()} {vCard.GetPostalCode()}")))
+                vCardContent.Adr?
+                    .Where(vCard => !string.IsNullOrWhiteSpace(vCard.StreetAddress) &&
+                                    !string.IsNullOrWhiteSpace(vCard.PostCode))
+                    .Select(vCard => $"{vCard.StreetAddress} {vCard.PostCode}"),
+                other.Adr?
+                    .Where(vCard => !string.IsNullOrWhiteSpace(vCard.StreetAddress) &&
+                                    !string.IsNullOrWhiteSpace(vCard.PostCode))
+                    .Select(vCard => $"{vCard.StreetAddress} {vCard.PostCode}")))
             {
                 return true;
             }
 
             // As with the note, two missing URLs compare equal and make the cards similar.
             if (string.Equals(
-                vCardContent.GetUrl(),
-                other.GetUrl(),
+                vCardContent.UrlString,
+                other.UrlString,
                 StringComparison.OrdinalIgnoreCase))
             {
                 return true;
@@ -156,13 +156,13 @@ namespace was.std.android.contacts.extensions
         public static bool IsEmpty(this VCardContent vCardContent)
         {
             return
-                (vCardContent.GetNicknames() == null || vCardContent.GetNicknames()!.Count == 0) &&
-                (vCardContent.GetOrgs() == null || vCardContent.GetOrgs()!.Count == 0) &&
-                string.IsNullOrWhiteSpace(vCardContent.GetNote()) &&
-                (vCardContent.GetAddresses() == null || vCardContent.GetAddresses()!.Count == 0) &&
-                (vCardContent.GetEmails() == null || vCardContent.GetEmails()!.Count == 0) &&
-                (vCardContent.GetPhones() == null || vCardContent.GetPhones()!.Count == 0) &&
-                string.IsNullOrWhiteSpace(vCardContent.GetUrl());
+                (vCardContent.Nickname == null || vCardContent.Nickname!.Count == 0) &&
+                (vCardContent.Org == null || vCardContent.Org!.Count == 0) &&
+                string.IsNullOrWhiteSpace(vCardContent.Note) &&
+                (vCardContent.Adr == null || vCardContent.Adr!.Count == 0) &&
+                (vCardContent.Email == null || vCardContent.Email!.Count == 0) &&
+                (vCardContent.Tel == null || vCardContent.Tel!.Count == 0) &&
+                string.IsNullOrWhiteSpace(vCardContent.UrlString);
         }
 
         #endregion Public Methods
@@ -216,13 +216,13 @@ namespace was.std.android.contacts.extensions
             {
                 ContactAddress android = new ContactAddress
                 {
-                    City = adr.GetLocality(),
-                    Country = adr.GetCountryName(),
-                    PostCode = adr.GetPostalCode(),
-                    Region = adr.GetRegion(),
-                    Street = adr.GetStreetAddress()
+                    City = adr.Locality,
+                    Country = adr.Country,
+                    PostCode = adr.PostCode,
+                    Region = adr.Region,
+                    Street = adr.StreetAddress
                 };
-                switch (adr.GetAddressLocation())
+                switch (adr.LocationType)
                 {
                     case Location.Home:
                         android.Type = (int)ContactAddressType.Home;
@@ -259,9 +259,9 @@ namespace was.std.android.contacts.extensions
                 emails.Add(
                     new ContactEmail
                     {
-                        Address = email.GetEmail(),
+                        Address = email.EmailAddress,
                         Label = CommonResources.Label_Other,
-                        Type = email.GetAddressLocation() == Location.Work ? (int)ContactEmailType.Work : (int)ContactEmailType.Home
+                        Type = email.LocationType == Location.Work ? (int)ContactEmailType.Work : (int)ContactEmailType.Home
                     });
             }
             return emails;
@@ -320,12 +320,12 @@ namespace was.std.android.contacts.extensions
             {
                 ContactPhone android = new ContactPhone
                 {
-                    Number = tel.GetTelephone()
+                    Number = tel.TelephoneNumber
                 };
 
                 // Cell is checked before fax and pager, so a number flagged both cell and fax
                 // becomes a mobile.
-                switch (tel.GetTelLocation())
+                switch (tel.LocationType)
                 {
                     case Location.Home:
                         if (tel.IsCell)
@@ -441,7 +441,7 @@ namespace was.std.android.contacts.extensions
 
         private static string? SimplifyTelDefinition(TelDefinition? telDefinition)
         {
-            var telephone = telDefinition?.GetTelephone();
+            var telephone = telDefinition?.TelephoneNumber;
             if (telDefinition == null || string.IsNullOrWhiteSpace(telephone))
             {
                 return null;

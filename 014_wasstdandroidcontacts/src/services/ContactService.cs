@@ -34,12 +34,12 @@ namespace was.std.android.contacts.services
         /// </summary>
         public static void ProcessAllDefinitions(VCardContent v_item)
         {
-            if (v_item.Phones != null)
-                NormalizeTelDefinitionList(v_item.Phones);
-            if (v_item.EmailAddresses != null)
-                NormalizeEmailDefinitionList(v_item.EmailAddresses);
-            if (v_item.Addresses != null)
-                NormalizeAdrDefinitionList(v_item.Addresses);
+            if (v_item.Tel != null)
+                NormalizeTelDefinitionList(v_item.Tel);
+            if (v_item.Email != null)
+                NormalizeEmailDefinitionList(v_item.Email);
+            if (v_item.Adr != null)
+                NormalizeAdrDefinitionList(v_item.Adr);
         }
 
         private static void NormalizeTelDefinitionList(List<TelDefinition> v_list)
@@ -54,7 +54,7 @@ namespace was.std.android.contacts.services
             for (int i = 0; i < v_list.Count; ++i)
             {
                 var v_item = v_list[i];
-                if (v_new_list.Find((a) => StaticsStrategy.IsPhoneEqual(a.PhoneNumber, v_item.PhoneNumber)) != null)
+                if (v_new_list.Find((a) => ContactsService.NumberStringsAreEqual(a.TelephoneNumber, v_item.TelephoneNumber)) != null)
                 {
                     // The decrement makes the loop revisit the index now held by the next item
                     // after the removal shifts it.
@@ -75,7 +75,7 @@ namespace was.std.android.contacts.services
             for (int i = 0; i < v_list.Count; ++i)
             {
                 var v_item = v_list[i];
-                if (v_new_list.Find((a) => StaticsStrategy.IsEmailEqual(a.EmailAddress, v_item.EmailAddress)) != null)
+                if (v_new_list.Find((a) => string.Equals(a.EmailAddress, v_item.EmailAddress, StringComparison.OrdinalIgnoreCase)) != null)
                 {
                     v_list.RemoveAt(i--);
                     continue;
@@ -109,14 +109,14 @@ namespace was.std.android.contacts.services
         /// </summary>
         private static bool IsAdrEqual(AdrDefinition a1, AdrDefinition a2)
         {
-            if (!IsEqual(a1.PostOfficeBox, a2.PostOfficeBox)) return false;
+            if (!IsEqual(a1.PoBox, a2.PoBox)) return false;
             if (!IsEqual(a1.ExtendedAddress, a2.ExtendedAddress)) return false;
-            if (!IsEqual(a1.Street, a2.Street)) return false;
-            if (!IsEqual(a1.City, a2.City)) return false;
+            if (!IsEqual(a1.StreetAddress, a2.StreetAddress)) return false;
+            if (!IsEqual(a1.Locality, a2.Locality)) return false;
             if (!IsEqual(a1.Region, a2.Region)) return false;
-            if (!IsEqual(a1.PostalCode, a2.PostalCode)) return false;
+            if (!IsEqual(a1.PostCode, a2.PostCode)) return false;
             if (!IsEqual(a1.Country, a2.Country)) return false;
-            if (!IsEqual(a1.AndroidCustomLabel, a2.AndroidCustomLabel)) return false;
+            if (!IsEqual(a1.CountryCode, a2.CountryCode)) return false;
             return true;
         }
 

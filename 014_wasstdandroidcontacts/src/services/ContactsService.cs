@@ -12,6 +12,7 @@ namespace was.std.android.contacts.services
     using was.android.connect.common;
     using was.android.connect.common.contact;
     using was.std.android.contacts.data;
+    using was.std.android.contacts.extensions;
 
     /// <summary>
     /// Holds one shared address book; loads, clears and lookups are serialised through a
@@ -82,16 +83,16 @@ namespace was.std.android.contacts.services
                 // An empty result still counts as success, leaving the cache cleared.
                 if (data.Count == 0) return true;
 
-                _contacts.AddRange(data.Select(cd => new VCardContent(cd) as VCardContent));
+                _contacts.AddRange(data.Select(cd => cd.AsVCardContent()));
                 // Drops contacts with no name definition or whose family and given names are both
                 // blank after trimming.
                 _contacts.RemoveAll(v => {
-                    var vN = v.GetNDefinition();
-                    return null == vN || (string.IsNullOrEmpty(vN.Family?.Trim()) && string.IsNullOrEmpty(vN.Given?.Trim()));
+                    var vN = v.N;
+                    return string.IsNullOrEmpty(vN.FamilyName?.Trim()) && string.IsNullOrEmpty(vN.GivenName?.Trim());
                 });
 
-                StaticHolder003.aak(_contacts);
-                StaticHolder004.aam(_contacts);
+                ContactService.ProcessContacts(_contacts);
+                ContactMerger.MergeDuplicates(_contacts);
                 // Sorting happens before indexing, so duplicate-address resolution follows sort
                 // order.
                 _contacts.Sort();
@@ -122,24 +123,24 @@ namespace was.std.android.contacts.services
             {
                 // Later contacts with the same ordered id replace earlier ones, so only the last
                 // survives in this index.
-                _contactsByID[content.GetOrderedID()] = content;
+                _contactsByID[content.ContactId] = content;
 
-                if (content.GetEmailDefinitions() is { } emailList)
+                if (content.Email is { } emailList)
                 {
                     foreach (var email in emailList)
                     {
                         // The first contact in sorted order keeps a shared address; later
                         // duplicates are skipped rather than overwriting it.
-                        if (string.IsNullOrWhiteSpace(email.Value) || _contactsByAddress.ContainsKey(email.Value))
+                        if (string.IsNullOrWhiteSpace(email.EmailAddress) || _contactsByAddress.ContainsKey(email.EmailAddress))
                             continue;
-                        _contactsByAddress[email.Value] = content;
+                        _contactsByAddress[email.EmailAddress] = content;
                     }
                 }
-                if (content.GetTelDefinitions() is { } telList)
+                if (content.Tel is { } telList)
                 {
                     foreach (var tel in telList)
                     {
-                        var normalized = NormalizeNumberString(tel.Value);
+                        var normalized = NormalizeNumberString(tel.TelephoneNumber);
                         if (!string.IsNullOrWhiteSpace(normalized) && !_contactsByAddress.ContainsKey(normalized))
                             _contactsByAddress[normalized] = content;
                     }
@@ -244,16 +245,16 @@ namespace was.std.android.contacts.services
         {
             // An id of 0 means no photo can belong to the contact; negative ids may still use a
             // stored photo but never fetch one.
-            if (contact.GetCID() == 0) {
+            if (contact.ContactId == 0) {
                 return null;
             }
 
-            var photoData = contact.GetPhoto();
+            var photoData = contact.PictureData;
             if (null == photoData || photoData.Length == 0) {
-                if (androidClient == null || contact.GetCID() <= 0) {
+                if (androidClient == null || contact.ContactId <= 0) {
                     return null;
                 }
-                var reqd = new AndroidRequest("GetContactPhotoRequest", contact.GetCID());
+                var reqd = new AndroidRequest("GetContactPhotoRequest", contact.ContactId);
                 var photo = await androidClient.SendAsync(reqd, RequestMode.Optional);
                 if (null == photo) {
                     return null;
@@ -263,7 +264,7 @@ namespace was.std.android.contacts.services
                 }
                 photoData = photo.responseObject as byte[];
                 // Caches the fetched bytes on the contact so later calls skip the device request.
-                contact.SetPhoto(photoData);
+                contact.PictureData = photoData;
             }
 
             var image = new BitmapImage();
