@@ -16,7 +16,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
-using static droid_transfer.DeviceConnection;
+using droid_transfer.DeviceConnection;
 
 /// <summary>
 /// This user control contains an assistant which allows the user to ask questions and receive an answer based on local help article content.

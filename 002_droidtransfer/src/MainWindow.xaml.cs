@@ -46,7 +46,7 @@ public sealed partial class MainWindow : Window
     /// client reports a connection. Ticks arrive on a pool thread, so UI work from the handler goes
     /// through DispatcherQueue.
     /// </summary>
-    private readonly Timer _deviceLogPollTimer = new(10000) { AutoReset = true, Enabled = true };
+    private readonly System.Timers.Timer _deviceLogPollTimer = new(10000) { AutoReset = true, Enabled = true };
     
 
     public MainWindow()
@@ -290,7 +290,7 @@ public sealed partial class MainWindow : Window
         }
 
         // Sends the machine name with the app version, for example "PC-NAME (2.1.5)".
-        var machineName = $"{Environment.MachineName} ({global::Windows.ApplicationModel.Package.Current.Id.Version.Major}.{global::Windows.ApplicationModel.Package.Current.Id.Version.Minor}.{global::Windows.ApplicationModel.Package.Current.Id.Version.Build})";
+        var machineName = $"{Environment.MachineName} ({(global::Windows.ApplicationModel.Package.Current.Id.Version.Major)}.{(global::Windows.ApplicationModel.Package.Current.Id.Version.Minor)}.{(global::Windows.ApplicationModel.Package.Current.Id.Version.Build)})";
         AndroidResponse? iResponse = await App.AndroidClient.SendAsync(new AndroidRequest("client.information.machinename", machineName));
         if (iResponse == null || !iResponse.Status)
         {
@@ -300,7 +300,7 @@ public sealed partial class MainWindow : Window
 
         // Never thrown; used only to carry connection details in its Data dictionary.
         var failedConnectDeviceException = new Exception("FailedConnectDeviceException");
-        failedConnectDeviceException.Data["Connection Type"] = (dcea.EConnectionType == EConnectionType.Usb) ? "USB" : "Wi-Fi";
+        failedConnectDeviceException.Data["Connection Type"] = (dcea.EConnectionType == EConnectionType.UsbConnection) ? "USB" : "Wi-Fi";
         
         // 0.0 means the companion version has not been read yet in this session.
         if (AndroidClient.HelperVersion == 0.0)

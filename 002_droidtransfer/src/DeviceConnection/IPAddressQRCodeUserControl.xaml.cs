@@ -136,7 +136,7 @@ namespace droid_transfer.DeviceConnection
                     }
                     // 10 pixels per module. Light modules are transparent so the page background
                     // shows through.
-                    qrCodeImage = qrCode.GetGraphic(10, qrCodeColour ?? System.Drawing.Color.Green, System.Drawing.Color.Transparent);
+                    qrCodeImage = qrCode.GetGraphic(10, qrCodeColour ?? System.Drawing.Color.Green, System.Drawing.Color.Transparent, drawQuietZones: true);
                     BitmapImage res = new BitmapImage();
                     using (MemoryStream memory = new MemoryStream())
                     {

@@ -426,7 +426,7 @@ namespace droid_transfer.DeviceContent
 
             // The real page is hidden until its data is ready, so the loading overlay is not shown
             // over partial content.
-            if (contentPage.FeatureLoadStatus == EFeatureLoadStatus.NotLoaded ||
+            if (contentPage.FeatureLoadStatus == EFeatureLoadStatus.Unloaded ||
                 contentPage.FeatureLoadStatus == EFeatureLoadStatus.Loading) // Hide the feature page while its data still needs loading.
                 contentPage.PageVisibility = Visibility.Collapsed;
 
@@ -466,7 +466,7 @@ namespace droid_transfer.DeviceContent
 
             //  If we're loading, then show the loading overlay page...
 
-            if (contentPage.FeatureLoadStatus == EFeatureLoadStatus.NotLoaded ||
+            if (contentPage.FeatureLoadStatus == EFeatureLoadStatus.Unloaded ||
                 contentPage.FeatureLoadStatus == EFeatureLoadStatus.Loading)
             {
                 //  Show the feature name to the loading overlay page...
@@ -570,7 +570,7 @@ namespace droid_transfer.DeviceContent
 
                     break;
 
-                case EFeatureLoadStatus.NotLoaded:
+                case EFeatureLoadStatus.Unloaded:
 
                     // Hook up the status changed event handler:
 
@@ -591,7 +591,7 @@ namespace droid_transfer.DeviceContent
                     featureContentFrame.Navigate(typeof(FeatureLoadErrorPage), contentPage.PageTitle);
                     break;
 
-                case EFeatureLoadStatus.NoData:
+                case EFeatureLoadStatus.EmptyData:
 
                     ApplicationInsights.TrackTrace("No " + featureType + " feature data found.", SeverityLevel.Warning, new Dictionary<string, string> { });
 
@@ -738,6 +738,16 @@ namespace droid_transfer.DeviceContent
         private void _buttonVisitWebStore_Click(object sender, RoutedEventArgs e)
         {
             _visitPurchasePage();
+        }
+
+        /// <summary>
+        /// Opens the settings page at its activation section.
+        /// </summary>
+        private void _navigationItemActivate_Tapped(object sender, Microsoft.UI.Xaml.Input.TappedRoutedEventArgs e)
+        {
+            _naviagtionItemSettings_Tapped(sender, e);
+            if (featureContentFrame.Content is DroidTransferSettingsPage settingsPage)
+                settingsPage.NavigateToActivationPage();
         }
 
         private void _textBlockDNAClickToActivate_Tapped(object sender, Microsoft.UI.Xaml.Input.TappedRoutedEventArgs e)

@@ -1,5 +1,6 @@
 using droid_transfer;
 using droid_transfer.Properties;
+using Microsoft.UI;
 using Microsoft.UI.Windowing;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
