@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Linq;
 using was.android.connect.common.calllog;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using was.droidtransfer.features.data;
@@ -42,7 +43,7 @@ public sealed partial class CallLogsContentPage : Page, INotifyPropertyChanged
     /// The filter is deferred and re-runs on every enumeration, so each binding refresh applies the
     /// current date range. With no CallLog, an empty sequence is returned.
     /// </summary>
-    public IEnumerable<CallLogEntry> Entries => CallLog?.Where(IsInSearchResult) ?? Enumerable.Empty<CallLogEntry>();
+    public IEnumerable<CallLogEntry> Entries => CallLog?.Entries.Where(IsInSearchResult) ?? Enumerable.Empty<CallLogEntry>();
 
     public DateFilterOptions DateFilterOptions
     {
@@ -145,7 +146,7 @@ public sealed partial class CallLogsContentPage : Page, INotifyPropertyChanged
     /// Only the date range decides membership; SearchTerm appears in the message but never filters
     /// entries here.
     /// </summary>
-    private bool IsInSearchResult(CallLogEntry entry) => DateFilterOptions.IsInRange(entry.Date);
+    private bool IsInSearchResult(CallLogEntry entry) => DateFilterOptions.IsInRange(entry.DateAsDateTime());
 
     #endregion
 }

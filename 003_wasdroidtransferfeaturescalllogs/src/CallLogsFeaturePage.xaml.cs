@@ -7,6 +7,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Media;
 using was.droidtransfer.features.calllogs.data;
 using was.droidtransfer.features.calllogs.export;
+using was.droidtransfer.features.calllogs.Extensions;
 using was.droidtransfer.features.copying;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.dialogs;
@@ -58,6 +59,25 @@ namespace was.droidtransfer.features.calllogs
         private readonly List<CallLog> backend = [];
         private DateFilterOptions dateFilterOptions = new();
         private CallLogExportWorker? copyOperation;
+        private string? supplementalLicenseInformation;
+
+        // The page's background: the app's base background brush, as the feature container has.
+        private const string LayoutSubTheme = "SolidBackgroundFillColorBaseBrush";
+        // File type filters for the folder picker, per export format.
+        private const string ext_html = ".html", ext_pdf = ".pdf", ext_csv = ".csv", ext_auto = "*";
+
+        /// <summary>
+        /// Licence details beyond the licence state; a change re-evaluates the selection.
+        /// </summary>
+        public string? SupplementalLicenseInformation
+        {
+            get => this.supplementalLicenseInformation;
+            set
+            {
+                this.supplementalLicenseInformation = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SupplementalLicenseInformation)));
+            }
+        }
 
         /// <summary>
         /// Initializes a new instance of the page
@@ -82,7 +102,7 @@ namespace was.droidtransfer.features.calllogs
             // to the device.
             if (this.AndroidClient is not { } client || DispatcherQueue is not { } dispatcherQueue)
             {
-                this.FeatureLoadStatus = EFeatureLoadStatus.Failed;
+                this.FeatureLoadStatus = EFeatureLoadStatus.Error;
                 return;
             }
 
@@ -92,16 +112,16 @@ namespace was.droidtransfer.features.calllogs
 
             try
             {
-                var logs = await CallLog.GetCallLogs(client);
+                var logs = await CallLogRetriever.RetrieveAsync(client);
                 if (logs == null)
                 {
-                    this.FeatureLoadStatus = EFeatureLoadStatus.Failed;
+                    this.FeatureLoadStatus = EFeatureLoadStatus.Error;
                     return;
                 }
 
                 if (logs.Count == 0)
                 {
-                    this.FeatureLoadStatus = EFeatureLoadStatus.NoData;
+                    this.FeatureLoadStatus = EFeatureLoadStatus.EmptyData;
                     return;
                 }
 
@@ -125,7 +145,7 @@ namespace was.droidtransfer.features.calllogs
                     this.FeatureLoadStatus = EFeatureLoadStatus.Loaded;
                 }
                 catch (OperationCanceledException) { return; }
-                catch (Exception) { this.FeatureLoadStatus = EFeatureLoadStatus.Failed; }
+                catch (Exception) { this.FeatureLoadStatus = EFeatureLoadStatus.Error; }
             }
             finally
             {
@@ -182,8 +202,8 @@ namespace was.droidtransfer.features.calllogs
                         logs.Sort(CallLog.CompareByDisplayName);
                         foreach (var log in logs)
                         {
-                            selected.Contacts.AddRange(log.Contacts);
-                            selected.Logs.AddRange(log.Logs);
+                            selected.Participants.AddRange(log.Participants);
+                            selected.Entries.AddRange(log.Entries);
                         }
                     }
                 }
@@ -197,7 +217,7 @@ namespace was.droidtransfer.features.calllogs
             {
                 // Entries are sorted newest first; for a single selection this reorders the
                 // selected CallLog's own list in place.
-                selected.Logs.Sort((x, y) => y.Date.CompareTo(x.Date));
+                selected.Entries.Sort((x, y) => y.Date.CompareTo(x.Date));
             }
 
             // The merged object is new on every call, so with a multi-selection the equality check
@@ -275,7 +295,7 @@ namespace was.droidtransfer.features.calllogs
             if (list.Count == 1 || GraphicsUtilities.is_run_in_msix())
             {
                 // Single call log chosen, or packaged app: Show save file dialog
-                var name = list.Count == 1 ? (list.First().GetDisplayName().Trim() + $" ({client.DeviceInfo.Model})").GetSafeFileName() : $" ({client.DeviceInfo.Model})";
+                var name = list.Count == 1 ? FileSystemUtilities.GetSafeFileName(list.First().DisplayName.Trim() + $" ({client.DeviceInfo.Model})") : $" ({client.DeviceInfo.Model})";
                 if (SettingsCopyToPCPage.AlwaysSelectSavePathOnSave)
                 {
                     var types = format switch { CallLogExportFormat.HTML => new Dictionary<string, List<string>>() { { "HyperText_Markup_Language", new() { ".html" } } }, CallLogExportFormat.PDF => new Dictionary<string, List<string>>() { { "PortableDocumentFormat", new() { ".pdf" } } }, CallLogExportFormat.CSV => new Dictionary<string, List<string>>() { { "CommaSeparatedValues_File_CSV_file", new() { ".csv" } } }, _ => new() };
@@ -291,7 +311,7 @@ namespace was.droidtransfer.features.calllogs
                     // The extension is added before the uniqueness check so that the name compared
                     // against files already in savePath is the full file name, e.g. "Anna (Pixel
                     // 7).html".
-                    name = (name + ext).GetUniqueSafeFileName(savePath);
+                    name = FileSystemUtilities.GetUniqueSafeFileName(name + ext, savePath);
                     options = new CallLogExportOptions(savePath, name, this.DateFilterOptions);
                 }
             }
@@ -302,8 +322,8 @@ namespace was.droidtransfer.features.calllogs
                 if (path == null) return;
                 options = new CallLogExportOptions(path, null, this.DateFilterOptions) { OverwriteFileIfExists = SettingsCopyToPCPage.OverwriteExistingFiles };
             }
-            // Without a valid licence the worker is told to delete the output after printing.
-            options.DeleteAfterPrint = !this.DetermineLicenseValid();
+            // Without a valid licence the export holds only a sample and the upgrade notice.
+            options.IsSampleOnly = !this.DetermineLicenseValid();
 
             // The picker and settings awaits above let another export or print start in the
             // meantime, so the worker slot is claimed under the lock and a caller that loses the
@@ -311,7 +331,7 @@ namespace was.droidtransfer.features.calllogs
             lock (thisLock)
             {
                 if (this.copyOperation != null) return;
-                this.copyOperation = new(list) { PdfConverter = this.PdfConverterControl };
+                this.copyOperation = new(list) { PdfConverterControl = this.PdfConverterControl };
             }
             // Progress UI changes are queued on the progress bar's dispatcher because
             // ExportCallLogsAsync can continue off the UI thread after the awaits above.
@@ -319,7 +339,7 @@ namespace was.droidtransfer.features.calllogs
             {
                 var wasCollapsed = this.CopyProgressBar.Visibility == Visibility.Collapsed;
                 this.CopyProgressBar.Visibility = Visibility.Visible;
-                this.CopyProgressBar.ProgressString = "Preparing".GetString();
+                this.CopyProgressBar.ProgressString = "Preparing".ResourceString();
                 this.CopyProgressBar.ProgressMaximumValue = 1;
                 this.CopyProgressBar.ProgressValue = 0;
                 await ForceRelayoutAsync(this.BottomCommandBar, -1, wasCollapsed);
@@ -336,7 +356,7 @@ namespace was.droidtransfer.features.calllogs
                 // A lost connection cancels the running worker; the handler is removed in finally
                 // so it cannot fire on a later export.
                 client.OnDeviceConnectionLostEvent += this.OnCopyOperationCancelation;
-                await Task.Run(() => this.copyOperation.Export(format, options));
+                await Task.Run(() => this.copyOperation.ExportAsync(format, options));
             }
             finally
             {
@@ -394,17 +414,16 @@ namespace was.droidtransfer.features.calllogs
 
             var path = ApplicationData.Current.TemporaryFolder.Path;
             // Printing always writes to the same temporary "print.html" with overwrite on, so each
-            // print replaces the previous file; OnPrintCompletion then looks for "print.pdf" in
-            // the same folder.
+            // print replaces the previous file; OnPrintCompletion then prints that file.
             var options = new CallLogExportOptions(path, "print.html", this.DateFilterOptions) { OverwriteFileIfExists = true };
             lock (thisLock)
             {
                 if (this.copyOperation != null) return;
-                this.copyOperation = new(list) { PdfConverter = this.PdfConverterControl };
+                this.copyOperation = new(list) { PdfConverterControl = this.PdfConverterControl };
             }
             this.copyOperation.OnAllItemsCopied += this.OnPrintCompletion;
 
-            await Task.Run(() => this.copyOperation.Export(CallLogExportFormat.HTML, options));
+            await Task.Run(() => this.copyOperation.ExportAsync(CallLogExportFormat.HTML, options));
 
             this.copyOperation.OnAllItemsCopied -= this.OnPrintCompletion;
             this.copyOperation = null;
@@ -430,15 +449,15 @@ namespace was.droidtransfer.features.calllogs
             this.copyOperation?.CancelOperation();
         }
 
-        // Prints the exported PDF, or closes the print control when no PDF was created
+        // Prints the exported HTML, or closes the print control when no HTML was created
         private async void OnPrintCompletion(object? sender, CopyEventArgs e)
         {
             if (sender is not CallLogExportWorker export) return;
             export.OnAllItemsCopied -= this.OnPrintCompletion;
-            var pdf = Path.Combine(ApplicationData.Current.TemporaryFolder.Path, "print.pdf");
-            // When the worker produced no PDF the print control is closed on the UI thread instead
+            var html = Path.Combine(ApplicationData.Current.TemporaryFolder.Path, "print.html");
+            // When the worker produced no HTML the print control is closed on the UI thread instead
             // of printing.
-            if (File.Exists(pdf)) _ = await this.PrintControl.BeingPrintAsync(pdf);
+            if (File.Exists(html)) _ = await this.PrintControl.BeingPrintAsync(html);
             else this.DispatcherQueue.TryEnqueue(this.ClosePrintControl);
         }
 
@@ -491,9 +510,9 @@ namespace was.droidtransfer.features.calllogs
                             // of as call logs.
                             if (GraphicsUtilities.is_run_in_msix() && export.SuccessCount == 1 && export.FailureCount == 0)
                             {
-                                message = CreateCopyCompleteMessage(1, 0, StringsExtensions.file.GetString(), string.Empty);
+                                message = CreateCopyCompleteMessage(1, 0, "file".ResourceString(), string.Empty);
                             }
-                            message ??= CreateCopyCompleteMessage<CallLog>(export, ResourceExtensions.calllogs, ResourceExtensions.callLog);
+                            message ??= CreateCopyCompleteMessage<CallLog>(export, "callLog".ResourceString(), "calllogs".ResourceString());
                             if (message != null)
                             {
                                 dlg.CopyCompleteMessage = message;
@@ -503,7 +522,7 @@ namespace was.droidtransfer.features.calllogs
                     }
 
                     // Request a rating if possible
-                    if (e.CopyStatus != ECopyStatus.CANCELLED && export != null && export.SuccessCount > 0 && export.FailureCount == 0) await StoreRatings.RequestUserRatingAsync();
+                    if (e.CopyStatus != ECopyStatus.Cancelled && export != null && export.SuccessCount > 0 && export.FailureCount == 0) await StoreRatings.RequestUserRatingAsync();
                 }
                 ApplicationInsights.TrackTrace("OnCopyOperationCompletion called", SeverityLevel.Information, new Dictionary<string, string>() { { nameof(ECopyStatus), Enum.GetName(typeof(ECopyStatus), e.CopyStatus) ?? "null" } });
             });
@@ -550,10 +569,10 @@ namespace was.droidtransfer.features.calllogs
             IEnumerable<CallLog> e = this.backend;
 
             // Text filter if available
-            if (this.SearchTextBox.Text.Length > 0) e = e.Where(p => p.GetDisplayName().Contains(this.SearchTextBox.Text, StringComparison.InvariantCultureIgnoreCase) || p.Logs.Any(q => q.Number != null && q.Number.Contains(this.SearchTextBox.Text, StringComparison.InvariantCultureIgnoreCase)));
+            if (this.SearchTextBox.Text.Length > 0) e = e.Where(p => p.DisplayName.Contains(this.SearchTextBox.Text, StringComparison.InvariantCultureIgnoreCase) || p.Entries.Any(q => q.Number != null && q.Number.Contains(this.SearchTextBox.Text, StringComparison.InvariantCultureIgnoreCase)));
 
             // Date filter if available
-            if (this.DateFilterOptions.HasRange) e = e.Where(p => p.Logs.Any(q => this.DateFilterOptions.IsInRange(q.Date)));
+            if (this.DateFilterOptions.HasRange) e = e.Where(p => p.Entries.Any(q => this.DateFilterOptions.IsInRange(q.DateAsDateTime())));
 
             var logs = e.ToList();
             this.source.Source = logs;
@@ -577,10 +596,18 @@ namespace was.droidtransfer.features.calllogs
         }
 
         // Sorts call logs by contact name
-        private void OnSortName(object sender, RoutedEventArgs e) => CallLog.SortType = CallLogSortType.Name;
+        private void OnSortName(object sender, RoutedEventArgs e)
+        {
+            CallLogsSettingsPage.SortType = CallLogSortType.Name;
+            this.SortCallLogs();
+        }
 
         // Sorts call logs by date
-        private void OnSortDate(object sender, RoutedEventArgs e) => CallLog.SortType = CallLogSortType.LastUpdated;
+        private void OnSortDate(object sender, RoutedEventArgs e)
+        {
+            CallLogsSettingsPage.SortType = CallLogSortType.LastUpdated;
+            this.SortCallLogs();
+        }
 
         private void SortCallLogs()
         {
@@ -588,7 +615,7 @@ namespace was.droidtransfer.features.calllogs
             {
                 // Only sort if there are call logs
                 if (this.source.Source is not List<CallLog> list) return;
-                switch (CallLog.SortType)
+                switch (CallLogsSettingsPage.SortType)
                 {
                     case CallLogSortType.Name: list.Sort(CallLog.CompareByDisplayName); break;
                     case CallLogSortType.LastUpdated: list.Sort(CallLog.CompareByLastUpdated); break;

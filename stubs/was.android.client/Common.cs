@@ -86,4 +86,20 @@ namespace was.android.connect.common
     {
         public const string DATA_DESCRIPTOR_MODULE_REQUESTFULLFILESAUTHORISATION = "files.request_full_files_authorisation";
     }
+
+    /// <summary>Asks the phone for access to a kind of data (true) or withdraws the request (false).
+    /// The phone's own request name isn't known here; the stand-in phone doesn't answer it.</summary>
+    public static class AccessController
+    {
+        public const string ASK_REQUEST = "access.ask";
+        public const string ASK_KEY = "calllogs";
+    }
+
+    /// <summary>Keeps the phone awake during a copy to the PC (true) or lets it sleep again (false).
+    /// The phone's own request name isn't known here; the stand-in phone doesn't answer it.</summary>
+    public static class FileCopyRequest
+    {
+        public const string FILE_COPY_REQUEST = "files.copy";
+        public const string PREVENT_DEVICE_SLEEP = "prevent_device_sleep";
+    }
 }

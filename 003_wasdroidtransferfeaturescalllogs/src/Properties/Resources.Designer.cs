@@ -95,5 +95,234 @@ namespace was.droidtransfer.features.calllogs.Properties {
                 return ((byte[])(obj));
             }
         }
+        
+        internal static string Export_CSV_LabelDelimeter {
+            get {
+                return Manager.GetString("Export_CSV_LabelDelimeter", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallLog_Title {
+            get {
+                return Manager.GetString("Export_CallLog_Title", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Answered {
+            get {
+                return Manager.GetString("Export_CallType_Answered", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Incoming {
+            get {
+                return Manager.GetString("Export_CallType_Incoming", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Missed {
+            get {
+                return Manager.GetString("Export_CallType_Missed", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Outgoing {
+            get {
+                return Manager.GetString("Export_CallType_Outgoing", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Rejected {
+            get {
+                return Manager.GetString("Export_CallType_Rejected", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Unanswered {
+            get {
+                return Manager.GetString("Export_CallType_Unanswered", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_Unknown {
+            get {
+                return Manager.GetString("Export_CallType_Unknown", resourceCulture);
+            }
+        }
+        
+        internal static string Export_CallType_VoiceMail {
+            get {
+                return Manager.GetString("Export_CallType_VoiceMail", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_Calendar_DateRange {
+            get {
+                return Manager.GetString("Export_DataLabel_Calendar_DateRange", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_CallLog_Date {
+            get {
+                return Manager.GetString("Export_DataLabel_CallLog_Date", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_CallLog_Duration {
+            get {
+                return Manager.GetString("Export_DataLabel_CallLog_Duration", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_CallLog_Name {
+            get {
+                return Manager.GetString("Export_DataLabel_CallLog_Name", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_CallLog_Number {
+            get {
+                return Manager.GetString("Export_DataLabel_CallLog_Number", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_CallLog_Status {
+            get {
+                return Manager.GetString("Export_DataLabel_CallLog_Status", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_CallLog_Type {
+            get {
+                return Manager.GetString("Export_DataLabel_CallLog_Type", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_TimestampStringFormat {
+            get {
+                return Manager.GetString("Export_DataLabel_TimestampStringFormat", resourceCulture);
+            }
+        }
+        
+        internal static string Export_DataLabel_Unavailable {
+            get {
+                return Manager.GetString("Export_DataLabel_Unavailable", resourceCulture);
+            }
+        }
+        
+        internal static string SampleData_UpgradeTo_Nunbers {
+            get {
+                return Manager.GetString("SampleData_UpgradeTo_Nunbers", resourceCulture);
+            }
+        }
+        
+        internal static string Sample_End_1 {
+            get {
+                return Manager.GetString("Sample_End_1", resourceCulture);
+            }
+        }
+        
+        internal static string Sample_End_2 {
+            get {
+                return Manager.GetString("Sample_End_2", resourceCulture);
+            }
+        }
+        
+        internal static string Sample_End_3 {
+            get {
+                return Manager.GetString("Sample_End_3", resourceCulture);
+            }
+        }
+        
+        internal static string Sample_End_4 {
+            get {
+                return Manager.GetString("Sample_End_4", resourceCulture);
+            }
+        }
+        
+        internal static string Sample_Start {
+            get {
+                return Manager.GetString("Sample_Start", resourceCulture);
+            }
+        }
+        
+        internal static string TextLabelBlocked {
+            get {
+                return Manager.GetString("TextLabelBlocked", resourceCulture);
+            }
+        }
+        
+        internal static string TextLabelDuration {
+            get {
+                return Manager.GetString("TextLabelDuration", resourceCulture);
+            }
+        }
+        
+        internal static string TextLabelMissedCall {
+            get {
+                return Manager.GetString("TextLabelMissedCall", resourceCulture);
+            }
+        }
+        
+        internal static string TextLabelOutgoingMissedCall {
+            get {
+                return Manager.GetString("TextLabelOutgoingMissedCall", resourceCulture);
+            }
+        }
+        
+        internal static string TextLabelRejected {
+            get {
+                return Manager.GetString("TextLabelRejected", resourceCulture);
+            }
+        }
+        
+        internal static byte[] Calllog_Blocked {
+            get {
+                object obj = Manager.GetObject("Calllog_Blocked", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Calllog_Incoming {
+            get {
+                object obj = Manager.GetObject("Calllog_Incoming", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Calllog_Missed {
+            get {
+                object obj = Manager.GetObject("Calllog_Missed", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Calllog_Outgoing {
+            get {
+                object obj = Manager.GetObject("Calllog_Outgoing", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Calllog_Outgoing_Missed {
+            get {
+                object obj = Manager.GetObject("Calllog_Outgoing_Missed", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Calllog_Rejected {
+            get {
+                object obj = Manager.GetObject("Calllog_Rejected", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+        
+        internal static byte[] Calllog_VoiceMail {
+            get {
+                object obj = Manager.GetObject("Calllog_VoiceMail", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
     }
 }

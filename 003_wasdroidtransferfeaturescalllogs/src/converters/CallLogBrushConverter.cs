@@ -5,6 +5,7 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using was.android.connect.common.calllog;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 
 namespace was.droidtransfer.features.calllogs.converters;
 
@@ -20,7 +21,7 @@ internal class CallLogBrushConverter : IValueConverter
         
         if (entry != null)
         {
-            switch (entry.CallState)
+            switch (entry.GetCallState())
             {
                 case CallState.IncomingAnswered:
                 case CallState.OutgoingAnswered:

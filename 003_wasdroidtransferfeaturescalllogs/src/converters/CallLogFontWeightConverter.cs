@@ -3,6 +3,7 @@ using Microsoft.UI.Text;
 using Microsoft.UI.Xaml.Data;
 using was.android.connect.common.calllog;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 
 namespace was.droidtransfer.features.calllogs.converters;
 
@@ -26,7 +27,7 @@ internal class CallLogFontWeightConverter : IValueConverter
             return FontWeights.SemiBold;
         }
 
-        var callState = entry.CallState;
+        var callState = entry.GetCallState();
 
         switch (callState)
         {

@@ -2,6 +2,7 @@ using System;
 using Microsoft.UI.Xaml.Data;
 using was.android.connect.common.calllog;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 
 namespace was.droidtransfer.features.calllogs.converters;
 
@@ -17,7 +18,7 @@ internal class CallLogIconConverter : IValueConverter
         
         if (entry != null)
         {
-            switch (entry.CallState)
+            switch (entry.GetCallState())
             {
                 case CallState.IncomingAnswered:
                 case CallState.IncomingMissed:

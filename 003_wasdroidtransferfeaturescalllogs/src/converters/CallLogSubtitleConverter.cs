@@ -2,7 +2,8 @@ using System;
 using Microsoft.UI.Xaml.Data;
 using was.android.connect.common.calllog;
 using was.droidtransfer.features.calllogs.data;
-using was.droidtransfer.features.helpers;
+using was.droidtransfer.features.calllogs.Extensions;
+using was.droidtransfer.features.calllogs.Properties;
 
 namespace was.droidtransfer.features.calllogs.converters;
 
@@ -14,7 +15,7 @@ internal class CallLogSubtitleConverter : IValueConverter
     /// </summary>
     public static string GetSubtitle(CallLogEntry entry)
     {
-        switch (entry.CallState)
+        switch (entry.GetCallState())
         {
             case CallState.IncomingAnswered:
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
+using was.android.communication.client;
 using was.android.connect.common.calllog;
 using was.droidtransfer.features.calllogs.data;
 using was.std.android.contacts.data;
@@ -45,6 +46,15 @@ public class CallLog
 
             return latest != null ? latest.LastUpdatedTime : default;
         }
+    }
+
+    /// <summary>
+    /// The serial number of the connected phone the calls come from; null before the device has
+    /// told it.
+    /// </summary>
+    public string GetSerialNumber()
+    {
+        return DeviceInformationStore.DeviceInformation?.SerialNumber;
     }
 
     public CallLog()

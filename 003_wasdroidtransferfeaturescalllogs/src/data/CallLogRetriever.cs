@@ -94,7 +94,7 @@ public static class CallLogRetriever
                             new TelDefinition
                             {
                                 TelephoneNumber = number,
-                                LocationType = Location.NA
+                                LocationType = Location.None
                             }
                         }
                     };

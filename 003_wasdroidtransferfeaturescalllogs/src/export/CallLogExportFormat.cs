@@ -1,4 +1,3 @@
-using was.std.extensions;
 using Windows.UI.ViewManagement;
 
 namespace was.droidtransfer.features.calllogs.export;

@@ -34,4 +34,27 @@ internal class CallLogExportOptions(string outputPath, string fileNameTemplate =
         get => _includeDetails;
         set => _includeDetails = value;
     }
+
+    /// <summary>
+    /// A file name given means all call logs go into that one file; without one the worker writes
+    /// a file per call log and names each itself.
+    /// </summary>
+    public bool MergeIntoSingleFile => !string.IsNullOrWhiteSpace(FileNameTemplate);
+
+    /// <summary>
+    /// Set to export every call whatever the date filter; by default the filter applies.
+    /// </summary>
+    public bool ExportAllDates { get; set; }
+
+    /// <summary>
+    /// Only an unlicensed (trial) export: the exporters write a sample and the upgrade notice.
+    /// </summary>
+    public bool IsSampleOnly { get; set; }
+
+    public bool OverwriteFileIfExists { get; set; }
+
+    /// <summary>
+    /// The date range the export applies, or null when it exports all dates.
+    /// </summary>
+    public DateFilterOptions GetDateRangeOption() => ExportAllDates ? null : DateFilter;
 }

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using was.android.connect.common.calllog;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 using was.droidtransfer.features.controls;
 using was.droidtransfer.features.copying;
 using was.droidtransfer.features.utilities;
@@ -28,16 +29,16 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
     {
         SuccessCount = 0;
         FailureCount = 0;
-        DestinationPath = options.DestinationFolder;
-        ECopyStatus status = ECopyStatus.None;
+        DestinationPath = options.OutputPath;
+        ECopyStatus status = ECopyStatus.Ongoing;
         try
         {
             RequestCancelOperation = false;
             // Fails without throwing when the folder is blank or cannot be created. An existing
             // folder is used as it is.
-            if (string.IsNullOrWhiteSpace(options.DestinationFolder) || (!Directory.Exists(options.DestinationFolder) && Directory.CreateDirectory(options.DestinationFolder)?.Exists != true))
+            if (string.IsNullOrWhiteSpace(options.OutputPath) || (!Directory.Exists(options.OutputPath) && Directory.CreateDirectory(options.OutputPath)?.Exists != true))
             {
-                status = ECopyStatus.Failure;
+                status = ECopyStatus.Fail;
             }
             else
             {
@@ -46,7 +47,7 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
                     CallLogExportFormat.HTML => new HtmlCallLogExporter(),
                     CallLogExportFormat.PDF => new PdfCallLogExporter
                     {
-                        ConverterControl = PdfConverterControl
+                        PdfConverter = PdfConverterControl
                     },
                     CallLogExportFormat.CSV => new CsvCallLogExporter(),
                     _ => throw new ArgumentOutOfRangeException(nameof(format)),
@@ -59,7 +60,7 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
         catch (Exception ex)
         {
             ApplicationInsights.TrackException(ex);
-            status = ECopyStatus.Failure;
+            status = ECopyStatus.Fail;
         }
         finally
         {
@@ -68,7 +69,7 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
             NumberOfItemsCopied = TotalItemCount;
             OnAllCopyingComplete(this, new CopyEventArgs(DestinationPath)
             {
-                CopyStatus = (RequestCancelOperation ? ECopyStatus.Canceled : status)
+                CopyStatus = (RequestCancelOperation ? ECopyStatus.Cancelled : status)
             });
         }
     }
@@ -81,12 +82,12 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
     {
         if (ItemQueue == null || ItemQueue.Count == 0)
         {
-            return ECopyStatus.Failure;
+            return ECopyStatus.Fail;
         }
-        string fileName = options.FileName;
+        string fileName = options.FileNameTemplate;
         if (fileName == null)
         {
-            return ECopyStatus.Failure;
+            return ECopyStatus.Fail;
         }
         NumberOfItemsCopied++;
         TotalItemCount = 1;
@@ -97,23 +98,23 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
         CallLog mergedCallLog = new CallLog();
         foreach (CallLog item in list)
         {
-            mergedCallLog.Contents.AddRange(item.Contents);
-            if (!options.ExportAllDates && options.DateRange != null && options.DateRange.HasRange)
+            mergedCallLog.Participants.AddRange(item.Participants);
+            if (!options.ExportAllDates && options.DateFilter != null && options.DateFilter.HasRange)
             {
-                mergedCallLog.Calls.AddRange(item.Calls.Where((CallLogEntry entry) => options.DateRange.IsInRange(entry.Date)));
+                mergedCallLog.Entries.AddRange(item.Entries.Where((CallLogEntry entry) => options.DateFilter.IsInRange(entry.DateAsDateTime())));
             }
             else
             {
-                mergedCallLog.Calls.AddRange(item.Calls);
+                mergedCallLog.Entries.AddRange(item.Entries);
             }
             // Sorts by date on every pass so the merged call list stays in date order. Only the
             // state after the last contact matters.
-            mergedCallLog.Calls.Sort((CallLogEntry first, CallLogEntry second) => first.Date.CompareTo(second.Date));
+            mergedCallLog.Entries.Sort((CallLogEntry first, CallLogEntry second) => first.Date.CompareTo(second.Date));
         }
         // The queue is emptied before the start event, so a cancel at this point leaves nothing to
         // resume.
         ItemQueue.Clear();
-        var args = new CopyEventArgs(options.DestinationFolder)
+        var args = new CopyEventArgs(options.OutputPath)
         {
             Title = Path.GetFileNameWithoutExtension(fileName),
             ItemIndex = NumberOfItemsCopied,
@@ -122,13 +123,13 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
         OnCopyItemStart(this, args);
         if (args.ShouldCancel)
         {
-            return ECopyStatus.Canceled;
+            return ECopyStatus.Cancelled;
         }
-        string filePath = Path.Combine(options.DestinationFolder, fileName);
+        string filePath = Path.Combine(options.OutputPath, fileName);
         if (!await exporter.ExportAsync(mergedCallLog, filePath, options))
         {
             FailureCount++;
-            return ECopyStatus.Failure;
+            return ECopyStatus.Fail;
         }
         return ValidateCopySuccess(filePath);
     }
@@ -141,11 +142,11 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
     {
         if (ItemQueue == null || ItemQueue.Count == 0)
         {
-            return ECopyStatus.Failure;
+            return ECopyStatus.Fail;
         }
-        // Stays Running when every item succeeds, and that value reaches the completion event as
+        // Stays Ongoing when every item succeeds, and that value reaches the completion event as
         // it is. Failure is sticky once set.
-        ECopyStatus status = ECopyStatus.Running;
+        ECopyStatus status = ECopyStatus.Ongoing;
         while (ItemQueue.Count > 0 && !RequestCancelOperation)
         {
             string text = null;
@@ -156,11 +157,11 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
                 CallLog callLog = ItemQueue.Dequeue();
                 if (callLog == null)
                 {
-                    status = ECopyStatus.Failure;
+                    status = ECopyStatus.Fail;
                     // Skips a null entry without counting it in FailureCount.
                     continue;
                 }
-                var args = new CopyEventArgs(options.DestinationFolder)
+                var args = new CopyEventArgs(options.OutputPath)
                 {
                     Title = callLog.DisplayName.Trim(),
                     ItemIndex = NumberOfItemsCopied,
@@ -169,30 +170,30 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
                 OnCopyItemStart(this, args);
                 if (args.ShouldCancel)
                 {
-                    status = ECopyStatus.Canceled;
+                    status = ECopyStatus.Cancelled;
                     break;
                 }
-                if (!options.ExportAllDates && options.DateRange != null && options.DateRange.HasRange)
+                if (!options.ExportAllDates && options.DateFilter != null && options.DateFilter.HasRange)
                 {
                     // Filtering happens after the start event, so the title shows even if no calls
                     // fall in the range.
-                    callLog = callLog.FilterCalls((CallLogEntry entry) => options.DateRange.IsInRange(entry.Date));
+                    callLog = callLog.FilteringEntries((CallLogEntry entry) => options.DateFilter.IsInRange(entry.DateAsDateTime()));
                 }
                 // The file name is DisplayName, "_", the shared text, then the exporter's
-                // FormatName. GetSafeSavePath then resolves the final path in the folder.
-                string fileName = string.Concat(callLog.DisplayName.Trim(), "_", SingletonHolder123.GetText(), exporter.FormatName);
-                text = FileSystemUtilities.GetSafeSavePath(options.DestinationFolder, fileName, options.FileExtension);
+                // FileExtension. GetSafeSavePath then resolves the final path in the folder.
+                string fileName = string.Concat(callLog.DisplayName.Trim(), "_", SingletonHolder123.GetText(), exporter.FileExtension);
+                text = FileSystemUtilities.GetSafeSavePath(options.OutputPath, fileName, options.OverwriteFileIfExists);
                 if (!await exporter.ExportAsync(callLog, text, options))
                 {
                     FailureCount++;
-                    status = ECopyStatus.Failure;
+                    status = ECopyStatus.Fail;
                 }
                 else
                 {
                     ECopyStatus copyStatus = ValidateCopySuccess(text);
-                    if (copyStatus == ECopyStatus.Failure)
+                    if (copyStatus == ECopyStatus.Fail)
                     {
-                        status = ECopyStatus.Failure;
+                        status = ECopyStatus.Fail;
                     }
                 }
                 // Cleared once the item is finished.
@@ -201,7 +202,7 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
             catch (Exception ex)
             {
                 ApplicationInsights.TrackException(ex);
-                status = ECopyStatus.Failure;
+                status = ECopyStatus.Fail;
             }
         }
         return status;

@@ -6,6 +6,7 @@ using was.android.connect.common.calllog;
 using was.droidtransfer.features.utilities;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 using CallState = was.droidtransfer.features.calllogs.data.CallState;
 
 namespace was.droidtransfer.features.calllogs.export
@@ -62,11 +63,11 @@ namespace was.droidtransfer.features.calllogs.export
             AppendCsvHeaderLabels(strBuilder);
 
             // A null or empty call list still yields the header, plus the notice in sample mode.
-            if (fullData.GetAccumulatedCallLog() != null && fullData.GetAccumulatedCallLog().Count > 0)
+            if (fullData.Entries != null && fullData.Entries.Count > 0)
             {
                 if (!fileOption.IsSampleOnly)
                 {
-                    foreach (CallLogEntry data in fullData.GetAccumulatedCallLog())
+                    foreach (CallLogEntry data in fullData.Entries)
                     {
                         WriteCallHistoryEntryCsvFormat((data.DisplayName ?? data.Number ?? ""), (data.Number ?? ""), data, strBuilder);
                     }
@@ -77,7 +78,7 @@ namespace was.droidtransfer.features.calllogs.export
                     // writer skips, so a sample may hold fewer than two rows when a blocked call
                     // is among the first two.
                     int index = 0;
-                    foreach (CallLogEntry data in fullData.GetAccumulatedCallLog())
+                    foreach (CallLogEntry data in fullData.Entries)
                     {
                         WriteCallHistoryEntryCsvFormat((data.DisplayName ?? data.Number ?? ""), (data.Number ?? ""), data, strBuilder);
                         if (++index >= 2)
@@ -172,7 +173,7 @@ namespace was.droidtransfer.features.calllogs.export
             strBuilder.Append(callLogEntry.Duration + Properties.Resources.Export_CSV_LabelDelimeter);
             // The date text follows the resource format string and the current culture, so the
             // same call can render differently on machines with other regional settings.
-            strBuilder.Append(callLogEntry.GetCallDate().ToString(Properties.Resources.Export_DataLabel_TimestampStringFormat, System.Globalization.DateTimeFormatInfo.CurrentInfo)+ Properties.Resources.Export_CSV_LabelDelimeter + Environment.NewLine);
+            strBuilder.Append(callLogEntry.DateAsDateTime().ToString(Properties.Resources.Export_DataLabel_TimestampStringFormat, System.Globalization.DateTimeFormatInfo.CurrentInfo)+ Properties.Resources.Export_CSV_LabelDelimeter + Environment.NewLine);
         }
     }
 }

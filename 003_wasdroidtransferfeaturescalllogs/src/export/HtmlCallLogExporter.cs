@@ -7,6 +7,7 @@ using was.android.connect.common.calllog;
 using System.Collections.Generic;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.calllogs.data;
+using was.droidtransfer.features.calllogs.Extensions;
 using CallState = was.droidtransfer.features.calllogs.data.CallState;
 
 namespace was.droidtransfer.features.calllogs.export
@@ -29,9 +30,7 @@ namespace was.droidtransfer.features.calllogs.export
         {
             return await Task.Run(() =>
             {
-                // This checks the name held in the options, not the fileName argument that the
-                // file is actually written to.
-                if (string.IsNullOrWhiteSpace(fileOption.FileName))
+                if (string.IsNullOrWhiteSpace(fileName))
                 {
                     return false;
                 }
@@ -98,7 +97,7 @@ namespace was.droidtransfer.features.calllogs.export
 
                 // An empty list yields a single row with the unavailable message instead of data
                 // rows. Unlike the CSV path, a null list is not guarded here.
-                if (fullData.GetAccumulatedCallLog().Count == 0)
+                if (fullData.Entries.Count == 0)
                 {
                     strBuilder.Append(StringTable.Lookup(31863));
                     strBuilder.AppendFormat("<br /><hr>{0}<hr><br /></td>", Properties.Resources.Export_DataLabel_Unavailable);
@@ -109,13 +108,13 @@ namespace was.droidtransfer.features.calllogs.export
                     IEnumerable<CallLogEntry> items;
                     // Sample mode keeps the first two calls; lists of two or fewer pass through
                     // whole. Blocked calls are kept here, unlike the CSV output.
-                    if (fileOption.IsSampleOnly && fullData.GetAccumulatedCallLog().Count > 2)
+                    if (fileOption.IsSampleOnly && fullData.Entries.Count > 2)
                     {
-                        items = fullData.GetAccumulatedCallLog().Take(2);
+                        items = fullData.Entries.Take(2);
                     }
                     else
                     {
-                        items = fullData.GetAccumulatedCallLog();
+                        items = fullData.Entries;
                     }
 
                     foreach (var data in items)

@@ -1,5 +1,4 @@
 using was.droidtransfer.features.controls;
-using was.droidtransfer.features.datatransfer;
 using System;
 using System.IO;
 using System.Threading.Tasks;
@@ -54,7 +53,7 @@ namespace was.droidtransfer.features.calllogs.export
                 File.Delete(temporaryHTMLFile);
             }
 
-            if (!await FilesDataHandler.WriteHTMLToStorageFile(PackageConnection.Default, fullData, temporaryHTMLFile, fileOption))
+            if (!await new HtmlCallLogExporter().ExportAsync(fullData, temporaryHTMLFile, fileOption))
             {
                 return false;
             }

@@ -1,0 +1,20 @@
+namespace was.droidtransfer.features.utilities;
+
+/// <summary>
+/// Whether the program runs as a packaged (MSIX) app, which has a package identity.
+/// </summary>
+internal static class GraphicsUtilities
+{
+    internal static bool is_run_in_msix()
+    {
+        try
+        {
+            // Package.Current throws when the process has no package identity.
+            return global::Windows.ApplicationModel.Package.Current != null;
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+    }
+}
