@@ -4,7 +4,7 @@ namespace was.droidtransfer.features.messaging;
 
 internal static class EmojiValidation
 {
-    private static readonly Regex EmojiPattern = new Regex(global::StringResources.LookupString(31132));
+    private static readonly Regex EmojiPattern = new Regex(global::StringResources.GetString(31132));
     public static bool IsEmojiOnly(string? text, int maxLength = int.MaxValue)
     {
         if (string.IsNullOrEmpty(text))

@@ -18,7 +18,7 @@ using was.droidtransfer.features.data;
 using was.droidtransfer.features.dialogs;
 using was.droidtransfer.features.messaging.data;
 using was.droidtransfer.features.messaging.export;
-using was.droidtransfer.features.messaging.keys;
+using static was.droidtransfer.features.messaging.keys.MessagingKeys;
 using was.droidtransfer.features.messaging.ux;
 using was.droidtransfer.features.settings;
 using was.droidtransfer.features.utilities;
@@ -107,7 +107,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
     /// <summary>
     /// Whether or not the user is actively trying to filter the messages by a search term and the search term is not blank
     /// </summary>
-    protected static bool FilterMessagesBySearchTerm => TextSearchOption_Key == MessageSearchOption.ConversationsAndMessages && IncludeAttachments_NameDateDuration_Key;
+    protected static bool FilterMessagesBySearchTerm => MessagingSettingsPage.MessageSearchOption == MessageSearchOption.ConversationsAndMessages && MessagingSettingsPage.ShowMatchingSearchOnly;
 
     /// <summary>
     /// Whether or not the search is in progress
@@ -187,7 +187,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
         // This is a static event, so the subscription keeps the page alive for as long as the
         // settings source exists.
-        SettingsPage.SettingsChanged += SettingsPage_OnSettingsChanged;
+        MessagingSettingsPage.PropertyChanged += SettingsPage_OnSettingsChanged;
     }
 
     /// <summary>
@@ -200,17 +200,17 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
         // subset is displayed.
         IEnumerable<IMessageConversation> sortedConversations = conversations ?? _allConversations;
 
-        if (HideEmptyConversations)
+        if (MessagingSettingsPage.HideEmptyConversations)
         {
             // Empty conversations are removed before sorting, and the setting is applied both to
             // full refreshes and to search results.
             sortedConversations = sortedConversations.Where(c => c.HasContent);
         }
 
-        sortedConversations = SelectedConversationSortOption switch
+        sortedConversations = MessagingSettingsPage.ConversationSortOption switch
         {
             ConversationSortOption.Name => sortedConversations.OrderBy(c => c.Title.ToLowerInvariant(), new StringAlphaFirstComparer()),
-            ConversationSortOption.LastUpdated => sortedConversations.OrderByDescending(c => c.LastUpdated),
+            ConversationSortOption.LastUpdated => sortedConversations.OrderByDescending(c => c.LastUpdatedToken),
             _ => sortedConversations,
         };
 
@@ -250,7 +250,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             return;
         }
 
-        var searchTypeIsConversations = hasSearchTerm && TextSearchOption_Key == MessageSearchOption.Conversations;
+        var searchTypeIsConversations = hasSearchTerm && MessagingSettingsPage.MessageSearchOption == MessageSearchOption.Conversations;
         var filterMessagesBySearchTerm = FilterMessagesBySearchTerm;
 
         // This branch stays entirely in memory. It is taken when there is no retriever, or when
@@ -344,7 +344,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             // The counter is advanced inside the handler, on the UI thread, once per queued
             // report. Math.Min caps the value at 100 percent.
             DispatcherQueueHandler reportProgress = () => SearchProgress =
-                $"{(int)((double)Math.Min(++processedCount, totalCount) / totalCount * 100)}{StringResources.LookupString(29404)}";
+                $"{(int)((double)Math.Min(++processedCount, totalCount) / totalCount * 100)}{StringResources.GetString(29404)}";
 
             var conversationsContainingSearchTerm = new List<IMessageConversation>(_allConversations.Count);
 
@@ -381,7 +381,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                 );
 
                 //Get the count of messages or files in the database for the specified conversation
-                if (await messagesRetriever.DoesMessageContentExistInDatabaseAsync(queryForConversation))
+                if (await messagesRetriever.ConversationHasMessagesAsync(queryForConversation))
                 {
                     //When in conversation filtering mode and a search term is specified, also verify the search term matches
                     if ((searchTypeIsConversations && conversationMatchesSearchTerm) || !searchTypeIsConversations)
@@ -468,7 +468,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
         foreach (var ghostParticipant in conversationParticipants)
         {
-            if (ghostParticipant.PhoneNumber.ContainsInvariant(searchTerm, true))
+            if (ghostParticipant.Address.ContainsInvariant(searchTerm, true))
             {
                 return true;
             }
@@ -515,9 +515,9 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             {
                 var (defaultExt, otherExt) = exportFormat switch
                 {
-                    MessagingExportFormat.HTML => (Standard_Std, Standard_Html),
+                    MessagingExportFormat.HTML => (Standard_Html, Standard_Html),
                     MessagingExportFormat.PDF => (Standard_PDF, Standard_PDF),
-                    MessagingExportFormat.StandardCSV or MessagingExportFormat.ForensicCSV => (ACOpt_AT_Custom_Binary, Standard_Std),
+                    MessagingExportFormat.StandardCSV or MessagingExportFormat.ForensicCSV => (Standard_Std, Standard_Std),
                     MessagingExportFormat.Text => (Standard_Text, Standard_Text),
                     _ => ("", "")
                 };
@@ -585,45 +585,31 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             var op = new MessagingExportOptions(androidClient, operationStartTime)
             {
                 AllowsOverwrite = SettingsCopyToPCPage.OverwriteExistingFiles,
-                DateFormatterString = DateTimeFormat,
-                ExportFormat = exportFormat,
+                Format = exportFormat,
                 DirectoryPath = directoryPath,
-                PreserveFolderStructureForCopyAlbums = AccessToAndroidFolders,
-                DateFilter = dateFilterOptions,
-                SearchTerm = IncludeAttachments_NameDateDuration ? searchTerm : null,
-                ReservedCharacterReplacement = NamingRestrictionsCharacterReplacement,
-                ReservedDeviceNameReplacement = NamingRestrictionsDeviceNameReplacement,
-                ReservedDeviceNameReplacementSuffix = NamingRestrictionDeviceNameIncludeUniqueSuffix ? NamingRestrictionDeviceNameReplacementSuffixSeed : null,
-                TransformAddressBookNames = TransformPhoneNumbers,
-                IsTrialMode = isTrialMode,
-                HtmlContentTemplate = Application.Current.Resources.ContainsKey(HtmlContent_WhatsApp_Key) ? Application.Current.Resources[HtmlContent_WhatsApp_Key] as string : HtmlContent_WhatsApp_Default,
-                HtmlContentTemplateClosing = HtmlContent_Chrome_ConfirmationCode_Key,
-                HtmlContentTemplateTail = HtmlContent_SMS_MMS_Key,
-                OverrideTitle = HtmlContent_WhatsApp_HtmlTitle_Key,
-                TagValues = HtmlContent_UseTagValues_Key ? (HtmlContent_TagValues_Key, HtmlContent_TagValueComments_Key) : (null, null),
+                DateFilterOptions = dateFilterOptions,
+                SearchTerm = MessagingSettingsPage.ShowMatchingSearchOnly ? searchTerm : null,
+                Trial = isTrialMode,
                 FileName = exportedFileName
             };
 
-            if (SupportsDateOffset)
-            {
-                op.DateSpecifier = ExportMessagesTimestampDateSpecifier_Key;
-            }
+            CopyExportSettings(op);
 
             // When the thread view has finished loading and shows messages, the already loaded
             // thread is handed to the worker.
-            if (FindName(StringResources.LookupString(29569)) is MessagingThreadContentPage threadPage && !threadPage.IsLoading)
+            if (FindName(StringResources.GetString(29569)) is MessagingThreadContentPage threadPage && !threadPage.IsLoading)
             {
                 var selectedThread = threadPage.SelectedThread;
 
                 if (selectedThread is not null && selectedThread.Messages.Count > 0)
                 {
-                    op.SelectedThread = selectedThread;
+                    op.CachedMessageThread = selectedThread;
                 }
             }
 
             MessagingExportWorker = new MessagingExportWorker(messageConversations!)
             {
-                ContactsRetriever = ContactsRetriever
+                WebViewPdfConverter = WebViewPdfConverter
             };
 
             MessagingExportWorker.OnStartCopyingItem += Worker_OnStartCopyingItem;
@@ -650,7 +636,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                     await androidClient.SendAsync(new AndroidRequest(Opt_SetFlagThreadRunning_Key, new object[] { Some_MessagingExportWorker_Thread_Active_Key, true }));
                 }
 
-                await MessagingExportWorker.PerformCopyAsync(directoryPath, MessagesRetriever, op);
+                await MessagingExportWorker.ExportAsync(directoryPath, MessagesRetriever, op);
             }
             finally
             {
@@ -716,7 +702,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                     messageDialog.CopyCompleteMessage = summaryMessage;
                 }
 
-                _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, lockForDialog: false);
+                _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, closingOthers: false);
             }
 
             await ForceRelayoutAsync(Frame, 400, true);
@@ -729,7 +715,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             });
 
             // A rating is requested only after a run with at least one success and no failures.
-            if (e.CopyStatus != ECopyStatus.Failed && messagingExportWorker is not null && messagingExportWorker.SuccessCount > 0 && messagingExportWorker.FailureCount == 0)
+            if (e.CopyStatus != ECopyStatus.Fail && messagingExportWorker is not null && messagingExportWorker.SuccessCount > 0 && messagingExportWorker.FailureCount == 0)
             {
                 await StoreRatings.RequestUserRatingAsync();
             }
@@ -791,41 +777,27 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
         var op = new MessagingExportOptions(AndroidClient)
         {
             AllowsOverwrite = true,
-            DateFormatterString = DateTimeFormat,
-            TagValues = HtmlContent_UseTagValues_Key ? (HtmlContent_TagValues_Key, HtmlContent_TagValueComments_Key) : (null, null),
-            ExportFormat = MessagingExportFormat.HTML,
+            Format = MessagingExportFormat.HTML,
             DirectoryPath = exportTempFolder,
-            PreserveFolderStructureForCopyAlbums = true,
-            DateFilter = dateFilterOptions,
-            SearchTerm = IncludeAttachments_NameDateDuration ? searchTerm : null,
-            IsTrialMode = isTrialMode,
-            HtmlContentTemplate = Application.Current.Resources.ContainsKey(HtmlContent_WhatsApp_Key) ? Application.Current.Resources[HtmlContent_WhatsApp_Key] as string : HtmlContent_WhatsApp_Default,
-            FileName = StringResources.LookupString(30508),
-            HtmlContentTemplateClosing = HtmlContent_Chrome_ConfirmationCode_Key,
-            HtmlContentTemplateTail = HtmlContent_SMS_MMS_Key,
-            OverrideTitle = HtmlContent_WhatsApp_HtmlTitle_Key,
-            ReservedCharacterReplacement = NamingRestrictionsCharacterReplacement
+            DateFilterOptions = dateFilterOptions,
+            SearchTerm = MessagingSettingsPage.ShowMatchingSearchOnly ? searchTerm : null,
+            Trial = isTrialMode,
+            FileName = StringResources.GetString(30508)
         };
 
-        if (SupportsDateOffset)
-        {
-            op.DateSpecifier = ExportMessagesTimestampDateSpecifier_Key;
-        }
+        CopyExportSettings(op);
 
-        if (FindName(StringResources.LookupString(30633)) is MessagingThreadContentPage threadPage && !threadPage.IsLoading)
+        if (FindName(StringResources.GetString(30633)) is MessagingThreadContentPage threadPage && !threadPage.IsLoading)
         {
             var selectedThread = threadPage.SelectedThread;
 
             if (selectedThread is not null && selectedThread.Messages.Count > 0)
             {
-                op.SelectedThread = selectedThread;
+                op.CachedMessageThread = selectedThread;
             }
         }
 
-        MessagingExportWorker = new MessagingExportWorker(new[] { messageConversation })
-        {
-            ContactsRetriever = ContactsRetriever
-        };
+        MessagingExportWorker = new MessagingExportWorker(new[] { messageConversation });
 
         // Printing is driven by these events rather than by awaiting the copy. The last item
         // copied starts the print, and an error closes the print control.
@@ -842,11 +814,11 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             }
 
             // The trace below records Complete whenever the copy returns without throwing.
-            await MessagingExportWorker.PerformCopyAsync(exportTempFolder, MessagesRetriever, op);
+            await MessagingExportWorker.ExportAsync(exportTempFolder, MessagesRetriever, op);
 
             ApplicationInsights.TrackTrace(MessagingPage_InitiatePrint_Print_Key, SeverityLevel.Information, new Dictionary<string, string>
             {
-                { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.Complete) ?? Msg_Null_Placeholder_Key }
+                { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.OK) ?? Msg_Null_Placeholder_Key }
             });
         }
         catch (Exception e)
@@ -933,9 +905,9 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
             var validExtensions = messageContent.ContentType switch
             {
-                MessageContentType.Image => new Dictionary<string, List<string>>() { { BestResolutionJpegByte_Key, [FileSystemUtilities.GetExtensionForMimeType(messageContent.ContentMimeType)] } },
-                MessageContentType.Video => new Dictionary<string, List<string>>() { { Video_Key, [FileSystemUtilities.GetExtensionForMimeType(messageContent.ContentMimeType)] } },
-                MessageContentType.Audio => new Dictionary<string, List<string>>() { { Audio_Key, [FileSystemUtilities.GetExtensionForMimeType(messageContent.ContentMimeType)] } },
+                MessageContentType.Image => new Dictionary<string, List<string>>() { { BestResolutionJpegByte_Key, [FileSystemUtilities.GetExtensionForMimeType(messageContent.MimeType)] } },
+                MessageContentType.Video => new Dictionary<string, List<string>>() { { Video_Key, [FileSystemUtilities.GetExtensionForMimeType(messageContent.MimeType)] } },
+                MessageContentType.Audio => new Dictionary<string, List<string>>() { { Audio_Key, [FileSystemUtilities.GetExtensionForMimeType(messageContent.MimeType)] } },
                 MessageContentType.Contact => null,
                 _ => null
             };
@@ -955,9 +927,9 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
             // When file dates are preserved and a timestamp exists, the local time with offset is
             // appended to the base name.
-            var suggestedFileName = FeatureSettings.PreserveFileDate && messageContent.Timestamp != default(DateTime) ?
-                $"{Path.GetFileNameWithoutExtension(messageContent.ContentName)}_{messageContent.Timestamp.ToLocalTime():yyyy-MM-dd_HH_mm_ss_ffffffK}{StringResources.LookupString(30825)}" :
-                messageContent.ContentName;
+            var suggestedFileName = MessagingSettingsPage.AttachmentsDateTimeFileName && messageContent.Timestamp != default(DateTime) ?
+                $"{Path.GetFileNameWithoutExtension(messageContent.FileName)}_{messageContent.Timestamp.ToLocalTime():yyyy-MM-dd_HH_mm_ss_ffffffK}{StringResources.GetString(30825)}" :
+                messageContent.FileName;
 
             var file = await GetDestinationFile(suggestedFileName, PickerLocationId.Desktop, validExtensions);
 
@@ -985,7 +957,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                     messageContent.ContentType == MessageContentType.Video ||
                     messageContent.ContentType == MessageContentType.Audio))
                 {
-                    var resultedFileWasCopied = await messageContent.CopyContentAsync(file.Path);
+                    var resultedFileWasCopied = await messageContent.DownloadToFileAsync(file.Path);
 
                     if (resultedFileWasCopied)
                     {
@@ -1043,12 +1015,12 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                         messageDialog.CopyCompleteMessage = summaryMessage;
                     }
 
-                    _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, lockForDialog: false);
+                    _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, closingOthers: false);
                 }
 
                 ApplicationInsights.TrackTrace(MessagingPage_SaveSingleMessageContent_ContentCopiedToPCPath_SaveMessageContentMessageContext_Key, SeverityLevel.Information, new Dictionary<string, string>
                 {
-                    { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.Complete) ?? "[null]" }
+                    { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.OK) ?? "[null]" }
                 });
 
                 await ForceRelayoutAsync(Frame, 400, true);
@@ -1158,12 +1130,12 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                     messageDialog.CopyCompleteMessage = summaryMessage;
                 }
 
-                _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, lockForDialog: false);
+                _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, closingOthers: false);
             }
 
             ApplicationInsights.TrackTrace(MessagingPage_SaveSingleMessageContent_ContentCopiedToPCPath_SaveMessageContentMessageContext_Key, SeverityLevel.Information, new Dictionary<string, string>
             {
-                { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.Complete) ?? Msg_Null_Placeholder_Key }
+                { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.OK) ?? Msg_Null_Placeholder_Key }
             });
         }
         catch (Exception e)
@@ -1244,7 +1216,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                     ProgressAppBarControl.Visibility = Visibility.Visible;
                     ProgressAppBarControl.ProgressMaximumValue = maximumValue;
                     ProgressAppBarControl.ProgressValue = currentValue;
-                    ProgressAppBarControl.ProgressString = $"{StringResources.LookupString(29456)}{currentValue}{StringResources.LookupString(25788)}{maximumValue}";
+                    ProgressAppBarControl.ProgressString = $"{StringResources.GetString(29456)}{currentValue}{StringResources.GetString(25788)}{maximumValue}";
 
                     await ForceRelayoutAsync(Frame, -1, isCollapsed);
                 };
@@ -1269,10 +1241,10 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                         {
                             // With preserved dates the timestamp and a separator string are
                             // inserted before the original extension.
-                            string suggestedFileName = FeatureSettings.PreserveFileDate && messageContent.Timestamp != default(DateTime) ?
-                                $"{Path.GetFileNameWithoutExtension(messageContent.ContentName)}_{messageContent.Timestamp.ToLocalTime():yyyy-MM-dd_HH_mm_ss_ffffffK}" +
-                                $"{StringResources.LookupString(29930)}{Path.GetExtension(messageContent.ContentName)}" :
-                                messageContent.ContentName;
+                            string suggestedFileName = MessagingSettingsPage.AttachmentsDateTimeFileName && messageContent.Timestamp != default(DateTime) ?
+                                $"{Path.GetFileNameWithoutExtension(messageContent.FileName)}_{messageContent.Timestamp.ToLocalTime():yyyy-MM-dd_HH_mm_ss_ffffffK}" +
+                                $"{StringResources.GetString(29930)}{Path.GetExtension(messageContent.FileName)}" :
+                                messageContent.FileName;
 
                             var file = await destinationFolder.CreateFileAsync
                             (
@@ -1280,7 +1252,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                                 SettingsCopyToPCPage.OverwriteExistingFiles ? CreationCollisionOption.ReplaceExisting : CreationCollisionOption.GenerateUniqueName
                             );
 
-                            var resultedFileWasCopied = await messageContent.CopyContentAsync(file.Path);
+                            var resultedFileWasCopied = await messageContent.DownloadToFileAsync(file.Path);
 
                             if (resultedFileWasCopied)
                             {
@@ -1314,10 +1286,10 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                                 continue;
                             }
 
-                            string suggestedFileName = FeatureSettings.PreserveFileDate && messageContent.Timestamp != default(DateTime) ?
-                                $"{Path.GetFileNameWithoutExtension(messageContent.ContentName)}_{messageContent.Timestamp.ToLocalTime():yyyy-MM-dd_HH_mm_ss_ffffffK}" +
-                                $"{StringResources.LookupString(29930)}{Path.GetExtension(messageContent.ContentName)}" :
-                                messageContent.ContentName;
+                            string suggestedFileName = MessagingSettingsPage.AttachmentsDateTimeFileName && messageContent.Timestamp != default(DateTime) ?
+                                $"{Path.GetFileNameWithoutExtension(messageContent.FileName)}_{messageContent.Timestamp.ToLocalTime():yyyy-MM-dd_HH_mm_ss_ffffffK}" +
+                                $"{StringResources.GetString(29930)}{Path.GetExtension(messageContent.FileName)}" :
+                                messageContent.FileName;
 
                             var file = await destinationFolder.CreateFileAsync
                             (
@@ -1365,12 +1337,12 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                         messageDialog.CopyCompleteMessage = summaryMessage;
                     }
 
-                    _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, lockForDialog: false);
+                    _ = await ContentDialogManager.TryShowAsync(messageDialog, ContentDialogPlacement.Popup, closingOthers: false);
                 }
 
                 ApplicationInsights.TrackTrace(MessagingPage_SaveAttachments_ContentCopiedToPCPath_SaveMessageContentMessageContext_Key, SeverityLevel.Information, new Dictionary<string, string>
                 {
-                    { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.Complete) ?? "[null]" }
+                    { Stu_ECopyStatus_Key, System.Enum.GetName(typeof(ECopyStatus), ECopyStatus.OK) ?? "[null]" }
                 });
 
                 await ForceRelayoutAsync(Frame, 400, true);
@@ -1406,20 +1378,20 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
         // These two settings only change the filtering or sorting of the loaded set, so a local
         // refresh is enough.
-        if (propertyName == StringResources.LookupString(31055) || propertyName == StringResources.LookupString(31076))
+        if (propertyName == StringResources.GetString(31055) || propertyName == StringResources.GetString(31076))
         {
             UpdateConversations();
         }
-        else if (propertyName == nameof(TextSearchOption))
+        else if (propertyName == nameof(MessagingSettingsPage.MessageSearchOption))
         {
-            MessageSearchOptionChanged(TextSearchOption_Key);
+            MessageSearchOptionChanged(MessagingSettingsPage.MessageSearchOption);
             await UpdateDisplayedConversationAsync();
         }
         else if (propertyName == nameof(ConversationSortOption))
         {
             await UpdateDisplayedConversationAsync();
         }
-        else if (propertyName == StringResources.LookupString(31016))
+        else if (propertyName == StringResources.GetString(31016))
         {
             // The value passed is the current message-filter flag, not the changed setting itself.
             HideEmptyConversationsChanged(FilterMessagesBySearchTerm);
@@ -1464,6 +1436,50 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
         }
 
         UpdateConversations();
+    }
+
+    /// <summary>
+    /// Re-sorts and re-filters the displayed conversations after a settings change
+    /// </summary>
+    protected virtual Task UpdateDisplayedConversationAsync()
+    {
+        UpdateConversations();
+
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// Runs the conversation search again for the given search text
+    /// </summary>
+    protected virtual void UpdateConversationFilteringWithText(string searchText, IMessageConversation? selectedConversation)
+    {
+        PerformConversationSearch(searchText);
+    }
+
+    /// <summary>
+    /// Hands the export choices of the messaging settings page on to the export options
+    /// </summary>
+    private static void CopyExportSettings(MessagingExportOptions options)
+    {
+        options.EmbedMedia = MessagingSettingsPage.EmbedMedia;
+        options.ExportLayout = MessagingSettingsPage.ExportLayout;
+        options.FontSizeStyle = MessagingSettingsPage.FontSizeStyle;
+        options.FooterStyle = MessagingSettingsPage.FooterStyle;
+        options.DisplayContactImages = MessagingSettingsPage.ShowContactImages;
+        options.IncludeMessageNumbering = MessagingSettingsPage.IncludeMessageNumbering;
+        options.IncludeBatesNumbering = MessagingSettingsPage.IncludeBatesNumbering;
+        options.BatesNumberingPrefix = MessagingSettingsPage.IncludeBatesNumberingPrefix ? MessagingSettingsPage.BatesNumberingPrefix : null;
+        options.IncludePageNumbers = MessagingSettingsPage.IncludePageNumbers;
+
+        if (MessagingSettingsPage.ShowCustomDetailOnSentMessages)
+        {
+            options.CustomSenderDetails = (MessagingSettingsPage.CustomNameOnSentMessages, MessagingSettingsPage.CustomNumberOnSentMessages);
+        }
+
+        if (MessagingSettingsPage.UseCustomDeviceSerial)
+        {
+            options.DeviceSerialNumber = MessagingSettingsPage.CustomDeviceSerial;
+        }
     }
 
     /// <summary>

@@ -44,7 +44,7 @@ internal class MessageDetail : IMessageDetail
 	public DateTime DateUtc { get; }
 
 	public Color BubbleColor
-		=> (Direction == MessageDirection.Sent) ? _sentColor : _receivedColor;
+		=> (Direction == MessageDirection.Transmit) ? _sentColor : _receivedColor;
 
 	public bool IsStandardMessage { get; }
 
@@ -66,7 +66,7 @@ internal class MessageDetail : IMessageDetail
 		// Zero, negative or out-of-range timestamps become default(DateTime) rather than throwing,
 		// so Date stays default too.
 		DateUtc = (0 < message.Date && message.Date <= _maxDateMilliseconds) ? DateTime.UnixEpoch.AddMilliseconds(message.Date) : default;
-		Direction = (message.IsSentMessage) ? MessageDirection.Sent : MessageDirection.Received;
+		Direction = (message.IsSentMessage) ? MessageDirection.Transmit : MessageDirection.Receive;
 		MessageText = message.Text;
 		Participant = participant;
 		IsStandardMessage = message.IsMMS;
@@ -76,10 +76,10 @@ internal class MessageDetail : IMessageDetail
 			_contents = [];
 			foreach (Part part in message.Parts)
 			{
-				// Each part gets the message's UTC time; parts of Unknown type are dropped and
+				// Each part gets the message's UTC time; parts of no known type are dropped and
 				// never reach the grouped contents.
 				MessageContent messageContent = new(part, DateUtc);
-				if (messageContent.ContentType != MessageContentType.Unknown)
+				if (messageContent.ContentType != MessageContentType.None)
 				{
 					if (!_contents.ContainsKey(messageContent.ContentType))
 					{
@@ -90,7 +90,7 @@ internal class MessageDetail : IMessageDetail
 			}
 
 			// Null means "no content", so ContainsContent and Contents agree when every part was
-			// Unknown.
+			// of no known type.
 			if (_contents.Count == 0)
 			{
 				_contents = null;

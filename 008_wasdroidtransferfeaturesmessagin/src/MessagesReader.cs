@@ -20,8 +20,11 @@ internal class MessagesReader : IMessagesRetriever
 {
   private readonly AndroidClient _androidClient;
 
-  public MessagesReader(AndroidClient androidClient) =>
+  public MessagesReader(AndroidClient androidClient)
+  {
     _androidClient = androidClient;
+    MessageContent.Client = androidClient;
+  }
 
   public async Task<List<IMessageConversation>> GetConversationsAsync(ProgressNotifier? progressNotifier = null)
   {

@@ -85,7 +85,7 @@ namespace was.droidtransfer.features.calendars
 
             InitializeComponent();
 
-            FeatureType = EDeviceFunctionality.CalendarsManagement;
+            FeatureType = EDeviceFunctionality.Calendars;
 
             CalendarsList.Loaded += LoadedCalendars;
 
@@ -133,7 +133,7 @@ namespace was.droidtransfer.features.calendars
 
         private void CalendarSettingsChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(SettingsCalendarsPage.CalendarViewViewMode))
+            if (e.PropertyName == ConfigConstants.EVENT_VIEW_MODE_KEY)
             {
                 UpdateCalendarsList(_selectedDate);
             }
@@ -148,7 +148,7 @@ namespace was.droidtransfer.features.calendars
             // selection) is ignored.
             if (Enum.IsDefined(typeof(CalendarEventViewMode), ComboBoxViewMode.SelectedIndex))
             {
-                SettingsCalendarsPage.CalendarViewViewMode = (CalendarEventViewMode)ComboBoxViewMode.SelectedIndex;
+                CalendarsSettingsPage.EventViewMode = (CalendarEventViewMode)ComboBoxViewMode.SelectedIndex;
             }
         }
 
@@ -294,7 +294,7 @@ namespace was.droidtransfer.features.calendars
                     if (aClient.IsConnected)
                     {
                         _ = await aClient.SendAsync(new was.android.connect.common.AndroidRequest("FunctionalityActiveState",
-                                                                                                  nameof(EDeviceFunctionality.CalendarsManagement),
+                                                                                                  "CalendarsManagement",
                                                                                                   true)).
                                 ConfigureAwait(true);
                     }
@@ -303,10 +303,10 @@ namespace was.droidtransfer.features.calendars
                     // extends to the distant future. For example, in a timezone west of UTC, the
                     // epoch converts to a local time on 31 December 1969, so that date becomes the
                     // start.
-                    if (SettingsCalendarsPage.ExportMode != CalendarExportMode.Full)
+                    if (CalendarsSettingsPage.CalendarExportMode != CalendarExportMode.Full)
                     {
                         dtEarliest = _selectedDate;
-                        viewMode = SettingsCalendarsPage.CalendarViewViewMode;
+                        viewMode = CalendarsSettingsPage.EventViewMode;
                     }
                     else
                     {
@@ -340,7 +340,7 @@ namespace was.droidtransfer.features.calendars
                 if (aClient.IsConnected)
                 {
                     _ = await aClient.SendAsync(new was.android.connect.common.AndroidRequest("FunctionalityActiveState",
-                                                                                              nameof(EDeviceFunctionality.CalendarsManagement),
+                                                                                              "CalendarsManagement",
                                                                                               false)).
                             ConfigureAwait(true);
                 }
@@ -349,7 +349,7 @@ namespace was.droidtransfer.features.calendars
 
         private async Task<(DateTime, CalendarEventViewMode)?> PromptEmptyExportAsync(DateTime dtEarliest, CalendarEventViewMode viewMode)
         {
-            CalendarEmptyExportAction action = SettingsCalendarsPage.EmptyExportAction;
+            CalendarEmptyExportAction action = CalendarsSettingsPage.EmptyExportAction;
 
             // A stored choice (anything other than the default value) answers the prompt without
             // showing the dialog. A stored Skip, like any other unlisted value, returns null.
@@ -368,7 +368,7 @@ namespace was.droidtransfer.features.calendars
 
             // In full export mode the range already covers everything, so an empty result means
             // nothing to save and the prompt is not shown.
-            if (SettingsCalendarsPage.ExportMode == CalendarExportMode.Full)
+            if (CalendarsSettingsPage.CalendarExportMode == CalendarExportMode.Full)
             {
                 return null;
             }
@@ -377,12 +377,12 @@ namespace was.droidtransfer.features.calendars
             TextBlockEmptyExportDate.Text = dtEarliest.ToString("D");
             TextBlockEmptyExportRange.Text = viewMode switch
             {
-                CalendarEventViewMode.Week => "calendarViewModeWeek".GetLocalized(),
-                CalendarEventViewMode.Month => "calendarViewModeMonth".GetLocalized(),
-                CalendarEventViewMode.Year => "calendarViewModeYear".GetLocalized(),
-                CalendarEventViewMode.Future => "calendarViewModeFuture".GetLocalized(),
-                CalendarEventViewMode.DistantFuture => "calendarViewModeDistantFuture".GetLocalized(),
-                _ => "calendarViewModeDefault".GetLocalized(),
+                CalendarEventViewMode.Week => "calendarViewModeWeek".ResourceString(),
+                CalendarEventViewMode.Month => "calendarViewModeMonth".ResourceString(),
+                CalendarEventViewMode.Year => "calendarViewModeYear".ResourceString(),
+                CalendarEventViewMode.Future => "calendarViewModeFuture".ResourceString(),
+                CalendarEventViewMode.DistantFuture => "calendarViewModeDistantFuture".ResourceString(),
+                _ => "calendarViewModeDefault".ResourceString(),
             };
 
             ContentDialogResult result = await ContentDialogManager.TryShowAsync(ContentDialogEmptyExport);
@@ -391,7 +391,7 @@ namespace was.droidtransfer.features.calendars
             // dialog or having it fail to show is saved as Skip.
             if (CheckBoxDontAskMeAgain.IsChecked.GetValueOrDefault())
             {
-                SettingsCalendarsPage.EmptyExportAction = result switch
+                CalendarsSettingsPage.EmptyExportAction = result switch
                 {
                     ContentDialogResult.Primary => CalendarEmptyExportAction.SaveAnyway,
                     ContentDialogResult.Secondary => CalendarEmptyExportAction.SaveAllEntries,
@@ -418,8 +418,8 @@ namespace was.droidtransfer.features.calendars
             {
                 ApplicationInsights.TrackEvent("Remove Selected Calendar Item");
 
-                _ = await ContentDialogManager.TryShowAsync(new RemoveCalendarSelectedConfirmationDialog(XamlRoot,
-                                                                                                         aSEvent)).
+                _ = await ContentDialogManager.TryShowAsync(new CalendarEventDetailsContentDialog(XamlRoot,
+                                                                                                  aSEvent)).
                                                     ConfigureAwait(true);
             }
         }
@@ -521,7 +521,7 @@ namespace was.droidtransfer.features.calendars
                     {
                         switch (e.CopyStatus)
                         {
-                            case ECopyStatus.Complete:
+                            case ECopyStatus.OK:
                                 CalendarExporter exp = sender as CalendarExporter;
 
                                 if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
@@ -534,8 +534,8 @@ namespace was.droidtransfer.features.calendars
                                     if (exp != null)
                                     {
                                         string msg = CreateCopyCompleteMessage<CalendarEvent>(exp,
-                                                                                              "calendarEventSingular".GetLocalized(),
-                                                                                              "calendarEventPlural".GetLocalized());
+                                                                                              "calendarEventSingular".ResourceString(),
+                                                                                              "calendarEventPlural".ResourceString());
 
                                         if (msg != null)
                                         {
@@ -548,7 +548,7 @@ namespace was.droidtransfer.features.calendars
 
                                 // A rating is requested only after a complete export with at least
                                 // one success and no failures.
-                                if ((e.CopyStatus != ECopyStatus.Aborted) && 
+                                if ((e.CopyStatus != ECopyStatus.Cancelled) && 
                                     (exp != null) &&
                                     (exp.SuccessCount > 0) &&
                                     (exp.FailureCount == 0))
@@ -558,13 +558,13 @@ namespace was.droidtransfer.features.calendars
 
                                 break;
 
-                            case ECopyStatus.Incomplete:
+                            case ECopyStatus.Fail:
                                 // The failure dialog is not awaited, so the trace below is
                                 // recorded without waiting for the user.
                                 _ = ContentDialogManager.
                                     TryShowAsync(new CopyFailureContentDialog(XamlRoot)
                                     {
-                                        ErrorInformation = string.Format("defExportErrMessage".GetLocalized(),
+                                        ErrorInformation = string.Format("defExportErrMessage".ResourceString(),
                                                                          e.DestinationPath,
                                                                          e.Title)
                                     });
@@ -598,14 +598,14 @@ namespace was.droidtransfer.features.calendars
         {
             // Unloading is skipped when the page is idle or still loading. A load that is still
             // running finishes and sets its own status.
-            if ((FeatureLoadStatus == EFeatureLoadStatus.Standby) || (FeatureLoadStatus == EFeatureLoadStatus.Loading))
+            if ((FeatureLoadStatus == EFeatureLoadStatus.Unloaded) || (FeatureLoadStatus == EFeatureLoadStatus.Loading))
             {
                 return;
             }
 
-            FeatureLoadStatus = EFeatureLoadStatus.Standby;
+            FeatureLoadStatus = EFeatureLoadStatus.Unloaded;
 
-            SettingsCalendarsPage.StaticPropertyChanged -= CalendarSettingsChanged;
+            CalendarsSettingsPage.PropertyChanged -= CalendarSettingsChanged;
         }
         #endregion
 
@@ -624,12 +624,12 @@ namespace was.droidtransfer.features.calendars
 
             if (aClient == null)
             {
-                FeatureLoadStatus = EFeatureLoadStatus.Unavailable;
+                FeatureLoadStatus = EFeatureLoadStatus.Error;
                 return;
             }
 
             _ = await aClient.SendAsync(new was.android.connect.common.AndroidRequest("FunctionalityActiveState",
-                                                                                      nameof(EDeviceFunctionality.CalendarsManagement),
+                                                                                      "CalendarsManagement",
                                                                                       true)).
                     ConfigureAwait(true);
 
@@ -637,17 +637,17 @@ namespace was.droidtransfer.features.calendars
             {
                 try
                 {
-                    List<Calendar> cal = await GetMyCalendarsAsync(aClient);
+                    List<Calendar> cal = await CalendarFetcher.GetCalendarsAsync(aClient);
 
                     if (cal == null)
                     {
-                        FeatureLoadStatus = EFeatureLoadStatus.Unavailable;
+                        FeatureLoadStatus = EFeatureLoadStatus.Error;
                         return;
                     }
 
                     if (cal.Count == 0)
                     {
-                        FeatureLoadStatus = EFeatureLoadStatus.Empty;
+                        FeatureLoadStatus = EFeatureLoadStatus.EmptyData;
                         return;
                     }
 
@@ -667,7 +667,7 @@ namespace was.droidtransfer.features.calendars
                     }
                     catch (OperationCanceledException)
                     {
-                        FeatureLoadStatus = EFeatureLoadStatus.Unavailable;
+                        FeatureLoadStatus = EFeatureLoadStatus.Error;
                         return;
                     }
 
@@ -675,7 +675,7 @@ namespace was.droidtransfer.features.calendars
                     // The settings handler is attached only after a successful load, and it is
                     // detached again in UnloadFeatureData. Loading twice without unloading would
                     // attach it twice.
-                    SettingsCalendarsPage.StaticPropertyChanged += CalendarSettingsChanged;
+                    CalendarsSettingsPage.PropertyChanged += CalendarSettingsChanged;
                 }
                 catch (OperationCanceledException)
                 {
@@ -692,7 +692,7 @@ namespace was.droidtransfer.features.calendars
                 // early return when there is no client happens before this block, and nothing was
                 // sent in that case.
                 _ = await aClient.SendAsync(new was.android.connect.common.AndroidRequest("FunctionalityActiveState",
-                                                                                          nameof(EDeviceFunctionality.CalendarsManagement),
+                                                                                          "CalendarsManagement",
                                                                                           false)).
                         ConfigureAwait(true);
             }
@@ -708,10 +708,10 @@ namespace was.droidtransfer.features.calendars
 
             IReadOnlyList<CalendarItemGroup> cvxdc = 
                 await Task.Run(() =>
-                    CalendarsExGrouper.CalendarEventGroupingHelper.
-                                CreateCalendarEventGroupsList(selectedCalendars,
+                    CalendarHelper.
+                                GroupEventsByDate(selectedCalendars,
                                                               dtCalendarsFetchTime,
-                                                              SettingsCalendarsPage.CalendarViewViewMode,
+                                                              CalendarsSettingsPage.EventViewMode,
                                                               true));
 
             // Clearing the source before assigning the new collection makes the grouped view
@@ -734,8 +734,8 @@ namespace was.droidtransfer.features.calendars
                 TextBlockNoEntries.Text = dtCalendarsFetchTime.ToString("');'h:m");
                 // When the range has no entries, the view-mode box is set to match the saved
                 // setting; the setting's enum values are assumed to share their order with the
-                // combo box items (week, month, year, future, distant future).
-                ComboBoxViewMode.SelectedIndex = (int)SettingsCalendarsPage.CalendarViewViewMode;
+                // combo box items (day, week, month, year, future, distant future).
+                ComboBoxViewMode.SelectedIndex = (int)CalendarsSettingsPage.EventViewMode;
                 CalendarEventList.Visibility = Visibility.Collapsed;
 
                 GridNoEntries.Visibility = Visibility.Visible;

@@ -26,7 +26,7 @@ namespace was.droidtransfer.features.messaging.converters
                 {
                     DateTime startDate = filterOptions.StartDate.GetValueOrDefault();
                     string dateStr = filterOptions.EndDate.HasValue
-                        ? string.Format(StringUtilities.GetString("FromToFilterString"), startDate.ToShortDateString(), filterOptions.EndDate.GetValueOrDefault().ToShortDateString())
+                        ? string.Format(Messages.FromToFilterString, startDate.ToShortDateString(), filterOptions.EndDate.GetValueOrDefault().ToShortDateString())
                         : startDate.ToShortDateString();
 
                     return dateStr;
@@ -34,7 +34,7 @@ namespace was.droidtransfer.features.messaging.converters
                 else if (filterOptions.EndDate.HasValue)
                 {
                     DateTime endDate = filterOptions.EndDate.GetValueOrDefault();
-                    return string.Format(StringUtilities.GetString("UntilFilterString"), endDate.ToShortDateString());
+                    return string.Format(Messages.UntilFilterString, endDate.ToShortDateString());
                 }
                 // With neither date set there is no range to show.
                 return string.Empty;

@@ -16,7 +16,7 @@ namespace was.droidtransfer.features.messaging.converters
                 return string.Empty;
             }
 
-            var text = StringUtilities.GetString("MessageTypeDocumentWithTypeInfo");
+            var text = Messages.MessageTypeDocumentWithTypeInfo;
             // Only the part after the last slash is shown, so "application/pdf" gives "pdf"; a
             // MIME type with no slash is used whole.
             var tempArray = content.MimeType.Split('/');

@@ -13,7 +13,7 @@ namespace was.droidtransfer.features.messaging.converters
     {
         public object Convert(object value, Type targetType, object parameter, string language)
         {
-            if (value is IMessageDetail message && message.IsMms())
+            if (value is IMessageDetail message && message.IsStandardMessage)
             {
                 return Visibility.Collapsed;
             }

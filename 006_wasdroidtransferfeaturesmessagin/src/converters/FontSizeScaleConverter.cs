@@ -12,7 +12,7 @@ namespace was.droidtransfer.features.messaging.converters
         {
             var text = value as string;
 
-            return text != null && text.ContainsEmoji( 3 ) ? DefaultFontSize * 3 : DefaultFontSize;
+            return text != null && EmojiValidation.IsEmojiOnly( text, 3 ) ? DefaultFontSize * 3 : DefaultFontSize;
         }
         
         public        object         ConvertBack(object value, Type targetType, object parameter, string language)

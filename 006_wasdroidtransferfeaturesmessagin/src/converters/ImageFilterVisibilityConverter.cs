@@ -21,7 +21,7 @@ namespace was.droidtransfer.features.messaging.converters
              */
             var valueAsCollection = value as IEnumerable<IMessageDetail>;
 
-            var found = valueAsCollection != null && valueAsCollection.Any(g => g.ContentType() == MessageContentType.Image);
+            var found = valueAsCollection != null && valueAsCollection.Any(g => g.HasContentOfType(MessageContentType.Image));
 
             /*
              * Check to see if we need to reverse the logic

@@ -14,12 +14,12 @@ namespace was.droidtransfer.features.messaging.converters
                 // Values that are not a message detail fall back to left.
                 return HorizontalAlignment.Left;
             }
-            else if(messageDetail.IsMissedCallMessage() || messageDetail.IsNewMissedCallMessage())
+            else if(messageDetail.IsStatusMessage)
             {
                 return HorizontalAlignment.Center;
             }
 
-            var msgDir = messageDetail.GetMessageDirection();
+            var msgDir = messageDetail.Direction;
             // Sent goes right, received goes left, and any other direction is centred.
             return msgDir switch
             {

@@ -16,17 +16,17 @@ namespace was.droidtransfer.features.messaging.converters
             if (value is IMessageContent content && content.ContentType == MessageContentType.Audio)
             {
                 var mimeType = content.MimeType;
-                shouldBeVisible = mimeType == StringResources.LookupString(12379) ||
-                                  mimeType == StringResources.LookupString(12356) ||
-                                  mimeType == StringResources.LookupString(12366) ||
-                                  mimeType == StringResources.LookupString(12408) ||
-                                  mimeType == StringResources.LookupString(12397) ||
-                                  mimeType == StringResources.LookupString(12312);
+                shouldBeVisible = mimeType == StringResources.GetString(12379) ||
+                                  mimeType == StringResources.GetString(12356) ||
+                                  mimeType == StringResources.GetString(12366) ||
+                                  mimeType == StringResources.GetString(12408) ||
+                                  mimeType == StringResources.GetString(12397) ||
+                                  mimeType == StringResources.GetString(12312);
             }
 
             var parameterString = parameter as string;
             // A parameter equal to this resource string, ignoring case, inverts the result.
-            if (parameterString != null && parameterString.Equals(StringResources.LookupString(12297), StringComparison.OrdinalIgnoreCase))
+            if (parameterString != null && parameterString.Equals(StringResources.GetString(12297), StringComparison.OrdinalIgnoreCase))
             {
                 shouldBeVisible = !shouldBeVisible;
             }

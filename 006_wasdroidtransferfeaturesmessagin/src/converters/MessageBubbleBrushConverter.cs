@@ -1,5 +1,6 @@
 using System;
 using Microsoft.UI;
+using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using Windows.UI;
@@ -23,14 +24,14 @@ namespace was.droidtransfer.features.messaging.converters
         {
             return !( value is IMessageDetail message )
                 ? new SolidColorBrush(Colors.Transparent)
-                : GetBubbleBrush(message, Preferences.GetSoloLightMessagingDisplay());
+                : GetBubbleBrush(message, Application.Current.RequestedTheme == ApplicationTheme.Light);
         }
 
         public static SolidColorBrush GetBubbleBrush (IMessageDetail message, bool lightDisplay )
         {
             SolidColorBrush brush;
 
-            switch ( message.Direction() )
+            switch ( message.Direction )
             {
                 case MessageDirection.Receive:
                     brush = lightDisplay ? ReceivedLightBrush : ReceivedDarkBrush;

@@ -17,14 +17,14 @@ namespace was.droidtransfer.features.messaging.converters
                 return Enumerable.Empty<IMessageContent>();
             }
             
-            messages = messages.Where( message => message.EveryMessageContentItemOfType( MessageContentType.Image ) );
+            messages = messages.Where( message => message.HasContentOfType( MessageContentType.Image ) );
 
-            messages = Preferences.GetMessageSortOption() == MessageSortOption.NewestToOldest
-                ? messages.OrderBy( message => message.TimeReceived() )
-                : messages.OrderByDescending( message => message.TimeReceived() );
+            messages = MessagingSettingsPage.MessageSortOption == MessageSortOption.NewestToOldest
+                ? messages.OrderBy( message => message.Date )
+                : messages.OrderByDescending( message => message.Date );
 
             return messages
-                .SelectMany( message => message.OfType( MessageContentType.Image ) );
+                .SelectMany( message => message.GetContentOfType( MessageContentType.Image ) );
         }
         
         public object ConvertBack( object value, Type targetType, object parameter, string language )

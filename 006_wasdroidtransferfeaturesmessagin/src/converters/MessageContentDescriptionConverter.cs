@@ -23,10 +23,10 @@ namespace was.droidtransfer.features.messaging.converters
             // unknown wording.
             return content.ContentType switch
             {
-                MessageContentType.Audio => string.Format(StringUtilities.GetString("MessageTypeAudioWithTypeInfo"), extensionText),
-                MessageContentType.Video => string.Format(StringUtilities.GetString("MessageTypeVideoWithTypeInfo"), extensionText),
-                MessageContentType.Image => string.Format(StringUtilities.GetString("MessageTypeImageWithTypeInfo"), extensionText),
-                _ => string.Format(StringUtilities.GetString("MessageTypeUnknownWithTypeInfo"), extensionText)
+                MessageContentType.Audio => string.Format(Messages.MessageTypeAudioWithTypeInfo, extensionText),
+                MessageContentType.Video => string.Format(Messages.MessageTypeVideoWithTypeInfo, extensionText),
+                MessageContentType.Image => string.Format(Messages.MessageTypeImageWithTypeInfo, extensionText),
+                _ => string.Format(Messages.MessageTypeUnknownWithTypeInfo, extensionText)
             };
         }
 

@@ -16,15 +16,15 @@ namespace was.droidtransfer.features.messaging.converters
         {
             if (value is not IMessageContent content)
             {
-                return StringUtilities.GetString("MessageTypeUnknown");
+                return Messages.MessageTypeUnknown;
             }
 
             return content.ContentType switch
             {
-                MessageContentType.Audio => StringUtilities.GetString("MessageTypeAudio"),
-                MessageContentType.Video => StringUtilities.GetString("MessageTypeVideo"),
-                MessageContentType.Image => StringUtilities.GetString("MessageTypeImage"),
-                _ => StringUtilities.GetString("MessageTypeUnknown")
+                MessageContentType.Audio => Messages.MessageTypeAudio,
+                MessageContentType.Video => Messages.MessageTypeVideo,
+                MessageContentType.Image => Messages.MessageTypeImage,
+                _ => Messages.MessageTypeUnknown
             };
         }
 

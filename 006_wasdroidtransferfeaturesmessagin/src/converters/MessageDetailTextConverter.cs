@@ -17,7 +17,7 @@ namespace was.droidtransfer.features.messaging.converters
             {
                 return null;
             }
-            return messageDetail.GetMessageContent();
+            return messageDetail.MessageText;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, string language)

@@ -11,7 +11,7 @@ namespace was.droidtransfer.features.messaging.converters
         {
             // New missed-call entries keep only the left inset, so they sit flush at top, right
             // and bottom.
-            if (value is IMessageDetail messageDetail && messageDetail.IsNewMissedCallMessage())
+            if (value is IMessageDetail messageDetail && messageDetail.IsStatusMessage)
             {
                 return new Thickness(left: 10, top: 0, right: 0, bottom: 0);
             }

@@ -13,6 +13,11 @@ namespace was.droidtransfer.features.messaging.converters
     /// </summary>
     internal class MessageMediaVisibilityConverter : IValueConverter
     {
+        private const string MP4_EXTENSION = ".mp4";
+        private const string OGGA_EXTENSION = ".oga";
+        private const string AAC_EXTENSION = ".aac";
+        private const string MP3_EXTENSION = ".mp3";
+
         public object Convert(object value, Type targetType, object parameter, string language)
         {
             bool shouldBeVisible = false;
@@ -27,12 +32,11 @@ namespace was.droidtransfer.features.messaging.converters
                 shouldBeVisible = content.ContentType switch
                 {
                     MessageContentType.Image => MediaFileExtensions.IsSupportedImageExtension(extension),
-                    MessageContentType.Video => extension.Equals(MediaFileExtensions.MP4_EXTENSION, StringComparison.OrdinalIgnoreCase),
-                    MessageContentType.Audio => extension.Equals(MediaFileExtensions.OGGA_EXTENSION, StringComparison.OrdinalIgnoreCase)  ||
-                                                extension.Equals(MediaFileExtensions.MP4_EXTENSION, StringComparison.OrdinalIgnoreCase) ||
-                                                extension.Equals(MediaFileExtensions.AAC_EXTENSION, StringComparison.OrdinalIgnoreCase) || 
-                                                extension.Equals(MediaFileExtensions.MP3_EXTENSION, StringComparison.OrdinalIgnoreCase) ||
-                                                extension.Equals(MediaFileExtensions.X_A_EXTENSION, StringComparison.OrdinalIgnoreCase),
+                    MessageContentType.Video => extension.Equals(MP4_EXTENSION, StringComparison.OrdinalIgnoreCase),
+                    MessageContentType.Audio => extension.Equals(OGGA_EXTENSION, StringComparison.OrdinalIgnoreCase)  ||
+                                                extension.Equals(MP4_EXTENSION, StringComparison.OrdinalIgnoreCase) ||
+                                                extension.Equals(AAC_EXTENSION, StringComparison.OrdinalIgnoreCase) || 
+                                                extension.Equals(MP3_EXTENSION, StringComparison.OrdinalIgnoreCase),
                     _ => false,
                 };
             }

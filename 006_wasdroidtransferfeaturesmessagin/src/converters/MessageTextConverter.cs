@@ -16,7 +16,7 @@ namespace was.droidtransfer.features.messaging.converters
             }
             // The converter has to return a value directly, so it waits for the data fetch to
             // finish here.
-            var data = content.GetData(messageCount: 2).Result;
+            var data = content.GetContentAsync(2).Result;
             // Only string data is shown; null or any other data type gives an empty string.
             if (data == null || data is not string sData)
             {

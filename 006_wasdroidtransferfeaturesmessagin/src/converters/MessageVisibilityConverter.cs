@@ -15,19 +15,19 @@ namespace was.droidtransfer.features.messaging.converters
         public object Convert(object value, Type targetType, object parameter, string language)
         {
             // The feature flag is checked first, so it hides the nickname regardless of the value.
-            if (!Features.ShowInlineNicknames())
+            if (!MessagingSettingsPage.ShowContactAddress)
             {
                 return Visibility.Collapsed;
             }
 
             if (value is IMessageDetail message)
             {
-                if (message.IsMms() || message.IsMmsLong())
+                if (message.IsStandardMessage)
                 {
                     return Visibility.Collapsed;
                 }
 
-                if (message.Direction() != MessageDirection.Receive)
+                if (message.Direction != MessageDirection.Receive)
                 {
                     return Visibility.Collapsed;
                 }

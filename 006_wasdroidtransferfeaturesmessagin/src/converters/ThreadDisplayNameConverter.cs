@@ -9,16 +9,16 @@ namespace was.droidtransfer.features.messaging.converters
     {
         public static string GetThreadDisplayName (MessageThread thread )
         {
-            var conversation = thread.ThreadConversation();
+            var conversation = thread.Conversation;
             
-            if ( !Preferences.GetShowSmsContactName() || !conversation.ContactParticipants().Any() )
+            if ( !conversation.Participants.Any() )
             {
-                return conversation.SimpleRecipientString();
+                return conversation.Title;
             }
             
             var numbers = thread
-                .OfType<IMessageDetail>()
-                .Select( message => message.Originator()?.Contact() ?? string.Empty )
+                .Messages
+                .Select( message => message.Participant?.Address ?? string.Empty )
                 .Distinct()
                 .Select( number => ContactsService.NormalizeNumberString( number ) )
                 .Distinct()
@@ -26,34 +26,34 @@ namespace was.droidtransfer.features.messaging.converters
 
             if ( numbers.Count == 0 )
             {
-                return conversation.SimpleRecipientString();
+                return conversation.Title;
             }
 
-            var displayName = string.Join( ": ", conversation.ContactParticipants().Select( participant =>
+            var displayName = string.Join( ": ", conversation.Participants.Select( participant =>
             {
-                if ( participant.Contact() == null || participant.Contact() == participant.SimpleAddress() )
+                if ( participant.Address == null || participant.Address == participant.Name )
                 {
-                    return participant.SimpleAddress();
+                    return participant.Name;
                 }
 
-                var matches = participant.Contact().Split( ':', StringSplitOptions.RemoveEmptyEntries ).Where( candidate =>
+                var matches = participant.Address.Split( ':', StringSplitOptions.RemoveEmptyEntries ).Where( candidate =>
                         numbers.Any( number => ContactsService.NumberStringsAreEqual( candidate, number ) ) )
                     .ToList();
 
                 switch ( matches.Count )
                 {
                     case 0:
-                        return participant.SimpleAddress();
+                        return participant.Name;
                     case 1:
-                        return participant.SimpleAddress() + " [" + matches[0] + "]";
+                        return participant.Name + " [" + matches[0] + "]";
                     default:
-                        return participant.SimpleAddress() + " [" + string.Join( ", ", matches ) + "]";
+                        return participant.Name + " [" + string.Join( ", ", matches ) + "]";
                 }
             } ) );
 
-            if ( !displayName.Contains( conversation.SimpleRecipientString(), StringComparison.OrdinalIgnoreCase ) )
+            if ( !displayName.Contains( conversation.Title, StringComparison.OrdinalIgnoreCase ) )
             {
-                displayName = conversation.SimpleRecipientString();
+                displayName = conversation.Title;
             }
 
             return displayName;
@@ -63,7 +63,7 @@ namespace was.droidtransfer.features.messaging.converters
         {
             var thread = value as MessageThread;
 
-            return thread != null ? thread.ToRecipientString() : string.Empty;
+            return thread != null ? GetThreadDisplayName( thread ) : string.Empty;
         }
 
         public object ConvertBack ( object value, Type targetType, object parameter, string language ) {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Windows.UI;
-using was.droidtransfer.features.messaging.data.db;
-using was.droidtransfer.features.messaging.data.db.extensions;
 
 namespace was.droidtransfer.features.messaging.data
 {
@@ -59,10 +57,10 @@ namespace was.droidtransfer.features.messaging.data
       {
         // An unset value stays DateTime.MinValue instead of being converted, because calling
         // ToLocalTime on MinValue could shift it into a different, non-minimum value.
-        if (MessageDates.ext(this) != DateTime.MinValue)
+        if (DateUtc != DateTime.MinValue)
         {
           // The value is read a second time here and reported in local time.
-          return MessageDates.ext(this).ToLocalTime();
+          return DateUtc.ToLocalTime();
         }
 
         return DateTime.MinValue;

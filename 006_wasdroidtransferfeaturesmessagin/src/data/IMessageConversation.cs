@@ -12,6 +12,10 @@ namespace was.droidtransfer.features.messaging.data {
     string Title { get; }
     IEnumerable<IMessageParticipant> Participants { get; }
     long LastUpdatedToken { get; }
+    /// <summary>
+    /// False when the conversation holds nothing that can be read.
+    /// </summary>
+    bool HasContent { get; }
     bool IsFromKnownParticiapnts { get; }
 
     byte[] PictureData { get; }

@@ -1,4 +1,3 @@
-using Android.Connect.Client.Messages;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -27,6 +26,8 @@ namespace was.droidtransfer.features.messaging.data
 
         public IMessageContent Content => _content;
 
+        public bool IsDisposed => _disposed;
+
         public bool HasContent
         {
             // True if the content reports its data as available, or if the last download or an
@@ -41,7 +42,7 @@ namespace was.droidtransfer.features.messaging.data
             {
                 // A null result counts as no attachment; a token disposed during Reset or Dispose
                 // surfaces as ObjectDisposedException and also yields null.
-                var data = await _content.DownloadDataAsync(_downloadCancellation.Token);
+                var data = await _content.GetContentAsync(2, _downloadCancellation.Token);
                 _attachmentAvailable = data != null;
                 return data;
             }
@@ -75,7 +76,7 @@ namespace was.droidtransfer.features.messaging.data
         {
             try
             {
-                var isAvailable = await _content.DownloadFileAsync(path, _downloadCancellation.Token);
+                var isAvailable = await _content.DownloadToFileAsync(path, _downloadCancellation.Token);
                 _attachmentAvailable = isAvailable;
                 return isAvailable;
             }

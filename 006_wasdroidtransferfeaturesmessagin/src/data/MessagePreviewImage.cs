@@ -1,4 +1,3 @@
-using Android.Connect.Client.Messages;
 using was.droidtransfer.features.data;
 using System;
 using System.IO;
@@ -21,7 +20,7 @@ namespace was.droidtransfer.features.messaging.data
         private readonly IMessageContent _content;
 
         public DateTime? FileDate => null;
-        public string FileName => _content.AttachmentFileName;
+        public string FileName => _content.FileName;
         public string FilePath => null;
         public long? FileSize
         {
@@ -53,10 +52,10 @@ namespace was.droidtransfer.features.messaging.data
             }
 
             // Download the image data
-            object dataObj = _content.AttachmentFileName.EndsWith("mms.smil", StringComparison.OrdinalIgnoreCase) ||
-                _content.AttachmentFileName.EndsWith("mms.smil", StringComparison.OrdinalIgnoreCase)
+            object dataObj = _content.FileName.EndsWith("mms.smil", StringComparison.OrdinalIgnoreCase) ||
+                _content.FileName.EndsWith("mms.smil", StringComparison.OrdinalIgnoreCase)
                 ? await _content.DownloadThumbnailAsync(2048, cancellationToken)
-                : await _content.DownloadDataAsync(2, cancellationToken);
+                : await _content.GetContentAsync(2, cancellationToken);
 
             // Either call may hand back something other than bytes; anything not a non-empty byte
             // array counts as a failed download.

@@ -30,25 +30,25 @@ namespace was.droidtransfer.features.messaging.data
             /*
              * Get filename from message
              */
-            FileName = fileContent.FileName();
+            FileName = fileContent.FileName;
 
             /*
              * Get file date from content
              */
-            FileDate = fileContent.FileDate();
+            FileDate = fileContent.Timestamp;
 
             /*
              * Get size from content
              */
-            if (fileContent.Type() == MessageContentType.Image || fileContent.Type() == MessageContentType.Video)
+            if (fileContent.ContentType == MessageContentType.Image || fileContent.ContentType == MessageContentType.Video)
             {
-                FileSize = fileContent.ContentLength();
+                FileSize = fileContent.ContentLength;
 
-                if (fileContent.Type() == MessageContentType.Video)
+                if (fileContent.ContentType == MessageContentType.Video)
                 {
                     // A video whose extension is not in the supported list is kept as a non-video
                     // with an error, so it is never handed to the player.
-                    if (!MediaFileExtensions.IsSupportedVideoExtension(Path.GetExtension(fileContent.FileName())))
+                    if (!MediaFileExtensions.IsSupportedVideoExtension(Path.GetExtension(fileContent.FileName)))
                     {
                         IsVideo = false;
                         ErrorText = Literal_0314 /* "Unsupported file type." */;
@@ -63,7 +63,7 @@ namespace was.droidtransfer.features.messaging.data
                 // unsupported; only ErrorText marks them.
                 IsVideo = false;
 
-                if (!MediaFileExtensions.IsSupportedImageExtension(Path.GetExtension(fileContent.FileName())))
+                if (!MediaFileExtensions.IsSupportedImageExtension(Path.GetExtension(fileContent.FileName)))
                 {
                     ErrorText = Literal_0314 /* "Unsupported file type." */;
                 }

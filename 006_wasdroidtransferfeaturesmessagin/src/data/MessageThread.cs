@@ -1,4 +1,3 @@
-using Android.Connect.Api;
 using was.droidtransfer.features.data;
 using System;
 using System.Collections.Generic;
@@ -31,18 +30,18 @@ namespace was.droidtransfer.features.messaging.data
         /// <summary>
         /// Returns true if the thread has any attachments
         /// </summary>
-        public bool HasAttachments => Messages.Any(m => m.HasAttachment && (m.ContentType == MessageContentType.Image ||
-            m.ContentType == MessageContentType.Video || m.ContentType == MessageContentType.Audio || m.ContentType == MessageContentType.Contact));
+        public bool HasAttachments => Messages.Any(m => m.ContainsContent && (m.HasContentOfType(MessageContentType.Image) ||
+            m.HasContentOfType(MessageContentType.Video) || m.HasContentOfType(MessageContentType.Audio) || m.HasContentOfType(MessageContentType.Contact)));
 
         /// <summary>
         /// Returns true if there are any images
         /// </summary>
-        public bool HasImages => Messages.Any(m => m.ContentType == MessageContentType.Image);
+        public bool HasImages => Messages.Any(m => m.HasContentOfType(MessageContentType.Image));
 
         /// <summary>
         /// Returns true if there are any videos
         /// </summary>
-        public bool HasVideos => Messages.Any(m => m.ContentType == MessageContentType.Video);
+        public bool HasVideos => Messages.Any(m => m.HasContentOfType(MessageContentType.Video));
 
         /// <summary>
         /// Returns true if the thread contains any received messages
@@ -64,15 +63,16 @@ namespace was.droidtransfer.features.messaging.data
         }
 
         /// <summary>
-        /// Sorts the messages chronologically
+        /// Sorts the messages chronologically, in the given order (the thread view passes the
+        /// user's setting; an export takes the default, oldest first)
         /// </summary>
-        public void SortMessages()
+        public void SortMessages(MessageSortOption sortOrder = MessageSortOption.OldestToNewest)
         {
             // Ties on date are broken by id in the same direction, giving a stable order for
             // messages with equal timestamps.
-            var sortedMessages = SortOptionProvider.MessageSortOrder == MessageSortOrder.Ascending
-                ? Messages.OrderBy(m => m.Date).ThenBy(m => m._id).ToList()
-                : Messages.OrderByDescending(m => m.Date).ThenByDescending(m => m._id).ToList();
+            var sortedMessages = sortOrder == MessageSortOption.OldestToNewest
+                ? Messages.OrderBy(m => m.Date).ThenBy(m => m.Id).ToList()
+                : Messages.OrderByDescending(m => m.Date).ThenByDescending(m => m.Id).ToList();
 
             // Dividers are inserted into the sorted copy before it replaces Messages, so the
             // visible list is never left half-built.
@@ -90,7 +90,7 @@ namespace was.droidtransfer.features.messaging.data
             try
             {
                 // Remove existing day dividers
-                messages.RemoveAll(m => m.ContentType == MessageContentType.DayDivider);
+                messages.RemoveAll(m => m.IsDateSeparator);
 
                 // Insert day dividers
                 var dividerIndexes = new List<(int Index, DateTime Date)>();
@@ -103,7 +103,7 @@ namespace was.droidtransfer.features.messaging.data
                     {
                         // Messages with no body and no attachment get no divider and don't start a
                         // new day, but still count toward the index.
-                        if (!m.HasAttachment && string.IsNullOrWhiteSpace(m.Body))
+                        if (!m.ContainsContent && string.IsNullOrWhiteSpace(m.MessageText))
                             continue;
 
                         var d = m.Date.Date;
@@ -125,7 +125,7 @@ namespace was.droidtransfer.features.messaging.data
                 // and 3 go in at 3 first, then at 0.
                 for (var d = dividerIndexes.Count - 1; d >= 0; d--)
                 {
-                    messages.Insert(dividerIndexes[d].Index, MessageDetail.CreateDayDivider(dividerIndexes[d].Date));
+                    messages.Insert(dividerIndexes[d].Index, new DateSeparatorMessage(dividerIndexes[d].Date));
                 }
             }
             catch (Exception) { }

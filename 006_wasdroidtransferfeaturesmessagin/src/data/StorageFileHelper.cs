@@ -64,7 +64,7 @@ internal static class StorageFileHelper {
     }
   }
   static async Task<StorageFolder> GetTempSubfolderAsync() {
-    StorageFolder folder=await ApplicationData.Current.TemporaryFolder.CreateFolderAsync(StringResources.LookupString(13035), CreationCollisionOption.OpenIfExists);
+    StorageFolder folder=await ApplicationData.Current.TemporaryFolder.CreateFolderAsync(StringResources.GetString(13035), CreationCollisionOption.OpenIfExists);
     return folder;
   }
   public static async Task<string> GetExistingFilePathAsync(string fileName) {

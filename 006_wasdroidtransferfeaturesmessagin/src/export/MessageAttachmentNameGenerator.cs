@@ -20,15 +20,15 @@ namespace was.droidtransfer.features.messaging.export
         {
             increment++;
             
-            // Without color-messaging access only the four-digit counter is used, for example
-            // "0003".
-            if (!FeatureHelper.CanAccessColorMessaging())
+            // Unless attachments are named by date and time, only the four-digit counter is used,
+            // for example "0003".
+            if (!MessagingSettingsPage.AttachmentsDateTimeFileName)
             {
                 return increment.ToString("0000");
             }
 
             var md = MessageDetail;
-            var dt = md?.GetDate() ?? default;
+            var dt = md?.Date ?? default;
 
             // With a known date the name becomes, for example, "0003. IMG_20240115_093012"; a
             // missing detail or default date falls back to the bare counter.

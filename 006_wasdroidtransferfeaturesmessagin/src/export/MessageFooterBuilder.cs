@@ -23,7 +23,7 @@ namespace was.droidtransfer.features.messaging.export
             
             string productAndVersion;
             // Conditionally add version info based on footer style and export format
-            if (options.Format != MessagingExportFormat.ContentView && options.Format != MessagingExportFormat.PDF)
+            if (options.Format != MessagingExportFormat.HTML && options.Format != MessagingExportFormat.PDF)
             {
                 // For TEXT/XLSX/CSV: Full version info in Extended style
                 productAndVersion = $"{productName}" +

@@ -91,7 +91,7 @@ namespace was.droidtransfer.features.messaging.export
 
         /// <summary>
         /// Gets or sets the export format for saved messages.
-        /// Defaults to ContentView for backward compatibility.
+        /// Defaults to HTML.
         /// </summary>
         public MessagingExportFormat Format
         {

@@ -51,8 +51,8 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
     public async Task ExportAsync(string destination, IMessagesRetriever messagesRetriever,
         MessagingExportOptions options)
     {
-        // Ensure that we have a valid WebView and valid queue of messages
-        if (WebViewPdfConverter == null || ItemQueue == null || ItemQueue.Count == 0 ||
+        // Ensure that we have a valid queue of messages, and a valid WebView when saving as PDF
+        if ((options.Format == MessagingExportFormat.PDF && WebViewPdfConverter == null) || ItemQueue == null || ItemQueue.Count == 0 ||
             string.IsNullOrWhiteSpace(destination))
         {
             return;
@@ -62,7 +62,7 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
         FailureCount = 0;
 
         StorageFolder? pdfTempDirectory = null;
-        ECopyStatus copyStatus = ECopyStatus.OperationComplete;
+        ECopyStatus copyStatus = ECopyStatus.OK;
         CancellationTokenSource exportCancellationTokenSource = new();
         ExportCancellationTokenSource = exportCancellationTokenSource;
 
@@ -71,11 +71,8 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
         try
         {
             // Create a temporary directory for PDF export.
-            if (options.ExportFormat == MessagingExportFormat.PDF)
+            if (options.Format == MessagingExportFormat.PDF)
             {
-                // PDFs are produced by rendering HTML in the WebView converter, so the formatter
-                // has to write HTML whenever PDF is chosen.
-                options.ExportHtml = true;
                 // GenerateUniqueName gives each export run its own temp root, so runs that overlap
                 // do not share or delete each other's files.
                 pdfTempDirectory = await ApplicationData.Current.TemporaryFolder
@@ -90,14 +87,14 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
 
             // Any format not listed, PDF included, uses the HTML formatter, which matches the
             // ExportHtml flag set for PDF.
-            IMessageExporter conversationFormatter = options.ExportFormat switch
+            IMessageExporter conversationFormatter = options.Format switch
             {
                 MessagingExportFormat.Text => new TextConversationFormatter(),
                 MessagingExportFormat.StandardCSV => new StandardCsvConversationFormatter(),
                 MessagingExportFormat.ForensicCSV => new ForensicCsvConversationFormatter(),
                 _ => new PrettyHtmlConversationFormatter()
             };
-            if (options.ExportByDay)
+            if (options.IsSingleFileExport)
             {
                 await ExportByDayAsync(this, destination, messagesRetriever, conversationFormatter, options,
                     pdfTempDirectory, exportCancellationTokenSource.Token);
@@ -116,7 +113,7 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
         }
 
         // Cleanup temporary directory
-        if (options.ExportFormat == MessagingExportFormat.PDF && pdfTempDirectory != null)
+        if (options.Format == MessagingExportFormat.PDF && pdfTempDirectory != null)
         {
             try
             {
@@ -171,20 +168,20 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
             worker.OnCopyItemStart(this, progressEvent);
             try
             {
-                MessageConversationQuery query = conversation.PrepareQuery(options.DateFilter, options.SearchFilter);
+                MessageConversationQuery query = new(conversation, options.DateFilterOptions, options.SearchTerm, cancellationToken);
 
                 // Use optimized method to retrieve all messages if possible.
-                MessageThread? messages = options.ThreadOverride?.ThreadId == conversation.ThreadId
-                    ? options.ThreadOverride
-                    : await messagesRetriever.RetrieveMessagesAsync(query, cancellationToken);
+                MessageThread? messages = Equals(options.CachedMessageThread?.Conversation.Id, conversation.Id)
+                    ? options.CachedMessageThread
+                    : await messagesRetriever.GetMessageThreadAsync(query, cancellationToken);
 
                 // A thread that cannot be retrieved ends the whole export, not just this
                 // conversation. The finally block still raises the completion event.
                 if (messages == null || cancellationToken.IsCancellationRequested)
                     break;
 
-                messages.PopulateMessageList(); // Ensure complete thread is loaded
-                if (options.ExportRecentMessagesOnly)
+                messages.SortMessages(); // Ensure complete thread is in order, with its day dividers
+                if (options.Trial)
                 {
                     // This keeps messages up to and including the sixth SMS. MMS and RCS messages
                     // move lastIndex but are not counted. For example, with S M S S S R S S S, the
@@ -194,7 +191,7 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                     var lastIndex = 0;
                     foreach (var detail in messages.Messages)
                     {
-                        if (!detail.IsMms() && !detail.IsRcs())
+                        if (!detail.IsStandardMessage && !detail.IsDateSeparator)
                             totalSmsCount += 1;
 
                         lastIndex += 1;
@@ -227,20 +224,20 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                         options.DirectoryPath);
                 }
 
-                var exportPath = await conversationFormatter.ExportMessageThreadAsync(messages, options, cancellationToken);
+                var exportPath = await conversationFormatter.ExportAsync(messages, options, cancellationToken);
                 if (exportPath == null)
                 {
                     // The first failure ends the loop, so any conversations still in the queue are
                     // neither exported nor counted.
                     worker.FailureCount++;
                     progressEvent.CopyStatus =
-                        cancellationToken.IsCancellationRequested ? ECopyStatus.Cancelled : ECopyStatus.Failed;
+                        cancellationToken.IsCancellationRequested ? ECopyStatus.Cancelled : ECopyStatus.Fail;
                     break;
                 }
 
                 // For PDF, exportPath is the intermediate HTML file. Other formats write straight
                 // to the final file.
-                switch (options.ExportFormat)
+                switch (options.Format)
                 {
                     case MessagingExportFormat.PDF:
                     {
@@ -262,7 +259,7 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                         else
                         {
                             pdfFilePath = FileSystemUtilities.GetSafeSavePath(destination,
-                                PrettyHtmlConversationFormatter.SafeConversationNameFilter(messages.ThreadName) +
+                                FileSystemUtilities.GetSafeFileName(messages.Conversation.Title) +
                                 ".pdf", options.AllowsOverwrite);
                         }
 
@@ -271,25 +268,25 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                         {
                             // A missing converter becomes a false result, so it is handled like a
                             // failed conversion instead of a null reference.
-                            var result = await (WebViewPdfConverter?.SaveAsPdfAsync(exportPath, new()
+                            var result = await (WebViewPdfConverter?.SaveAsPdfAsync(exportPath, new WebViewPDFConverterOptions()
                             {
                                 DestinationPath = pdfFilePath,
-                                UseBatesNumbering = options.ExportWithBatesNumbering,
+                                UseBatesNumbering = options.IncludeBatesNumbering,
                                 BatesNumberingPrefix = options.BatesNumberingPrefix,
-                                IncludePageNumbers = options.ExportWithPageNumbers
+                                IncludePageNumbers = options.IncludePageNumbers
                             }, cancellationToken) ?? Task.FromResult(false));
                             // A false result caused by cancellation is not counted as a failure.
                             if (!result && !cancellationToken.IsCancellationRequested)
                             {
                                 FailureCount += 1;
-                                progressEvent.CopyStatus = ECopyStatus.Failed;
+                                progressEvent.CopyStatus = ECopyStatus.Fail;
                                 ApplicationInsights.TrackTrace("Message thread PDF export failure.",
                                     SeverityLevel.Error);
                             }
                             else if (!cancellationToken.IsCancellationRequested &&
-                                     ValidateCopySuccess(pdfFilePath) == ECopyStatus.Failed)
+                                     ValidateCopySuccess(pdfFilePath) == ECopyStatus.Fail)
                             {
-                                progressEvent.CopyStatus = ECopyStatus.Failed;
+                                progressEvent.CopyStatus = ECopyStatus.Fail;
                             }
                         }
                         catch (Exception ex)
@@ -319,9 +316,9 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                     }
                     default:
                         if (!cancellationToken.IsCancellationRequested &&
-                            ValidateCopySuccess(exportPath) == ECopyStatus.Failed)
+                            ValidateCopySuccess(exportPath) == ECopyStatus.Fail)
                         {
-                            progressEvent.CopyStatus = ECopyStatus.Failed;
+                            progressEvent.CopyStatus = ECopyStatus.Fail;
                         }
 
                         break;
@@ -357,25 +354,25 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
             worker.OnCopyItemStart(this, progressEvent);
             try
             {
-                MessageConversationQuery query = conversation.PrepareQuery(options.DateFilter, options.SearchFilter);
+                MessageConversationQuery query = new(conversation, options.DateFilterOptions, options.SearchTerm, cancellationToken);
 
                 // Use optimized method to retrieve all messages if possible.
-                MessageThread? messages = options.ThreadOverride?.ThreadId == conversation.ThreadId
-                    ? options.ThreadOverride
-                    : await messagesRetriever.RetrieveMessagesAsync(query, cancellationToken);
+                MessageThread? messages = Equals(options.CachedMessageThread?.Conversation.Id, conversation.Id)
+                    ? options.CachedMessageThread
+                    : await messagesRetriever.GetMessageThreadAsync(query, cancellationToken);
 
                 // Break out of our loop if we were unable to retrieve the thread
                 if (messages == null || cancellationToken.IsCancellationRequested)
                     break;
 
-                messages.PopulateMessageList(); // Ensure complete thread is loaded
-                if (options.ExportRecentMessagesOnly)
+                messages.SortMessages(); // Ensure complete thread is in order, with its day dividers
+                if (options.Trial)
                 {
                     int totalSmsCount = 0;
                     int lastIndex = 0;
                     foreach (var detail in messages.Messages)
                     {
-                        if (!detail.IsMms() && !detail.IsRcs())
+                        if (!detail.IsStandardMessage && !detail.IsDateSeparator)
                             totalSmsCount += 1;
 
                         lastIndex += 1;
@@ -436,11 +433,11 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                 // as failed.
                 worker.FailureCount = worker.TotalItemCount;
                 combinedExportEventArgs.CopyStatus =
-                    cancellationToken.IsCancellationRequested ? ECopyStatus.Cancelled : ECopyStatus.Failed;
+                    cancellationToken.IsCancellationRequested ? ECopyStatus.Cancelled : ECopyStatus.Fail;
                 return;
             }
 
-            switch (options.ExportFormat)
+            switch (options.Format)
             {
                 case MessagingExportFormat.PDF:
                 {
@@ -461,32 +458,32 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                         // With no name given, the PDF is named after the first collected thread
                         // only.
                         pdfFilePath = FileSystemUtilities.GetSafeSavePath(destination,
-                            PrettyHtmlConversationFormatter.SafeConversationNameFilter(messageThreads[0].ThreadName) +
+                            FileSystemUtilities.GetSafeFileName(messageThreads[0].Conversation.Title) +
                             ".pdf", options.AllowsOverwrite);
                     }
 
                     Exception? exportException = null;
                     try
                     {
-                        var result = await (WebViewPdfConverter?.SaveAsPdfAsync(exportPath, new()
+                        var result = await (WebViewPdfConverter?.SaveAsPdfAsync(exportPath, new WebViewPDFConverterOptions()
                         {
                             DestinationPath = pdfFilePath,
-                            UseBatesNumbering = options.ExportWithBatesNumbering,
+                            UseBatesNumbering = options.IncludeBatesNumbering,
                             BatesNumberingPrefix = options.BatesNumberingPrefix,
-                            IncludePageNumbers = options.ExportWithPageNumbers
+                            IncludePageNumbers = options.IncludePageNumbers
                         }, cancellationToken) ?? Task.FromResult(false));
                         if (!result && !cancellationToken.IsCancellationRequested)
                         {
                             worker.FailureCount = worker.TotalItemCount;
-                            combinedExportEventArgs.CopyStatus = ECopyStatus.Failed;
+                            combinedExportEventArgs.CopyStatus = ECopyStatus.Fail;
                             ApplicationInsights.TrackTrace("Message thread PDF export failure.",
                                 SeverityLevel.Error);
                         }
                         else if (!cancellationToken.IsCancellationRequested &&
-                                 ValidateCopySuccess(pdfFilePath) == ECopyStatus.Failed)
+                                 ValidateCopySuccess(pdfFilePath) == ECopyStatus.Fail)
                         {
                             worker.FailureCount = worker.TotalItemCount;
-                            combinedExportEventArgs.CopyStatus = ECopyStatus.Failed;
+                            combinedExportEventArgs.CopyStatus = ECopyStatus.Fail;
                         }
                         else
                         {
@@ -520,10 +517,10 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
                 }
                 default:
                     if (!cancellationToken.IsCancellationRequested &&
-                        ValidateCopySuccess(exportPath) == ECopyStatus.Failed)
+                        ValidateCopySuccess(exportPath) == ECopyStatus.Fail)
                     {
                         worker.FailureCount = worker.TotalItemCount;
-                        combinedExportEventArgs.CopyStatus = ECopyStatus.Failed;
+                        combinedExportEventArgs.CopyStatus = ECopyStatus.Fail;
                     }
                     else
                     {

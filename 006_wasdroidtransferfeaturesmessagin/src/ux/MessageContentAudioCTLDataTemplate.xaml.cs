@@ -50,26 +50,26 @@ namespace was.droidtransfer.features.messaging.ux
                 {
                     border.PointerPressed -= MessageAttachmentAudioFile_OnPointerPressed;
 
-                    String? filePath = await VideoPathResolver.ResolvePathAsync(ContentFileNamer.GetFileName(messageContent));
+                    String? filePath = await StorageFileHelper.GetExistingFilePathAsync(messageContent.FileName);
                     if (filePath is null)
                     {
-                        filePath = await VideoUrlResolver.ResolveUrlAsync(ContentFileNamer.GetFileName(messageContent));
+                        filePath = await StorageFileHelper.CreateFileAndGetPathAsync(messageContent.FileName);
                         if (filePath is null)
                         {
                             if (border.Child is StackPanel stackPanel && stackPanel.Children.OfType<TextBlock>().FirstOrDefault() is { } textBlock)
                             {
-                                textBlock.Text = MessageAttachmentFileUc.MESSAGE_NOT_AVAILABLE;
+                                textBlock.Text = "...";
                             }
 
                             return;
                         }
 
-                        bool savedAudioClip = await ContentDownloader.DownloadAsync(messageContent, filePath, default);
+                        bool savedAudioClip = await messageContent.DownloadToFileAsync(filePath, default);
                         if (!savedAudioClip)
                         {
                             if (border.Child is StackPanel stackPanel && stackPanel.Children.OfType<TextBlock>().FirstOrDefault() is { } textBlock)
                             {
-                                textBlock.Text = MessageAttachmentFileUc.MESSAGE_NOT_AVAILABLE;
+                                textBlock.Text = "...";
                             }
 
                             return;
@@ -86,7 +86,7 @@ namespace was.droidtransfer.features.messaging.ux
                     MenuFlyout menuFlyout = new MenuFlyout();
                     MenuFlyoutItem menuFlyoutItem = new MenuFlyoutItem
                     {
-                        Text = Globalization.Strings.String_FormMain_Message_Menu_Save,
+                        Text = Messages.String_FormMain_Message_Menu_Save,
                         Tag = messageContent,
                         Icon = new FontIcon { Glyph = "\uE896" },
                     };
@@ -118,7 +118,7 @@ namespace was.droidtransfer.features.messaging.ux
                     };
                     ToolTip toolTip = new ToolTip
                     {
-                        Content = Globalization.Strings.String_FormMain_Message_Menu_Save
+                        Content = Messages.String_FormMain_Message_Menu_Save
                     };
                     saveOptionButton.Click += MessageContentSaveOption_OnClick;
                     ToolTipService.SetToolTip(saveOptionButton, toolTip);

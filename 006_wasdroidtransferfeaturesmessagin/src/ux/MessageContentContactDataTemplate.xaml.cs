@@ -21,7 +21,7 @@ public sealed partial class MessageContentContactDataTemplate : ResourceDictiona
 
     private async void ElementDataContextChanged(object sender, DataContextChangedEventArgs args)
     {
-        if ((args.NewValue is IMessageContent content) && (content.Content_Type() == MessageContentType.Contact)
+        if ((args.NewValue is IMessageContent content) && (content.ContentType == MessageContentType.Contact)
             && (sender is Grid mainContainer))
         {
             // Children are found by position, so the template's element order must stay as
@@ -36,7 +36,7 @@ public sealed partial class MessageContentContactDataTemplate : ResourceDictiona
             {
                 // Only the first card is shown; reader failures are swallowed so a malformed card
                 // leaves the item blank instead of faulting the async void handler.
-                if ((await content.Content_Text() is string vCardString) && (await VCardReader.ReadAsync(vCardString) is IEnumerable<VCardContent> vCards))
+                if ((await content.GetContentAsync(2) is string vCardString) && (await VCardReader.ReadAsync(vCardString) is IEnumerable<VCardContent> vCards))
                     vCard = vCards.FirstOrDefault();
             }
             catch { }
@@ -45,7 +45,7 @@ public sealed partial class MessageContentContactDataTemplate : ResourceDictiona
             // neither handler can fire without a parsed card.
             if (vCard == null)
             {
-                textBlock.Text = Shorthand.EMPTY_STRING;
+                textBlock.Text = string.Empty;
                 return;
             }
 

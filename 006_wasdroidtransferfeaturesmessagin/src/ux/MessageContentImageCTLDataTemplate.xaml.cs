@@ -37,7 +37,7 @@ namespace was.droidtransfer.features.messaging.ux
 			// stays and pressing again does nothing.
 			border.PointerPressed -= this.ImageContentBorder_PointerPressed;
 
-			var content_bytes = await ActiveApp.MessagesProvider.RetrieveMessageContentResult(content.Uuid, 2);
+			var content_bytes = await content.GetContentAsync(2);
 			if (content_bytes is not byte[] bytes || bytes.Length == 0)
 			{
 				// The failure text appears only when the placeholder's child is a StackPanel
@@ -47,7 +47,7 @@ namespace was.droidtransfer.features.messaging.ux
 					var loading_label = loading_panel.Children.OfType<TextBlock>().FirstOrDefault();
 
 					if (loading_label is not null)
-						loading_label.Text = ActiveApp.TextProvider.ConvertUnexpectedFailureToString();
+						loading_label.Text = "...";
 				}
 
 				return;
@@ -55,14 +55,14 @@ namespace was.droidtransfer.features.messaging.ux
 
 			// A converter result that is not a BitmapImage is treated like empty bytes and shows
 			// the same failure text.
-			if (new converters.ByteArrayToBitmapImageConverter().Convert(bytes, typeof(Microsoft.UI.Xaml.Media.Imaging.BitmapImage), string.Empty, string.Empty) is not Microsoft.UI.Xaml.Media.Imaging.BitmapImage image)
+			if (new was.droidtransfer.features.converters.ByteArrayToBitmapImageConverter().Convert(bytes, typeof(Microsoft.UI.Xaml.Media.Imaging.BitmapImage), string.Empty, string.Empty) is not Microsoft.UI.Xaml.Media.Imaging.BitmapImage image)
 			{
 				if (border.Child is StackPanel loading_panel)
 				{
 					var loading_label = loading_panel.Children.OfType<TextBlock>().FirstOrDefault();
 
 					if (loading_label is not null)
-						loading_label.Text = ActiveApp.TextProvider.ConvertUnexpectedFailureToString();
+						loading_label.Text = "...";
 				}
 
 				return; 
@@ -91,7 +91,7 @@ namespace was.droidtransfer.features.messaging.ux
 			// and buttons, which have no reliable DataContext here.
 			var save_flyout_item = new MenuFlyoutItem()
 			{
-				Text = ActiveApp.TextProvider.ConvertMessageContentFileTypeToString(messages.IMessage.StringLevel.eTypeShortDotLevel),
+				Text = Messages.MessagingSaveImage,
 				Tag = content,
 				Icon = new FontIcon() { Glyph = "\uE723" }
 			};
@@ -102,7 +102,7 @@ namespace was.droidtransfer.features.messaging.ux
 
 			var copy_flyout_item = new MenuFlyoutItem()
 			{
-				Text = ActiveApp.TextProvider.ConvertMessageContentFileTypeToString(messages.IMessage.StringLevel.eTypeDotLevel),
+				Text = Messages.MessagingPreviewImage,
 				Tag = content,
 				Icon = new FontIcon() { Glyph = "\uE8C8" }
 			};
@@ -141,7 +141,7 @@ namespace was.droidtransfer.features.messaging.ux
 
 			var save_tooltip = new ToolTip()
 			{
-				Content = ActiveApp.TextProvider.ConvertMessageContentFileTypeToString(messages.IMessage.StringLevel.eTypeShortDotLevel),
+				Content = Messages.MessagingSaveImage,
 			};
 
 			save_button.Click += this.MenuFlyOutItemSaveTaggedImage_Click;
@@ -161,7 +161,7 @@ namespace was.droidtransfer.features.messaging.ux
 
 			var copy_tooltip = new ToolTip()
 			{
-				Content = ActiveApp.TextProvider.ConvertMessageContentFileTypeToString(messages.IMessage.StringLevel.eTypeDotLevel),
+				Content = Messages.MessagingPreviewImage,
 			};
 
 			copy_button.Click += this.MenuFlyOutItemCopyImageToClipboard_Click;

@@ -24,13 +24,13 @@ public partial class MessageContentImageDataTemplate : ResourceDictionary
         {
             // GIF files skip thumbnail extraction and always load the full data, so a GIF is never
             // reduced to a single still thumbnail frame.
-            bool shouldExtractThumbnail = !imageRef.Content.FileId.EndsWith(".gif", StringComparison.InvariantCultureIgnoreCase);
-            byte[]? thumbnailData = shouldExtractThumbnail ? await imageRef.ExtractThumbnail(800) : null;
+            bool shouldExtractThumbnail = !imageRef.Content.FileName.EndsWith(".gif", StringComparison.InvariantCultureIgnoreCase);
+            byte[]? thumbnailData = shouldExtractThumbnail ? await imageRef.ReadBytesAsync(800) : null;
             // A null or empty thumbnail falls back to the full picture data; if that is also null
             // or empty, the image keeps whatever Source it already has.
             if (thumbnailData == null || thumbnailData.Length == 0)
             {
-                if (await imageRef.Data() is byte[] imageData && imageData != null && imageData.Length > 0)
+                if (await imageRef.LoadContentAsync() is byte[] imageData && imageData != null && imageData.Length > 0)
                 {
                     thumbnailData = imageData;
                 }
@@ -180,7 +180,7 @@ public partial class MessageContentImageDataTemplate : ResourceDictionary
         }
         else
         {
-            var gb = StoryboardFactory.CreateSlideFromBottomAnimation(panel);
+            var gb = LoadingAnimations.CreateSlideFromBottomAnimation(panel);
             gb.Begin();
             panel.Tag = gb;
         }

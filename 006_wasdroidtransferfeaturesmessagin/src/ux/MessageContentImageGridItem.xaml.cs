@@ -38,10 +38,10 @@ public sealed partial class MessageContentImageGridItem : UserControl
 
         try
         {
-            if (messageContent.GetMessageContentType() == MessageContentType.Image)
+            if (messageContent.ContentType == MessageContentType.Image)
             {
                 // Only the path extension decides HEIC handling, compared case-insensitively.
-                bool isHeicImage = messageContent.GetFilePath().EndsWith(".heic", StringComparison.OrdinalIgnoreCase) || messageContent.GetFilePath().EndsWith(".heif", StringComparison.OrdinalIgnoreCase);
+                bool isHeicImage = messageContent.FileName.EndsWith(".heic", StringComparison.OrdinalIgnoreCase) || messageContent.FileName.EndsWith(".heif", StringComparison.OrdinalIgnoreCase);
                 if (isHeicImage)
                 {
                     this.DispatcherQueue.TryEnqueue(() =>

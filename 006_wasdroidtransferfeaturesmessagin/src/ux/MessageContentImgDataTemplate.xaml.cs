@@ -11,7 +11,6 @@ using was.android.communication.client;
 using was.droidtransfer;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.messaging.data;
-using was.droidtransfer.features.messaging.speakers;
 using was.droidtransfer.features.controls;
 
 namespace was.droidtransfer.features.messaging.ux
@@ -56,7 +55,7 @@ namespace was.droidtransfer.features.messaging.ux
 
                         // A cached copy is looked up first, so nothing is fetched from the phone
                         // when the video is already on disk.
-                        string? fileToDisplay = await VideoPathResolver.HandleReadImageCachePath(ContentFileNamer.GetMessageContentFileName(content));
+                        string? fileToDisplay = await StorageFileHelper.GetExistingFilePathAsync(content.FileName);
                         if (fileToDisplay == null)
                         {
                             // Helper versions below 5.11 send the preview bytes directly, and the
@@ -67,9 +66,9 @@ namespace was.droidtransfer.features.messaging.ux
                                 // If the helper returns null or an empty array, nothing is written
                                 // and fileToDisplay stays null. The check after this block then
                                 // shows the error.
-                                if ((await ContactReader.GetMessageContents(content, Android.Helpers.VideoSize.PreviewVideo)) is byte[] bvideoPreview && bvideoPreview.Length > 0)
+                                if ((await content.GetContentAsync(2)) is byte[] bvideoPreview && bvideoPreview.Length > 0)
                                 {
-                                    string? srawVideo = await ThumbnailPathResolver.HandleCreateVideoCachePath(bvideoPreview, ContentFileNamer.GetMessageContentFileName(content));
+                                    string? srawVideo = await StorageFileHelper.WriteBytesToFileAsync(bvideoPreview, content.FileName);
                                     if (srawVideo == null)
                                     {
                                         // The status TextBlock is taken to be the first TextBlock
@@ -87,7 +86,7 @@ namespace was.droidtransfer.features.messaging.ux
                             }
                             else
                             {
-                                string? readPath = await VideoUrlResolver.HandleReadFromCacheNativePath(ContentFileNamer.GetMessageContentFileName(content));
+                                string? readPath = await StorageFileHelper.CreateFileAndGetPathAsync(content.FileName);
                                 if (readPath == null)
                                 {
                                     if (control.Child is StackPanel panelerr && panelerr.Children.OfType<TextBlock>().FirstOrDefault() is TextBlock err)
@@ -136,7 +135,7 @@ namespace was.droidtransfer.features.messaging.ux
                                 {
                                     // A thrown exception is treated the same as a false result, so
                                     // both end in the error text below.
-                                    isDownloadedFile = await ContentDownloader.HandleSaveCache(content, readPath);
+                                    isDownloadedFile = await content.DownloadToFileAsync(readPath);
                                 }
                                 catch
                                 {
@@ -192,7 +191,7 @@ namespace was.droidtransfer.features.messaging.ux
                         // shared click handlers read it from there rather than from DataContext.
                         var _menuSaveVideo = new MenuFlyoutItem()
                         {
-                            Text = ResourceExtensions.GetLocalized("MessagingSaveVideo/Text"),
+                            Text = Messages.MessagingSaveVideo,
                             Tag = content,
                             Icon = new FontIcon()
                             {
@@ -203,7 +202,7 @@ namespace was.droidtransfer.features.messaging.ux
                         menu.Items.Add(_menuSaveVideo);
                         var _menuShowWindow = new MenuFlyoutItem()
                         {
-                            Text = ResourceExtensions.GetLocalized("MessagingPreviewVideo/Text"),
+                            Text = Messages.MessagingPreviewVideo,
                             Tag = content,
                             Icon = new FontIcon()
                             {
@@ -241,7 +240,7 @@ namespace was.droidtransfer.features.messaging.ux
                         };
                         ToolTip _tipReadImage = new ToolTip()
                         {
-                            Content = ResourceExtensions.GetLocalized("MessagingSaveVideo/Text")
+                            Content = Messages.MessagingSaveVideo
                         };
                         _btnReadImage.Click += ReadFileIconCTL_OnRequestSaveVideoFromMessageContent;
                         ToolTipService.SetToolTip(_btnReadImage, _tipReadImage);
@@ -260,7 +259,7 @@ namespace was.droidtransfer.features.messaging.ux
                         };
                         ToolTip _tipCollapseImage = new ToolTip()
                         {
-                            Content = ResourceExtensions.GetLocalized("MessagingPreviewVideo/Text")
+                            Content = Messages.MessagingPreviewVideo
                         };
                         _btnCollapseImage.Click += ReadFileIconCTL_OnRequestPreviewVideoInMessageContent;
                         ToolTipService.SetToolTip(_btnCollapseImage, _tipCollapseImage);

@@ -7,10 +7,10 @@ using was.droidtransfer.features.messaging.data;
 namespace was.droidtransfer.features.messaging.ux;
 
 /// <summary>
-/// Chooses how an attachment is displayed from its content type, the phone helper version and a
-/// feature switch.
+/// Chooses how an attachment is displayed from its content type, the phone helper version and the
+/// click-to-load setting.
 /// </summary>
-internal class MessageContentTemplateSelector : DataTemplateSelector
+public class MessageContentTemplateSelector : DataTemplateSelector
 {
     /// <summary>
     /// Each slot is set from markup through its property; an unset slot stays null.
@@ -179,56 +179,56 @@ internal class MessageContentTemplateSelector : DataTemplateSelector
             // failing.
             if (content == null)
             {
-                return DefaultTemplateProvider.eaf(this);
+                return UnknownTemplate;
             }
 
-            // Helpers at version 4.09 or later pick audio by the feature switch like image and
+            // Helpers at version 4.09 or later pick audio by the click-to-load setting like image and
             // video; older helpers always get the plain audio template.
             if (AndroidClient.HelperVersion >= 4.09)
             {
-                switch (MessageContentTypeResolver.dli(content))
+                switch (content.ContentType)
                 {
                     case MessageContentType.Image:
-                        // The feature switch chooses between the current and the legacy image
-                        // template; video and audio follow the same pattern.
-                        return FeatureFlags2.eah() ? ImageTemplateFactory.eal(this) : ImageLegacyTemplateFactory.eaj(this);
+                        // The click-to-load setting chooses between the template that loads at once
+                        // and the one that loads on a click; video and audio follow the same pattern.
+                        return !MessagingSettingsPage.ClickToLoadMedia ? ImageTemplate : ImageFallbackTemplate;
                     case MessageContentType.Video:
-                        return FeatureFlags2.eah() ? VideoTemplateFactory.eap(this) : VideoLegacyTemplateFactory.ean(this);
+                        return !MessagingSettingsPage.ClickToLoadMedia ? VideoTemplate : VideoFallbackTemplate;
                     case MessageContentType.Audio:
-                        return FeatureFlags2.eah() ? AudioTemplateFactory.eat(this) : AudioLegacyTemplateFactory.ear(this);
+                        return !MessagingSettingsPage.ClickToLoadMedia ? AudioTemplate : AudioFallbackTemplate;
                     case MessageContentType.Text:
-                        return TextTemplateFactory.eav(this);
+                        return TextTemplate;
                     case MessageContentType.Contact:
-                        return ContactTemplateFactory.eax(this);
+                        return ContactTemplate;
                     case MessageContentType.Document:
-                        return DocumentTemplateFactory.eaz(this);
+                        return DocumentTemplate;
                     default:
-                        return DefaultTemplateProvider.eaf(this);
+                        return UnknownTemplate;
                 }
             }
 
-            // Same mapping as above except audio, which here ignores the feature switch.
-            switch (MessageContentTypeResolver.dli(content))
+            // Same mapping as above except audio, which here ignores the click-to-load setting.
+            switch (content.ContentType)
             {
                 case MessageContentType.Image:
-                    return FeatureFlags2.eah() ? ImageTemplateFactory.eal(this) : ImageLegacyTemplateFactory.eaj(this);
+                    return !MessagingSettingsPage.ClickToLoadMedia ? ImageTemplate : ImageFallbackTemplate;
                 case MessageContentType.Video:
-                    return FeatureFlags2.eah() ? VideoTemplateFactory.eap(this) : VideoLegacyTemplateFactory.ean(this);
+                    return !MessagingSettingsPage.ClickToLoadMedia ? VideoTemplate : VideoFallbackTemplate;
                 case MessageContentType.Audio:
-                    return AudioPlainTemplateFactory.ebb(this);
+                    return GenericTemplate;
                 case MessageContentType.Text:
-                    return TextTemplateFactory.eav(this);
+                    return TextTemplate;
                 case MessageContentType.Contact:
-                    return ContactTemplateFactory.eax(this);
+                    return ContactTemplate;
                 case MessageContentType.Document:
-                    return DocumentTemplateFactory.eaz(this);
+                    return DocumentTemplate;
                 default:
-                    return DefaultTemplateProvider.eaf(this);
+                    return UnknownTemplate;
             }
         }
         catch (Exception)
         {
-            return DefaultTemplateProvider.eaf(this);
+            return UnknownTemplate;
         }
     }
 
@@ -237,6 +237,6 @@ internal class MessageContentTemplateSelector : DataTemplateSelector
     /// </summary>
     protected override DataTemplate SelectTemplateCore(object item, DependencyObject container)
     {
-        return base.SelectTemplateCore(item);
+        return SelectTemplateCore(item);
     }
 }

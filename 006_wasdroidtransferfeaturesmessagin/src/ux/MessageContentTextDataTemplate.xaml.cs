@@ -18,7 +18,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
 
     public MessageContentTextDataTemplate()
     {
-        ComponentLoader.ebd(this);
+        InitializeComponent();
     }
 
     private async void OnTextLoaded(object sender, RoutedEventArgs args)
@@ -27,7 +27,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
         if (textBlock == null) return;
         MessageContentLoader loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
         if (loader == null) return;
-        string text = (await ContentTextLoader.dzv(loader)) as string;
+        string text = (await loader.LoadContentAsync()) as string;
         if (text != null)
         {
             textBlock.Text = text;
@@ -45,7 +45,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
             MessageContentLoader previousLoader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
             if (previousLoader != null)
             {
-                ContentHandleReleaser.dyp(previousLoader);
+                previousLoader.Dispose();
                 ((FrameworkElement)textBlock).Tag = null;
             }
         }
@@ -54,16 +54,16 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
             loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
             if (loader != null)
             {
-                if ((object)ContentHandleResolver.dyr(loader) == (object)content) return;
-                ContentHandleReleaser.dyp(loader);
-                loader = ContentHandleFactory.dyt(content);
+                if ((object)loader.Content == (object)content) return;
+                loader.Dispose();
+                loader = new MessageContentLoader(content);
                 textBlock.Text = string.Empty;
                 ((FrameworkElement)textBlock).Tag = loader;
             }
             else
             {
                 textBlock.Text = string.Empty;
-                ((FrameworkElement)textBlock).Tag = ContentHandleFactory.dyt(content);
+                ((FrameworkElement)textBlock).Tag = new MessageContentLoader(content);
             }
         }
     }
@@ -72,8 +72,8 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
     {
         TextBlock textBlock = sender as TextBlock;
         MessageContentLoader loader;
-        if ((textBlock == null) || ((loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader) == null) || ContentHandleValidator.dyz(loader)) return;
-        ContentHandleCloser.dzb(loader);
+        if ((textBlock == null) || ((loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader) == null) || loader.IsDisposed) return;
+        loader.Dispose();
     }
 
     private void OnBorderLoaded(object sender, RoutedEventArgs args)
@@ -94,7 +94,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
                 return;
             }
         }
-        Storyboard newStoryboard = StoryboardFactory.dxx(border);
+        Storyboard newStoryboard = LoadingAnimations.CreatePulseAnimation(border);
         newStoryboard.Begin();
         ((FrameworkElement)border).Tag = newStoryboard;
     }
@@ -114,7 +114,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
     {
         if (contentLoaded) return;
         contentLoaded = true;
-        Uri resourceLocator = new Uri(StringResources.LookupString(24658));
+        Uri resourceLocator = new Uri(StringResources.GetString(24658));
         Application.LoadComponent(this, resourceLocator, ComponentResourceLocation.Nested);
     }
 

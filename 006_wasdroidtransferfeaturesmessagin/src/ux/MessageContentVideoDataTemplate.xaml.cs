@@ -74,7 +74,7 @@ namespace was.droidtransfer.features.messaging.ux
 
             var value = args.NewValue;
             var op = value as IMessageContent;
-            if(op is null || op.MessageContentType != MessageContentType.Video)
+            if(op is null || op.ContentType != MessageContentType.Video)
             {
                 VideoPreviewContainer.Visibility = Visibility.Visible;
                 StopProgressLineAnimation(ProgressIndicator);
@@ -86,7 +86,7 @@ namespace was.droidtransfer.features.messaging.ux
             // same fallback: the plain preview container is shown and the progress animation is
             // stopped. Each early return below must do the same so the progress line never keeps
             // running.
-            var dataTypeExpression = FeatureFlagEvaluator.Evaluate(FeatureContextProvider.GetContext(), op, typeof(bool), string.Empty, string.Empty);
+            var dataTypeExpression = !MessagingSettingsPage.ClickToLoadMedia;
 
             if (dataTypeExpression is bool result && result)
             {
@@ -105,9 +105,9 @@ namespace was.droidtransfer.features.messaging.ux
             // whole video cached locally before anything is shown. The thumbnail is requested at
             // 256, and the call is not cancellable, so a slow phone keeps this handler suspended
             // until it returns.
-            if (op.MessageContentAndroidPreview > 0 && AndroidClient.HelperVersion >= 5.11)
+            if (op.HasPreview && AndroidClient.HelperVersion >= 5.11)
             {
-                var data = await op.MessageContentAndroidGetThumbnailBinaryAsync(256, CancellationToken.None);
+                var data = await op.DownloadThumbnailAsync(256, CancellationToken.None);
                 if (data is null || data.Length == 0)
                 {
                     VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -136,12 +136,12 @@ namespace was.droidtransfer.features.messaging.ux
                 // The cache lookup and the save both key on the same file name from
                 // ContentFileNamer, so a file saved here is found by the lookup on the next data
                 // context change and is not read from the phone again.
-                var localFile = await VideoPathResolver.AssertMessageContentLocallyCachedAsync(ContentFileNamer.GetFileName(op));
+                var localFile = await StorageFileHelper.GetExistingFilePathAsync(op.FileName);
                 if (localFile is null)
                 {
                     // An empty byte array is treated like null: both show the fallback preview
                     // instead of handing an empty file to the player.
-                    var content = await ContactReader.ReadMessageContentAsync(op, 2, CancellationToken.None) as byte[];
+                    var content = await op.GetContentAsync(2, CancellationToken.None) as byte[];
                     if (content is null || content.Length == 0)
                     {
                         VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -149,7 +149,7 @@ namespace was.droidtransfer.features.messaging.ux
                         return;
                     }
 
-                    var savedFile = await ThumbnailPathResolver.SaveMessageContentAsync(content, ContentFileNamer.GetFileName(op));
+                    var savedFile = await StorageFileHelper.WriteBytesToFileAsync(content, op.FileName);
                     if (savedFile is null)
                     {
                         VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -224,14 +224,14 @@ namespace was.droidtransfer.features.messaging.ux
                     ProgressIndicator.Visibility = Visibility.Collapsed;
                     var value = grid.DataContext;
                     var op = value as IMessageContent;
-                    if (op is null || op.MessageContentType != MessageContentType.Video)
+                    if (op is null || op.ContentType != MessageContentType.Video)
                     {
                         VideoOverlayProgressContainer.Visibility = Visibility.Collapsed;
                         VideoOverlayProgressIndicatorLine.Visibility = Visibility.Visible;
                         return;
                     }
 
-                    var dataTypeExpression = FeatureFlagEvaluator.Evaluate(FeatureContextProvider.GetContext(), op, typeof(bool), string.Empty, string.Empty);
+                    var dataTypeExpression = !MessagingSettingsPage.ClickToLoadMedia;
 
                     if (dataTypeExpression is bool result && result)
                     {
@@ -248,10 +248,10 @@ namespace was.droidtransfer.features.messaging.ux
                     // First a cached file is looked for. If there is none, a target path is
                     // resolved and the content is downloaded into it; a null at either step shows
                     // the progress indicator line again and leaves the player empty.
-                    var localFile = await VideoPathResolver.AssertMessageContentLocallyCachedAsync(ContentFileNamer.GetFileName(op));
+                    var localFile = await StorageFileHelper.GetExistingFilePathAsync(op.FileName);
                     if (localFile is null)
                     {
-                        localFile = await VideoUrlResolver.RetrieveMessageContentLocallyCachedExceptionAsync(ContentFileNamer.GetFileName(op));
+                        localFile = await StorageFileHelper.CreateFileAndGetPathAsync(op.FileName);
                         if (localFile is null)
                         {
                             VideoOverlayProgressContainer.Visibility = Visibility.Collapsed;
@@ -302,7 +302,7 @@ namespace was.droidtransfer.features.messaging.ux
                             // Any exception from the download counts as a failure, so the UI
                             // returns to its idle overlay state instead of the async void handler
                             // ending in an unhandled exception.
-                            downloaded = await ContentDownloader.RetrieveMessageContentLocallyCachedAsync(op, localFile, CancellationToken.None);
+                            downloaded = await op.DownloadToFileAsync(localFile, CancellationToken.None);
                         }
                         catch (Exception)
                         {
@@ -396,7 +396,7 @@ namespace was.droidtransfer.features.messaging.ux
                 return;
             }
 
-            sb = StoryboardFactory.CreateAnimateProgressLine(element);
+            sb = LoadingAnimations.CreateAnimateProgressLine(element);
 
             sb.Begin();
             element.Tag = sb;
@@ -551,7 +551,6 @@ namespace was.droidtransfer.features.messaging.ux
         [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.UI.Xaml.Markup.Compiler"," 3.0.0.2605")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::WinRT.WinRTRuntimeClassNameAttribute("Microsoft.UI.Xaml.IDataTemplateExtension")]
-        [global::WinRT.WinRTExposedTypeAttribute(typeof(global::WinRT.was_droidtransfer_features_messagingVtableClasses.MessageBindingVtable))]
         private class MessageItemBindings :
             global::Microsoft.UI.Xaml.IDataTemplateExtension,
             global::Microsoft.UI.Xaml.Markup.IDataTemplateComponent,

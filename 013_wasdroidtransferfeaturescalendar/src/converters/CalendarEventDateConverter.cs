@@ -100,9 +100,9 @@ internal class CalendarPropertyValueConverter : IValueConverter
     public object Convert(object value, Type targetType, object parameter, string language)
     {
         if (value is not Ical.Net.CalendarPropertyList props) return null;
-        // Reads the property stored under the key "Description"; any other value type gives null.
-        if (!props.ContainsKey("Description")) return null;
-        return props["Description"]?.Value as string;
+        // Reads the calendar's name, stored under the key "NAME"; any other value type gives null.
+        if (!props.ContainsKey("NAME")) return null;
+        return props["NAME"]?.Value as string;
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, string language)

@@ -58,7 +58,7 @@ namespace was.droidtransfer.features.calendars.data
                     
                     foreach (var evt in events)
                     {
-                        var calendarEvt = evt.ConvertToCalendarEvent(calendarColor);
+                        var calendarEvt = CalendarHelper.ToCalendarEvent(evt, calendarColor);
 
                         // Events that fail to convert are skipped without a log entry.
                         if (calendarEvt is not null)
@@ -71,8 +71,8 @@ namespace was.droidtransfer.features.calendars.data
                     // out of the result.
                     if (icalendarCalendar.Events.Count > 0)
                     {
-                        icalendarCalendar.AddProperty(new CalendarProperty("DISPLAY-NAME", calendar.DisplayName ?? ""));
-                        icalendarCalendar.AddProperty(new CalendarProperty(nameof(was.android.connect.common.calendars.Calendar.Id), calendar.Id));
+                        icalendarCalendar.AddProperty(new CalendarProperty("NAME", calendar.DisplayName ?? ""));
+                        icalendarCalendar.AddProperty(new CalendarProperty("CALID", calendar.Id));
                         icalendarCalendar.AddProperty(new CalendarProperty(nameof(was.android.connect.common.calendars.Calendar.Color), calendarColor));
                         icalendarCalendars.Add(icalendarCalendar);
                     }

@@ -6,6 +6,7 @@ using Ical.Net.CalendarComponents;
 using Ical.Net.DataTypes;
 using Ical.Net.Serialization;
 using was.android.connect.common.calendars;
+using Calendar = Ical.Net.Calendar;
 using CalendarEvent = Ical.Net.CalendarComponents.CalendarEvent;
 
 namespace was.droidtransfer.features.calendars.data;
@@ -58,7 +59,7 @@ internal static class CalendarHelper
             newEvent.Alarms.Add(new Alarm()
             {
                 Action = "DISPLAY",
-                Trigger = new Trigger(new Duration(Minutes: -15))
+                Trigger = new Trigger(new Duration(minutes: -15))
             });
         }
 
@@ -85,10 +86,10 @@ internal static class CalendarHelper
 
             foreach (var newCalendar in calendars)
             {
-                // Recurring events whose first start is before the window are filtered out here,
-                // even if later occurrences fall inside it.
+                // Single events before the window are left out; recurring ones stay, as later
+                // occurrences may fall inside it.
                 var relevant = newCalendar.Events
-                    .Where(evt => evt.Start?.Value >= fromDateTimeStart);
+                    .Where(evt => evt.RecurrenceRules.Count > 0 || evt.Start?.Value >= fromDateTimeStart);
 
                 foreach (CalendarEvent evt in relevant)
                 {

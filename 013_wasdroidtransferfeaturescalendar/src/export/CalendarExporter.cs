@@ -1,7 +1,6 @@
 using Ical.Net;
 using Ical.Net.CalendarComponents;
 using was.droidtransfer.features.copying;
-using was.droidtransfer.features.contacts.export;
 using was.droidtransfer.features.calendars.data;
 using was.azure.applicationinsights;
 using CalendarEvent = Ical.Net.CalendarComponents.CalendarEvent;
@@ -44,8 +43,8 @@ namespace was.droidtransfer.features.calendars.export
                 // is written or progress is raised.
                 ICalendarExporter recurrenceIeCalendarProvider = saveDestination switch
                 {
-                    ExportFormat.IntoSingleIcsFile => new RecurrenceIeCalendarProvider(),
-                    ExportFormat.IntoMultipleIcsFiles => new RecurrenceIeCalendarObjectProvider(),
+                    ExportFormat.Full => new CalendarIcsExporter(),
+                    ExportFormat.Partial => new CalendarIcsExporter(),
                     _ => throw new InvalidOperationException("Unknown value for " + nameof(ExportFormat) + ".")
                 };
 
@@ -70,14 +69,15 @@ namespace was.droidtransfer.features.calendars.export
                         });
 
                         List<CalendarEvent>? eventsToSave = null;
-                        if (saveDestination == ExportFormat.IntoMultipleIcsFiles)
+                        if (saveDestination == ExportFormat.Partial)
                         {
                             // Only the multi-file format expands recurrences from the start date;
                             // the single-file format keeps each event as stored.
-                            eventsToSave = new[] { calendar }.ExpandEventsWithRecurrencesv2(
+                            eventsToSave = CalendarHelper.GroupEventsByDate(
+                                    new[] { calendar },
                                     initialSinceDate,
                                     calendarEventViewMode,
-                                    saveDestination == ExportFormat.IntoMultipleIcsFiles)
+                                    saveDestination == ExportFormat.Partial)
                                 .SelectMany(x => x)
                                 .ToList();
                         }
@@ -99,7 +99,7 @@ namespace was.droidtransfer.features.calendars.export
                             calendarCopy.AddProperty(property);
                         }
 
-                        saveSuccessful = recurrenceIeCalendarProvider.AddCalendarAndSave(calendarCopy, destinationPath);
+                        saveSuccessful = recurrenceIeCalendarProvider.Export(calendarCopy, destinationPath);
                         if (!saveSuccessful)
                         {
                             exportFailed = true;
@@ -124,7 +124,7 @@ namespace was.droidtransfer.features.calendars.export
                             {
                                 ItemIndex = this.NumberOfItemsCopied,
                                 MaximumItemIndex = this.TotalItemCount,
-                                CopyStatus = saveSuccessful ? ECopyStatus.Success : ECopyStatus.Failure
+                                CopyStatus = saveSuccessful ? ECopyStatus.OK : ECopyStatus.Fail
                             });
                     }
 
@@ -143,16 +143,16 @@ namespace was.droidtransfer.features.calendars.export
             finally
             {
                 // Cancellation outranks failure, so a run that both fails and is cancelled reports
-                // Canceled.
+                // Cancelled.
                 OnAllCopyingComplete(
                     sender: this,
                     e: new CopyEventArgs(DestinationPath)
                     {
                         CopyStatus = RequestCancelOperation
-                            ? ECopyStatus.Canceled
+                            ? ECopyStatus.Cancelled
                             : exportFailed
-                                ? ECopyStatus.Failure
-                                : ECopyStatus.Success
+                                ? ECopyStatus.Fail
+                                : ECopyStatus.OK
                     });
             }
         }

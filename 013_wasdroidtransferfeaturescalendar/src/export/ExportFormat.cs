@@ -5,8 +5,8 @@ namespace was.droidtransfer.features.calendars.export;
 internal enum ExportFormat
 {
    /// <summary>
-   /// Primary is the zero value, so an unset format means Primary.
+   /// Full is the zero value, so an unset format means Full.
    /// </summary>
-   Primary,
-   Secondary
+   Full,
+   Partial
 }

@@ -3,7 +3,7 @@ using was.droidtransfer.features.extensions;
 using was.droidtransfer.features.messaging.data;
 using was.droidtransfer.features.utilities;
 
-namespace droidtransfer.features.messaging.export.exporting;
+namespace was.droidtransfer.features.messaging.export.exporting;
 
 /// <summary>
 /// Both writers act only on document content; any other content type writes nothing and returns
@@ -13,12 +13,12 @@ internal static class DocumentLineWriter
 {
     public static async Task WriteDocumentLineAsync(this IMessageContent messageContent, StreamWriter sw, CancellationToken ct = default)
     {
-        if ( MessageContentTypeResolver.GetMessageContentType(messageContent) == MessageContentType.Document )
+        if ( messageContent.ContentType == MessageContentType.Document )
         {
             ct.ThrowIfCancellationRequested();            
             // Only the last '/' segment of the content file name is written, so a path like
             // "a/b/report.pdf" yields "report.pdf".
-            await sw.WriteLineFormatAsync(StringResources.LookupString(18845), string.Format(FormatStrings.GetDocumentNameFormat(), ContentFileNames.GetContentFileName(messageContent).Split('/').Last()));
+            await sw.WriteLineFormatAsync(StringResources.GetString(18845), messageContent.FileName.Split('/').Last());
             await sw.FlushAsync(ct);
         }
     }
@@ -28,10 +28,10 @@ internal static class DocumentLineWriter
     /// </summary>
     public static async Task WriteDocumentNameAsync(this IMessageContent messageContent, StreamWriter sw, CancellationToken ct = default)
     {
-        if ( MessageContentTypeResolver.GetMessageContentType(messageContent) == MessageContentType.Document )
+        if ( messageContent.ContentType == MessageContentType.Document )
         {
             ct.ThrowIfCancellationRequested();
-            await sw.WriteLineFormatAsync(FormatStrings.GetDocumentNameFormat(), ContentFileNames.GetContentFileName(messageContent).Split('/').Last());
+            await sw.WriteLineAsync(messageContent.FileName.Split('/').Last());
             await sw.FlushAsync(ct);
         }
     }

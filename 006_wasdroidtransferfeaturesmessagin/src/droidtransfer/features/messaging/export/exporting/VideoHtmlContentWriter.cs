@@ -10,30 +10,30 @@ using was.droidtransfer.features.utilities;
 using Windows.Storage;
 using Windows.Storage.FileProperties;
 
-namespace droidtransfer.features.messaging.export.exporting;
+namespace was.droidtransfer.features.messaging.export.exporting;
 
 /// <summary>
 /// Writes one video attachment into an HTML or PDF export; every other content type is ignored.
 /// Each failure path writes the unavailable notice instead of the attachment and returns before the
 /// final flush.
 /// </summary>
-internal static class MessageExporter4
+internal static class VideoHtmlContentWriter
 {
     public static async Task ExportContentAsync(IMessageContent content, StreamWriter html, MessagingExportOptions options,
         CancellationToken cancellationToken = default)
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        if (content.Type != MessageContentType.Video)
+        if (content.ContentType != MessageContentType.Video)
         {
             return;
         }
 
         // With attachments off, a missing or empty archive folder ends the export of this video
         // early; when it exists, execution falls through to the format checks.
-        if (!options.WithAttachments)
+        if (!options.EmbedMedia)
         {
-            if (string.IsNullOrEmpty(options.ArchiveFolder) || !Directory.Exists(options.ArchiveFolder))
+            if (string.IsNullOrEmpty(options.MediaExportPath) || !Directory.Exists(options.MediaExportPath))
             {
                 await WriteUnavailableAsync(html);
                 return;
@@ -48,7 +48,7 @@ internal static class MessageExporter4
             // locally from a temporary copy of the file.
             if (AndroidClient.HelperVersion < 5.11)
             {
-                var data = await content.TryGetDataAsync(2, cancellationToken);
+                var data = await content.GetContentAsync(2, cancellationToken);
                 if (data is byte[] rawData && rawData.Length > 0)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -102,7 +102,7 @@ internal static class MessageExporter4
             {
                 // Newer helpers return the preview bytes directly, with the same size of 400 as
                 // the local path.
-                var thumbnail = await content.TryGetThumbnailAsync(400, cancellationToken);
+                var thumbnail = await content.DownloadThumbnailAsync(400, cancellationToken);
                 if (thumbnail != null && thumbnail.Length > 0)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -111,12 +111,12 @@ internal static class MessageExporter4
 
                     // The resource strings wrap the base64 data in markup and add the HTML-encoded
                     // file name after it.
-                    await html.WriteAsync(StringResources.LookupString(19528));
+                    await html.WriteAsync(StringResources.GetString(19528));
 
                     await html.WriteBase64StreamInChunksAsync(mem.AsRandomAccessStream(), cancellationToken: cancellationToken);
 
-                    await html.WriteAsync(StringResources.LookupString(19684));
-                    await html.WriteAsync(StringResources.LookupString(19783) + WebUtility.HtmlEncode(content.FileName) + StringResources.LookupString(19759));
+                    await html.WriteAsync(StringResources.GetString(19684));
+                    await html.WriteAsync(StringResources.GetString(19783) + WebUtility.HtmlEncode(content.FileName) + StringResources.GetString(19759));
                 }
                 else
                 {
@@ -125,11 +125,11 @@ internal static class MessageExporter4
                 }
             }
         }
-        else if (options.WithAttachments)
+        else if (options.EmbedMedia)
         {
             if (AndroidClient.HelperVersion < 5.11)
             {
-                var data = await content.TryGetDataAsync(2, cancellationToken);
+                var data = await content.GetContentAsync(2, cancellationToken);
                 if (data is byte[] rawData && rawData.Length > 0)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -166,7 +166,7 @@ internal static class MessageExporter4
 
                 try
                 {
-                    if (!await content.ExistsAtAsync(files.Path, cancellationToken))
+                    if (!await content.DownloadToFileAsync(files.Path, cancellationToken))
                     {
                         await WriteUnavailableAsync(html);
                         return;
@@ -199,20 +199,20 @@ internal static class MessageExporter4
                 }
             }
         }
-        else if (options.ArchiveFolder is null)
+        else if (options.MediaExportPath is null)
         {
             await WriteUnavailableAsync(html);
             return;
         }
         else
         {
-            if (!File.Exists(options.ArchiveFolder))
+            if (!File.Exists(options.MediaExportPath))
             {
                 // A folder that cannot be created writes the notice instead of letting the
                 // exception end the whole export.
                 try
                 {
-                    Directory.CreateDirectory(options.ArchiveFolder);
+                    Directory.CreateDirectory(options.MediaExportPath);
                 }
                 catch (Exception)
                 {
@@ -224,12 +224,12 @@ internal static class MessageExporter4
             // The name comes from the export options plus an extension mapped from the MIME type,
             // so videos share the folder without colliding only as far as the generator makes
             // names unique.
-            var filename = $"{FileNameGenerator.ewt(ExportBaseNames.erx(options))}{FileSystemUtilities.GetExtensionForMimeType(content.MimeType)}";
-            var path = Path.Combine(options.ArchiveFolder, filename);
+            var filename = $"{options.AttachmentNameGenerator.Generate()}{FileSystemUtilities.GetExtensionForMimeType(content.MimeType)}";
+            var path = Path.Combine(options.MediaExportPath, filename);
 
             if (AndroidClient.HelperVersion < 5.11)
             {
-                var data = await content.TryGetDataAsync(2, cancellationToken);
+                var data = await content.GetContentAsync(2, cancellationToken);
                 if (data is byte[] rawData && rawData.Length > 0)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
@@ -248,7 +248,7 @@ internal static class MessageExporter4
             {
                 // Here the helper writes the file straight to the archive path; false means it
                 // could not be fetched.
-                if (!await content.ExistsAtAsync(path, cancellationToken))
+                if (!await content.DownloadToFileAsync(path, cancellationToken))
                 {
                     await WriteUnavailableAsync(html);
                     return;
@@ -258,8 +258,8 @@ internal static class MessageExporter4
             // The link is relative: the archive folder's last segment plus the file name, e.g.
             // "Chat_files\clip.mp4" for folder "C:\out\Chat_files".
             await html.WriteLineFormatAsync(
-                StringResources.LookupString(14938),
-                $"{Path.GetFileNameWithoutExtension(options.ArchiveFolder)}{Path.DirectorySeparatorChar}{Path.GetFileName(path)}");
+                StringResources.GetString(14938),
+                $"{Path.GetFileNameWithoutExtension(options.MediaExportPath)}{Path.DirectorySeparatorChar}{Path.GetFileName(path)}");
         }
 
         // Flushing per attachment keeps large base64 blocks from piling up in the writer's buffer.
@@ -271,8 +271,8 @@ internal static class MessageExporter4
     /// <summary>
     /// Writes the localized notice shown in place of a video that could not be fetched or saved.
     /// </summary>
-    private static Task WriteUnavailableAsync(StreamWriter html)
+    internal static Task WriteUnavailableAsync(StreamWriter html)
     {
-        return html.WriteLineFormatAsync(StringResources.LookupString(14995), LocalizedTextProvider.exn());
+        return html.WriteLineFormatAsync(StringResources.GetString(14995), was.resources.text.MessageFilePreviewNotAvailable);
     }
 }

@@ -10,7 +10,7 @@ namespace was.droidtransfer.features.messaging.export
     /// Writes one thread as tab-separated rows. A column header comes first, then one row per
     /// message, then optional metadata lines.
     /// </summary>
-    internal class MessageExporter : IMessageExporter
+    internal class StandardCsvConversationFormatter : IMessageExporter
     {
         private static readonly MessageContentType[] s_mediaContentTypes =
         [
@@ -24,9 +24,9 @@ namespace was.droidtransfer.features.messaging.export
         public async Task<string?> ExportAsync(MessageThread thread, MessagingExportOptions options, CancellationToken cancellationToken = default)
         {
             var conversation = thread.Conversation;
-            // A conversation without a usable compact name is not exported, since that name forms
+            // A conversation without a usable title is not exported, since that name forms
             // the default file name.
-            if (string.IsNullOrWhiteSpace(conversation.CompactName))
+            if (string.IsNullOrWhiteSpace(conversation.Title))
                 return null;
 
             try
@@ -49,10 +49,10 @@ namespace was.droidtransfer.features.messaging.export
                         await WriteHeaderAsync(writer, cancellationToken);
                         // The details are copied into a list once, so they are enumerated a single
                         // time.
-                        await WriteMessagesAsync(writer, thread.Details.ToList(), options, cancellationToken);
-                        if (options.IncludeThreadMetadata)
+                        await WriteMessagesAsync(writer, thread.Messages.ToList(), options, cancellationToken);
+                        if (options.Trial)
                         {
-                            await WriteFooterAsync(writer, options.ThreadDisplayName, cancellationToken);
+                            await WriteFooterAsync(writer, options.PurchaseUrl, cancellationToken);
                         }
 
                         await writer.FlushAsync(cancellationToken);
@@ -94,10 +94,10 @@ namespace was.droidtransfer.features.messaging.export
             try
             {
                 // An explicit file name always allows overwriting. The default name, built from
-                // the compact name, respects AllowsOverwrite.
+                // the title, respects AllowsOverwrite.
                 return options.FileName != null
                     ? FileSystemUtilities.GetSafeSavePath(location, options.FileName, true)
-                    : FileSystemUtilities.GetSafeSavePath(location, conversation.CompactName + Resources.Strings.ExportCSVFileName1, options.AllowsOverwrite);
+                    : FileSystemUtilities.GetSafeSavePath(location, conversation.Title + Resources.Strings.ExportCSVFileName1, options.AllowsOverwrite);
             }
             catch (Exception ex)
             {
@@ -142,25 +142,25 @@ namespace was.droidtransfer.features.messaging.export
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                // Placeholder or empty messages produce no row.
-                if (message.IsPlaceholderOrEmpty())
+                // Date separators produce no row.
+                if (message.IsDateSeparator)
                     continue;
 
                 var (media, emojis) = await GetMedia(message, cancellationToken);
 
-                var thingType = message.IsSent ? Resources.Strings.ExportMessagesExportSent : Resources.Strings.ExportMessagesExportReceived;
+                var thingType = message.Direction == MessageDirection.Transmit ? Resources.Strings.ExportMessagesExportSent : Resources.Strings.ExportMessagesExportReceived;
                 // The invariant culture keeps the date format the same whatever the user's locale
                 // is.
-                var date = message.Timestamp.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                var date = message.Date.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 var transportSignal = GetDirectionString(message.Direction);
                 // Name and address come from the message sender for received messages and from the
                 // export options for sent ones. Any other direction leaves both columns empty.
                 var sender = message.Direction == MessageDirection.Receive
-                    ? CSVUtilities.EscapeValue(message.Sender?.DisplayName)
-                    : message.Direction == MessageDirection.Transmit ? CSVUtilities.EscapeValue(options.SenderIdentity.DisplayName) : string.Empty;
+                    ? CSVUtilities.EscapeValue(message.Participant?.Name)
+                    : message.Direction == MessageDirection.Transmit ? CSVUtilities.EscapeValue(options.CustomSenderDetails.sender) : string.Empty;
                 var fromNumber = message.Direction == MessageDirection.Receive
-                    ? CSVUtilities.EscapeValue(message.Sender?.PhoneNumber)
-                    : message.Direction == MessageDirection.Transmit ? CSVUtilities.EscapeValue(options.SenderIdentity.PhoneNumber) : string.Empty;
+                    ? CSVUtilities.EscapeValue(message.Participant?.Address)
+                    : message.Direction == MessageDirection.Transmit ? CSVUtilities.EscapeValue(options.CustomSenderDetails.number) : string.Empty;
 
                 await WriteRowAsync(writer, message.Id, thingType, date, transportSignal, sender, fromNumber, media, emojis);
             }
@@ -185,24 +185,24 @@ namespace was.droidtransfer.features.messaging.export
 
         private static async Task<(string, string)> GetMedia(IMessageDetail message, CancellationToken cancellationToken)
         {
-            var contents = message.Content;
+            var contents = message.Contents;
             if (contents == null)
             {
-                return (CSVUtilities.EscapeValue(message.Subject), "");
+                return (CSVUtilities.EscapeValue(message.MessageText), "");
             }
 
             var mediaContent = contents.ToList();
             if (mediaContent.Count == 0)
             {
-                return (CSVUtilities.EscapeValue(message.Subject), "");
+                return (CSVUtilities.EscapeValue(message.MessageText), "");
             }
 
-            var textContent = contents.Where(content => content.GetContentType() == MessageContentType.Text).ToList();
+            var textContent = contents.Where(content => content.ContentType == MessageContentType.Text).ToList();
 
             string text;
             if (textContent.Count == 0)
             {
-                text = message.Subject ?? "";
+                text = message.MessageText ?? "";
             }
             else
             {
@@ -219,7 +219,7 @@ namespace was.droidtransfer.features.messaging.export
                     // Text parts are joined with single spaces after trimming each one. For
                     // example, "Hi " and " there" become "Hi there". Parts whose value is not a
                     // string are skipped but are still removed from the media list.
-                    if (await content.GetValueAsync(2, cancellationToken) is string textValue)
+                    if (await content.GetContentAsync(2, cancellationToken) is string textValue)
                     {
                         if (textBuilder.Length == 0)
                         {
@@ -243,13 +243,13 @@ namespace was.droidtransfer.features.messaging.export
             }
 
             // If the joined text is blank but media parts remain, the subject is used instead.
-            var textString = string.IsNullOrWhiteSpace(text) ? CSVUtilities.EscapeValue(message.Subject) : CSVUtilities.EscapeValue(text);
+            var textString = string.IsNullOrWhiteSpace(text) ? CSVUtilities.EscapeValue(message.MessageText) : CSVUtilities.EscapeValue(text);
 
             var mediaCounts = new Dictionary<MessageContentType, int>();
             foreach (var content in mediaContent)
             {
                 cancellationToken.ThrowIfCancellationRequested();
-                var contentType = content.GetContentType();
+                var contentType = content.ContentType;
                 // GetValueOrDefault returns 0 for an unseen type, so the first part of a type
                 // stores 1. For example, three images give Image = 3.
                 mediaCounts[contentType] = mediaCounts.GetValueOrDefault(contentType) + 1;

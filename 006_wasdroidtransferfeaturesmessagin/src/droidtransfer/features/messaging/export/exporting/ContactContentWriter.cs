@@ -3,25 +3,25 @@ using was.droidtransfer.features.messaging.data;
 using was.droidtransfer.features.utilities;
 using was.std.android.contacts.data;
 
-namespace droidtransfer.features.messaging.export.exporting;
+namespace was.droidtransfer.features.messaging.export.exporting;
 
 /// <summary>
 /// Writes a contact card shared in a message as plain contact lines. Message content that is not a
 /// contact card writes nothing.
 /// </summary>
-internal static class MessageExporter2
+internal static class ContactContentWriter
 {
     public static async Task ExportAsync(IMessageContent content, StreamWriter writer, MessagingExportOptions options, CancellationToken cancellationToken = default)
     {
-        if (MessageContentTypeResolver.dli(content) == MessageContentType.Contact)
+        if (content.ContentType == MessageContentType.Contact)
         {
-            var contactMessageContent = (await ContactReader.dls(content, 2, cancellationToken) as string)!;
+            var contactMessageContent = (await content.GetContentAsync(2, cancellationToken) as string)!;
 
             // An empty or blank card still writes one empty line, so the export keeps a line for
             // this message.
             if (string.IsNullOrWhiteSpace(contactMessageContent))
             {
-                await EmptyLineWriter.exb(writer);
+                await writer.WriteLineAsync();
                 return;
             }
 
@@ -31,7 +31,7 @@ internal static class MessageExporter2
 
             if (!contacts.Any())
             {
-                await EmptyLineWriter.exb(writer);
+                await writer.WriteLineAsync();
                 return;
             }
 
@@ -39,7 +39,7 @@ internal static class MessageExporter2
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                await writer.WriteLineFormatAsync(StringResources.LookupString(18618), string.Format(FormatProvider.exd(), contact.ContactName));
+                await writer.WriteLineFormatAsync(StringResources.GetString(18618), contact.ContactName);
 
                 if (contact.Tel != null)
                 {
@@ -47,7 +47,7 @@ internal static class MessageExporter2
                     // phone lines.
                     foreach (var telNumber in contact.Tel.Where(e => !string.IsNullOrWhiteSpace(e.TelephoneNumber)).Select(e => e.TelephoneNumber!))
                     {
-                        await writer.WriteLineFormatAsync(StringResources.LookupString(18807), telNumber);
+                        await writer.WriteLineFormatAsync(StringResources.GetString(18807), telNumber);
                     }
                 }
 
@@ -55,25 +55,25 @@ internal static class MessageExporter2
                 {
                     foreach (var emailAddress in contact.Email.Where(e => !string.IsNullOrWhiteSpace(e.EmailAddress)).Select(e => e.EmailAddress!))
                     {
-                        await writer.WriteLineFormatAsync(StringResources.LookupString(18807), emailAddress);
+                        await writer.WriteLineFormatAsync(StringResources.GetString(18807), emailAddress);
                     }
                 }
             }
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            // The raw card is saved as its own file only when all four conditions hold: the check
-            // on options is false, the export is a single zip file, and an output folder path is
-            // set. Otherwise only the lines above are written.
-            if (!ExportOptionsChecks.epl(options) && ExportFormatResolver.eth(options) == ExportFileType.SingleZipFile && !string.IsNullOrWhiteSpace(ExportOptionsPath.eqb(options)))
+            // The raw card is saved as its own file only when all conditions hold: media is not
+            // embedded, the export is HTML (the only format with a media folder), and an output
+            // folder path is set. Otherwise only the lines above are written.
+            if (!options.EmbedMedia && options.Format == MessagingExportFormat.HTML && !string.IsNullOrWhiteSpace(options.MediaExportPath))
             {
                 // The file name is made from the export base name, a separator string, the first
                 // contact's display name made file-safe, and an extension string. Cards holding
                 // several contacts are named after the first one only.
-                var fileName = FileNameGenerator.ewt(ExportBaseNames.erx(options)) + StringResources.LookupString(18815) + FileSystemUtilities.GetSafeFileName(contacts.First().DisplayName) + StringResources.LookupString(18785);
+                var fileName = options.AttachmentNameGenerator.Generate() + StringResources.GetString(18815) + FileSystemUtilities.GetSafeFileName(contacts.First().DisplayName) + StringResources.GetString(18785);
                 // This saves the whole card text unchanged, not only the first contact, so every
                 // contact in it stays in the saved file.
-                await File.WriteAllTextAsync(Path.Combine(ExportOptionsPath.eqb(options)!, fileName), contactMessageContent, cancellationToken);
+                await File.WriteAllTextAsync(Path.Combine(options.MediaExportPath!, fileName), contactMessageContent, cancellationToken);
 
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -88,13 +88,13 @@ internal static class MessageExporter2
     /// </summary>
     public static async Task ExportToWriterAsync(IMessageContent contactMessageContent, StreamWriter writer, CancellationToken cancellationToken = default)
     {
-        if (MessageContentTypeResolver.dli(contactMessageContent) == MessageContentType.Contact)
+        if (contactMessageContent.ContentType == MessageContentType.Contact)
         {
-            var contactMessageContent2 = (await ContactReader.dls(contactMessageContent, 2, cancellationToken) as string)!;
+            var contactMessageContent2 = (await contactMessageContent.GetContentAsync(2, cancellationToken) as string)!;
 
             if (string.IsNullOrWhiteSpace(contactMessageContent2))
             {
-                await EmptyLineWriterAlt.exf(writer);
+                await writer.WriteLineAsync();
                 return;
             }
 
@@ -104,7 +104,7 @@ internal static class MessageExporter2
 
             if (!contacts.Any())
             {
-                await EmptyLineWriterAlt.exf(writer);
+                await writer.WriteLineAsync();
                 return;
             }
 
@@ -112,7 +112,7 @@ internal static class MessageExporter2
             {
                 cancellationToken.ThrowIfCancellationRequested();
 
-                await writer.WriteLineFormatAsync(FormatProvider.exd(), contact.ContactName);
+                await writer.WriteLineAsync(contact.ContactName);
 
                 if (contact.Tel != null)
                 {

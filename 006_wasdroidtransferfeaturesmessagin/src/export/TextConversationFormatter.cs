@@ -9,12 +9,14 @@ using System.Threading.Tasks;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.extensions;
+using was.droidtransfer.features.messaging.converters;
 using was.droidtransfer.features.messaging.data;
+using was.droidtransfer.features.messaging.export.exporting;
 using was.droidtransfer.features.utilities;
 
 namespace was.droidtransfer.features.messaging.export;
 
-class MessageThreadExporter : IMessageExporter
+class TextConversationFormatter : IMessageExporter
 {
     public virtual async Task<string?> ExportAsync(MessageThread thread, MessagingExportOptions options, CancellationToken cancellationToken = default)
     {
@@ -68,9 +70,9 @@ class MessageThreadExporter : IMessageExporter
                     await ExportThreadDateRangeAsync(sw, thread, thread.DateFilter, cancellationToken);
                     await ExportThreadMessagesAsync(sw, thread.Messages, options, cancellationToken);
 
-                    if (options.IsExportTitle)
+                    if (options.Trial)
                     {
-                        await ExportHeaderSectionExportProgramGeneratorAsync(sw, options.Title, cancellationToken);
+                        await ExportHeaderSectionExportProgramGeneratorAsync(sw, options.PurchaseUrl, cancellationToken);
                     }
                     else
                     {
@@ -124,7 +126,7 @@ class MessageThreadExporter : IMessageExporter
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var threadName = MessagingHelper.GetThreadDisplayName(thread);
+        var threadName = ThreadDisplayNameConverter.GetThreadDisplayName(thread);
         await sw.WriteLineFormatAsync(Messages.MessagingExport_ThreadNameFormat, threadName);
 
         if (dateFilter is not null &&
@@ -156,9 +158,9 @@ class MessageThreadExporter : IMessageExporter
 
         // The date prefix is reset once before the loop, so every message in this export starts
         // from the same state.
-        if (options.IsExportMessageDateInMessageEndLine)
+        if (options.IncludeMessageNumbering)
         {
-            options.ResetMessageDatePrefix();
+            options.ResetMessageNumberingPrefix();
         }
 
         // default is 0001-01-01, so the first message almost always opens a day separator.
@@ -180,7 +182,7 @@ class MessageThreadExporter : IMessageExporter
 
                         // A date-marker message only produces its separator. Its content is
                         // skipped, but the finally block still writes its trailing blank line.
-                        if (message.IsDateMarker)
+                        if (message.IsDateSeparator)
                         {
                             continue;
                         }
@@ -221,14 +223,14 @@ class MessageThreadExporter : IMessageExporter
         var messageName = MessagingHelper.GetNameOrDefault(c);
 
         // Status messages never get the date prefix, even when the end-line date option is on.
-        if (c.Direction != MessageDirection.Status && options.IsExportMessageDateInMessageEndLine)
+        if (c.Direction != MessageDirection.Status && options.IncludeMessageNumbering)
         {
-            await sw.WriteAsync(options.MessageDatePrefix);
+            await sw.WriteAsync(options.GetMessageNumberingPrefix());
         }
 
         await sw.WriteLineAsync(messageName);
 
-        if (c.IsMedia)
+        if (c.ContainsContent)
         {
             await ExportMessageDetailContentsAsync(sw, c, cancellationToken);
         }
@@ -236,9 +238,9 @@ class MessageThreadExporter : IMessageExporter
         {
             // A body that is whitespace-only counts as empty and is written as the no-content
             // label.
-            if (!string.IsNullOrWhiteSpace(c.Body))
+            if (!string.IsNullOrWhiteSpace(c.MessageText))
             {
-                await sw.WriteLineAsync(c.Body);
+                await sw.WriteLineAsync(c.MessageText);
             }
             else
             {
@@ -254,10 +256,10 @@ class MessageThreadExporter : IMessageExporter
         foreach (var content in messageDetail.Contents ?? Enumerable.Empty<IMessageContent>())
         {
             cancellationToken.ThrowIfCancellationRequested();
-            switch (MessageExtensions.GetMessageContentType(content))
+            switch (content.ContentType)
             {
                 case MessageContentType.Text:
-                    if (await MessageDetailReportGeneratorHelper.GetExportedSmsMessageTextAsync(content, 2, cancellationToken) is string messageText)
+                    if (await content.GetContentAsync(2, cancellationToken) is string messageText)
                     {
                         // Cancellation is checked again after the awaited text lookup, before
                         // anything is written.
@@ -280,10 +282,10 @@ class MessageThreadExporter : IMessageExporter
                     await sw.WriteLineAsync(Messages.MessagingExport_AudioContent);
                     break;
                 case MessageContentType.Contact:
-                    await MessageDetailReportGeneratorHelper.ExportMessageContactContentAsync(content, sw, cancellationToken);
+                    await ContactContentWriter.ExportToWriterAsync(content, sw, cancellationToken);
                     break;
                 case MessageContentType.Document:
-                    await MessageDetailReportGeneratorHelper.ExportMessageDocumentContentAsync(content, sw, cancellationToken);
+                    await content.WriteDocumentNameAsync(sw, cancellationToken);
                     break;
                 // Content types without their own case are written as a generic label.
                 default:
@@ -297,7 +299,7 @@ class MessageThreadExporter : IMessageExporter
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var infoText = options.ExportInfoText;
+        var infoText = MessageFooterBuilder.BuildFooter(options);
         // A blank or whitespace-only note writes nothing, so the file ends after the messages.
         if (string.IsNullOrWhiteSpace(infoText))
         {

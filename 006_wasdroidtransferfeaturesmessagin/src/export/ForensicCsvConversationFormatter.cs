@@ -1,4 +1,3 @@
-using was.std.android.connect.client.services;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -8,7 +7,7 @@ using was.azure.applicationinsights;
 using was.std.android.contacts.services;
 namespace was.droidtransfer.features.messaging.export;
 
-internal class MessageExporter2 : IMessageExporter {
+internal class ForensicCsvConversationFormatter : IMessageExporter {
 	public Task<String?> ExportAsync(MessageThread thread, MessagingExportOptions options, CancellationToken ct = default) => ExportAsync([thread], options, ct);
     public async Task<String?> ExportAsync(List<MessageThread> threads, MessagingExportOptions options, CancellationToken ct = default) {
         try {
@@ -18,7 +17,7 @@ internal class MessageExporter2 : IMessageExporter {
             }
             // Falls back to the localised "me" label when the owner has neither a name nor a
             // number. This label heads the owner's column.
-            String myNumber = contactOrOther(options.OwnedNameAndNumber.Item1, options.OwnedNameAndNumber.Item2, Resources.messaging_exporter_me);
+            String myNumber = contactOrOther(options.CustomSenderDetails.sender, options.CustomSenderDetails.number, Resources.messaging_exporter_me);
             ComputesContactsAndColumns(threads, myNumber, out List<MessageRow> convertedCorrespondences, out Dictionary<Int32, (Int32 headerIndex, String headerValue)> correspondences);
 			using StreamWriter w = new StreamWriter(saveFilePath,false,Encoding.UTF8);
 			// Output is buffered until the explicit flush after the summary, so a failure partway
@@ -100,16 +99,16 @@ internal class MessageExporter2 : IMessageExporter {
         // no-counterparty entries. These form the recipient lists written per row.
         HashSet<String> myNumbersSeenSoFar = [];
         foreach (IMessageDetail m in thread.Messages) {
-            if(m.ReferredMessageNumber() == null) continue;
-            if(m.ExportableInitiator() || m.ExportableStateNoCounterParty()) continue;
-            myNumbersSeenSoFar.Add(NameAndNumberMarkedAsMe(m.ReferredMessageNumber()!));
+            if(m.Participant == null) continue;
+            if(m.IsStatusMessage || m.IsDateSeparator) continue;
+            myNumbersSeenSoFar.Add(NameAndNumberMarkedAsMe(m.Participant!));
         }
-        foreach (IMessageParticipant person in thread.ActiveParticipantsIncludingInitiator()) {
+        foreach (IMessageParticipant person in thread.Conversation.Participants) {
             // A participant counts as already seen when a sender name equals its normalised number
             // or starts with it plus the looked-up separator. Only unseen participants are added
             // and registered as contacts.
-            if (!myNumbersSeenSoFar.Any(seen => seen.Equals(person.NormalizedNumber(), StringComparison.OrdinalIgnoreCase)
-                                                || seen.StartsWith(person.NormalizedNumber() + StringResources.LookupString(27067), StringComparison.OrdinalIgnoreCase))) {
+            if (!myNumbersSeenSoFar.Any(seen => seen.Equals(ContactsService.NormalizeNumberString(person.Address), StringComparison.OrdinalIgnoreCase)
+                                                || seen.StartsWith(ContactsService.NormalizeNumberString(person.Address) + StringResources.GetString(27067), StringComparison.OrdinalIgnoreCase))) {
                 myNumbersSeenSoFar.Add(NameAndNumberMarkedAsMe(person));
                 getContactByIMessageParticipantAndCreateIfNeeded(person, contactsUsed);
             }
@@ -117,12 +116,12 @@ internal class MessageExporter2 : IMessageExporter {
         String MyContactIdx = myNumber;
         Dictionary<String, String> correspondents = new();
         foreach(IMessageDetail message in thread.Messages) {
-            if(message.ExportableInitiator() || message.ExportableStateNoCounterParty()) continue;
+            if(message.IsStatusMessage || message.IsDateSeparator) continue;
             Int32 whichContactIdx;
             String directionOfTheThread;
-            if(message.ReferredMessageNumber() != null) {
-                whichContactIdx = getContactByIMessageParticipantAndCreateIfNeeded(message.ReferredMessageNumber()!, contactsUsed);
-                directionOfTheThread = NameAndNumberMarkedAsMe(message.ReferredMessageNumber()!);
+            if(message.Participant != null) {
+                whichContactIdx = getContactByIMessageParticipantAndCreateIfNeeded(message.Participant!, contactsUsed);
+                directionOfTheThread = NameAndNumberMarkedAsMe(message.Participant!);
                 // The recipient list depends only on the sender within a thread, so it is built
                 // once per sender and reused.
                 if (!correspondents.TryGetValue(directionOfTheThread, out String? lineCorCompare)) {
@@ -145,18 +144,18 @@ internal class MessageExporter2 : IMessageExporter {
 
     #region Content
     private static async Task<(string? bodyText, string? contentType)> ComputesMessageContent(IMessageDetail message, CancellationToken ct) {
-	    IEnumerable<IMessageContent>? multiMediaList = message.MultiMediaContentList();
+	    IEnumerable<IMessageContent>? multiMediaList = message.Contents;
 	    if(multiMediaList == null) {
-		    return (message.BodyText().EscapeValue(), "");
+		    return (CSVUtilities.EscapeValue(message.MessageText), "");
 	    }
 	    List<IMessageContent> contentList = multiMediaList.ToList();
 	    if (contentList.Count == 0) {
-		    return (message.BodyText().EscapeValue(), "");
+		    return (CSVUtilities.EscapeValue(message.MessageText), "");
 	    }
-	    List<IMessageContent> texts = contentList.Where(c => c.MessageContentTypeAsEnum == MessageContentType.Text).ToList();
+	    List<IMessageContent> texts = contentList.Where(c => c.ContentType == MessageContentType.Text).ToList();
 	    String? bodyText;
 	    if(texts.Count == 0) {
-		    bodyText = message.BodyText() ?? "";
+		    bodyText = message.MessageText ?? "";
 	    } else {
 		    StringBuilder? bodyFull = new();
 		    foreach(IMessageContent textContent in texts) {
@@ -164,7 +163,7 @@ internal class MessageExporter2 : IMessageExporter {
 			    // Text parts are removed so that only non-text attachments remain to be counted
 			    // below.
 			    contentList.Remove(textContent);
-			    Object? bodyTextObject = await textContent.getTextFromUnlimited(2, ct);
+			    Object? bodyTextObject = await textContent.GetContentAsync(2, ct);
 			    if(bodyTextObject is String bodyTextPart) {
 				    if(bodyFull.Length == 0) {
 					    bodyFull.Append(bodyTextPart.Trim());
@@ -176,7 +175,7 @@ internal class MessageExporter2 : IMessageExporter {
 		    // A message made only of text parts gets an empty content-type field rather than a
 		    // count.
 		    if(contentList.Count == 0) {
-			    return (bodyFull.ToString().EscapeValue(), "");
+			    return (CSVUtilities.EscapeValue(bodyFull.ToString()), "");
 		    }
 		    bodyText = bodyFull.ToString();
 		    bodyFull = null; //for the GC
@@ -184,7 +183,7 @@ internal class MessageExporter2 : IMessageExporter {
 	    Dictionary<MessageContentType, Int32> counters = [];
 	    foreach(IMessageContent content in contentList) {
 		    ct.ThrowIfCancellationRequested();
-		    counters[content.MessageContentTypeAsEnum] = counters.GetValueOrDefault(content.MessageContentTypeAsEnum, 0) + 1;
+		    counters[content.ContentType] = counters.GetValueOrDefault(content.ContentType, 0) + 1;
 	    }
 	    List<String> contentTypesAndCounts = [];
 	    foreach (MessageContentType contentType in MESSAGECONTENT_FORMAT_ORDER) {
@@ -201,7 +200,7 @@ internal class MessageExporter2 : IMessageExporter {
 	    }
 	    // If the text parts joined to blank, the plain body text is used instead. For example,
 	    // counts become "2 images, +1 video" in MESSAGECONTENT_FORMAT_ORDER.
-	    return (String.IsNullOrWhiteSpace(bodyText) ? message.BodyText().EscapeValue() : bodyText.EscapeValue(), string.Join(", +", contentTypesAndCounts).EscapeValue());
+	    return (String.IsNullOrWhiteSpace(bodyText) ? CSVUtilities.EscapeValue(message.MessageText) : CSVUtilities.EscapeValue(bodyText), CSVUtilities.EscapeValue(string.Join(", +", contentTypesAndCounts)));
     }
     #endregion
     #region Contacts
@@ -210,7 +209,7 @@ internal class MessageExporter2 : IMessageExporter {
         public Int32 ThreadIndex => threadIndex;
         public Int32 MessageIndex => messageIndex;
         public IMessageDetail Detail => message;
-        public DateTime Timestamp => message.ExportableDate();
+        public DateTime Timestamp => message.Date;
         public String SortName => sortName;
         public String DisplayName => displayName;
     }
@@ -219,37 +218,37 @@ internal class MessageExporter2 : IMessageExporter {
 	    if (String.Equals(selfValue, myContactId, StringComparison.OrdinalIgnoreCase)) {
             // For the owner's rows every seen participant is a recipient. For others, the sender
             // is removed and the owner is listed first.
-            return string.Join(",", myNumbersSeenSoFar.Order()).EscapeValue();
+            return CSVUtilities.EscapeValue(string.Join(",", myNumbersSeenSoFar.Order()));
         }
-        return string.Join(",", 
+        return CSVUtilities.EscapeValue(string.Join(",", 
             myNumbersSeenSoFar.Where((f) => !String.Equals(selfValue, f, StringComparison.OrdinalIgnoreCase))
             .Order()
-            .Prepend(myContactId)).EscapeValue();
+            .Prepend(myContactId)));
     }
     private static Int32 getContactByIMessageParticipantAndCreateIfNeeded(IMessageParticipant person, Dictionary<String, (Int32, String)> contactsUsed) {
 	    // Only a raw Number that differs from the normalised one is split on ':'. Each piece gets
 	    // its own key, so one participant can create several contact entries. The id returned is
 	    // the first existing match, otherwise the last one created.
-	    String[] numbersToDo = String.Equals(person.NormalizedNumber(), person.Number(), StringComparison.OrdinalIgnoreCase) 
-		    ? [person.Number()] 
-		    : person.Number().Split(':', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+	    String[] numbersToDo = String.Equals(ContactsService.NormalizeNumberString(person.Address), person.Address, StringComparison.OrdinalIgnoreCase) 
+		    ? [person.Address] 
+		    : person.Address.Split(':', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 	    // If the split leaves nothing (for example a Number of only ':' or spaces), the normalised
 	    // number is the single key.
 	    if(numbersToDo.Length == 0) {
-		    numbersToDo = [person.NormalizedNumber()];
+		    numbersToDo = [ContactsService.NormalizeNumberString(person.Address)];
 	    }
 	    Int32 personIdx = -1;
 	    foreach (String numberToDo in numbersToDo) {
 		    // The key combines the normalised number with the renormalised raw piece. The same
 		    // participant seen through a different raw form therefore still maps to one entry.
-		    String key = MergeContactsForFileName(person.NormalizedNumber(), numberToDo);
+		    String key = MergeContactsForFileName(ContactsService.NormalizeNumberString(person.Address), numberToDo);
 		    if (contactsUsed.TryGetValue(key, out (Int32 Idx, String Desc) contacts)) {
 			    return contacts.Idx;
 		    }
 		    // Ids start at 1 because 0 is reserved for the owner's own messages (see
 		    // whichContactIdx = 0 below). A Number that differs from its normalised form shows as
 		    // "normalised (raw)".
-		    contacts = (contactsUsed.Count+1, String.Equals(person.NormalizedNumber(), numberToDo, StringComparison.OrdinalIgnoreCase) ? person.NormalizedNumber() : $"{person.NormalizedNumber()} ({numberToDo})");
+		    contacts = (contactsUsed.Count+1, String.Equals(ContactsService.NormalizeNumberString(person.Address), numberToDo, StringComparison.OrdinalIgnoreCase) ? ContactsService.NormalizeNumberString(person.Address) : $"{ContactsService.NormalizeNumberString(person.Address)} ({numberToDo})");
 		    contactsUsed[key] = contacts;
 		    personIdx = contacts.Idx;
 	    }
@@ -260,7 +259,7 @@ internal class MessageExporter2 : IMessageExporter {
 	    var numberAfterConversion = ContactsService.NormalizeNumberString(number);
 	    return $"{numberNormalized}+{numberAfterConversion}";
     }
-    private static String NameAndNumberMarkedAsMe(IMessageParticipant person) => contactOrOther(person.NormalizedNumber(), person.Number(), "");
+    private static String NameAndNumberMarkedAsMe(IMessageParticipant person) => contactOrOther(ContactsService.NormalizeNumberString(person.Address), person.Address, "");
 
     /// <summary>
     /// Example: ("Ann", "+1555") gives "Ann (+1555)". A name equal to the number, or a blank
@@ -300,19 +299,19 @@ internal class MessageExporter2 : IMessageExporter {
     private static async Task PrintsCorrespondencesArray(StreamWriter w, String myNumber, Dictionary<Int32, (Int32 headerIndex, String headerValue)>.ValueCollection correspondences, CancellationToken ct) {
         ct.ThrowIfCancellationRequested();
         await w.WriteAsync(
-            $"{Resources.messaging_exporter_message_number.EscapeValue()}," +
-            $"{Resources.messaging_exporter_message_type.EscapeValue()}," +
-            $"{Resources.messaging_exporter_thread.EscapeValue()}," +
-            $"{Resources.messaging_exporter_timestamp.EscapeValue()}," +
-            $"{Resources.messaging_exporter_correspondences.EscapeValue()}," +
-            $"{Resources.messaging_exporter_contact.EscapeValue()},");
-        await w.WriteAsync(myNumber.EscapeValue() + ",");
+            $"{CSVUtilities.EscapeValue(Resources.messaging_exporter_message_number)}," +
+            $"{CSVUtilities.EscapeValue(Resources.messaging_exporter_message_type)}," +
+            $"{CSVUtilities.EscapeValue(Resources.messaging_exporter_thread)}," +
+            $"{CSVUtilities.EscapeValue(Resources.messaging_exporter_timestamp)}," +
+            $"{CSVUtilities.EscapeValue(Resources.messaging_exporter_correspondences)}," +
+            $"{CSVUtilities.EscapeValue(Resources.messaging_exporter_contact)},");
+        await w.WriteAsync(CSVUtilities.EscapeValue(myNumber) + ",");
         foreach ((Int32 idx, String headerValue) in correspondences.OrderBy(o => o.headerIndex)) {
 	        // The contact id and its description are escaped together as one header cell. The id
 	        // is the contactsUsed id, not the column position.
-	        await w.WriteAsync($"{idx},{headerValue}".EscapeValue() + ",");
+	        await w.WriteAsync(CSVUtilities.EscapeValue($"{idx},{headerValue}") + ",");
         }
-        await w.WriteLineAsync(Resources.messaging_exporter_content.EscapeValue());
+        await w.WriteLineAsync(CSVUtilities.EscapeValue(Resources.messaging_exporter_content));
     }
     private static async Task PrintsMessageTable(StreamWriter w, List<MessageRow> convertedCorrespondences, Dictionary<Int32, (Int32, String)> correspondences, CancellationToken ct) {
         Int32 rowNumber = 0;
@@ -321,13 +320,13 @@ internal class MessageExporter2 : IMessageExporter {
             ct.ThrowIfCancellationRequested();
             // ExportableMessages already drops initiator entries. Skipped rows would not advance
             // rowNumber anyway, so row numbers stay consecutive.
-            if (message.ExportableInitiator()) continue;
+            if (message.IsStatusMessage) continue;
             (String? bodyText, String? contentType) = await ComputesMessageContent(message, ct);
             await PrintsMessageRow(w,
                 ++rowNumber,
-                message.IsOutgoing() ? StringResources.LookupString(24272) : StringResources.LookupString(27924),
+                message.Direction == MessageDirection.Transmit ? StringResources.GetString(24272) : StringResources.GetString(27924),
                 convertedCorrespondence.ThreadIndex,
-                message.ExportableDate().ToString("yyyy-MM-dd HH:mm:ss"),
+                message.Date.ToString("yyyy-MM-dd HH:mm:ss"),
                 convertedCorrespondence.SortName,
                 convertedCorrespondence.DisplayName,
                 convertedCorrespondence.MessageIndex == 0 ? 0 : correspondences[convertedCorrespondence.MessageIndex].Item1,
@@ -368,15 +367,15 @@ internal class MessageExporter2 : IMessageExporter {
         // bring the line to the same 8+N. For example, with N=3 there are 9 commas and 11 fields.
         String trailingCommas = new String(',', 6 + correspondents);
         await w.WriteLineAsync("Export," + trailingCommas);
-        await w.WriteLineAsync("Export," + string.Format(Resources.messaging_exporter_computed_correspondence, correspondents, threads, curContent.Count).EscapeValue() + trailingCommas);
+        await w.WriteLineAsync("Export," + CSVUtilities.EscapeValue(string.Format(Resources.messaging_exporter_computed_correspondence, correspondents, threads, curContent.Count)) + trailingCommas);
         if (curContent.Count != 0) {
             DateTime myFirstMessageOfConversation = curContent.First().Timestamp;
             DateTime myLastMessageOfConversation = curContent.Last().Timestamp;
-            await w.WriteLineAsync("Export," + string.Format(Resources.messaging_exporter_computed_date_of_communications, myFirstMessageOfConversation.ToString("yyyy-MM-dd HH:mm:ss"), myLastMessageOfConversation.ToString("yyyy-MM-dd HH:mm:ss")).EscapeValue() + trailingCommas);
+            await w.WriteLineAsync("Export," + CSVUtilities.EscapeValue(string.Format(Resources.messaging_exporter_computed_date_of_communications, myFirstMessageOfConversation.ToString("yyyy-MM-dd HH:mm:ss"), myLastMessageOfConversation.ToString("yyyy-MM-dd HH:mm:ss"))) + trailingCommas);
         }
-        await w.WriteLineAsync("Export," + string.Format(Resources.messaging_exporter_computed_user_info, contactOrOther(options.SelectedContact, options.PhoneNumber, ""), options.DeviceName).EscapeValue() + trailingCommas);
-        await w.WriteLineAsync("Export," + string.Format(Resources.messaging_exporter_computed_date, options.DateTime.ToString("yyyy-MM-dd HH:mm:ss")).EscapeValue() + trailingCommas);
-        await w.WriteLineAsync("Export," + string.Format(Resources.messaging_exporter_computed_application, options.ApplicationName, options.ApplicationVersion).EscapeValue() + trailingCommas);
+        await w.WriteLineAsync("Export," + CSVUtilities.EscapeValue(string.Format(Resources.messaging_exporter_computed_user_info, contactOrOther(options.CustomSenderDetails.sender, options.CustomSenderDetails.number, ""), options.DeviceModel)) + trailingCommas);
+        await w.WriteLineAsync("Export," + CSVUtilities.EscapeValue(string.Format(Resources.messaging_exporter_computed_date, options.ExportDateUtc.ToString("yyyy-MM-dd HH:mm:ss"))) + trailingCommas);
+        await w.WriteLineAsync("Export," + CSVUtilities.EscapeValue(string.Format(Resources.messaging_exporter_computed_application, MessagingExportOptions.FormatProductName(AppDomain.CurrentDomain.FriendlyName, Resources.Strings.UnknownApp), options.ApplicationVersionString)) + trailingCommas);
     }
     #endregion
 }

@@ -8,50 +8,50 @@ using was.droidtransfer.features.messaging;
 using was.droidtransfer.features.messaging.data;
 using was.droidtransfer.features.utilities;
 
-namespace droidtransfer.features.messaging.export.exporting;
+namespace was.droidtransfer.features.messaging.export.exporting;
 
 /// <summary>
 /// Exports the audio part of one message, either as inline base64 or as a saved file with a
 /// reference line; any other content type writes nothing.
 /// </summary>
-internal static class MessageExporter
+internal static class AudioHtmlContentWriter
 {
 	public static async Task ExportMessageAsync(IMessageContent content, StreamWriter writer, MessagingExportOptions options, CancellationToken cancellationToken = default)
 	{
-		if (MessageContentTypeResolver.dli(content) != MessageContentType.Audio)
+		if (content.ContentType != MessageContentType.Audio)
 		{
 			return;
 		}
-		if (!ExportOptionsChecks.epl(options))
+		if (!options.EmbedMedia)
 		{
 			// When not embedding, a missing or absent target folder writes a placeholder before
 			// the audio is even read.
-			if (string.IsNullOrEmpty(ExportOptionsPath.eqb(options)) || !Directory.Exists(ExportOptionsPath.eqb(options)))
+			if (string.IsNullOrEmpty(options.MediaExportPath) || !Directory.Exists(options.MediaExportPath))
 			{
-				await adc.ewp(writer);
+				await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 				return;
 			}
 		}
-		if (ExportFormatResolver.eth(options) != 0)
+		if (options.Format != MessagingExportFormat.HTML)
 		{
-			await ade.ewr(writer);
+			await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 			return;
 		}
-		byte[] array = (await ContactReader.dls(content, 2, cancellationToken)) as byte[];
+		byte[] array = (await content.GetContentAsync(2, cancellationToken)) as byte[];
 		if (array == null || array.Length == 0)
 		{
-			await adc.ewp(writer);
+			await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 			return;
 		}
 		cancellationToken.ThrowIfCancellationRequested();
 		// Recomputed from the MIME type so the same extension check serves both the embed and save
 		// branches.
-		bool flag = StringResources.LookupString(19365).Contains(FileSystemUtilities.GetExtensionForMimeType(ContentFileNames.dma(content)));
-		if (ExportOptionsChecks.epl(options))
+		bool flag = StringResources.GetString(19365).Contains(FileSystemUtilities.GetExtensionForMimeType(content.MimeType));
+		if (options.EmbedMedia)
 		{
 			if (!flag)
 			{
-				await ade.ewr(writer);
+				await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 				return;
 			}
 			using (MemoryStream memoryStream = new MemoryStream(array))
@@ -60,33 +60,33 @@ internal static class MessageExporter
 				{
 					if (input == null)
 					{
-						await adc.ewp(writer);
+						await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 						return;
 					}
 					cancellationToken.ThrowIfCancellationRequested();
-					await writer.WriteAsync(StringResources.LookupString(18520) + ContentFileNames.dma(content) + StringResources.LookupString(18432));
+					await writer.WriteAsync(StringResources.GetString(18520) + content.MimeType + StringResources.GetString(18432));
 					// Streams the audio in 81920-byte chunks so the whole base64 text is never
 					// built as one string.
 					await was.droidtransfer.features.extensions.StreamWriterExtensions.WriteBase64StreamInChunksAsync(writer, input, 81920, cancellationToken);
-					await writer.WriteAsync(StringResources.LookupString(18443));
+					await writer.WriteAsync(StringResources.GetString(18443));
 				}
 			}
 		}
 		else
 		{
-			if (ExportOptionsPath.eqb(options) == null)
+			if (options.MediaExportPath == null)
 			{
-				await adc.ewp(writer);
+				await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 				return;
 			}
 			// The folder may have been removed since the earlier check, so it is recreated here; a
 			// creation failure becomes a placeholder instead of aborting the export.
-			if (!Directory.Exists(ExportOptionsPath.eqb(options)))
+			if (!Directory.Exists(options.MediaExportPath))
 			{
 				bool failed = false;
 				try
 				{
-					Directory.CreateDirectory(ExportOptionsPath.eqb(options));
+					Directory.CreateDirectory(options.MediaExportPath);
 				}
 				catch (Exception)
 				{
@@ -94,12 +94,12 @@ internal static class MessageExporter
 				}
 				if (failed)
 				{
-					await adc.ewp(writer);
+					await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 					return;
 				}
 			}
-			string text = string.Concat(FileNameGenerator.ewt(ExportBaseNames.erx(options)), FileSystemUtilities.GetExtensionForMimeType(ContentFileNames.dma(content)));
-			string fss = Path.Combine(ExportOptionsPath.eqb(options), text);
+			string text = string.Concat(options.AttachmentNameGenerator.Generate(), FileSystemUtilities.GetExtensionForMimeType(content.MimeType));
+			string fss = Path.Combine(options.MediaExportPath, text);
 			// The file is written before the extension check, so an unsupported type still leaves
 			// its file on disk.
 			await File.WriteAllBytesAsync(fss, array, cancellationToken);
@@ -107,12 +107,12 @@ internal static class MessageExporter
 
 			if (!flag)
 			{
-				await ade.ewr(writer);
+				await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 				return;
 			}
 
 			// The reference is relative: the folder's last name plus the file name.
-			await was.droidtransfer.features.extensions.StreamWriterExtensions.WriteLineFormatAsync(writer, StringResources.LookupString(18641), new object[1] { $"{Path.GetFileNameWithoutExtension(ExportOptionsPath.eqb(options))}{Path.DirectorySeparatorChar}{Path.GetFileName(fss)}" });
+			await was.droidtransfer.features.extensions.StreamWriterExtensions.WriteLineFormatAsync(writer, StringResources.GetString(18641), new object[1] { $"{Path.GetFileNameWithoutExtension(options.MediaExportPath)}{Path.DirectorySeparatorChar}{Path.GetFileName(fss)}" });
 		}
 		cancellationToken.ThrowIfCancellationRequested();
 		await writer.FlushAsync();

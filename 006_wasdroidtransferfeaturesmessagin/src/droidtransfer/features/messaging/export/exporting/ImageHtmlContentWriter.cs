@@ -3,34 +3,34 @@ using was.droidtransfer.features.extensions;
 using was.droidtransfer.features.messaging.data;
 using was.droidtransfer.features.utilities;
 
-namespace droidtransfer.features.messaging.export.exporting;
+namespace was.droidtransfer.features.messaging.export.exporting;
 
-internal static class MessageExporter3
+internal static class ImageHtmlContentWriter
 {
     public static async Task ExportMessageAsync(this IMessageContent messageContent, StreamWriter outputStreamWriter, MessagingExportOptions options,
         CancellationToken ct = default)
     {
         // Without base64 output the bytes must go to an existing folder; a missing or empty
         // destination gets the placeholder instead of any data.
-        if ( !options.WriteBase64 && ( string.IsNullOrEmpty(options.Destination) || !Directory.Exists(options.Destination) ) )
+        if ( !options.EmbedMedia && ( string.IsNullOrEmpty(options.MediaExportPath) || !Directory.Exists(options.MediaExportPath) ) )
         {
-            await StreamFlushers.WriteUnknownMessageTypeValueAsync(outputStreamWriter);
+            await VideoHtmlContentWriter.WriteUnavailableAsync(outputStreamWriter);
             return;
         }
         ct.ThrowIfCancellationRequested();
-        var objectData = await ContactReader.ReadContentDataAsync(messageContent, 2, ct) as byte[];
+        var objectData = await messageContent.GetContentAsync(2, ct) as byte[];
         // Null, non-byte-array or zero-length content is written as the placeholder, so nothing
         // empty is encoded or saved.
         if ( objectData == null || objectData.Length == 0 )
         {
-            await StreamFlushers.WriteUnknownMessageTypeValueAsync(outputStreamWriter);
+            await VideoHtmlContentWriter.WriteUnavailableAsync(outputStreamWriter);
             return;
         }
         ct.ThrowIfCancellationRequested();
         // The name is matched case-insensitively against two looked-up suffixes; either one marks
         // the content for JPEG conversion.
-        var isHeic = ContentFileNames.GetContentFileName(messageContent).EndsWith(StringResources.LookupString(20349), StringComparison.OrdinalIgnoreCase) || ContentFileNames.GetContentFileName(messageContent).EndsWith(StringResources.LookupString(20243), StringComparison.OrdinalIgnoreCase);
-        if ( options.WriteBase64 )
+        var isHeic = messageContent.FileName.EndsWith(StringResources.GetString(20349), StringComparison.OrdinalIgnoreCase) || messageContent.FileName.EndsWith(StringResources.GetString(20243), StringComparison.OrdinalIgnoreCase);
+        if ( options.EmbedMedia )
         {
             MemoryStream? sourceBytesStream = null;
             IRandomAccessStream? sourceRandomAccessStreamSource = null;
@@ -42,17 +42,17 @@ internal static class MessageExporter3
                 sourceRandomAccessStreamSource = isHeic ? await HeicUtilities.HeicToJpgStreamConvertAsync(sourceBytesStream.AsRandomAccessStream()) : sourceBytesStream.AsRandomAccessStream();
                 if ( sourceRandomAccessStreamSource == null )
                 {
-                    await StreamFlushers.WriteUnknownMessageTypeValueAsync(outputStreamWriter);
+                    await VideoHtmlContentWriter.WriteUnavailableAsync(outputStreamWriter);
                     return;
                 }
                 ct.ThrowIfCancellationRequested();
                 // Converted HEIC data is labelled with a looked-up name rather than the original,
                 // since the bytes are no longer HEIC.
-                await outputStreamWriter.WriteFormatAsync($"{StringResources.LookupString(20255)}{0}{StringResources.LookupString(12651)}", isHeic ? StringResources.LookupString(12553) : ContentFileNames.GetContentFileName(messageContent));
+                await outputStreamWriter.WriteFormatAsync($"{StringResources.GetString(20255)}{0}{StringResources.GetString(12651)}", isHeic ? StringResources.GetString(12553) : messageContent.FileName);
                 // The stream is encoded in 81920-byte chunks, so the whole base64 text is never
                 // built in memory at once.
                 await outputStreamWriter.WriteBase64StreamInChunksAsync(sourceRandomAccessStreamSource, 81920, ct);
-                await outputStreamWriter.WriteAsync(StringResources.LookupString(12594));
+                await outputStreamWriter.WriteAsync(StringResources.GetString(12594));
             }
             finally
             {
@@ -63,28 +63,28 @@ internal static class MessageExporter3
         }
         else
         {
-            if ( options.Destination == null )
+            if ( options.MediaExportPath == null )
             {
-                await StreamFlushers.WriteUnknownMessageTypeValueAsync(outputStreamWriter);
+                await VideoHtmlContentWriter.WriteUnavailableAsync(outputStreamWriter);
                 return;
             }
-            if ( !File.Exists(options.Destination) )
+            if ( !File.Exists(options.MediaExportPath) )
             {
                 try
                 { 
                     // A failure to create the folder is written as the placeholder rather than
                     // thrown.
-                    Directory.CreateDirectory(options.Destination);
+                    Directory.CreateDirectory(options.MediaExportPath);
                 }
                 catch ( Exception )
                 {
-                    await StreamFlushers.WriteUnknownMessageTypeValueAsync(outputStreamWriter);
+                    await VideoHtmlContentWriter.WriteUnavailableAsync(outputStreamWriter);
                     return;
                 }
             }
 
-            var fileName = FileNameGenerator.GenerateFileName(ExportBaseNames.GetBaseName(options)) + FileSystemUtilities.GetExtensionForMimeType(ContentFileNames.GetContentFileName(messageContent));
-            var destinationFile = Path.Combine(options.Destination, fileName);
+            var fileName = options.AttachmentNameGenerator.Generate() + FileSystemUtilities.GetExtensionForMimeType(messageContent.MimeType);
+            var destinationFile = Path.Combine(options.MediaExportPath, fileName);
             // The raw bytes are saved first; HEIC conversion then works from this file and returns
             // the path of the JPEG it wrote.
             await File.WriteAllBytesAsync(destinationFile, objectData, ct);
@@ -94,7 +94,7 @@ internal static class MessageExporter3
                 var isHeicConverted = await HeicUtilities.HeicToJpgConvertAsync(destinationFile, null);
                 if ( isHeicConverted == null )
                 {
-                    await StreamFlushers.WriteUnknownMessageTypeValueAsync(outputStreamWriter);
+                    await VideoHtmlContentWriter.WriteUnavailableAsync(outputStreamWriter);
                     return;
                 }
                 destinationFile = isHeicConverted;
@@ -103,7 +103,7 @@ internal static class MessageExporter3
             ct.ThrowIfCancellationRequested();
             // The written reference is relative: the destination's last folder name, a separator,
             // then the saved file name.
-            await outputStreamWriter.WriteLineFormatAsync(StringResources.LookupString(12590), $"{Path.GetFileNameWithoutExtension(options.Destination)}{Path.DirectorySeparatorChar}{Path.GetFileName(destinationFile)}");
+            await outputStreamWriter.WriteLineFormatAsync(StringResources.GetString(12590), $"{Path.GetFileNameWithoutExtension(options.MediaExportPath)}{Path.DirectorySeparatorChar}{Path.GetFileName(destinationFile)}");
         }
 
         ct.ThrowIfCancellationRequested();
