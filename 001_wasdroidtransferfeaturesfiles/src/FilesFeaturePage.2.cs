@@ -17,30 +17,30 @@ namespace was.droidtransfer.features.files
         /// selection, then the current folder. Once a scope has selected items, the lower ones are
         /// never consulted.
         /// </summary>
-        private async void StopAsync()
+        private async void StopAsync(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
         {
             was.azure.applicationinsights.ApplicationInsights.TrackEvent("FilesFeaturePage_StopAsync");
 
             if (entriesGrid.SelectedItems.Count > 0)
             {
-                await AbortTransfersPromptedAsync(
+                await MoveEntriesAsync(
                     entriesGrid.SelectedItems.OfType<was.droidtransfer.features.files.data.IDeviceEntry>().ToList());
                 return;
             }
 
             if (folderTree.SelectedItems.Count > 0)
             {
-                await AbortTransfersPromptedAsync(
+                await MoveEntriesAsync(
                     folderTree.SelectedItems.OfType<was.droidtransfer.features.files.data.IDeviceEntry>().ToList());
                 return;
             }
 
-            if (CurrentFolder == null)
+            if (DisplayedFolder == null)
                 return;
 
             // Reached only when neither the grid nor the tree has a selection, so the open folder
             // itself is the scope.
-            await AbortTransfersPromptedAsync([CurrentFolder]);
+            await MoveEntriesAsync([DisplayedFolder]);
         }
 
         /// <summary>
@@ -58,9 +58,9 @@ namespace was.droidtransfer.features.files
 
             try
             {
-                await deviceFolder.LoadAllItemsAsync(false);
+                await deviceFolder.RetrieveChildrenAsync(false);
                 global::was.droidtransfer.features.files.data.DeviceFolder
-                        parentFolder = deviceFolder.GetParentFolder();
+                        parentFolder = deviceFolder.Parent;
 
                 if (parentFolder == null)
                     return;
@@ -121,7 +121,7 @@ namespace was.droidtransfer.features.files
                         // Inserts before the first sibling that sorts after the new folder. For
                         // example, with siblings A, C, E and new folder D, it lands at index 2,
                         // before E. Children that are not folders are skipped by the comparison.
-                        if (siblingFolder != null && (new was.droidtransfer.features.files.data.DeviceEntryComparer()).Compare(deviceFolder, siblingFolder) < 0)
+                        if (siblingFolder != null && was.droidtransfer.features.files.data.DeviceEntryComparer.ForUIDisplay.Compare(deviceFolder, siblingFolder) < 0)
                         {
                             treeViewNode.Children.Insert(index, new TreeViewNode()
                             {
@@ -151,12 +151,12 @@ namespace was.droidtransfer.features.files
             {
                 // This runs on every exit from the try, including the early returns and a
                 // cancellation, so the view or tree and the option count are always refreshed.
-                if (CurrentFolder == deviceFolder)
-                    ProcessCurrentAsync(false);
+                if (DisplayedFolder == deviceFolder)
+                    RefreshEntries(false);
                 else
                     ExpandTreeNodeAsync(deviceFolder);
 
-                RefreshFeatureOptionCountItemsAsync();
+                RaiseAllPropertiesChanged();
             }
         }
 
@@ -164,14 +164,14 @@ namespace was.droidtransfer.features.files
         {
             // Does nothing until the page is active, loaded and connected, and does nothing again
             // once initialization has happened.
-            if (!isPageActive || AndroidClient == null || FeatureLoadStatus != EFeatureLoadStatus.LOADED || isInitialized)
+            if (!isPageActive || AndroidClient == null || FeatureLoadStatus != EFeatureLoadStatus.Loaded || isInitialized)
                 return;
 
-            await EnsureFolderPresenceAsync(
+            await OnPageLoaded(
                 AndroidClient);
         }
 
-        private async void MoveToAsync(
+        private async void MoveToAsync(object sender,
             global::was.droidtransfer.features.files.transfer.FilesOperationEventArgs args)
         {
             var dialogResult = await was.droidtransfer.features.dialogs.ContentDialogManager.TryShowAsync(
@@ -191,7 +191,7 @@ namespace was.droidtransfer.features.files
                     ["do_move"] = doMove.GetValueOrDefault() ? "true" : "false"
                 });
 
-            args.DoMove = doMove;
+            args.AllowOverwrite = doMove;
         }
 
         private async global::System.Threading.Tasks.Task<string?> OpenFolderCreatorAsync()
@@ -258,10 +258,10 @@ namespace was.droidtransfer.features.files
                 }
                 else if (deviceEntry is was.droidtransfer.features.files.data.DeviceFolder deviceFolder)
                 {
-                    if (!deviceFolder.AllItemsLoaded)
-                        await deviceFolder.LoadAllItemsAsync(false);
+                    if (!deviceFolder.IsDataRetrieved)
+                        await deviceFolder.RetrieveChildrenAsync(false);
 
-                    foreach (was.droidtransfer.features.files.data.IDeviceEntry childEntry in deviceFolder.GetItemsAsList())
+                    foreach (was.droidtransfer.features.files.data.IDeviceEntry childEntry in deviceFolder.Children)
                     {
                         // Recursing one child at a time lets the isOperationCompleted check run
                         // before every entry at every depth.
@@ -288,7 +288,7 @@ namespace was.droidtransfer.features.files
             // Drops are ignored while another operation runs or no folder is open. The folder is
             // captured here so a later change of CurrentFolder during the await does not redirect
             // the upload.
-            if (activeOperation != null || (targetFolder = CurrentFolder) == null)
+            if (activeOperation != null || (targetFolder = DisplayedFolder) == null)
                 return;
 
             if (e.DataView.Contains(Windows.ApplicationModel.DataTransfer.StandardDataFormats.StorageItems))
@@ -306,9 +306,9 @@ namespace was.droidtransfer.features.files
                     paths.AddRange(storageItems.OfType<Windows.Storage.StorageFile>().Where(f => true).Select(f => f.Path));
                     paths.AddRange(storageItems.OfType<Windows.Storage.StorageFolder>().Select(f => f.Path));
 
-                    await EnsureTargetFolderAndUploadAsync(
-                        targetFolder,
-                        paths);
+                    await CreateEntriesAsync(
+                        paths,
+                        targetFolder);
                 }
             }
         }

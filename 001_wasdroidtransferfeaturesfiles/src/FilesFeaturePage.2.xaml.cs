@@ -10,8 +10,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.files.data;
-using was.droidtransfer.features.framework;
-using was.droidtransfer.framework;
+using was.droidtransfer.features.files.Properties;
 
 namespace was.droidtransfer.features.files;
 
@@ -28,10 +27,10 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
             // Only the first root to be expanded while no folder is current gets navigated to.
             // After that navigation, GetCurrentFolder is expected to be non-null for the remaining
             // roots.
-            if (CurrentFolderProvider.GetCurrentFolder(this) is not null) continue;
+            if (GetCurrentFolder() is not null) continue;
             DeviceFolder folder = folderTree.ItemFromContainer(item_) as DeviceFolder;
             if (folder is null) continue;
-            FolderNavigator2.Navigate(this, folder);
+            NavigateToFolder(folder);
         }
     }
 
@@ -45,7 +44,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         {
             DeviceFolder folder = item.DataContext as DeviceFolder;
             if (folder is not null)
-                FolderNavigator2.Navigate(this, folder);
+                NavigateToFolder(folder);
         }
     }
 
@@ -55,9 +54,9 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         DeviceFolder folder = item.DataContext as DeviceFolder;
         if (folder is null) return;
 
-        FolderNavigator2.Navigate(this, folder);
+        NavigateToFolder(folder);
         // only expand if item has subfolders
-        if (!EntryEnumerator.GetEntries(folder).OfType<DeviceFolder>().Any()) return;
+        if (!folder.Children.OfType<DeviceFolder>().Any()) return;
         if (folderTree.ContainerFromItem(folder) is not TreeViewItem item_) return;
         if (item_.IsExpanded) return;
         TreeViewNode node = folderTree.NodeFromContainer(item_);
@@ -73,7 +72,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         // Right clicking an item won't select it => focus it when using right click
         if (e.OriginalSource is not FrameworkElement item) return;
         DeviceFolder folder = item.DataContext as DeviceFolder;
-        if (folder is not null) FolderNavigator2.Navigate(this, folder);
+        if (folder is not null) NavigateToFolder(folder);
     }
 
     private void OnFolderDoubleTapped(object sender, DoubleTappedRoutedEventArgs e)
@@ -96,7 +95,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         if (activeOperation is not null)
         {
             e.AcceptedOperation = DataPackageOperation.None;
-            e.DragUIOverride.Caption = TransferCaptions.GetInvalidTargetCaption();
+            e.DragUIOverride.Caption = Strings.LocalizedText14;
             e.DragUIOverride.IsCaptionVisible = true;
             return;
         }
@@ -111,7 +110,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         }
 
         e.AcceptedOperation = DataPackageOperation.Copy;
-        e.DragUIOverride.Caption = string.Format(DragCaptionFormats.GetCopyToFormat(), FolderNameFormatter.GetDisplayName(folder));
+        e.DragUIOverride.Caption = string.Format(Strings.LocalizedText01, folder.Name);
         e.DragUIOverride.IsCaptionVisible = true;
         e.Handled = true;
     }
@@ -127,7 +126,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
 
     private void RaiseAllPropertiesChanged()
     {
-        PropertyChangedEventHandler propertyChanged = this.propertyChangedHandler;
+        PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged == null) return;
         propertyChanged(this, new PropertyChangedEventArgs(StringResources.GetString(17663)));
         propertyChanged(this, new PropertyChangedEventArgs(StringResources.GetString(18197)));
@@ -141,7 +140,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         // page state is recomputed.
         if (source is GridView && dp == ItemsControl.ItemsSourceProperty)
         {
-            PageStateUpdater.Update(this);
+            RaiseAllPropertiesChanged();
         }
     }
 
@@ -153,26 +152,26 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
     /// </summary>
     private void RefreshEntries(bool resetCollection = false)
     {
-        DeviceFolder currentFolder = CurrentFolderProvider.GetCurrentFolder(this);
+        DeviceFolder currentFolder = GetCurrentFolder();
         if (currentFolder is not null)
         {
             if (resetCollection)
             {
-                EntriesBinder.SetEntries(this, FeatureFlags2.ShowAllEntries()
-                    ? new ObservableCollection<IDeviceEntry>(EntryEnumerator.GetEntries(currentFolder))
-                    : new ObservableCollection<IDeviceEntry>(EntryListFactory.GetFolderEntries(currentFolder)));
+                DisplayedEntries = FilesSettingsPage.ShowHiddenFiles
+                    ? new ObservableCollection<IDeviceEntry>(currentFolder.Children)
+                    : new ObservableCollection<IDeviceEntry>(currentFolder.VisibleChildren);
             }
             else
             {
-                List<IDeviceEntry> native = FeatureFlags2.ShowAllEntries() ? EntryEnumerator.GetEntries(currentFolder).ToList() : EntryListFactory.GetFolderEntries(currentFolder).ToList();
-                ObservableCollection<IDeviceEntry> entries = EntryCollections.GetEntryCollection(this);
+                List<IDeviceEntry> native = FilesSettingsPage.ShowHiddenFiles ? currentFolder.Children.ToList() : currentFolder.VisibleChildren.ToList();
+                ObservableCollection<IDeviceEntry> entries = DisplayedEntries;
                 // Union holds every entry that is in either list, once each. Entries only in
                 // native are inserted, entries only in the collection are removed, and shared ones
                 // are moved to their index in native.
                 List<IDeviceEntry> managed = native.Union(entries).ToList();
                 // Sorting with the default comparer fixes the order of the edits. Inserts at
                 // native.IndexOf assume the entries before that index are already in place.
-                managed.Sort(EntryComparers.GetDefault());
+                managed.Sort(DeviceEntryComparer.ForUIDisplay);
                 managed.ForEach(item =>
                 {
                     if (!entries.Contains(item))
@@ -197,8 +196,8 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         }
         // This raises the change notification even when there is no current folder, so bindings
         // still re-read.
-        propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(StringResources.GetString(18271)));
-        PageStateUpdater.Update(this);
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(StringResources.GetString(18271)));
+        RaiseAllPropertiesChanged();
     }
 
     private void OnEntryClicked(object sender, ItemClickEventArgs e)
@@ -211,13 +210,13 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         bool doubleClick = folder == this.lastClickedEntry;
         if (doubleClick && (DateTime.UtcNow - lastClickTime).TotalMilliseconds <= 500)
         {
-            FolderNavigator2.Navigate(this, folder);
+            NavigateToFolder(folder);
             return;
         }
 
         lastClickedEntry = folder;
         lastClickTime = DateTime.UtcNow;
-        PageStateUpdater.Update(this);
+        RaiseAllPropertiesChanged();
     }
 
     private void OnEntryRightTapped(object sender, RightTappedRoutedEventArgs e)
@@ -242,7 +241,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         if (!int.TryParse(tag, out int itemViewMode)) return;
         if (!Enum.IsDefined(typeof(FilesItemViewMode), itemViewMode)) return;
 
-        ViewModeSetter.SetViewMode(this, (FilesItemViewMode)itemViewMode);
+        ViewMode = (FilesItemViewMode)itemViewMode;
     }
 
     private void ApplyViewMode(FilesItemViewMode itemViewMode)
@@ -278,14 +277,14 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         if (activeOperation is not null)
         {
             e.AcceptedOperation = DataPackageOperation.None;
-            e.DragUIOverride.Caption = TransferCaptions.GetInvalidTargetCaption();
+            e.DragUIOverride.Caption = Strings.LocalizedText14;
             e.DragUIOverride.IsCaptionVisible = true;
         }
         else
         {
             // Dropping onto the grid targets the folder currently shown. With no current folder
             // the drop is refused and no caption is shown.
-            DeviceFolder folder = CurrentFolderProvider.GetCurrentFolder(this);
+            DeviceFolder folder = GetCurrentFolder();
             if (folder is null)
             {
                 e.AcceptedOperation = DataPackageOperation.None;
@@ -294,7 +293,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
             }
 
             e.AcceptedOperation = DataPackageOperation.Copy;
-            e.DragUIOverride.Caption = string.Format(DragCaptionFormats.GetCopyToFormat(), FolderNameFormatter.GetDisplayName(folder));
+            e.DragUIOverride.Caption = string.Format(Strings.LocalizedText01, folder.Name);
             e.DragUIOverride.IsCaptionVisible = true;
         }
     }
@@ -304,7 +303,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         if (activeOperation is not null)
         {
             e.AcceptedOperation = DataPackageOperation.None;
-            e.DragUIOverride.Caption = TransferCaptions.GetInvalidTargetCaption();
+            e.DragUIOverride.Caption = Strings.LocalizedText14;
             e.DragUIOverride.IsCaptionVisible = true;
             e.Handled = true;
         }
@@ -320,7 +319,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
             }
 
             e.AcceptedOperation = DataPackageOperation.Copy;
-            e.DragUIOverride.Caption = string.Format(DragCaptionFormats.GetCopyToFormat(), FolderNameFormatter.GetDisplayName(folder));
+            e.DragUIOverride.Caption = string.Format(Strings.LocalizedText01, folder.Name);
             e.DragUIOverride.IsCaptionVisible = true;
             e.Handled = true;
         }

@@ -5,19 +5,8 @@ using System.Diagnostics;
 using System.Linq;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage.Streams;
-using was.droidtransfer.screen;
-using was.droidtransfer.screen.controlaugmentation;
 using was.droidtransfer.features.files.data;
-using was.droidtransfer.features.files.device;
 using was.droidtransfer.features.dialogs;
-using was.droidtransfer.features.files.controlaugmentation;
-using was.droidtransfer.localization;
-using was.droidtransfer.misc.datastructures;
-using was.droidtransfer.misc.device;
-using was.droidtransfer.screen.dialogs;
-using was.droidtransfer.screen.extension;
-using was.droidtransfer.screen.localization;
-using was.droidtransfer.transfer;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Automation;
 using Microsoft.UI.Xaml.Controls;
@@ -29,6 +18,17 @@ using Microsoft.UI.Xaml.Media.Imaging;
 namespace was.droidtransfer.features.files {
     public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotifyPropertyChanged, IComponentConnector {
         #region classes
+        [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
+        private interface FolderLoadState {
+            void Initialize();
+            void Update();
+            void StopTracking();
+            void DisconnectUnloadedObject(int connectionId);
+        }
+
+        private FolderLoadState pendingState;
+        private bool isBusy;
+
         [GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
         [DebuggerNonUserCode]
         private static class TreeViewBindingHelpers {
@@ -274,7 +274,7 @@ namespace was.droidtransfer.features.files {
             }
 
             public void Recycle() {
-                trackingState.ReleaseAllListeners();
+                trackingState.Detach();
             }
 
             public void Initialize() {
@@ -289,7 +289,7 @@ namespace was.droidtransfer.features.files {
             }
 
             public void StopTracking() {
-                trackingState.ReleaseAllListeners();
+                trackingState.Detach();
                 isFolderBindingActive = false;
             }
 
@@ -298,7 +298,7 @@ namespace was.droidtransfer.features.files {
             }
 
             public bool TrySetFolder(object newDataRoot) {
-                trackingState.ReleaseAllListeners();
+                trackingState.Detach();
                 if (newDataRoot != null) {
                     folder = (DeviceFolder)newDataRoot;
                     return true;
@@ -322,14 +322,14 @@ namespace was.droidtransfer.features.files {
             }
 
             private void UpdateFolderBindings(DeviceFolder deviceFolder, int phase) {
-                trackingState.UpdateChildListeners(deviceFolder);
+                trackingState.SetFolder(deviceFolder);
                 if (deviceFolder != null) {
                     if ((phase & (FolderUpdateFlag | 1)) != 0) {
-                        UpdateTitle(deviceFolder.FolderName, phase);
+                        UpdateTitle(deviceFolder.Name, phase);
                     }
                     if ((phase & (FolderUpdateFlag | FolderSecondaryUpdateFlag | 1)) != 0) {
-                        UpdateSubFolders(deviceFolder.SubFolders, phase);
-                        UpdateIsExpanded(deviceFolder.IsExpanded, phase);
+                        SetTreeItemsSource(deviceFolder.Children, phase);
+                        SetTreeItemOffset(deviceFolder.Opacity, phase);
                     }
                 }
             }
@@ -347,12 +347,12 @@ namespace was.droidtransfer.features.files {
 
         #region public & internal methods
         private void ApplyDefaultState() {
-            propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(CopyProgressVisibility)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Folders)));
             Background = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources[Globals.KEY_RESOURCES_BG_BASE];
             
             progressGrid.Visibility = Visibility.Visible;
            
-            NavigateToFolder(FolderTree.FirstOrDefault());
+            NavigateToFolder(Folders.FirstOrDefault());
         }
         #endregion
 
@@ -366,35 +366,35 @@ namespace was.droidtransfer.features.files {
                     {
                         Grid element3 = (Grid)target;
                         ((global::Microsoft.UI.Xaml.UIElement)element3).DragOver += this.OnFolderDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)element3).Drop += this.OnFolderDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)element3).Drop += this.DualListView_DragDropInfo_Drop;
                     }
                     break;
                 case 5:
                     {
                         Grid element5 = (Grid)target;
                         ((global::Microsoft.UI.Xaml.UIElement)element5).DragOver += this.OnFolderDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)element5).Drop += this.OnFolderDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)element5).Drop += this.DualListView_DragDropInfo_Drop;
                     }
                     break;
                 case 7:
                     {
                         Grid element7 = (Grid)target;
                         ((global::Microsoft.UI.Xaml.UIElement)element7).DragOver += this.OnFolderDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)element7).Drop += this.OnFolderDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)element7).Drop += this.DualListView_DragDropInfo_Drop;
                     }
                     break;
                 case 9:
                     {
                         Grid element9 = (Grid)target;
                         ((global::Microsoft.UI.Xaml.UIElement)element9).DragOver += this.OnFolderDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)element9).Drop += this.OnFolderDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)element9).Drop += this.DualListView_DragDropInfo_Drop;
                     }
                     break;
                 case 12:
                     {
                         Grid element12 = (Grid)target;
                         ((global::Microsoft.UI.Xaml.UIElement)element12).DragOver += this.OnFolderDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)element12).Drop += this.OnFolderDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)element12).Drop += this.DualListView_DragDropInfo_Drop;
                     }
                     break;
                 case 13:
@@ -420,7 +420,7 @@ namespace was.droidtransfer.features.files {
                     this.statusInfoBar = (global::Microsoft.UI.Xaml.Controls.InfoBar)target;
                     break;
                 case 20:
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)(target)).Click += this.OnPageResetAsync;
+                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)(target)).Click += this.FilesFeaturePage_OnGotFocus;
                     break;
                 case 21:
                     this.nameTextBox = (global::Microsoft.UI.Xaml.Controls.TextBox)target;
@@ -435,7 +435,7 @@ namespace was.droidtransfer.features.files {
                     ((global::Microsoft.UI.Xaml.UIElement)this.folderTree).Tapped += this.OnFolderTapped;
                     ((global::Microsoft.UI.Xaml.UIElement)this.folderTree).RightTapped += this.OnFolderRightTapped;
                     ((global::Microsoft.UI.Xaml.UIElement)this.folderTree).DoubleTapped += this.OnFolderDoubleTapped;
-                    this.folderTree.Expanding += this.OnTreeNodeExpanding;
+                    this.folderTree.Expanding += this.OnTvDeviceContentExpanding;
                     this.folderTree.Loaded += this.ExpandRootFolders;
                     ((global::Microsoft.UI.Xaml.UIElement)this.folderTree).DragOver += this.OnTreeDragLeave;
                     break;
@@ -443,23 +443,23 @@ namespace was.droidtransfer.features.files {
                     {
                         TreeViewItem element25 = (TreeViewItem)target;
                         ((global::Microsoft.UI.Xaml.UIElement)element25).DragOver += this.OnTreeDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)element25).Drop += this.OnTreeDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)element25).Drop += this.DeviceFolders_DragOver;
                     }
                     break;
                 case 26:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnPageLoadedAsync;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnBtnDownloadToPC_List_CI_Click;
                     break;
                 case 27:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnRefreshAsync;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnFileSaveAs;
                     break;
                 case 28:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnReloadAsync;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.UIElement_OnFlyoutItemButtonSend;
                     break;
                 case 31:
                     {
                         Border element31 = (Border)target;
                         ((global::Microsoft.UI.Xaml.UIElement)(element31)).DragOver += this.OnGridDragOver;
-                        ((global::Microsoft.UI.Xaml.UIElement)(element31)).Drop += this.OnGridDropAsync;
+                        ((global::Microsoft.UI.Xaml.UIElement)(element31)).Drop += this.HandleDrop;
                     }
                     break;
                 case 32:
@@ -469,40 +469,37 @@ namespace was.droidtransfer.features.files {
                     this.entriesGrid = (global::Microsoft.UI.Xaml.Controls.GridView)target;
                     ((global::Microsoft.UI.Xaml.Controls.ListViewBase)this.entriesGrid).ItemClick += this.OnEntryClicked;
                     ((global::Microsoft.UI.Xaml.UIElement)this.entriesGrid).RightTapped += this.OnEntryRightTapped;
-                    ((global::Microsoft.UI.Xaml.UIElement)this.entriesGrid).PreviewKeyDown += this.OnEntryKeyDownAsync;
+                    ((global::Microsoft.UI.Xaml.UIElement)this.entriesGrid).PreviewKeyDown += this.FilesPage_KeyDown;
                     this.entriesGrid.SelectionChanged += this.OnSelectionChanged;
                     break;
                 case 36:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnViewLoadedAsync;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnBtnDownloadToPC_Click;
                     break;
                 case 37:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnRefreshRequestedAsync;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.ReloadCurrentFolder;
                     break;
                 case 38:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnSelectionChangedAsync;
-                    break;
-                case 39:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnRenameClicked;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnFileDownload;
                     break;
                 case 40:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnDeleteClicked;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.StopAsync;
                     break;
                 case 41:
                     this.commandBar = (global::Microsoft.UI.Xaml.Controls.CommandBar)target;
                     break;
                 case 43:
-                    this.copyProgressController = (was.droidtransfer.features.files.CopyProgressAppBarUserController)target;
+                    this.copyProgressController = (global::was.droidtransfer.features.CopyProgressAppBarUserController)target;
                     this.copyProgressController.OnCancelTapped += this.OnCopyCanceled;
                     break;
                 case 44:
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)(target)).Click += this.OnImportClicked;
+                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)(target)).Click += this.UIElement_OnAppBarButtonDeleteDevice;
                     break;
                 case 46:
-                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)(target)).Click += this.OnRefreshClicked;
+                    ((global::Microsoft.UI.Xaml.Controls.Primitives.ButtonBase)(target)).Click += this.StopAsync;
                     break;
                 case 47:
                     this.transferButton = (global::Microsoft.UI.Xaml.Controls.AppBarButton)target;
-                    this.transferButton.Click += this.OnPermissionsClicked;
+                    this.transferButton.Click += this.OnBtnDownloadToPC_List_Click;
                     break;
                 case 48:
                     ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnConfirmNameClicked;
@@ -510,11 +507,8 @@ namespace was.droidtransfer.features.files {
                 case 49:
                     ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnHelpClicked;
                     break;
-                case 50:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnRenameClicked;
-                    break;
                 case 51:
-                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnDeleteClicked;
+                    ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.StopAsync;
                     break;
                 case 52:
                     ((global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem)(target)).Click += this.OnViewModeClicked;
@@ -547,7 +541,7 @@ namespace was.droidtransfer.features.files {
                     FilesPageBinding bindings_obj2 = new FilesPageBinding();
                     returnValue = bindings_obj2;
                     bindings_obj2.SetDataRoot(this);
-                    bindings_obj2.SetConverterLookupRoot(this);
+                    bindings_obj2.SetRootElement(this);
                     this.pendingState = bindings_obj2;
                     element1.Loading += bindings_obj2.OnRootLoaded;
                     break;
@@ -577,9 +571,9 @@ namespace was.droidtransfer.features.files {
         
         EDeviceFunctionality IFeaturePage.FeatureType => this.FeatureType;
         
-        global::was.droidtransfer.localization.device.EFeatureLoadStatus IFeaturePage.FeatureLoadStatus => FeatureLoadStatus;
+        EFeatureLoadStatus IFeaturePage.FeatureLoadStatus => FeatureLoadStatus;
         
-        event global::System.EventHandler<global::was.droidtransfer.device.EDeviceFunctionality?>IFeaturePage.OnFeatureLoadStatusChanged {
+        event global::System.EventHandler<EDeviceFunctionality?> IFeaturePage.OnFeatureLoadStatusChanged {
             add => OnFeatureLoadStatusChanged += value;
             remove => OnFeatureLoadStatusChanged -= value;
         }

@@ -13,7 +13,6 @@ using was.droidtransfer.features.dialogs;
 using was.droidtransfer.features.files.data;
 using was.droidtransfer.features.files.transfer;
 using was.droidtransfer.features.settings;
-using was.winui.microsoft.store.common;
 using was.winui.microsoft.store;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -25,13 +24,13 @@ namespace was.droidtransfer.features.files;
 
 public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotifyPropertyChanged, IComponentConnector
 {
-    private async void LoadFeature(object argument)
+    public async void LoadFeatureData(object argument)
     {
-        base.FeatureLoadStatus = EFeatureLoadStatus.LoadingBegin;
+        base.FeatureLoadStatus = EFeatureLoadStatus.Loading;
         AndroidClient androidClient = argument as AndroidClient;
         if (androidClient == null)
         {
-            base.FeatureLoadStatus = EFeatureLoadStatus.LoadingFailed;
+            base.FeatureLoadStatus = EFeatureLoadStatus.Error;
             return;
         }
         // Sends the same request with true before loading and with false in the finally block, so
@@ -42,16 +41,16 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             try
             {
                 // A false result marks the load as failed. An exception leaves the status at
-                // LoadingBegin, because neither catch block sets it.
-                if (!await SingletonHolder091.LoadFoldersAsync(FolderListProvider.GetFolderList(this), androidClient))
+                // Loading, because neither catch block sets it.
+                if (!await fileService.InitializeAsync(androidClient))
                 {
-                    base.FeatureLoadStatus = EFeatureLoadStatus.LoadingFailed;
+                    base.FeatureLoadStatus = EFeatureLoadStatus.Error;
                     return;
                 }
                 // Default state is applied on the UI thread, and the success status is set without
                 // waiting for that work to run.
                 DispatcherQueue.TryEnqueue(new DispatcherQueueHandler(ApplyDefaultState));
-                base.FeatureLoadStatus = EFeatureLoadStatus.LoadingSuccess;
+                base.FeatureLoadStatus = EFeatureLoadStatus.Loaded;
             }
             catch (OperationCanceledException)
             {
@@ -77,9 +76,9 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         base.OnNavigatedTo(e);
         try
         {
-            if ((base.AndroidClient != null) && (base.FeatureLoadStatus == EFeatureLoadStatus.LoadingSuccess))
+            if ((base.AndroidClient != null) && (base.FeatureLoadStatus == EFeatureLoadStatus.Loaded))
             {
-                if (FolderCollectionProvider.GetFolders(this).Any(DelegateCache.Instance.IsExpandableFolder))
+                if (Folders.Any(folder => folder.OfType<DeviceFolder>().Any()))
                 {
                     // The Tag marks that the bar was already opened once, so it is not reopened on
                     // later visits after the user closes it.
@@ -91,32 +90,32 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                 }
                 else if (!isInitialized && permissionsDialog.IsLoaded)
                 {
-                    await SingletonHolder093.ShowPermissionsAsync(this, base.AndroidClient);
+                    await OnPageLoaded(base.AndroidClient);
                 }
             }
-            FolderListSettings.Apply(FolderListProvider.GetFolderList(this), FeatureFlags2.GetCurrent());
+            fileService.IncludeHiddenItems = FilesSettingsPage.ShowHiddenFiles;
             if (FeatureFlags.FilesModified)
             {
                 FeatureFlags.FilesModified = false;
                 // The flag is cleared even when loading has not succeeded, so a pending
                 // modification is dropped rather than replayed after a later load.
-                if (base.FeatureLoadStatus == EFeatureLoadStatus.LoadingSuccess)
+                if (base.FeatureLoadStatus == EFeatureLoadStatus.Loaded)
                 {
-                    PageRefresher.Refresh(this);
+                    ResetView();
                     return;
                 }
             }
             // Refreshes when the show-hidden setting differs from the value recorded on the
             // previous visit. The early return above skips this check, but the finally block still
             // updates the recorded value.
-            if (isFirstLaunch != SingletonHolder094.GetShowHidden(FolderListProvider.GetFolderList(this)))
+            if (isFirstLaunch != fileService.IncludeHiddenItems)
             {
-                PageRefresher.Refresh(this);
+                ResetView();
             }
         }
         finally
         {
-            isFirstLaunch = SingletonHolder094.GetShowHidden(FolderListProvider.GetFolderList(this));
+            isFirstLaunch = fileService.IncludeHiddenItems;
         }
     }
 
@@ -129,13 +128,13 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         IFilesOperation operation = sender as IFilesOperation;
         if (operation != null)
         {
-            SingletonHolder095.RemoveChangedHandler(operation, new FilesOperationEventHandler(OnFileOperationChanged));
-            SingletonHolder096.RemoveFailedHandler(operation, new FilesOperationEventHandler(OnFileOperationFailed));
-            SingletonHolder097.RemoveStartedHandler(operation, new FilesOperationEventHandler(OnOperationStarted));
+            operation.OnProgressUpdated -= new FilesOperationEventHandler(OnFileOperationChanged);
+            operation.OnOperationFinished -= new FilesOperationEventHandler(OnFilesOperationCompleted);
+            operation.OnOperationStarted -= new FilesOperationEventHandler(OnOperationStarted);
             FilesImportOperation filesImportOperation = operation as FilesImportOperation;
             if (filesImportOperation != null)
             {
-                SingletonHolder098.RemoveProgressHandler(filesImportOperation, new FilesOperationEventHandler(OnTransferProgressChanged));
+                filesImportOperation.RequiresOverwritePermission -= new FilesOperationEventHandler(MoveToAsync);
             }
         }
         copyProgressController.Reset();
@@ -151,10 +150,10 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             // status other than Finished or FinishedWithError shows no dialog.
             if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
             {
-                string text = SingletonHolder099.GetDestination(e);
+                string text = e.Path;
                 if (text != null)
                 {
-                    if (SingletonHolder100.GetStatus(e) == FilesOperationStatus.Finished)
+                    if (e.Status == FilesOperationStatus.Finished)
                     {
                         CopyCompleteContentDialog copyCompleteContentDialog = new CopyCompleteContentDialog(base.XamlRoot, false)
                         {
@@ -162,7 +161,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                         };
                         if (sender is FileTransferOperation fileTransferOperation)
                         {
-                            string copyCompleteMessage = FeaturePage.CreateCopyCompleteMessage(SingletonHolder101.IsWriteOperation(fileTransferOperation), SingletonHolder102.IsWriteFailureOperation(fileTransferOperation), SingletonHolder103.GetPlatformName(), SingletonHolder104.GetFolderName());
+                            string copyCompleteMessage = FeaturePage.CreateCopyCompleteMessage(fileTransferOperation.ProcessedCount, fileTransferOperation.FailedCount, "file".ResourceString(), "files".ResourceString());
                             if (copyCompleteMessage != null)
                             {
                                 copyCompleteContentDialog.CopyCompleteMessage = copyCompleteMessage;
@@ -170,18 +169,18 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                         }
                         await ContentDialogManager.TryShowAsync(copyCompleteContentDialog, ContentDialogPlacement.Popup, false, default(CancellationToken));
                     }
-                    else if (SingletonHolder100.GetStatus(e) == FilesOperationStatus.FinishedWithError)
+                    else if (e.Status == FilesOperationStatus.FinishedWithError)
                     {
                         await ContentDialogManager.TryShowAsync(new CopyFailureContentDialog(base.XamlRoot)
                         {
-                            ErrorInformation = SingletonHolder105.GetErrorInformation(e) ?? ""
+                            ErrorInformation = e.Error ?? ""
                         }, ContentDialogPlacement.Popup, false, default(CancellationToken));
                     }
                 }
             }
             // The rating request depends only on a successful copy with a destination, not on the
             // completion-message setting, so it is made even when that dialog is turned off.
-            if (SingletonHolder100.GetStatus(e) == FilesOperationStatus.Finished && SingletonHolder099.GetDestination(e) != null)
+            if (e.Status == FilesOperationStatus.Finished && e.Path != null)
             {
                 await StoreRatings.RequestUserRatingAsync();
             }
@@ -189,7 +188,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         // Every status except FinishedWithError, including cancellation, is recorded as Finished.
         ApplicationInsights.TrackTrace(StringResources.GetString(17918), SeverityLevel.Information, new Dictionary<string, string>
         {
-            [StringResources.GetString(17433)] = Enum.GetName(typeof(ECopyStatus), (SingletonHolder100.GetStatus(e) == FilesOperationStatus.FinishedWithError) ? ECopyStatus.FinishedWithError : ECopyStatus.Finished) ?? StringResources.GetString(17455)
+            [StringResources.GetString(17433)] = Enum.GetName(typeof(ECopyStatus), (e.Status == FilesOperationStatus.FinishedWithError) ? ECopyStatus.ErrorsDetected : ECopyStatus.OK) ?? StringResources.GetString(17455)
         });
     }
 
@@ -199,27 +198,27 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         // Checks whether the progress area was collapsed before it is made visible. That prior
         // state decides how the command bar is relaid out.
         bool flag = copyProgressController.Visibility == Visibility.Collapsed;
-        copyProgressController.ProgressString = SingletonHolder106.GetQuery(e);
+        copyProgressController.ProgressString = e.Title;
         copyProgressController.Visibility = Visibility.Visible;
         await FeaturePage.ForceRelayoutAsync(commandBar, -1, flag);
     }
 
     private async void OnFileOperationChanged(object sender, FilesOperationEventArgs e)
     {
-        if (SingletonHolder100.GetStatus(e) == FilesOperationStatus.Running)
+        if (e.Status == FilesOperationStatus.Running)
         {
             bool flag = copyProgressController.Visibility == Visibility.Collapsed;
             copyProgressController.Visibility = Visibility.Visible;
-            copyProgressController.ProgressMaximumValue = SingletonHolder107.GetProgressMaximum(e);
-            copyProgressController.ProgressValue = SingletonHolder108.GetProgressValue(e);
-            copyProgressController.ProgressString = SingletonHolder106.GetQuery(e);
+            copyProgressController.ProgressMaximumValue = e.ProgressTarget;
+            copyProgressController.ProgressValue = e.Progress;
+            copyProgressController.ProgressString = e.Title;
             await FeaturePage.ForceRelayoutAsync(commandBar, -1, flag);
             // The file extension in the progress text marks the Photos or Music feature as
             // modified, so that feature refreshes on its next visit. Images and videos both set
             // the Photos flag.
-            if ((sender is FilesTransfer || sender is FilesImportOperation) && !string.IsNullOrWhiteSpace(SingletonHolder106.GetQuery(e)))
+            if ((sender is FilesTransfer || sender is FilesImportOperation) && !string.IsNullOrWhiteSpace(e.Title))
             {
-                string text = Path.GetExtension(SingletonHolder106.GetQuery(e))?.ToLower();
+                string text = Path.GetExtension(e.Title)?.ToLower();
                 // A Length of 1 is a bare ".", which carries no real extension.
                 if (text != null && text.Length > 1)
                 {
@@ -238,23 +237,23 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                 }
             }
         }
-        else if (SingletonHolder100.GetStatus(e) == FilesOperationStatus.Preparing)
+        else if (e.Status == FilesOperationStatus.Preparing)
         {
-            DeviceFile deviceFile = SingletonHolder109.GetItem(e) as DeviceFile;
+            DeviceFile deviceFile = e.Entry as DeviceFile;
             if (deviceFile != null)
             {
-                DeviceFolder deviceFolder = SingletonHolder110.GetFolder(deviceFile);
+                DeviceFolder deviceFolder = deviceFile.Parent;
                 if (deviceFolder != null)
                 {
-                    SingletonHolder111.Invalidate(deviceFolder);
-                    if (CurrentFolderProvider.GetCurrentFolder(this) == deviceFolder)
+                    deviceFolder.Invalidate();
+                    if (GetCurrentFolder() == deviceFolder)
                     {
-                        CurrentFolderSetter.SetActive(this, false);
+                        OnDisplayedFolderUpdated(false);
                     }
                     return;
                 }
             }
-            DeviceFolder deviceFolder2 = SingletonHolder109.GetItem(e) as DeviceFolder;
+            DeviceFolder deviceFolder2 = e.Entry as DeviceFolder;
             if (deviceFolder2 == null)
             {
                 return;
@@ -263,48 +262,48 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             // folder's own path again when that folder is open.
             if (sender is FilesTransfer)
             {
-                if (CurrentFolderProvider.GetCurrentFolder(this) == deviceFolder2)
+                if (GetCurrentFolder() == deviceFolder2)
                 {
-                    FolderNavigator.NavigateTo(this, SingletonHolder112.GetPath(deviceFolder2));
+                    NavigateToFolder(deviceFolder2);
                 }
                 return;
             }
-            SingletonHolder111.Invalidate(deviceFolder2);
-            if (CurrentFolderProvider.GetCurrentFolder(this) == deviceFolder2)
+            deviceFolder2.Invalidate();
+            if (GetCurrentFolder() == deviceFolder2)
             {
-                CurrentFolderSetter.SetActive(this, false);
+                OnDisplayedFolderUpdated(false);
             }
         }
         else
         {
             bool flag = copyProgressController.Visibility == Visibility.Collapsed;
-            copyProgressController.ProgressString = SingletonHolder106.GetQuery(e);
+            copyProgressController.ProgressString = e.Title;
             copyProgressController.Visibility = Visibility.Visible;
             await FeaturePage.ForceRelayoutAsync(commandBar, -1, flag);
         }
     }
 
-    protected override async void OnFileDownload(object P_0, RoutedEventArgs P_1)
+    private async void OnFileDownload(object P_0, RoutedEventArgs P_1)
     {
         ApplicationInsights.TrackEvent(StringResources.GetString(17531), null);
-        DeviceFolder selectedDeviceFolder = SelectedFolderProvider.GetSelectedFolder(this);
+        DeviceFolder selectedDeviceFolder = GetActionableFolder();
         if (selectedDeviceFolder == null)
         {
             return;
         }
         // The false argument downloads to the default location. OnFileSaveAs passes true so the
         // user can choose where. Both methods do nothing when no folder is selected.
-        await SingletonHolder113.DownloadFolderAsync(this, selectedDeviceFolder, false);
+        await DownloadToPC_TransferPaths_Core(new List<IDeviceEntry> { selectedDeviceFolder }, false);
     }
 
-    protected override async void OnFileSaveAs(object P_0, RoutedEventArgs P_1)
+    private async void OnFileSaveAs(object P_0, RoutedEventArgs P_1)
     {
         ApplicationInsights.TrackEvent(StringResources.GetString(17589), null);
-        DeviceFolder selectedDeviceFolder = SelectedFolderProvider.GetSelectedFolder(this);
+        DeviceFolder selectedDeviceFolder = GetActionableFolder();
         if (selectedDeviceFolder == null)
         {
             return;
         }
-        await SingletonHolder113.DownloadFolderAsync(this, selectedDeviceFolder, true);
+        await DownloadToPC_TransferPaths_Core(new List<IDeviceEntry> { selectedDeviceFolder }, true);
     }
 }

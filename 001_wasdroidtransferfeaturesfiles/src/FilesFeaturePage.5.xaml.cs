@@ -55,18 +55,18 @@ namespace was.droidtransfer.features.files
 
                 // Handlers are attached before the import is awaited so its start, progress and
                 // failure events reach the page.
-                activeOperation.OperationChanged += OnFileOperationChanged;
-                activeOperation.OperationFailed += OnFileOperationFailed;
-                activeOperation.OperationStarted += OnOperationStarted;
-                ((FilesImportOperation)activeOperation).TransferProgressChanged += OnTransferProgressChanged;
+                activeOperation.OnProgressUpdated += OnFileOperationChanged;
+                activeOperation.OnOperationFinished += OnFilesOperationCompleted;
+                activeOperation.OnOperationStarted += OnOperationStarted;
+                ((FilesImportOperation)activeOperation).RequiresOverwritePermission += MoveToAsync;
                 await ((FilesImportOperation)activeOperation).ImportAsync(paths, folder);
 
                 // The folder is invalidated whether or not it is shown, but only a folder that is
                 // currently displayed is reloaded.
                 folder?.Invalidate();
-                if (CurrentFolder == folder)
+                if (DisplayedFolder == folder)
                 {
-                    ReloadCurrentFolder(false);
+                    ReloadCurrentFolder();
                 }
             }
             catch (OperationCanceledException)
@@ -91,7 +91,7 @@ namespace was.droidtransfer.features.files
         private async void UIElement_OnAppBarButtonDeleteDevice(object sender, RoutedEventArgs e)
         {
             ApplicationInsights.TrackEvent("FilesFeaturePage.UIElement_OnAppBarButtonDeleteDevice");
-            await TryTransferFilesToDeviceAsync(false);
+            await ImportIntoFolderAsync(false, GetActionableFolder());
         }
 
         /// <summary>
@@ -103,13 +103,13 @@ namespace was.droidtransfer.features.files
         private async void UIElement_OnAppBarButtonSend(object sender, RoutedEventArgs e)
         {
             ApplicationInsights.TrackEvent("FilesFeaturePage.UIElement_OnAppBarButtonSend");
-            await TryTransferFilesToDeviceAsync(true);
+            await ImportIntoFolderAsync(true, GetActionableFolder());
         }
 
         private async void UIElement_OnFlyoutItemButtonSend(object sender, RoutedEventArgs e)
         {
             ApplicationInsights.TrackEvent("FilesFeaturePage.UIElement_OnFlyoutItemButtonSend");
-            await TryTransferFilesToDeviceAsync(true);
+            await ImportIntoFolderAsync(true, GetActionableFolder());
         }
 
         private async Task MoveEntriesAsync(List<IDeviceEntry> deviceEntries)
@@ -156,15 +156,15 @@ namespace was.droidtransfer.features.files
                     await AndroidClient.SendAsync(new AndroidRequest(StringResources.GetString(18096), new object[] { StringResources.GetString(20466), true }));
                 }
 
-                activeOperation.OperationChanged += OnFileOperationChanged;
-                activeOperation.OperationFailed += OnFileOperationFailed;
-                activeOperation.OperationStarted += OnOperationStarted;
-                await ((FilesTransfer)activeOperation).MoveAsync(deviceEntries);
+                activeOperation.OnProgressUpdated += OnFileOperationChanged;
+                activeOperation.OnOperationFinished += OnFilesOperationCompleted;
+                activeOperation.OnOperationStarted += OnOperationStarted;
+                await ((FilesTransfer)activeOperation).TransferAsync(deviceEntries);
 
                 // Unlike the import, the current folder is always invalidated and reloaded after a
                 // move.
-                CurrentFolder?.Invalidate();
-                ReloadCurrentFolder(false);
+                DisplayedFolder?.Invalidate();
+                ReloadCurrentFolder();
             }
             catch (OperationCanceledException)
             {
@@ -177,7 +177,7 @@ namespace was.droidtransfer.features.files
             {
                 activeOperation = null;
                 // The page state is refreshed once no operation is active, whatever the outcome.
-                UpdatePageState();
+                RaiseAllPropertiesChanged();
                 if (AndroidClient != null)
                 {
                     await AndroidClient.SendAsync(new AndroidRequest(StringResources.GetString(18096), new object[] { StringResources.GetString(20466), false }));
@@ -201,7 +201,7 @@ namespace was.droidtransfer.features.files
                     .ToList();
             if (entries.Count > 0)
             {
-                await TryCopyToClipboardAsync(entries);
+                await DownloadToPC_TransferPaths_Core(entries);
             }
         }
 
@@ -213,7 +213,7 @@ namespace was.droidtransfer.features.files
             if (e.OriginalSource is FrameworkElement element && element.DataContext is DeviceFolder folder)
             {
                 var entries = new List<IDeviceEntry> { folder };
-                await TryCopyToClipboardAsync(entries);
+                await DownloadToPC_TransferPaths_Core(entries);
             }
         }
     }

@@ -51,28 +51,28 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             if (eventCount != loadToken) return;
             // A failed reload means access is not granted yet, so the loop waits and tries again
             // instead of giving up.
-            if (!await FolderList.TryReloadAsync(true)) continue;
+            if (!await fileService.DetermineAccessToNonMediaFilesAsync(true)) continue;
 
             if (eventCount != loadToken) return;
             // Once the reload succeeds, the error bar for missing access is closed before the page
             // content is rebuilt.
             errorInfoBar.IsOpen = false;
-            Reload();
+            ResetView();
             return;
         }
     }
 #pragma warning restore IL2026
 
-    private async void ReloadCurrentFolder()
+    private async void ReloadCurrentFolder(object sender = null, RoutedEventArgs e = null)
     {
         ApplicationInsights.TrackEvent(StringResources.GetString(18992));
 
-        var deviceFolder = CurrentFolder;
+        var deviceFolder = DisplayedFolder;
         // With no current folder there is nothing to refresh in place, so the whole page is
         // reloaded instead.
         if (deviceFolder == null)
         {
-            Reload();
+            ResetView();
             return;
         }
 
@@ -86,7 +86,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                 if (AndroidClient != null)
                     await AndroidClient.SendAsync(new AndroidRequest(StringResources.GetString(19095), new object[] { StringResources.GetString(19131), true }));
 
-                await deviceFolder.RefreshAsync(true);
+                await deviceFolder.RetrieveChildrenAsync(true);
                 RefreshEntries(false);
             }
             catch (OperationCanceledException)
@@ -131,7 +131,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             sourcePaths = filePaths;
         }
 
-        await FilesPage_TransferStorageItemsToFolder(destination, sourcePaths.ToList());
+        await CreateEntriesAsync(sourcePaths.ToList(), destination);
     }
 
     private async Task CreateFolderAsync(bool openCreatedFolder)
@@ -142,18 +142,18 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             return;
         }
 
-        var parentFolder = TargetFolder;
+        var parentFolder = GetActionableFolder();
         // New folders are never created at the root or inside a read-only folder.
         if (parentFolder == null || parentFolder.IsRoot || parentFolder.IsReadOnly) return;
 
-        var folderName = await PromptFolderNameAsync();
+        var folderName = await OpenFolderCreatorAsync();
         if (folderName == null || string.IsNullOrWhiteSpace(folderName)) return;
 
-        var createdFolder = await parentFolder.CreateFolderAsync(folderName);
+        var createdFolder = await parentFolder.CreateSubFolderAsync(folderName);
         // The new folder is opened only when it was created and the caller asked for it; otherwise
         // the current listing is refreshed.
         if (createdFolder != null & openCreatedFolder)
-            FilesPage_SendDeviceFolderFilesLists(createdFolder);
+            NavigateToFolder(createdFolder);
         else
             RefreshEntries(false);
     }
@@ -170,7 +170,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             if (entriesGrid.SelectedItems.Count == 1 &&
                 entriesGrid.SelectedItem is DeviceFolder deviceFolder)
             {
-                FilesPage_SendDeviceFolderFilesLists(deviceFolder);
+                NavigateToFolder(deviceFolder);
                 e.Handled = true;
                 return;
             }
@@ -178,12 +178,12 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
 
         if (e.Key == Windows.System.VirtualKey.Delete && KeyboardDeleteFilesFilesTabEnabled)
         {
-            await FilesPage_DeleteFilesAsync(entriesGrid.SelectedItems.OfType<IDeviceEntry>().ToList());
+            await MoveEntriesAsync(entriesGrid.SelectedItems.OfType<IDeviceEntry>().ToList());
             e.Handled = true;
             return;
         }
 
-        UpdatePageState();
+        RaiseAllPropertiesChanged();
     }
 
     private async void DualListView_DragDropInfo_Drop(object sender, DragEventArgs e)
@@ -206,6 +206,6 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         storagePaths.AddRange(storageItems.OfType<StorageFile>().Where(x => !string.IsNullOrWhiteSpace(x.Path)).Select(x => x.Path));
         storagePaths.AddRange(storageItems.OfType<StorageFolder>().Select(x => x.Path));
 
-        await FilesPage_TransferStorageItemsToFolder(deviceFolder, storagePaths);
+        await CreateEntriesAsync(storagePaths, deviceFolder);
     }
 }

@@ -17,7 +17,6 @@ using was.android.communication.client;
 using was.droidtransfer.features.files.data;
 using was.droidtransfer.features.files.transfer;
 using was.azure.applicationinsights;
-using was.droidtransfer.features.main;
 using was.droidtransfer.features.settings;
 using Windows.ApplicationModel.DataTransfer;
 using Microsoft.UI.Xaml.Shapes;
@@ -40,7 +39,7 @@ namespace was.droidtransfer.features.files
             // skipped if the user chose not to see it again.
             if (AndroidClient.AndroidVersion >= 31 && !permissionsDialog.DoNotShowAgain)
             {
-                var fullFilesAccess = await MainPage.GetCurrentMainPage(this).CheckForFullFilesAccess(false);
+                var fullFilesAccess = await fileService.DetermineAccessToNonMediaFilesAsync(false);
 
                 if (!fullFilesAccess)
                 {
@@ -48,7 +47,7 @@ namespace was.droidtransfer.features.files
 
                     if (await ContentDialogManager.TryShowAsync(permissionsDialog, ContentDialogPlacement.Popup, false, default) == ContentDialogResult.Primary)
                     {
-                        ApplicationInsights.TrackTrace(MainPage.TellMeMoreClicked, SeverityLevel.Information);
+                        ApplicationInsights.TrackTrace($"{nameof(FilesFeaturePage)} … {nameof(permissionsDialog)}", SeverityLevel.Information);
 
                         await RequestFullFilesPermissionsContentDialog.RequestFullFilesPermissionsAsync(androidClient);
 
@@ -71,7 +70,7 @@ namespace was.droidtransfer.features.files
                                 break;
                             }
 
-                            fullFilesAccess = await MainPage.GetCurrentMainPage(this).CheckForFullFilesAccess(true);
+                            fullFilesAccess = await fileService.DetermineAccessToNonMediaFilesAsync(true);
 
                             if (fullFilesAccess)
                             {
@@ -83,7 +82,7 @@ namespace was.droidtransfer.features.files
                                 }
 
                                 errorInfoBar.IsOpen = false;
-                                LoadDeviceContents();
+                                ResetView();
                                 break;
                             }
                         }
@@ -152,7 +151,7 @@ namespace was.droidtransfer.features.files
             }
         }
 
-        private async Task DownloadToPC_TransferPaths_Core(List<IDeviceEntry> transferEntries)
+        private async Task DownloadToPC_TransferPaths_Core(List<IDeviceEntry> transferEntries, bool selectSavePath = false)
         {
             if (transferEntries.Count == 0)
             {
@@ -180,11 +179,11 @@ namespace was.droidtransfer.features.files
             }
 
             isOperationCompleted = false;
-            transferEntries = SingletonHolder134.NormalizeEntries(transferEntries);
+            transferEntries = RemoveNestedEntries(transferEntries);
 
             var destinationPath = SettingsCopyToPCPage.SavePath;
 
-            if (SettingsCopyToPCPage.AlwaysSelectSavePathOnSave)
+            if (selectSavePath || SettingsCopyToPCPage.AlwaysSelectSavePathOnSave)
             {
                 destinationPath = await GetDestinationFolderPath(StringResources.GetString(19474), PickerLocationId.Desktop);
 
@@ -207,7 +206,7 @@ namespace was.droidtransfer.features.files
                 }
 
                 var deviceTransfer = new FileTransferOperation();
-                deviceTransfer.OverwriteExistingFiles = SettingsCopyToPCPage.OverwriteExistingFiles;
+                deviceTransfer.OverwriteExisting = SettingsCopyToPCPage.OverwriteExistingFiles;
                 activeOperation = deviceTransfer;
             }
 
@@ -218,13 +217,13 @@ namespace was.droidtransfer.features.files
                     await androidClient.SendAsync(new AndroidRequest(AndroidCommons.AndroidRequests_PcUsesAfcCommands, new object[] { "PcUsesAfc", true }));
                 }
 
-                activeOperation.OperationProgressEvent += OnFileOperationChanged;
-                activeOperation.OperationCompletedEvent += OnFileOperationFailed;
-                activeOperation.Operation_FailEventHandler += OnOperationStarted;
+                activeOperation.OnProgressUpdated += OnFileOperationChanged;
+                activeOperation.OnOperationFinished += OnFilesOperationCompleted;
+                activeOperation.OnOperationStarted += OnOperationStarted;
 
                 androidClient.OnDeviceConnectionLostEvent += OnCopyCancelRequested;
 
-                await FileTransferOperation.TransferFileSystemItems((FileTransferOperation)activeOperation, transferEntries, destinationPath);
+                await ((FileTransferOperation)activeOperation).StartTransfer(transferEntries, destinationPath);
             }
             catch (OperationCanceledException) { }
             catch (Exception error)
@@ -257,7 +256,7 @@ namespace was.droidtransfer.features.files
                 // their contents are ready before they are expanded in turn.
                 foreach (var deviceFolder in parentDeviceFolder.OfType<DeviceFolder>())
                 {
-                    await LoadDirectoryContents(deviceFolder, false);
+                    await deviceFolder.RetrieveChildrenAsync(false);
                 }
             }
         }

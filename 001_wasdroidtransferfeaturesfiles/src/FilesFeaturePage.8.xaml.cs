@@ -7,11 +7,7 @@ using Windows.ApplicationModel.DataTransfer;
 using Windows.Storage;
 using was.android.connect.common;
 using was.azure.applicationinsights;
-using was.droidtransfer.common;
 using was.droidtransfer.features.files.data;
-using was.file;
-using was.std.android.connect.client.transfer;
-using was.droidtransfer.common.data;
 using Microsoft.UI.Xaml.Controls;
 
 namespace was.droidtransfer.features.files
@@ -45,7 +41,7 @@ namespace was.droidtransfer.features.files
                     // that check.
                     files.AddRange(items.OfType<StorageFile>().Where(f => f.IsAvailable).Select(f => f.Path));
                     files.AddRange(items.OfType<StorageFolder>().Select(f => f.Path));
-                    await HandleFileDrop(folder, files);
+                    await CreateEntriesAsync(files, folder);
                 }
             }
         }

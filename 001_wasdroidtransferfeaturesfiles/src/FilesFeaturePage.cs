@@ -13,8 +13,6 @@ namespace was.droidtransfer.features.files;
 
 public sealed partial class FilesFeaturePage
 {
-    [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
-    [global::System.Diagnostics.DebuggerNonUserCode]
     private partial class DeviceFolderTemplate : Microsoft.UI.Xaml.IDataTemplateExtension, Microsoft.UI.Xaml.Markup.IDataTemplateComponent, Microsoft.UI.Xaml.Markup.IComponentConnector, FolderLoadState
     {
         private void SetTreeItemsSource(IReadOnlyList<IDeviceEntry> entries, int phase)
@@ -28,7 +26,7 @@ public sealed partial class FilesFeaturePage
                 // skipped.
                 if (itemRef.Target as TreeViewItem != null)
                 {
-                    SingletonHolder024.SetItemsSource(itemRef.Target as TreeViewItem, SingletonHolder023.LookupConverter(this, StringResources.GetString(18280)).Convert(entries, typeof(object), StringResources.GetString(18366), null), null);
+                    TreeViewBindingHelpers.SetTreeViewItemItemsSource(itemRef.Target as TreeViewItem, GetFolderValueConverter(StringResources.GetString(18280)).Convert(entries, typeof(object), StringResources.GetString(18366), null), null);
                 }
             }
         }
@@ -39,7 +37,7 @@ public sealed partial class FilesFeaturePage
             {
                 if (itemRef.Target as TreeViewItem != null)
                 {
-                    SingletonHolder025.SetItemOffset(itemRef.Target as TreeViewItem, offset);
+                    TreeViewBindingHelpers.SetOpacity(itemRef.Target as TreeViewItem, offset);
                 }
             }
         }
@@ -67,7 +65,7 @@ public sealed partial class FilesFeaturePage
                     if (owner == null)
                     {
                         ownerRef = null;
-                        SingletonHolder026.ReleaseListeners(this);
+                        Detach();
                     }
                 }
                 return owner;
@@ -75,12 +73,12 @@ public sealed partial class FilesFeaturePage
 
             public void Detach()
             {
-                SingletonHolder027.SetFolder(this, null);
+                SetFolder(null);
             }
 
             public void OnOwnerPropertyChanged(object sender, PropertyChangedEventArgs e)
             {
-                DeviceFolderTemplate owner = OwnerResolver.Resolve(this);
+                DeviceFolderTemplate owner = GetOwner();
                 if (owner != null)
                 {
                     string propName = e.PropertyName;
@@ -91,22 +89,22 @@ public sealed partial class FilesFeaturePage
                     {
                         if (folder != null)
                         {
-                            SingletonHolder028.SetTreeItemsSource(owner, EntryEnumerator.GetEntries(folder), 1 << 30);
-                            SingletonHolder029.SetTreeItemOffset(owner, SingletonHolder020.GetOffset(folder), 1 << 30);
+                            owner.SetTreeItemsSource(folder.Children, 1 << 30);
+                            owner.SetTreeItemOffset(folder.Opacity, 1 << 30);
                         }
                     }
                     else if (propName == StringResources.GetString(16446))
                     {
                         if (folder != null)
                         {
-                            SingletonHolder028.SetTreeItemsSource(owner, EntryEnumerator.GetEntries(folder), 1 << 30);
+                            owner.SetTreeItemsSource(folder.Children, 1 << 30);
                         }
                     }
                     else if (propName == StringResources.GetString(23240))
                     {
                         if (folder != null)
                         {
-                            SingletonHolder029.SetTreeItemOffset(owner, SingletonHolder020.GetOffset(folder), 1 << 30);
+                            owner.SetTreeItemOffset(folder.Opacity, 1 << 30);
                         }
                     }
                 }
@@ -114,7 +112,7 @@ public sealed partial class FilesFeaturePage
 
             public void SetFolder(DeviceFolder folder)
             {
-                DeviceFolderTemplate owner = OwnerResolver.Resolve(this);
+                DeviceFolderTemplate owner = GetOwner();
                 if (owner != null)
                 {
                     // The handler is taken off the previous folder before any new subscription.
@@ -174,7 +172,7 @@ public sealed partial class FilesFeaturePage
 
         public FilesPageBinding()
         {
-            bindingTracker = BindingTrackerFactory.Create(this);
+            bindingTracker = new FilesPageBindingTracker(this);
         }
 
         /// <summary>
@@ -247,7 +245,7 @@ public sealed partial class FilesFeaturePage
             // again.
             if (!this.isBound)
             {
-                SingletonHolder030.Update(this);
+                Update();
             }
         }
 
@@ -255,7 +253,7 @@ public sealed partial class FilesFeaturePage
         {
             // A full refresh pushes every binding, the subtitle included. isBound is set only
             // after that refresh, so Initialize will not run it again while the binding is live.
-            SingletonHolder031.UpdatePageBindings(this, this.page, UpdateAllFlag);
+            UpdatePageBindings(this.page, UpdateAllFlag);
             this.isBound = true;
         }
 
@@ -263,7 +261,7 @@ public sealed partial class FilesFeaturePage
         {
             // Clearing the tracker removes every page, collection, grid and folder subscription,
             // so none of them can reach this binding after it stops.
-            SingletonHolder032.ClearBindings(this.bindingTracker);
+            this.bindingTracker.ClearBindings();
             this.isBound = false;
         }
 
@@ -277,7 +275,7 @@ public sealed partial class FilesFeaturePage
         {
             // Subscriptions to the old data are dropped before the root changes. A null root
             // returns false and leaves page unset, so the next Update clears the bound elements.
-            SingletonHolder032.ClearBindings(this.bindingTracker);
+            this.bindingTracker.ClearBindings();
             if (newDataRoot != null)
             {
                 this.page = CastExtensions.As<FilesFeaturePage>(newDataRoot);
@@ -288,12 +286,12 @@ public sealed partial class FilesFeaturePage
 
         public void OnWindowActivated(object sender, WindowActivatedEventArgs args)
         {
-            SingletonHolder033.Update(this);
+            Update();
         }
 
         public void OnRootLoaded(FrameworkElement sender, object arg)
         {
-            SingletonHolder033.Update(this);
+            Update();
         }
 
         public void SetRootElement(FrameworkElement rootElement)
@@ -324,15 +322,15 @@ public sealed partial class FilesFeaturePage
         {
             // Re-pointing the tracker comes first, so a later change on the new page reaches
             // OnPageBindingChanged even if every phase check below fails.
-            SingletonHolder034.SetPage(this.bindingTracker, obj);
+            this.bindingTracker.SetPage(obj);
             if (obj != null)
             {
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SingletonHolder036.UpdateFolderTree(this, SingletonHolder035.GetFilesFeatureSelectedItems(obj), phase);
-                    SingletonHolder038.UpdateFileItems(this, SingletonHolder037.GetFilesFeatureItemViewMode(obj), phase);
-                    SingletonHolder039.UpdateFileGrid(this, obj.entriesGrid, phase);
-                    SingletonHolder041.UpdateCurrentFolder(this, SingletonHolder040.GetFilesFeatureDeviceEntries(obj), phase);
+                    UpdateFolderTree(obj.Folders, phase);
+                    UpdateFileItems(obj.DisplayedEntries, phase);
+                    UpdateFileGrid(obj.entriesGrid, phase);
+                    UpdateCurrentFolder(obj.DisplayedFolder, phase);
                 }
                 // The subtitle check leaves out PropertyChangedFlag, so PageTitle is read only on
                 // a full refresh. OnPageBindingChanged never reaches UpdateSubtitleText, so a
@@ -340,15 +338,15 @@ public sealed partial class FilesFeaturePage
                 // Update.
                 if ((phase & (UpdateAllFlag | 1)) != 0)
                 {
-                    SingletonHolder042.UpdateSubtitleText(this, obj.PageTitle, phase);
+                    UpdateSubtitleText(obj.PageTitle, phase);
                 }
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SingletonHolder044.SetToolbarButtonOneEnabled(this, SingletonHolder043.GetFilesFeatureCanGoBack(obj), phase);
-                    SingletonHolder046.SetToolbarButtonTwoEnabled(this, SingletonHolder045.GetFilesFeatureCanGoForward(obj), phase);
-                    SingletonHolder048.SetToolbarButtonThreeEnabled(this, SingletonHolder047.GetFilesFeatureHasFiles(obj), phase);
-                    SingletonHolder050.SetToolbarButtonFourEnabled(this, SingletonHolder049.GetFilesFeatureIsLoading(obj), phase);
-                    SingletonHolder052.UpdateViewModeItems(this, SingletonHolder051.GetFilesFeatureCurrentFolder(obj), phase);
+                    SetToolbarButtonOneEnabled(obj.IsImportAvailable, phase);
+                    SetToolbarButtonTwoEnabled(obj.IsCreateAvailable, phase);
+                    SetToolbarButtonThreeEnabled(obj.IsDeleteAvailable, phase);
+                    SetToolbarButtonFourEnabled(obj.IsExportAvailable, phase);
+                    UpdateViewModeItems(obj.ViewMode, phase);
                 }
             }
             else
@@ -356,7 +354,7 @@ public sealed partial class FilesFeaturePage
                 // Without a page, the title is blanked. Every other element keeps its last value.
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SingletonHolder053.ClearPageBindings(this, phase);
+                    ClearTitleText(phase);
                 }
             }
         }
@@ -365,7 +363,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder054.SetTreeViewItemsSource(folderTree, folders, null);
+                TreeViewBindingHelpers.SetTreeViewItemsSource(folderTree, folders, null);
             }
         }
 
@@ -373,14 +371,14 @@ public sealed partial class FilesFeaturePage
         {
             // The tracker is swapped before the phase check, so the collection listeners follow
             // the current view-mode source on every call, including calls that skip the UI update.
-            SingletonHolder055.SetFileItems(this.bindingTracker, items);
+            this.bindingTracker.SetFileItems(items);
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder056.SetGridItemsSource(fileGrid, items, null);
+                TreeViewBindingHelpers.SetItemsSource(fileGrid, items, null);
                 // The grid's visibility is computed from the same collection it shows. In turn,
                 // the grid's Visibility drives the empty-state panel through UpdateFileGrid and
                 // OnGridVisibilityChanged.
-                SingletonHolder058.SetVisibility(fileGrid, (Visibility)SingletonHolder057.LookupConverter(this, StringResources.GetString(20305)).Convert(items, typeof(Visibility), null, null));
+                TreeViewBindingHelpers.SetVisibility(fileGrid, (Visibility)GetValueConverter(StringResources.GetString(20305)).Convert(items, typeof(Visibility), null, null));
             }
         }
 
@@ -389,12 +387,12 @@ public sealed partial class FilesFeaturePage
             // The tracker is swapped before the null check. When the grid goes away, the old
             // visibility callback is unregistered even though the empty-state panel is left
             // untouched.
-            SingletonHolder059.SetFileGridView(this.bindingTracker, grid);
+            this.bindingTracker.SetFileGridView(grid);
             if (grid != null)
             {
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SingletonHolder060.UpdateEmptyStateVisibility(this, grid.Visibility, phase);
+                    UpdateEmptyStateVisibility(grid.Visibility, phase);
                 }
             }
         }
@@ -403,7 +401,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder058.SetVisibility(emptyStatePanel, (Visibility)SingletonHolder057.LookupConverter(this, StringResources.GetString(20369)).Convert(visibility, typeof(Visibility), null, null));
+                TreeViewBindingHelpers.SetVisibility(emptyStatePanel, (Visibility)GetValueConverter(StringResources.GetString(20369)).Convert(visibility, typeof(Visibility), null, null));
             }
         }
 
@@ -411,19 +409,19 @@ public sealed partial class FilesFeaturePage
         {
             // The folder tracker is swapped first. A null folder detaches the old listener and
             // then clears the title, so no stale folder can rewrite it later.
-            SingletonHolder061.SetCurrentFolder(this.bindingTracker, folder);
+            this.bindingTracker.SetCurrentFolder(folder);
             if (folder != null)
             {
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SingletonHolder062.UpdateTitleText(this, FolderNameFormatter.Format(folder), phase);
+                    UpdateTitleText(folder.VirtualPath, phase);
                 }
             }
             else
             {
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SingletonHolder063.ClearTitleText(this, phase);
+                    ClearTitleText(phase);
                 }
             }
         }
@@ -433,7 +431,7 @@ public sealed partial class FilesFeaturePage
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
                 // A null title falls back to an empty string. The subtitle passes null instead.
-                SingletonHolder010.SetText(titleText, text, "");
+                TreeViewBindingHelpers.SetText(titleText, text, "");
             }
         }
 
@@ -441,7 +439,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | 1)) != 0)
             {
-                SingletonHolder010.SetText(subtitleText, text, null);
+                TreeViewBindingHelpers.SetText(subtitleText, text, null);
             }
         }
 
@@ -449,7 +447,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder064.SetIsEnabled(toolbarButtonOne, enabled);
+                TreeViewBindingHelpers.SetIsEnabled(toolbarButtonOne, enabled);
             }
         }
 
@@ -457,7 +455,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder064.SetIsEnabled(toolbarButtonTwo, enabled);
+                TreeViewBindingHelpers.SetIsEnabled(toolbarButtonTwo, enabled);
             }
         }
 
@@ -465,7 +463,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder064.SetIsEnabled(toolbarButtonThree, enabled);
+                TreeViewBindingHelpers.SetIsEnabled(toolbarButtonThree, enabled);
             }
         }
 
@@ -473,7 +471,7 @@ public sealed partial class FilesFeaturePage
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder064.SetIsEnabled(toolbarButtonFour, enabled);
+                TreeViewBindingHelpers.SetIsEnabled(toolbarButtonFour, enabled);
             }
         }
 
@@ -484,24 +482,24 @@ public sealed partial class FilesFeaturePage
                 // Each menu item is checked when the converter matches the mode against that
                 // item's own parameter. All five are written on every refresh so that exactly the
                 // matching items show as checked.
-                SingletonHolder065.SetIsChecked(this.viewModeItemOne, (bool)SingletonHolder057.LookupConverter(this, StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22244), null));
-                SingletonHolder065.SetIsChecked(this.viewModeItemTwo, (bool)SingletonHolder057.LookupConverter(this, StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22242), null));
-                SingletonHolder065.SetIsChecked(this.viewModeItemThree, (bool)SingletonHolder057.LookupConverter(this, StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22810), null));
-                SingletonHolder065.SetIsChecked(this.viewModeItemFour, (bool)SingletonHolder057.LookupConverter(this, StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22855), null));
-                SingletonHolder065.SetIsChecked(this.viewModeItemFive, (bool)SingletonHolder057.LookupConverter(this, StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22985), null));
+                TreeViewBindingHelpers.SetIsChecked(this.viewModeItemOne, (bool)GetValueConverter(StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22244), null));
+                TreeViewBindingHelpers.SetIsChecked(this.viewModeItemTwo, (bool)GetValueConverter(StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22242), null));
+                TreeViewBindingHelpers.SetIsChecked(this.viewModeItemThree, (bool)GetValueConverter(StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22810), null));
+                TreeViewBindingHelpers.SetIsChecked(this.viewModeItemFour, (bool)GetValueConverter(StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22855), null));
+                TreeViewBindingHelpers.SetIsChecked(this.viewModeItemFive, (bool)GetValueConverter(StringResources.GetString(20414)).Convert(mode, typeof(bool), StringResources.GetString(22985), null));
             }
         }
 
         private void ResetCurrentFolder(int phase)
         {
-            SingletonHolder063.ClearTitleText(this, phase);
+            ClearTitleText(phase);
         }
 
         private void ClearTitleText(int phase)
         {
             if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
             {
-                SingletonHolder010.SetText(titleText, "", "");
+                TreeViewBindingHelpers.SetText(titleText, "", "");
             }
         }
 
@@ -532,7 +530,7 @@ public sealed partial class FilesFeaturePage
                     if (target == null)
                     {
                         pageRef = null;
-                        SingletonHolder066.ReleaseListeners(this);
+                        ClearBindings();
                     }
                 }
                 return target;
@@ -540,15 +538,15 @@ public sealed partial class FilesFeaturePage
 
             public void ClearBindings()
             {
-                SingletonHolder067.SetPage(this, null);
-                SingletonHolder068.SetFileItems(this, null);
-                SingletonHolder069.SetFileGridView(this, null);
-                SingletonHolder070.SetCurrentFolder(this, null);
+                SetPage(null);
+                SetFileItems(null);
+                SetFileGridView(null);
+                SetCurrentFolder(null);
             }
 
             public void OnPageBindingChanged(object sender, PropertyChangedEventArgs e)
             {
-                FilesPageBinding binding = PageResolver.Resolve(this);
+                FilesPageBinding binding = GetPage();
                 if (binding != null)
                 {
                     string propName = e.PropertyName;
@@ -560,79 +558,79 @@ public sealed partial class FilesFeaturePage
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder071.UpdateFolderTree(binding, SingletonHolder035.GetFilesFeatureSelectedItems(sourcePage), PropertyChangedFlag);
-                            SingletonHolder072.UpdateFileItems(binding, SingletonHolder037.GetFilesFeatureItemViewMode(sourcePage), PropertyChangedFlag);
-                            SingletonHolder073.UpdateFileGrid(binding, sourcePage.entriesGrid, PropertyChangedFlag);
-                            SingletonHolder074.UpdateCurrentFolder(binding, SingletonHolder040.GetFilesFeatureDeviceEntries(sourcePage), PropertyChangedFlag);
-                            SingletonHolder075.SetToolbarButtonOneEnabled(binding, SingletonHolder043.GetFilesFeatureCanGoBack(sourcePage), PropertyChangedFlag);
-                            SingletonHolder076.SetToolbarButtonTwoEnabled(binding, SingletonHolder045.GetFilesFeatureCanGoForward(sourcePage), PropertyChangedFlag);
-                            SingletonHolder077.SetToolbarButtonThreeEnabled(binding, SingletonHolder047.GetFilesFeatureHasFiles(sourcePage), PropertyChangedFlag);
-                            SingletonHolder078.SetToolbarButtonFourEnabled(binding, SingletonHolder049.GetFilesFeatureIsLoading(sourcePage), PropertyChangedFlag);
-                            SingletonHolder079.UpdateViewModeItems(binding, SingletonHolder051.GetFilesFeatureCurrentFolder(sourcePage), PropertyChangedFlag);
+                            binding.UpdateFolderTree(sourcePage.Folders, PropertyChangedFlag);
+                            binding.UpdateFileItems(sourcePage.DisplayedEntries, PropertyChangedFlag);
+                            binding.UpdateFileGrid(sourcePage.entriesGrid, PropertyChangedFlag);
+                            binding.UpdateCurrentFolder(sourcePage.DisplayedFolder, PropertyChangedFlag);
+                            binding.SetToolbarButtonOneEnabled(sourcePage.IsImportAvailable, PropertyChangedFlag);
+                            binding.SetToolbarButtonTwoEnabled(sourcePage.IsCreateAvailable, PropertyChangedFlag);
+                            binding.SetToolbarButtonThreeEnabled(sourcePage.IsDeleteAvailable, PropertyChangedFlag);
+                            binding.SetToolbarButtonFourEnabled(sourcePage.IsExportAvailable, PropertyChangedFlag);
+                            binding.UpdateViewModeItems(sourcePage.ViewMode, PropertyChangedFlag);
                         }
                         else
                         {
-                            SingletonHolder080.ResetCurrentFolder(binding, PropertyChangedFlag);
+                            binding.ResetCurrentFolder(PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(16437))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder071.UpdateFolderTree(binding, SingletonHolder035.GetFilesFeatureSelectedItems(sourcePage), PropertyChangedFlag);
+                            binding.UpdateFolderTree(sourcePage.Folders, PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17752))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder072.UpdateFileItems(binding, SingletonHolder037.GetFilesFeatureItemViewMode(sourcePage), PropertyChangedFlag);
+                            binding.UpdateFileItems(sourcePage.DisplayedEntries, PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17767))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder074.UpdateCurrentFolder(binding, SingletonHolder040.GetFilesFeatureDeviceEntries(sourcePage), PropertyChangedFlag);
+                            binding.UpdateCurrentFolder(sourcePage.DisplayedFolder, PropertyChangedFlag);
                         }
                         else
                         {
-                            SingletonHolder080.ResetCurrentFolder(binding, PropertyChangedFlag);
+                            binding.ResetCurrentFolder(PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17783))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder075.SetToolbarButtonOneEnabled(binding, SingletonHolder043.GetFilesFeatureCanGoBack(sourcePage), PropertyChangedFlag);
+                            binding.SetToolbarButtonOneEnabled(sourcePage.IsImportAvailable, PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17797))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder076.SetToolbarButtonTwoEnabled(binding, SingletonHolder045.GetFilesFeatureCanGoForward(sourcePage), PropertyChangedFlag);
+                            binding.SetToolbarButtonTwoEnabled(sourcePage.IsCreateAvailable, PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17811))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder077.SetToolbarButtonThreeEnabled(binding, SingletonHolder047.GetFilesFeatureHasFiles(sourcePage), PropertyChangedFlag);
+                            binding.SetToolbarButtonThreeEnabled(sourcePage.IsDeleteAvailable, PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17825))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder078.SetToolbarButtonFourEnabled(binding, SingletonHolder049.GetFilesFeatureIsLoading(sourcePage), PropertyChangedFlag);
+                            binding.SetToolbarButtonFourEnabled(sourcePage.IsExportAvailable, PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(17871))
                     {
                         if (sourcePage != null)
                         {
-                            SingletonHolder079.UpdateViewModeItems(binding, SingletonHolder051.GetFilesFeatureCurrentFolder(sourcePage), PropertyChangedFlag);
+                            binding.UpdateViewModeItems(sourcePage.ViewMode, PropertyChangedFlag);
                         }
                     }
                 }
@@ -640,7 +638,7 @@ public sealed partial class FilesFeaturePage
 
             public void SetPage(FilesFeaturePage newPage)
             {
-                FilesPageBinding binding = PageResolver.Resolve(this);
+                FilesPageBinding binding = GetPage();
                 if (binding != null)
                 {
                     // The handler is removed from the page that is currently bound before the new
@@ -665,12 +663,12 @@ public sealed partial class FilesFeaturePage
             /// </summary>
             public void OnFileItemsPropertyChanged(object sender, PropertyChangedEventArgs e)
             {
-                PageResolver.Resolve(this);
+                GetPage();
             }
 
             public void OnFileItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
             {
-                PageResolver.Resolve(this);
+                GetPage();
             }
 
             public void SetFileItems(ObservableCollection<IDeviceEntry> items)
@@ -701,13 +699,13 @@ public sealed partial class FilesFeaturePage
             /// </summary>
             public void OnGridVisibilityChanged(DependencyObject sender, DependencyProperty dependencyProperty)
             {
-                FilesPageBinding binding = PageResolver.Resolve(this);
+                FilesPageBinding binding = GetPage();
                 if (binding != null)
                 {
                     var grid = sender as GridView;
                     if (grid != null)
                     {
-                        SingletonHolder081.UpdateEmptyStateVisibility(binding, grid.Visibility, PropertyChangedFlag);
+                        binding.UpdateEmptyStateVisibility(grid.Visibility, PropertyChangedFlag);
                     }
                 }
             }
@@ -734,7 +732,7 @@ public sealed partial class FilesFeaturePage
 
             public void OnCurrentFolderPropertyChanged(object sender, PropertyChangedEventArgs e)
             {
-                FilesPageBinding binding = PageResolver.Resolve(this);
+                FilesPageBinding binding = GetPage();
                 if (binding != null)
                 {
                     string propName = e.PropertyName;
@@ -746,22 +744,22 @@ public sealed partial class FilesFeaturePage
                     {
                         if (folder != null)
                         {
-                            SingletonHolder082.UpdateTitleText(binding, FolderNameFormatter.Format(folder), PropertyChangedFlag);
+                            binding.UpdateTitleText(folder.VirtualPath, PropertyChangedFlag);
                         }
                         else
                         {
-                            SingletonHolder083.ClearTitleText(binding, PropertyChangedFlag);
+                            binding.ClearTitleText(PropertyChangedFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(20374))
                     {
                         if (folder != null)
                         {
-                            SingletonHolder082.UpdateTitleText(binding, FolderNameFormatter.Format(folder), PropertyChangedFlag);
+                            binding.UpdateTitleText(folder.VirtualPath, PropertyChangedFlag);
                         }
                         else
                         {
-                            SingletonHolder083.ClearTitleText(binding, PropertyChangedFlag);
+                            binding.ClearTitleText(PropertyChangedFlag);
                         }
                     }
                 }

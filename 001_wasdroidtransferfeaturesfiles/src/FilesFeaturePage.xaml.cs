@@ -56,7 +56,7 @@ namespace was.droidtransfer.features.files
 
         public event PropertyChangedEventHandler? PropertyChanged;
 
-        public IEnumerable<DeviceFolder> Folders => TopLevelFolders.OfType<DeviceFolder>();
+        public IEnumerable<DeviceFolder> Folders => fileService.OfType<DeviceFolder>();
 
         public FileService FileService => fileService;
 
@@ -80,7 +80,7 @@ namespace was.droidtransfer.features.files
                     return;
                 ApplicationData.Current.LocalSettings.Values["FilesFeaturePage.Setting_ViewMode"] = (int)value;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ViewMode)));
-                UpdateViewMode(value);
+                ApplyViewMode(value);
             }
         }
 
@@ -110,8 +110,8 @@ namespace was.droidtransfer.features.files
 
                 // Special and empty placeholder folders never count toward export. If only those
                 // are selected, export is unavailable.
-                entriesSelected = entriesSelected.Where(e => e is not SpecialDeviceFolder
-                    && e is not EmptyDeviceFolder);
+                entriesSelected = entriesSelected.Where(e => e is not DeviceFolder { IsView: true }
+                    && e is not DeviceFolder { IsRestricted: true });
                 return entriesSelected.Any();
             }
         }
@@ -131,8 +131,8 @@ namespace was.droidtransfer.features.files
                         : (DisplayedFolder is not null)
                             ? new IDeviceEntry[] { DisplayedFolder }
                             : Array.Empty<IDeviceEntry>())
-                    .Where(e => e is not SpecialDeviceFolder
-                        && e is not EmptyDeviceFolder);
+                    .Where(e => e is not DeviceFolder { IsView: true }
+                        && e is not DeviceFolder { IsRestricted: true });
 
                 // When top-level folders exist, at least one chosen entry must be something other
                 // than the first of them. That first folder can never be the only entry to delete.
@@ -165,7 +165,6 @@ namespace was.droidtransfer.features.files
         public FilesFeaturePage()
         {
             FileService fileService = new();
-            fileService.OperationCompleted += OnFileOperationChanged;
             this.fileService = fileService;
             DisplayedEntries = new ObservableCollection<IDeviceEntry>();
             lockObject = new object();
@@ -183,7 +182,7 @@ namespace was.droidtransfer.features.files
                 .RegisterPropertyChangedCallback(TreeView.SelectedItemProperty, OnTreeViewSelectionChanged);
             gridItemsSourceToken = entriesGrid
                 .RegisterPropertyChangedCallback(ItemsControl.ItemsSourceProperty, OnGridPropertyChanged);
-            UpdateViewMode(ViewMode);
+            ApplyViewMode(ViewMode);
         }
 
         ~FilesFeaturePage()
@@ -202,7 +201,7 @@ namespace was.droidtransfer.features.files
         {
             // The call does nothing if the feature is already unloaded or unloading. Otherwise it
             // only changes the status.
-            if (FeatureLoadStatus is EFeatureLoadStatus.Unloaded or EFeatureLoadStatus.Unloading) return;
+            if (FeatureLoadStatus == EFeatureLoadStatus.Unloaded) return;
             FeatureLoadStatus = EFeatureLoadStatus.Unloaded;
         }
 
@@ -226,7 +225,7 @@ namespace was.droidtransfer.features.files
             // Sorting by full path puts each folder ahead of its descendants, so a folder is
             // already in the set when its direct children are checked. Only the direct parent is
             // looked up: a grandchild whose own parent was not selected is still kept.
-            foreach (IDeviceEntry entry in entries.OrderBy(e => e.FullPath))
+            foreach (IDeviceEntry entry in entries.OrderBy(e => e.FullName))
             {
                 if (entry is DeviceFolder)
                     folders.Add(entry);
@@ -243,7 +242,7 @@ namespace was.droidtransfer.features.files
         {
             // Only a real folder can act as a target. Empty, special and virtual folders all give
             // null, as does having no displayed folder.
-            if (DisplayedFolder is null || DisplayedFolder is EmptyDeviceFolder or SpecialDeviceFolder or VirtualDeviceFolder)
+            if (DisplayedFolder is null || DisplayedFolder is { IsRestricted: true } or { IsView: true } or { IsVirtual: true })
                 return null;
             return DisplayedFolder;
         }
@@ -263,7 +262,7 @@ namespace was.droidtransfer.features.files
             else
                 folder = Folders.FirstOrDefault();
 
-            if (folder is null || folder is EmptyDeviceFolder or SpecialDeviceFolder or VirtualDeviceFolder)
+            if (folder is null || folder is { IsRestricted: true } or { IsView: true } or { IsVirtual: true })
                 return null;
             return folder;
         }
@@ -306,7 +305,7 @@ namespace was.droidtransfer.features.files
             // and folder lists are emptied and data is reloaded from the same client.
             DisplayedFolder = null;
             DisplayedEntries.Clear();
-            TopLevelFolders.Clear();
+            fileService.Clear();
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Folders)));
             Background = new SolidColorBrush(Color.FromArgb(0, 0, 0, 0));
             LoadFeatureData(AndroidClient);
@@ -314,7 +313,7 @@ namespace was.droidtransfer.features.files
 
         private void OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            UpdatePageState();
+            RaiseAllPropertiesChanged();
         }
 
         private void OnTreeViewSelectionChanged(DependencyObject d, DependencyProperty dp)
@@ -327,6 +326,65 @@ namespace was.droidtransfer.features.files
                 new PropertyChangedEventArgs(nameof(IsExportAvailable)));
             PropertyChanged?.Invoke(this,
                 new PropertyChangedEventArgs(nameof(IsDeleteAvailable)));
+        }
+
+        private const string InvalidCharacterMessage = "The name contains an invalid character";
+
+        /// <summary>
+        /// Whether the Delete key deletes the entries selected in the grid. A missing or non-bool
+        /// setting reads as on.
+        /// </summary>
+        private static bool KeyboardDeleteFilesFilesTabEnabled =>
+            ApplicationData.Current.LocalSettings.Values["FilesFeaturePage.Setting_KeyboardDeleteFilesFilesTabEnabled"] is not false;
+
+        private void NavigateToFolder(DeviceFolder? folder)
+        {
+            DisplayedFolder = folder;
+        }
+
+        /// <summary>
+        /// Lists the displayed folder from the phone when it is not listed yet, then shows its
+        /// entries. A new folder replaces the shown entries; the same folder again updates them in
+        /// place.
+        /// </summary>
+        private async void OnDisplayedFolderUpdated(bool folderChanged)
+        {
+            DeviceFolder? folder = DisplayedFolder;
+            if (folder is not null)
+                await folder.RetrieveChildrenAsync();
+            // Another folder may have been opened while this one was listed.
+            if (folder != DisplayedFolder)
+                return;
+            RefreshEntries(folderChanged);
+        }
+
+        private void ExpandTreeNodeAsync(DeviceFolder folder)
+        {
+            if (folderTree.ContainerFromItem(folder) is TreeViewItem item)
+                item.IsExpanded = true;
+        }
+
+        /// <summary>
+        /// Entries a delete leaves out: the special and empty placeholder folders that
+        /// IsDeleteAvailable doesn't count either.
+        /// </summary>
+        private static bool IsVisibleEntry(IDeviceEntry entry) =>
+            entry is DeviceFolder { IsView: true } or DeviceFolder { IsRestricted: true };
+
+        /// <summary>
+        /// The permissions dialog has loaded: once the phone's folders are in, the page checks a
+        /// first time for access to all files (OnPageLoaded then detaches this handler).
+        /// </summary>
+        private async void OnUnloadedAsync(object sender, RoutedEventArgs e)
+        {
+            if (AndroidClient is null || FeatureLoadStatus != EFeatureLoadStatus.Loaded || isInitialized)
+                return;
+            await OnPageLoaded(AndroidClient);
+        }
+
+        private async void OnConfirmNameClicked(object sender, RoutedEventArgs e)
+        {
+            await CreateFolderAsync(true);
         }
     }
 }

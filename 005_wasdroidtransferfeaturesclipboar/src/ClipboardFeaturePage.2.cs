@@ -11,6 +11,7 @@ using War = was.android.connect.common;
 using was.android.communication.client;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.clipboard.data;
+using was.droidtransfer.features.clipboard.export;
 using was.droidtransfer.features.settings;
 using Windows.ApplicationModel.DataTransfer;
 using Windows.Security.EnterpriseData;
@@ -35,7 +36,7 @@ public sealed partial class ClipboardFeaturePage
             // folder, picked each time or taken from settings.
             if (clipboardData.Count == 1)
             {
-                destinationFilePath = await GetDestinationFilePath(clipboardData[0].GetFileExtension(), PickerLocationId.Desktop, new()
+                destinationFilePath = await GetDestinationFilePath(ClipboardExportWorker.GetClipboardFileExtension(clipboardData[0]), PickerLocationId.Desktop, new()
                 {
                     [clipboardData[0].DataType == ClipboardDataType.Html ? SettingsCopyToPCPage.HtmlDescription : SettingsCopyToPCPage.TextDescription] = new()
                     {
@@ -70,7 +71,7 @@ public sealed partial class ClipboardFeaturePage
                 copyErrorOccurred = false;
                 client.OnDeviceConnectionLostEvent += ClipboardFeaturePage_OnDeviceConnectionLostEvent;
 
-                await operation.HandleClipboardAsync(destinationFilePath);
+                await operation.ExportAsync(destinationFilePath);
             }
             catch (Exception ex)
             {
@@ -90,11 +91,13 @@ public sealed partial class ClipboardFeaturePage
         }
     }
 
+    private Task<bool> LoadClipboardAsync(AndroidClient client) => LoadClipboardAsync(client, clipboardDataCollection);
+
     /// <summary>
     /// Returns true only when the device answered with clipboard data, which is appended to the
     /// collection. Nothing is fetched while disconnected.
     /// </summary>
-    private async Task<bool> LoadClipboardAsync(AndroidClient client)
+    internal static async Task<bool> LoadClipboardAsync(AndroidClient client, ClipboardDataCollection clipboardDataCollection)
     {
         if (!client.IsConnected)
             return false;
@@ -141,7 +144,7 @@ public sealed partial class ClipboardFeaturePage
             text = itemData.Text ?? string.Empty;
             if (itemData.DataType == ClipboardDataType.Html)
             {
-                html = GetCFHTMLData(itemData.Value as string ?? string.Empty);
+                html = itemData.Value as string ?? string.Empty;
             }
         }
         else

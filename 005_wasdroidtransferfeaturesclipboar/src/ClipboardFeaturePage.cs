@@ -11,6 +11,7 @@ using War = was.android.connect.common;
 using was.android.communication.client;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.clipboard.controls;
+using was.droidtransfer.features.clipboard.Properties;
 using was.droidtransfer.features.clipboard.data;
 using was.droidtransfer.features.clipboard.export;
 using was.droidtransfer.features.copying;
@@ -54,7 +55,7 @@ namespace was.droidtransfer.features.clipboard
             };
             DataContext = this;
             InitializeComponent();
-            FeatureType = EDeviceFunctionality.SyncClipboard;
+            FeatureType = EDeviceFunctionality.Clipboard;
         }
 
         /// <summary>
@@ -75,22 +76,22 @@ namespace was.droidtransfer.features.clipboard
 
         public async void LoadFeatureData(object dataExtract)
         {
-            clipboardDataCollection.Clear();
-            FeatureLoadStatus = EFeatureLoadStatus.CallingBackend;
+            clipboardDataCollection.ClearAll();
+            FeatureLoadStatus = EFeatureLoadStatus.Loading;
             var client = this.AndroidClient;
             if (client == null || DispatcherQueue == null)
             {
                 ApplicationInsights.TrackTrace("ClipBoardFeaturePage.LoadFeatureData", SeverityLevel.Error, new() { { "status", $"{nameof(client)} or {nameof(DispatcherQueue)} is null" } });
-                FeatureLoadStatus = EFeatureLoadStatus.LoadingError;
+                FeatureLoadStatus = EFeatureLoadStatus.Error;
                 return;
             }
 
             // The helper version gates the feature: older helpers return nothing for the clipboard
             // request, so loading fails early instead of showing an empty list.
-            if (AndroidClient.HelperVersion < 3.05) // Can do this test since earlier version will return nothing.
+            if (!IsClipboardSupportedByHelper()) // Can do this test since earlier version will return nothing.
             {
                 ApplicationInsights.TrackTrace("ClipBoardFeaturePage.LoadFeatureData", SeverityLevel.Warning, new() { { "status", "Not supported by helper" } });
-                FeatureLoadStatus = EFeatureLoadStatus.LoadingError;
+                FeatureLoadStatus = EFeatureLoadStatus.Error;
                 return;
             }
             // Subscription is switched on for the whole load and switched off in the finally
@@ -113,7 +114,7 @@ namespace was.droidtransfer.features.clipboard
             catch (Exception ex)
             {
                 ApplicationInsights.TrackException(ex);
-                FeatureLoadStatus = EFeatureLoadStatus.LoadingError;
+                FeatureLoadStatus = EFeatureLoadStatus.Error;
             }
             finally
             {
@@ -125,7 +126,7 @@ namespace was.droidtransfer.features.clipboard
         {
             // Unloading while a load is still in flight is ignored; the load in progress owns the
             // event registration at that point.
-            if (FeatureLoadStatus == EFeatureLoadStatus.Loading || FeatureLoadStatus == EFeatureLoadStatus.CallingBackend)
+            if (FeatureLoadStatus == EFeatureLoadStatus.Loading)
                 return;
             var client = this.AndroidClient;
 
@@ -134,8 +135,13 @@ namespace was.droidtransfer.features.clipboard
                 this.UnregisterClipboardEvents(client);
             }
 
-            FeatureLoadStatus = EFeatureLoadStatus.Loading;
+            FeatureLoadStatus = EFeatureLoadStatus.Unloaded;
         }
+
+        /// <summary>
+        /// The helper (the phone's companion app) answers the clipboard requests from version 3.05 on.
+        /// </summary>
+        internal static bool IsClipboardSupportedByHelper() => AndroidClient.HelperVersion >= 3.05;
 
         #endregion IFeaturePage implementation
 
@@ -143,7 +149,7 @@ namespace was.droidtransfer.features.clipboard
 
         private async void CopyToPC(object sender, RoutedEventArgs e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_CopyToPC", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_CopyToPC", null);
             var clipboardData = GetData();
             if (clipboardData.Count == 0)
                 return;
@@ -152,7 +158,7 @@ namespace was.droidtransfer.features.clipboard
 
         private void CopyToClipboard(object sender, RoutedEventArgs e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_CopyToClipboard", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_CopyToClipboard", null);
             var clipboardData = GetData();
             if (clipboardData.Count == 1)
                 SetPCClipboard(clipboardData[0]);
@@ -160,19 +166,19 @@ namespace was.droidtransfer.features.clipboard
 
         private async void DataItemCommand_OnPCButtonTapped(object sender, ClipboardData e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnPCButtonTapped", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnPCButtonTapped", null);
             await StartCopyOperation(new() { e });
         }
 
         private void DataItemCommand_OnCopyTapped(object sender, ClipboardData e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnCopyTapped", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnCopyTapped", null);
             SetPCClipboard(e);
         }
 
         private async void RefreshClipboard(object sender, RoutedEventArgs e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_RefreshClipboard", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_RefreshClipboard", null);
             if (AndroidClient == null)
                 return;
             if (await LoadClipboardAsync(AndroidClient))
@@ -181,7 +187,7 @@ namespace was.droidtransfer.features.clipboard
 
         private async void DataItemCommand_OnRefreshTapped(object sender, EventArgs e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnRefreshTapped", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnRefreshTapped", null);
             if (AndroidClient == null)
                 return;
             if (await LoadClipboardAsync(AndroidClient))
@@ -256,12 +262,12 @@ namespace was.droidtransfer.features.clipboard
                 {
                     _ = ContentDialogManager.TryShowAsync(new CopyFailureContentDialog(XamlRoot)
                     {
-                        ErrorInformation = string.Format(global::Resources.CLIPBOARDPAGE_CLIPBOARD_COPY_ERROR, e.DestinationPath)
+                        ErrorInformation = string.Format(Strings.ResourceText10, e.DestinationPath)
                     });
                 }
                 else
                 {
-                    if (e.CopyStatus == ECopyStatus.CopyComplete)
+                    if (e.CopyStatus == ECopyStatus.OK)
                     {
                         var ccsender = sender as ClipboardExportWorker;
                         if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
@@ -272,7 +278,7 @@ namespace was.droidtransfer.features.clipboard
                             };
                             if (ccsender != null)
                             {
-                                var msg = FeaturePage.CreateCopyCompleteMessage(ccsender, App.AdString, App.Title);
+                                var msg = FeaturePage.CreateCopyCompleteMessage(ccsender, Strings.ClipboardItem, Strings.ClipboardItems);
                                 if (msg != null)
                                     dialog.CopyCompleteMessage = msg;
                             }
@@ -281,7 +287,7 @@ namespace was.droidtransfer.features.clipboard
 
                         // A rating request is made only for a completed copy with at least one
                         // success and no failures.
-                        if (e.CopyStatus != ECopyStatus.CopyCancelled && ccsender != null && ccsender.SuccessCount > 0 && ccsender.FailureCount == 0)
+                        if (e.CopyStatus != ECopyStatus.Cancelled && ccsender != null && ccsender.SuccessCount > 0 && ccsender.FailureCount == 0)
                         {
                             await StoreRatings.RequestUserRatingAsync();
                         }
@@ -289,9 +295,9 @@ namespace was.droidtransfer.features.clipboard
                 }
             }
             // A recorded item error overrides the status the worker reports.
-            _ = ApplicationInsights.TrackTrace("ClipboardFeaturePage", SeverityLevel.Information, new()
+            ApplicationInsights.TrackTrace("ClipboardFeaturePage", SeverityLevel.Information, new()
             {
-                [nameof(e.CopyStatus)] = copyErrorOccurred ? nameof(ECopyStatus.CopyFailure) : Enum.GetName(typeof(ECopyStatus), e.CopyStatus) ?? "Status is null."
+                [nameof(e.CopyStatus)] = copyErrorOccurred ? nameof(ECopyStatus.Fail) : Enum.GetName(typeof(ECopyStatus), e.CopyStatus) ?? "Status is null."
             });
         }
 
@@ -342,15 +348,15 @@ namespace was.droidtransfer.features.clipboard
         }
 
         /// <summary>
-        /// Wraps the HTML in a CF_HTML header. The offsets come from a fixed header size plus the
-        /// HTML length; with a 14-character fragment, EndHTML and StartFragment are 200 and
-        /// StartHTML is 225.
+        /// Wraps the HTML in a CF_HTML header. The header is 97 characters long, so StartHTML is 97,
+        /// StartFragment follows the 20-character start marker and EndHTML the 18-character end
+        /// marker; with a 14-character fragment, StartFragment is 117, EndFragment 131 and EndHTML 149.
         /// </summary>
-        private static string GetCFHTMLData(string html)
+        internal static string GetCFHTMLData(string html)
         {
-            const int size = 186;
-            var length = size + html.Length;
-            return $"Version:0.9\r\nStartHTML:{length + 25:00000000}\r\nEndHTML:{length:00000000}\r\nStartFragment:{length:00000000}\r\n<!--StartFragment-->{html}<!--EndFragment-->";
+            const int size = 97;
+            var length = size + 20 + html.Length;
+            return $"Version:0.9\r\nStartHTML:{size:00000000}\r\nEndHTML:{length + 18:00000000}\r\nStartFragment:{size + 20:00000000}\r\nEndFragment:{length:00000000}\r\n<!--StartFragment-->{html}<!--EndFragment-->";
         }
 
         /// <summary>
@@ -358,7 +364,7 @@ namespace was.droidtransfer.features.clipboard
         /// between them. The end is clamped to the string length; a missing line or non-numeric
         /// value throws.
         /// </summary>
-        private static string GetHtmlFragment(string cfHtml)
+        internal static string GetHtmlFragment(string cfHtml)
         {
             var lines = cfHtml.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             var startFragment = int.Parse(lines[3].Split(':')[1]);
@@ -372,13 +378,13 @@ namespace was.droidtransfer.features.clipboard
 
         private async void SaveClipboard(object sender, RoutedEventArgs e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_SaveClipboard", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_SaveClipboard", null);
             await SetAndroidClipboardAsync();
         }
 
         private async void DataItemCommand_OnSaveItemTapped(object sender, ClipboardData e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnSaveItemTapped", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_DataItemCommandOnSaveItemTapped", null);
             await SetAndroidClipboardAsync(e);
         }
         #endregion Send clipboard to Android.
@@ -432,6 +438,11 @@ namespace was.droidtransfer.features.clipboard
         #region Misc methods
 
         /// <summary>
+        /// The command bar's controls stay visible while there are entries for them to act on.
+        /// </summary>
+        public bool KeepCommandBarControlVisible => clipboardDataCollection.DataCount > 0;
+
+        /// <summary>
         /// Reassigning the source and raising change notifications makes the x:Bind bindings on the
         /// list re-evaluate after the collection changes.
         /// </summary>
@@ -461,7 +472,7 @@ namespace was.droidtransfer.features.clipboard
                 var dataItem = listViewItem.ContentTemplateRoot as ClipboardDataListViewItem;
                 if (dataItem == null)
                     continue;
-                dataItem.SetIsChecked(true);
+                dataItem.IsSelected = true;
             }
             foreach (var removed in e.RemovedItems.OfType<ClipboardData>())
             {
@@ -469,7 +480,8 @@ namespace was.droidtransfer.features.clipboard
                 if (listViewItem == null)
                     continue;
                 var dataItem = listViewItem.ContentTemplateRoot as ClipboardDataListViewItem;
-                dataItem?.SetIsChecked(false);
+                if (dataItem != null)
+                    dataItem.IsSelected = false;
             }
         }
 
@@ -492,7 +504,7 @@ namespace was.droidtransfer.features.clipboard
 
         private void AboutClipboard(object sender, RoutedEventArgs e)
         {
-            _ = ApplicationInsights.TrackEvent("ClipboardFeaturePage_AboutClipboard", null);
+            ApplicationInsights.TrackEvent("ClipboardFeaturePage_AboutClipboard", null);
             // Clears the collection's history and refreshes the bindings.
             clipboardDataCollection.ClearHistory();
             EnableCommandBarControls();

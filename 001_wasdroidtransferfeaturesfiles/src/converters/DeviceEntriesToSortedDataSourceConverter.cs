@@ -30,14 +30,14 @@ namespace was.droidtransfer.features.files.converters {
 
             // Entries for which the helper returns true are hidden unless the feature flag is
             // enabled.
-            if( !FeatureFlags2.IsEnabled() )
-                e   = e.Where( e  =>  !SingletonHolder085.GetDeviceEntryName( e )  );
+            if( !FilesSettingsPage.ShowHiddenFiles )
+                e   = e.Where( e  =>  !e.IsHidden  );
 
             // SortedSet drops entries the comparer ranks as equal, so two such entries show as
             // one.
             SortedSet<IDeviceEntry> zz  =   new SortedSet<IDeviceEntry>(
                                                 e
-                                                , EntryComparers.Create()
+                                                , DeviceEntryComparer.ForUIDisplay
                                                 );
 
             return  zz;

@@ -13,8 +13,8 @@ namespace was.droidtransfer.features.files.converters {
             // Zero or negative sizes show as an empty string, so folders and files of unknown size
             // leave the column blank.
             if( value is DeviceFile  file       &&
-                0 < ( file.SizePropertyOrZero() ) )
-                return  ( file.SizePropertyOrZero() )  .ToFormattedFileSize();
+                0 < ( file.Size ) )
+                return  ( file.Size )  .ToFormattedFileSize();
             else
                 return  String.Empty;
         }

@@ -31,7 +31,7 @@ namespace was.droidtransfer.features.files.converters {
             // thumbnail further down.
             if( value is DeviceFile  file ) {
                 StorageItemThumbnail  thumbnail;
-                String  mimetype   =   file.MimetypePropertyOrEmptyString();
+                String  mimetype   =   file.Extension;
 
                 // A blank MIME type falls through to a shared generic file thumbnail instead of a
                 // per-type one.

@@ -34,7 +34,7 @@ namespace was.droidtransfer.features.files.data
             this._parent = parent;
         }
         
-        public String Extension => Path.GetExtension(Name);
+        public String Extension => System.IO.Path.GetExtension(Name);
 
         public Boolean IsHidden
         {
@@ -56,6 +56,10 @@ namespace was.droidtransfer.features.files.data
 
         public String Name => _name;
         public String DevicePath => _path;
+        public String FullName => DevicePath;
+        public String Path => DevicePath;
+        public Boolean SameFolder => Parent?.DevicePath == DevicePath;
+        public Boolean Disconnected => _androidClient?.IsConnected != true;
 
         /// <summary>
         /// Example: a folder at "\DCIM" and a file "a.jpg" give "\DCIM\a.jpg".
@@ -102,7 +106,7 @@ namespace was.droidtransfer.features.files.data
             // refresh.
             if (Parent is { })
             {
-                await Parent.RefreshAsync(this);
+                await Parent.RemoveChildAsync(this);
             }
 
             return true;

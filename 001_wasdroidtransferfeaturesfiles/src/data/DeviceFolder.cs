@@ -38,6 +38,11 @@ public class DeviceFolder : IDeviceEntry, IEnumerable<IDeviceEntry>, INotifyProp
     public bool IsReadOnly { get; init; }
     public bool IsRestricted { get; init; }
     public bool IsRoot { get; init; }
+    public bool IsDeviceAndroid { get; set; }
+    public bool IsView { get; set; }
+    public bool IsInternal { get; set; }
+    public bool IsVirtual { get; set; }
+    public bool IsHighlandHidden { get; init; }
     public string Name { get; }
     public string DevicePath { get; }
 
@@ -51,7 +56,11 @@ public class DeviceFolder : IDeviceEntry, IEnumerable<IDeviceEntry>, INotifyProp
             return $"{parentVirtualPath}/{Name}";
         }
     }
+    public string FullName => DevicePath;
+    public bool SameFolder => Parent?.DevicePath == DevicePath;
+    public bool Disconnected => _androidClient?.IsConnected != true;
     public bool IsDataRetrieved { get; private set; }
+    public bool IsEmpty => _children.Count == 0;
 
     public DeviceFolder? Parent { get; }
     public IReadOnlyList<IDeviceEntry> Children => _children.AsReadOnly();
@@ -300,7 +309,7 @@ public class DeviceFolder : IDeviceEntry, IEnumerable<IDeviceEntry>, INotifyProp
         {
             await _operationSemaphore.WaitAsync();
 
-            var deviceFile = new DeviceFile(fileName, path, this, _androidClient)
+            var deviceFile = new DeviceFile(fileName, devicePath, this, _androidClient)
             {
                 IsHidden = false,
                 IsReadOnly = false,
@@ -339,6 +348,11 @@ public class DeviceFolder : IDeviceEntry, IEnumerable<IDeviceEntry>, INotifyProp
         catch (ObjectDisposedException) { return; } // hack because of switching to another page
         finally { _operationSemaphore.Release(); }
     }
+
+    /// <summary>
+    /// Marks the listing stale, so the next RetrieveChildrenAsync asks the phone again.
+    /// </summary>
+    public void Invalidate() => IsDataRetrieved = false;
 
     public void NotifyChildrenUpdated() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Children)));
 

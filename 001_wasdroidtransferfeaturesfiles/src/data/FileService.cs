@@ -93,7 +93,7 @@ namespace was.droidtransfer.features.files.data
                 // Skipped when the volume path equals the internal root, so the same storage is
                 // never listed twice.
                 if (allExternalFilesFolder != null && allExternalFilesFolder.Path != null
-                    && allExternalFilesFolder.Path != DeviceFolder.GetRoot(internalStorage))
+                    && allExternalFilesFolder.Path != internalStorage.DevicePath)
                 {
                     var sdCard = new DeviceFolder(allExternalFilesFolder.DisplayName,
                                                   allExternalFilesFolder.Path, androidClient);
@@ -137,44 +137,44 @@ namespace was.droidtransfer.features.files.data
         {
             const string sdcardName = "sdcard";
 
-            var result = await folder.PopulateFoldersAsync(false);
+            var result = await folder.RetrieveChildrenAsync(false);
             if (!result)
                 return null;
 
             // Any two or more entries are taken as a real root, whatever their names.
-            if (folder.Entries.Count > 1)
+            if (folder.Children.Count > 1)
                 return folder;
 
-            if (folder.Entries.Count == 1 && folder.Entries[0] is DeviceFolder innerFolder && innerFolder.Name == sdcardName)
+            if (folder.Children.Count == 1 && folder.Children[0] is DeviceFolder innerFolder && innerFolder.Name == sdcardName)
             {
                 // If the inner folder can't be listed, falls back to asking the outer folder for
                 // "sdcard" by name before giving up.
-                var failed = !await innerFolder.PopulateFoldersAsync(false);
+                var failed = !await innerFolder.RetrieveChildrenAsync(false);
                 if (failed)
-                    failed = await folder.PopulateFolderAsync(sdcardName) == null;
+                    failed = await folder.GetFolderAsync(sdcardName) == null;
 
                 if (failed)
                     return null;
 
-                var newInnerFolder = new DeviceFolder(folder.Name, DeviceFolder.GetRoot(innerFolder), client);
+                var newInnerFolder = new DeviceFolder(folder.Name, innerFolder.DevicePath, client);
                 newInnerFolder.IsVirtual = true;
                 newInnerFolder.IsDeviceAndroid = false;
                 newInnerFolder.IsView = false;
                 newInnerFolder.IsInternal = true;
                 // Only this branch lists the new virtual folder's contents. The empty-root branch
                 // below returns it unlisted.
-                await newInnerFolder.PopulateFoldersAsync(false);
+                await newInnerFolder.RetrieveChildrenAsync(false);
 
                 return newInnerFolder;
             }
 
-            if (folder.Entries.Count == 0)
+            if (folder.Children.Count == 0)
             {
-                var sdFolder = await folder.PopulateFolderAsync(sdcardName);
+                var sdFolder = await folder.GetFolderAsync(sdcardName);
                 if (sdFolder == null)
                     return null;
 
-                var newInnerFolder = new DeviceFolder(folder.Name, DeviceFolder.GetRoot(sdFolder), client);
+                var newInnerFolder = new DeviceFolder(folder.Name, sdFolder.DevicePath, client);
                 newInnerFolder.IsVirtual = true;
                 newInnerFolder.IsDeviceAndroid = false;
                 newInnerFolder.IsView = false;
@@ -254,10 +254,10 @@ namespace was.droidtransfer.features.files.data
                 {
                     // One root that can't be listed ends the whole check with false, even if later
                     // storages could answer.
-                    if (!await element.PopulateFoldersAsync(false))
+                    if (!await element.RetrieveChildrenAsync(false))
                         return false;
 
-                    var folders = element.Entries.OfType<DeviceFolder>()
+                    var folders = element.Children.OfType<DeviceFolder>()
                         .Where(e => !e.IsHidden && !e.IsHighlandHidden
                                     && (e.Name.StartsWith(StringResources.GetString(22759), StringComparison.OrdinalIgnoreCase)
                                         || e.Name.StartsWith(StringResources.GetString(22774), StringComparison.OrdinalIgnoreCase)));
@@ -266,9 +266,9 @@ namespace was.droidtransfer.features.files.data
                     {
                         // Only the matching folders are reloaded when forceRefresh is set. Roots
                         // are always read without a refresh.
-                        if (await folder.PopulateFoldersAsync(forceRefresh))
+                        if (await folder.RetrieveChildrenAsync(forceRefresh))
                         {
-                            if (folder.Entries.OfType<DeviceFile>().Any(e => !e.IsHidden && IsNonMediaFileExtension(e.Path)))
+                            if (folder.Children.OfType<DeviceFile>().Any(e => !e.IsHidden && IsNonMediaFileExtension(e.Path)))
                             {
                                 return true;
                             }

@@ -15,6 +15,18 @@ namespace was.droidtransfer.features.files.data {
 		/// Kept apart from DevicePath so the browser can show its own path.
 		/// </summary>
 		string VirtualPath { get; }
+		/// <summary>
+		/// The entry's full path on the phone (its DevicePath); transfers group and order entries by it.
+		/// </summary>
+		string FullName { get; }
+		/// <summary>
+		/// True for an entry that stands for the folder it is listed in; transfers skip it.
+		/// </summary>
+		bool SameFolder { get; }
+		/// <summary>
+		/// True once the phone the entry was read from is no longer connected; transfers skip it.
+		/// </summary>
+		bool Disconnected { get; }
 		long Size { get; }
 		DeviceFolder Parent { get; }
 		double Opacity { get; }

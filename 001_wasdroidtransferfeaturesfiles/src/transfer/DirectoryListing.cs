@@ -7,6 +7,7 @@ namespace was.droidtransfer.features.files.transfer {
 
         public string ParentPath { get; }
         public string Path { get; }
+        public string FolderPath => ParentPath;
 
         public SortedSet<DeviceFile> Files { get; } = new(DeviceEntryComparer.ForFileOperations);
 

@@ -1,4 +1,5 @@
 using was.droidtransfer.features.files.data;
+using was.droidtransfer.features.files.Properties;
 using was.droidtransfer.features.utilities;
 
 namespace was.droidtransfer.features.files.transfer;
@@ -68,15 +69,15 @@ internal class FileTransferOperation : IFilesOperation
 
         var status = FilesOperationStatus.Finished;
         // Failed names are appended to this text, each followed by ", ".
-        var errors = FilesStrings.FailedFilesHeader + ", ";
+        var errors = Strings.LocalizedText08 + ", ";
         FilesOperationEventArgs args;
 
         try
         {
             Status = FilesOperationStatus.Preparing;
-            args = new FilesOperationEventArgs(Guid.NewGuid(), FilesOperationStatus.Preparing);
+            args = new FilesOperationEventArgs(Strings.LocalizedText13, FilesOperationStatus.Preparing);
             _onOperationStarted?.Invoke(this, args);
-            if (args.Cancel || _cancel)
+            if (args.ShouldCancel || _cancel)
             {
                 return;
             }
@@ -86,7 +87,7 @@ internal class FileTransferOperation : IFilesOperation
             if (string.IsNullOrWhiteSpace(destinationPath) || (!Directory.Exists(destinationPath) && Directory.CreateDirectory(destinationPath)?.Exists != true))
             {
                 status = FilesOperationStatus.FinishedWithError;
-                errors = FilesStrings.TargetFolderError;
+                errors = Strings.LocalizedText09;
                 return;
             }
 
@@ -108,13 +109,13 @@ internal class FileTransferOperation : IFilesOperation
                 {
                     // The same args object is reused for every progress event. A handler can set
                     // Cancel on it to stop before the current file is copied.
-                    args.FileName = file.Name;
+                    args.Title = file.Name;
                     args.Status = Status;
-                    // Count is 1-based, so the last file reports Count equal to CountAll.
-                    args.Count = ++index;
-                    args.CountAll = total;
+                    // Progress is 1-based, so the last file reports Progress equal to ProgressTarget.
+                    args.Progress = ++index;
+                    args.ProgressTarget = total;
                     _onProgressUpdated?.Invoke(this, args);
-                    if (args.Cancel || _cancel)
+                    if (args.ShouldCancel || _cancel)
                     {
                         return;
                     }
@@ -128,7 +129,7 @@ internal class FileTransferOperation : IFilesOperation
                     if (group.FolderPath.Length > 0 && file.Path.Length > group.FolderPath.Length)
                     {
                         var relativePath = file.Path.Substring(group.FolderPath.Length);
-                        targetPath = Path.Combine(destinationPath, relativePath.Replace('/', '\\'));
+                        targetPath = Path.Combine(destinationPath, relativePath.Replace('/', Path.DirectorySeparatorChar));
                     }
                     else
                     {
@@ -200,7 +201,7 @@ internal class FileTransferOperation : IFilesOperation
                         }
                     }
 
-                    if (!await file.DeviceEntryTransferAndroid(targetPath))
+                    if (!await file.ExportAsync(targetPath))
                     {
                         var failedName = group.FolderPath.Length > 0 && file.Path.Length > group.FolderPath.Length
                             ? file.Path.Substring(group.FolderPath.Length).Replace('/', '\\')
@@ -219,12 +220,12 @@ internal class FileTransferOperation : IFilesOperation
         {
             // Runs on every exit path, including cancellation, a bad target folder and an empty
             // selection. Listeners therefore always get exactly one finished event. The
-            // accumulated error text travels in TargetFolderName.
+            // accumulated error text travels in Error.
             Status = status;
-            _onOperationFinished?.Invoke(this, new FilesOperationEventArgs(Guid.Empty, status)
+            _onOperationFinished?.Invoke(this, new FilesOperationEventArgs(Strings.LocalizedText07, status)
             {
-                TargetFolderPath = destinationPath,
-                TargetFolderName = errors
+                Path = destinationPath,
+                Error = errors
             });
         }
     }
@@ -322,9 +323,9 @@ internal class FileTransferOperation : IFilesOperation
         else if (entry is DeviceFolder folder)
         {
             // Loads the folder's children from the device only when they are not loaded yet.
-            if (!folder.HasChildren)
+            if (!folder.IsDataRetrieved)
             {
-                await folder.LoadFolderContent(false);
+                await folder.RetrieveChildrenAsync(false);
             }
 
             foreach (var child in folder.Children)

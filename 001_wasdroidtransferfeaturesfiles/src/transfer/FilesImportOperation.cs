@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using was.droidtransfer.core.data;
-using was.droidtransfer.core.devices;
 using was.droidtransfer.features.files.data;
 using was.droidtransfer.features.files.Properties;
 
@@ -90,10 +88,10 @@ namespace was.droidtransfer.features.files.transfer {
                         // creating missing ones.
                         foreach (string createdFolderName in pathSegments[..^1]) {
 
-                            DeviceFolder? createdFolder = await DeviceFolder.GetFolderAsync(destinationFolder!, createdFolderName);
+                            DeviceFolder? createdFolder = await destinationFolder!.GetFolderAsync(createdFolderName);
 
                             if (createdFolder == null) {
-                                createdFolder = await Runtime.FilesService.CreateFolderAsync(destinationFolder!, createdFolderName);
+                                createdFolder = await destinationFolder!.CreateSubFolderAsync(createdFolderName);
 
                                 if (createdFolder == null) {
                                     status = FilesOperationStatus.FinishedWithError;
@@ -134,7 +132,7 @@ namespace was.droidtransfer.features.files.transfer {
                         
                         fileName = fileName[..^1];
                         
-                        if (await Runtime.FilesService.CreateFolderAsync(destinationFolder!, fileName) == null) {
+                        if (await destinationFolder!.CreateSubFolderAsync(fileName) == null) {
                             status = FilesOperationStatus.FinishedWithError;
                             errorMessage = Strings.LocalizedText09;
                         }
@@ -143,7 +141,7 @@ namespace was.droidtransfer.features.files.transfer {
 
                     // The user is asked once; the first answer applies to every later conflict in
                     // this run.
-                    if (allowOverwrite != true && await DeviceFile.GetFileAsync(destinationFolder, fileName) != null) {
+                    if (allowOverwrite != true && await destinationFolder.GetFileAsync(fileName) != null) {
                         if (!allowOverwrite.HasValue) {
                             RequiresOverwritePermission?.Invoke(this, eventArgs);
                             // Polls until a handler sets AllowOverwrite. If no handler ever sets
@@ -158,7 +156,7 @@ namespace was.droidtransfer.features.files.transfer {
                         }
                     }
 
-                    if (await Runtime.FilesService.AddFileAsync(destinationFolder, file)) {
+                    if (await destinationFolder.AddFileAsync(file)) {
                         eventArgs.Entry = destinationFolder;
                         eventArgs.Status = FilesOperationStatus.Preparing;
 

@@ -1,4 +1,4 @@
-using was.androidconnect.common;
+using was.android.connect.common;
 using was.droidtransfer.features.files.data;
 
 namespace was.droidtransfer.features.files.transfer {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using was.droidtransfer.features.files.data;
+using was.droidtransfer.features.files.Properties;
 
 namespace was.droidtransfer.features.files.transfer;
 
@@ -54,10 +55,10 @@ class FilesTransfer : IFilesOperation
             // Status leaves Idle before any handler runs, so a second TransferAsync call made from
             // OnOperationStarted returns at the guard instead of starting a nested run.
             this.Status = FilesOperationStatus.Preparing;
-            var args = FilesOperationEventArgs.Create(FilesOperationStatus.Preparing);
+            var args = new FilesOperationEventArgs(Strings.LocalizedText13, FilesOperationStatus.Preparing);
             this.OnOperationStarted?.Invoke(this, args);
 
-            if (args.Abort || this.cancel)
+            if (args.ShouldCancel || this.cancel)
                 return;
 
             var entries = FilesTransfer.GetSortedEntries(
@@ -72,39 +73,39 @@ class FilesTransfer : IFilesOperation
 
             foreach (var entry1 in entries)
             {
-                args.SourceEntry = entry1;
-                args.Message = entry1.AbsolutePath.GetFriendlyPath();
+                args.Entry = entry1;
+                args.Title = entry1.VirtualPath;
                 args.Status = this.Status;
-                // CompletedSteps counts the entry about to be copied, so with three entries the
+                // Progress counts the entry about to be copied, so with three entries the
                 // reports are 1/3, 2/3 and 3/3.
-                args.CompletedSteps = ++n;
-                args.TotalSteps = m;
+                args.Progress = ++n;
+                args.ProgressTarget = m;
                 this.OnProgressUpdated?.Invoke(this, args);
 
                 // The same args instance is reused for every progress report, so an Abort set by a
                 // handler during one step is still seen at later checks.
-                if (args.Abort || this.cancel)
+                if (args.ShouldCancel || this.cancel)
                     return;
 
                 if (await this.DoWorkAsync(entry1) == false)
                 {
                     status = FilesOperationStatus.FinishedWithError;
-                    error_message = ErrorMessages.OperationFailed;
+                    error_message = Strings.LocalizedText09;
                     break;
                 }
 
-                // Only files update their parent entry. Folders are created before any file
+                // Only files update their parent entry. A folder comes after its own entries
                 // because of the sort order.
-                if (FilesLand.IsFile(entry1) == false)
+                if ((entry1 is DeviceFile) == false)
                     continue;
 
-                var parent_entry = FilesLand.GetParent(entry1);
+                var parent_entry = entry1.Parent;
                 // If a file has no parent, the loop ends without setting an error, and the run
                 // still reports Finished.
                 if (parent_entry == null)
                     break;
 
-                await parent_entry.UpdateAsync(entry1);
+                await parent_entry.RemoveChildAsync(entry1);
             }
 
             args.Status = FilesOperationStatus.Preparing;
@@ -113,9 +114,8 @@ class FilesTransfer : IFilesOperation
         finally
         {
             this.Status = status;
-            var args = FilesOperationEventArgs.Create(status)
-                        .TheseUpdates()
-                        .HasErrorMessage(error_message);
+            var args = new FilesOperationEventArgs(Strings.LocalizedText07, status)
+                        { Error = error_message };
             this.OnOperationFinished?.Invoke(this, args);
         }
     }
@@ -127,13 +127,13 @@ class FilesTransfer : IFilesOperation
 
     // Get a sorted list of all selected entries which includes
     // all selected entries and their children.
-    // The sorting order is first all folders, then all files.
+    // The sorting order puts each entry ahead of the folders that hold it.
     static SortedSet<IDeviceEntry> GetSortedEntries(IDeviceEntry[] entries)
     {
         // The comparer decides both the order of the set and what counts as a duplicate. An entry
         // selected directly and again through its parent folder is copied only once.
         var sorted = new SortedSet<IDeviceEntry>(
-                new NameSizeRecentSort());
+                DeviceEntryComparer.ForFileOperations);
 
         if (entries.Length == 0)
             return sorted;
@@ -149,7 +149,7 @@ class FilesTransfer : IFilesOperation
         // Android can list content of image files, document files
         // and even SQLite databases…
         // Prevent that those slip into the sorted entries:
-        if (entry.IsDirectory() == false && entry.IsFile() == false)
+        if (entry is not DeviceFolder && entry is not DeviceFile)
             return;
         if (entry is DeviceFile device_file)
         {
@@ -163,7 +163,7 @@ class FilesTransfer : IFilesOperation
             // descendants.
             if (sorted.Add(device_folder))
             {
-                foreach (var child in device_folder.GetDescendants())
+                foreach (var child in device_folder.Children)
                     FilesTransfer.AddAllEntries(child, sorted);
             }
         }
@@ -177,10 +177,10 @@ class FilesTransfer : IFilesOperation
     protected virtual async Task<bool> DoWorkAsync(IDeviceEntry entry)
     {
         if (entry is DeviceFile device_file)
-            return await device_file.GetContentAsync();
+            return await device_file.DeleteAsync();
 
         if (entry is DeviceFolder device_folder)
-            return await device_folder.CreateAsync(entry);
+            return await device_folder.DeleteAsync();
 
         // Entries that are neither DeviceFile nor DeviceFolder count as failures and stop the
         // transfer.

@@ -1,5 +1,5 @@
 using WinRT;
-using was.androidconnect.client;
+using was.android.communication.client;
 using was.droidtransfer.features.files.data;
 
 

@@ -142,5 +142,53 @@ namespace was.droidtransfer.features.clipboard.Properties {
                 return Resources.GetString("toastContentSaveInProgressDetail", resourceCulture);
             }
         }
+        
+        internal static string ClipboardItem {
+            get {
+                return Resources.GetString("clipboardItem", resourceCulture);
+            }
+        }
+        
+        internal static string ClipboardItems {
+            get {
+                return Resources.GetString("clipboardItems", resourceCulture);
+            }
+        }
+        
+        internal static string Common_History_CurrentGroupHeader {
+            get {
+                return Resources.GetString("Common_History_CurrentGroupHeader", resourceCulture);
+            }
+        }
+        
+        internal static string Common_History_HistoryGroupHeader {
+            get {
+                return Resources.GetString("Common_History_HistoryGroupHeader", resourceCulture);
+            }
+        }
+        
+        internal static string Common_History_HistoryGroupHeader_Single {
+            get {
+                return Resources.GetString("Common_History_HistoryGroupHeader_Single", resourceCulture);
+            }
+        }
+        
+        internal static string Common_History_HistoryGroupHeader_Multi {
+            get {
+                return Resources.GetString("Common_History_HistoryGroupHeader_Multi", resourceCulture);
+            }
+        }
+        
+        internal static string Common_History_ItemHeader_Text {
+            get {
+                return Resources.GetString("Common_History_ItemHeader_Text", resourceCulture);
+            }
+        }
+        
+        internal static string Common_History_ItemHeader_Html {
+            get {
+                return Resources.GetString("Common_History_ItemHeader_Html", resourceCulture);
+            }
+        }
     }
 }

@@ -107,7 +107,7 @@ namespace was.droidtransfer.features.clipboard.controls
                 }
 
                 _isSelected = value;
-                Bindings.Update();
+                UpdateBoundValues();
 
                 _propertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsSelected"));
             }
@@ -127,7 +127,7 @@ namespace was.droidtransfer.features.clipboard.controls
                 }
 
                 _isPointerEntered = value;
-                Bindings.Update();
+                UpdateBoundValues();
 
                 _propertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsPointerEntered"));
             }
@@ -137,6 +137,16 @@ namespace was.droidtransfer.features.clipboard.controls
         /// Initializes a new instance of the <see cref="ClipboardDataListViewItem"/> class.
         /// </summary>
         public ClipboardDataListViewItem() => InitializeComponent();
+
+        /// <summary>
+        /// Sets what the markup binds to the item's state: the XAML compiler's stand-in writes no
+        /// x:Bind code, so the selection marker and the backgrounds are set here.
+        /// </summary>
+        private void UpdateBoundValues()
+        {
+            mSelectionMarker.Visibility = _isSelected ? Visibility.Visible : Visibility.Collapsed;
+            UpdateBackgrounds();
+        }
 
         private void UpdateBackgrounds()
         {

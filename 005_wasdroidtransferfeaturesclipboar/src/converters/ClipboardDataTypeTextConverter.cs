@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml.Data;
 using was.android.connect.common.clipboard;
+using static was.droidtransfer.features.clipboard.Properties.Strings;
 
 namespace was.droidtransfer.features.clipboard.converters;
 
@@ -18,7 +19,7 @@ internal class ClipboardDataTypeTextConverter : IValueConverter
         return type switch
         {
             ClipboardDataType.Text => Common_History_ItemHeader_Text,
-            ClipboardDataType.Image => Common_History_ItemHeader_Image,
+            ClipboardDataType.Html => Common_History_ItemHeader_Html,
             _ => string.Empty
         };
     }

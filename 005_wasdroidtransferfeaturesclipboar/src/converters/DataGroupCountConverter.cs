@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml.Data;
 using was.droidtransfer.features.clipboard.data;
+using static was.droidtransfer.features.clipboard.Properties.Strings;
 
 namespace was.droidtransfer.features.clipboard.converters;
 

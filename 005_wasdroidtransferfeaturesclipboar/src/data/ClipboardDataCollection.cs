@@ -31,8 +31,8 @@ public class ClipboardDataCollection : IEnumerable<IGrouping<ClipboardDataGroupT
     }
     public bool Add(ClipboardData data)
     {
-        // Only text and images are kept; any other type is refused and false is returned.
-        if (data.DataType is not (ClipboardDataType.Text or ClipboardDataType.Image)) return false;
+        // Only text, HTML and URL entries are kept; any other type is refused and false is returned.
+        if (data.DataType is not (ClipboardDataType.Text or ClipboardDataType.Html or ClipboardDataType.Url)) return false;
         // 首项
         var first = _collection.FirstOrDefault();
         // Only the newest item is compared, so a value equal to an older history item is still

@@ -11,11 +11,11 @@ internal class ClipboardDataTemplateSelector : DataTemplateSelector
     /// Set from XAML; a template left unset makes its matching items get null.
     /// </summary>
     public DataTemplate TextTemplate { get; set; }
-    public DataTemplate ImageTemplate { get; set; }
+    public DataTemplate HtmlTemplate { get; set; }
     public DataTemplate DefaultTemplate { get; set; }
 
     /// <summary>
-    /// Anything not ClipboardData, or of a type other than text or image, falls back to
+    /// Anything not ClipboardData, or of a type other than text or HTML, falls back to
     /// DefaultTemplate.
     /// </summary>
     protected override DataTemplate SelectTemplateCore(object item, DependencyObject container)
@@ -24,7 +24,7 @@ internal class ClipboardDataTemplateSelector : DataTemplateSelector
         return clipboardData.DataType switch
         {
             ClipboardDataType.Text => this.TextTemplate,
-            ClipboardDataType.Image => this.ImageTemplate,
+            ClipboardDataType.Html => this.HtmlTemplate,
             _ => this.DefaultTemplate
         };
     }

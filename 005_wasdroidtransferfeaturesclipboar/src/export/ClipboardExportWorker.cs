@@ -47,7 +47,7 @@ namespace was.droidtransfer.features.clipboard.export {
                             CopyEventArgs e = new(path) {
                                 MaximumItemIndex = TotalItemCount,
                                 ItemIndex = NumberOfItemsCopied,
-                                Title = string.Format(Authoring.Phone.PlatformDepedencies.LocProvider.GetLocalizedString("copySingleItemTitle"), NumberOfItemsCopied, TotalItemCount)
+                                Title = string.Format(Strings.Resources.GetString("copySingleItemTitle", Strings.Culture), NumberOfItemsCopied, TotalItemCount)
                             };
                             OnCopyItemStart(this, e);
 
@@ -62,7 +62,7 @@ namespace was.droidtransfer.features.clipboard.export {
                             // A single item always overwrites because the exact file name came
                             // from the caller; batch items overwrite only when the user setting
                             // allows it.
-                            string? safeSavePath = FileSystemUtilities.GetSafeSavePath(isSingleItemCopy ? (Path.GetDirectoryName(path) ?? path) : path, fn, SettingsCopyToPCPage.OverwriteExistingFiles || isSingleItemCopy);
+                            string? safeSavePath = FileSystemUtilities.GetSafeSavePath(isSingleItemCopy ? (Path.GetDirectoryName(path) ?? path) : path, fn, isSingleItemCopy || SettingsCopyToPCPage.OverwriteExistingFiles);
 
                             using (FileStream fileStream = new(safeSavePath, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, true)) {
                                 using (StreamWriter writer = new(fileStream, System.Text.Encoding.UTF8)) {
@@ -76,7 +76,7 @@ namespace was.droidtransfer.features.clipboard.export {
                                         OnCopyItemError(this, EventArgs.Empty);
                                     } else {
                                         SuccessCount++;
-                                        OnCopyItemComplete(this, new CopyEventArgs(safeSavePath) {CopyStatus = ECopyStatus.Success});
+                                        OnCopyItemComplete(this, new CopyEventArgs(safeSavePath) {CopyStatus = ECopyStatus.OK});
                                     }
                                 }
                             }
@@ -97,7 +97,7 @@ namespace was.droidtransfer.features.clipboard.export {
                 // The counter is forced to the total even after a cancel or an early break, so
                 // progress reads as finished.
                 NumberOfItemsCopied = TotalItemCount;
-                OnAllCopyingComplete(this, new CopyEventArgs(path) {CopyStatus = RequestCancelOperation ? ECopyStatus.Cancelled : ECopyStatus.Success, DestinationPath = DestinationPath});
+                OnAllCopyingComplete(this, new CopyEventArgs(path) {CopyStatus = RequestCancelOperation ? ECopyStatus.Cancelled : ECopyStatus.OK, DestinationPath = DestinationPath});
             }
 
             return CopyItems();
@@ -107,12 +107,12 @@ namespace was.droidtransfer.features.clipboard.export {
         /// The name comes from a localized pattern formatted with the item's timestamp, is made
         /// file-name safe, and then gets the type-specific extension.
         /// </summary>
-        public static string BuildFileName(ClipboardData itemToCopy) => FileSystemUtilities.GetSafeFileName(string.Format(Authoring.Phone.PlatformDepedencies.LocProvider.GetLocalizedString("toastTitleClipboardPasted"), itemToCopy.DateTime)) + GetClipboardFileExtension(itemToCopy);
+        public static string BuildFileName(ClipboardData itemToCopy) => FileSystemUtilities.GetSafeFileName(string.Format(Strings.Resources.GetString("toastTitleClipboardPasted", Strings.Culture), itemToCopy.DateTime)) + GetClipboardFileExtension(itemToCopy);
 
         [SuppressMessage("Style", "IDE0066:Convert switch statement to expression", Justification = "Not readable.")]
-        static string GetClipboardFileExtension(ClipboardData itemToCopy) {
+        internal static string GetClipboardFileExtension(ClipboardData itemToCopy) {
             switch (itemToCopy.DataType) {
-                case ClipboardDataType.PlainText: return ".txt";
+                case ClipboardDataType.Text: return ".txt";
                 case ClipboardDataType.Url: return ".URL";
                 // Unknown types get no extension, and GetClipboardText writes them as empty files.
                 default: return "";
@@ -121,7 +121,7 @@ namespace was.droidtransfer.features.clipboard.export {
 
         static string GetClipboardText(ClipboardData itemToCopy) {
             switch (itemToCopy.DataType) {
-                case ClipboardDataType.PlainText:
+                case ClipboardDataType.Text:
                     return itemToCopy.Text ?? string.Empty;
                 case ClipboardDataType.Url:
                     // Value is preferred over Text when it is a string; otherwise Text is used,
