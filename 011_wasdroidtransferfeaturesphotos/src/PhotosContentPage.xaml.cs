@@ -157,8 +157,7 @@ namespace was.droidtransfer.features.photos
                 )
         {
             // Builds an order-independent key for a set of albums, e.g. two albums yield
-            // "t1:pathA|t2:pathB" sorted by date_modified; albums with equal date_modified keep
-            // their input order, so the key can differ for the same set.
+            // "1:Camera|4:Screenshots" sorted by Id.
             return
                 String.Join ('|',
                     (
@@ -170,9 +169,9 @@ namespace was.droidtransfer.features.photos
                             .OrderBy (
                                 album =>
                                     album
-                                        .date_modified
+                                        .Id
                              )
-                     select @$"{album.date_modified}:{album.display_path}"));
+                     select @$"{album.Id}:{album.Title}"));
         }
 
         private void LoadItems ()
@@ -316,18 +315,18 @@ namespace was.droidtransfer.features.photos
                                                     }
 
                                                     // Newest photos first; photos with the same
-                                                    // date_modified are ordered by display_name.
+                                                    // date are ordered by name.
                                                     this.PhotoItems =
                                                         items
                                                             .OrderByDescending (
                                                                 item =>
                                                                     item
-                                                                        .date_modified
+                                                                        .Date
                                                              )
                                                             .ThenBy (
                                                                 item =>
                                                                     item
-                                                                        .display_name
+                                                                        .Name
                                                              );
 
                                                     this
@@ -392,8 +391,8 @@ namespace was.droidtransfer.features.photos
                 // Toggles the popup: opens it when hidden, closes it when already shown.
                 if (PreviewPopup.Visibility != Visibility.Visible)
                 {
-                    // Previews the selection if any, otherwise every item; read_only items are
-                    // always left out, and nothing opens when none remain.
+                    // Previews the selection if any, otherwise every item; items marked for deletion
+                    // are always left out, and nothing opens when none remain.
                     IEnumerable
                         <
                             PhotosItem
@@ -409,7 +408,7 @@ namespace was.droidtransfer.features.photos
                                     .SelectedItems
                                     .OfType<PhotosItem> ()
                               where
-                                    !item.read_only
+                                    !item.IsMarkedForDeletion
                               select
                                     item).ToArray ()
                             : PhotosGridView.Items.Count > 0
@@ -422,7 +421,7 @@ namespace was.droidtransfer.features.photos
                                             .Items
                                             .OfType<PhotosItem> ()
                                   where
-                                        !item.read_only
+                                        !item.IsMarkedForDeletion
                                   select
                                         item).ToArray ()
                                 : [];
@@ -467,7 +466,7 @@ namespace was.droidtransfer.features.photos
                             .SelectedItems
                             .OfType<PhotosItem> ()
                      where
-                            !item.read_only
+                            !item.IsMarkedForDeletion
                      select
                             item).ToArray ();
             if (array.Any ())
@@ -504,7 +503,7 @@ namespace was.droidtransfer.features.photos
             ((args.ItemContainer.ContentTemplateRoot as
                 Grid).FindName ("thumbnail")
                     as PhotosThumbnailControl)
-                .SetItem (
+                .ShowItem (
                     (
                         PhotosItem
                     )
@@ -532,7 +531,7 @@ namespace was.droidtransfer.features.photos
                         Grid).FindName ("thumbnail")
                             as PhotosThumbnailControl)
 
-                    .SetImageSourceAsync (
+                    .LoadThumbnailAsync (
                         (
                             PhotosItem
                         )
@@ -607,7 +606,7 @@ namespace was.droidtransfer.features.photos
             ApplicationInsights
                 .TrackEvent ("CopyButton:Click");
             // Copies the selection, or every item when nothing is selected; unlike preview,
-            // read_only items are included.
+            // items marked for deletion are included.
             PhotosItem[]
                 array =
                     PhotosGridView.SelectedItems.Count > 0

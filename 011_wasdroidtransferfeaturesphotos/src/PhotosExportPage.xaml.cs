@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using System.Linq;
 using was.droidtransfer.features.settings;
 using was.droidtransfer.features.dialogs;
+using static was.droidtransfer.features.photos.commands.AndroidCommand;
 
 
 namespace was.droidtransfer.features.photos
@@ -29,6 +30,11 @@ namespace was.droidtransfer.features.photos
         public event EventHandler? FoundNewItemsForExport;
         public event EventHandler? HideExportPageRequested;
         public event EventHandler<IEnumerable<PhotosItem>>? DeleteItemsRequested;
+
+        /// <summary>
+        /// The trial allowance the app sets up for copying media (App.OnLaunched: "media").
+        /// </summary>
+        private const string ALLOWANCE_PHOTOS_KEY = "media";
 
         private readonly PhotosIdentification photosIdentification;
         private readonly PhotosExportDateGrouper dateGrouper;
@@ -47,7 +53,7 @@ namespace was.droidtransfer.features.photos
                 photosReader = value;
                 // A new reader starts a search only when the page is visible or auto-search is on.
                 // Otherwise the search is delayed until the page is shown.
-                if (Visibility == Visibility.Visible || AutoSearchDefaults.IsEnabled)
+                if (Visibility == Visibility.Visible || PhotosSettingsPage.AutoSearchNewPhotos)
                 {
                     _ = DetermineTargetPathAndInformUserIfRequired();
                 }
@@ -61,7 +67,7 @@ namespace was.droidtransfer.features.photos
         /// <summary>
         /// Export needs at least one selected item. Selection needs at least one item in any group.
         /// </summary>
-        public bool IsExportAvailable => DateGrouper.Groups.Any(group => group.Any(item => item.IsSelected));
+        public bool IsExportAvailable => DateGrouper.Groups.Any(group => group.Any(item => item.IsSelectedForExport));
 
         public bool IsSelectionAvailable => DateGrouper.Groups.Any(group => group.Any());
 
@@ -71,23 +77,23 @@ namespace was.droidtransfer.features.photos
                 
         public PhotosExportPage()
         {
-            this.PageTitle = PhotosPageTitle;
+            this.PageTitle = Properties.Resources.PhotosPageTitle;
             this.InitializeComponent();
 
             photosIdentification = new PhotosIdentification();
 
             PhotosIdentification.IdentificationStarted += OnIdentificationStarted;
-            PhotosIdentification.ItemsIdentified += OnItemsIdentified;
-            PhotosIdentification.IdentificationCompleted += OnIdentificationCompleted;
+            PhotosIdentification.MediaIdentified += OnItemsIdentified;
+            PhotosIdentification.IdentificationFinished += OnIdentificationCompleted;
 
-            dateGrouper = new PhotosExportDateGrouper(DateGroupingDefaults.Grouping);
+            dateGrouper = new PhotosExportDateGrouper(PhotosSettingsPage.DateGroupingType);
 
             DateGrouper.PropertyChanged += OnDateGrouperPropertyChanged;
 
             PhotosExportGroupItem.SelectionChanged += OnItemSelectionChanged;
             RegisterPropertyChangedCallback(UIElement.VisibilityProperty, PageVisibilityChanged);
 
-            SettingsNotifier.SettingsChanged += ProcessSettingsPropertyChanged;
+            PhotosSettingsPage.PropertyChanged += ProcessSettingsPropertyChanged;
             DataContext = this;
         }
 
@@ -115,7 +121,7 @@ namespace was.droidtransfer.features.photos
             {
                 // Showing the page searches again only when the destination differs from the last
                 // one searched. Reopening it with an unchanged folder keeps the current results.
-                if (SettingsCopyToPCPage.DestinationPath != lastExportDestinationDir)
+                if (PhotosSettingsPage.ExportDirectoryPath != lastExportDestinationDir)
                 {
                     _ = DetermineTargetPathAndInformUserIfRequired();
                 }
@@ -195,7 +201,7 @@ namespace was.droidtransfer.features.photos
                 FoundNewItemsForExport?.Invoke(this, EventArgs.Empty);
             }
 
-            DateGrouper.AddItems(items);
+            DateGrouper.Group(items);
 
             // The export grid is shown on the first batch, so results appear while identification
             // is still running.
@@ -224,7 +230,7 @@ namespace was.droidtransfer.features.photos
         private void ShowCopyInProgressState()
         {
             settings_appbarbutton.Visibility = Visibility.Collapsed;
-            export_element_itemindex_textblock.Text = CopyPreparingText;
+            export_element_itemindex_textblock.Text = Properties.Resources.CopyPreparingText;
             SetActiveAvailabilityState(copyinprogress_grid);
         }
         #endregion Readers-Change-Handling
@@ -237,7 +243,7 @@ namespace was.droidtransfer.features.photos
             if (args.Phase == 0)
             {
                 var photosThumbnailControl = (PhotosThumbnailControl)((Grid)args.ItemContainer.ContentTemplateRoot).FindName("export_element_thumbnail_control");
-                photosThumbnailControl.SetItem((PhotosExportGroupItem)args.Item);
+                photosThumbnailControl.BindExportGroupItem((PhotosExportGroupItem)args.Item);
                 args.RegisterUpdateCallback(UpdateItemThumbnailInContentChange);
                 args.Handled = true;
             }
@@ -249,7 +255,7 @@ namespace was.droidtransfer.features.photos
             {
                 var photosThumbnailControl = (PhotosThumbnailControl)((Grid)args.ItemContainer.ContentTemplateRoot).FindName("export_element_thumbnail_control");
                 // The thumbnail request is awaited before the phase is marked handled.
-                await photosThumbnailControl.RequestItemThumbnailAsync(((PhotosExportGroupItem)args.Item).Item);
+                await photosThumbnailControl.LoadThumbnailAsync(((PhotosExportGroupItem)args.Item).PhotosItem);
                 args.Handled = true;
             }
         }
@@ -267,7 +273,7 @@ namespace was.droidtransfer.features.photos
 
             foreach (var group in DateGrouper.Groups)
             {
-                group.IsSelected = true;
+                group.IsSelectedForExport = true;
             }
 
             PhotosExportGroupItem.SelectionChanged += OnItemSelectionChanged;
@@ -284,7 +290,7 @@ namespace was.droidtransfer.features.photos
 
             foreach (var group in DateGrouper.Groups)
             {
-                group.IsSelected = false;
+                group.IsSelectedForExport = false;
             }
 
             PhotosExportGroupItem.SelectionChanged += OnItemSelectionChanged;
@@ -303,7 +309,7 @@ namespace was.droidtransfer.features.photos
             {
                 // Each group is turned into batches tagged with its date header. Groups with
                 // nothing selected are passed in with an empty item set.
-                itemsToExport.AddRange(PhotosExportBatch.Create(group.Where(item => item.IsSelected).Select((i) => i.Item), group.DateHeader));
+                itemsToExport.Add(new PhotosExportBatch(group.Where(item => item.IsSelectedForExport).Select((i) => i.PhotosItem), group.Title));
             }
 
             // The export is only started when at least one batch was produced.
@@ -320,7 +326,7 @@ namespace was.droidtransfer.features.photos
                 return;
             }
 
-            string? exportDestination = SettingsCopyToPCPage.DestinationPath;
+            string? exportDestination = PhotosSettingsPage.ExportDirectoryPath;
             // An unset or blank destination means there is no place to copy to, so the export is
             // dropped quietly.
             if (exportDestination == null || string.IsNullOrWhiteSpace(exportDestination))
@@ -358,7 +364,7 @@ namespace was.droidtransfer.features.photos
 
                 // Creating the worker inside the lock makes the check and the assignment one
                 // atomic step.
-                photosExportDataSource = photosReader!.CreateExportItemDataSource(photosExportBatchesToExport);
+                photosExportDataSource = new PhotosExportWorker(photosReader!, photosExportBatchesToExport);
             }
 
             try
@@ -375,8 +381,8 @@ namespace was.droidtransfer.features.photos
 
             var exportParams = new PhotosExportOptions()
             {
-                OverwriteExisting = SettingsCopyToPCPage.OverwriteExistingFiles,
-                ConvertPhotosToPng = HeicDefaults.ConvertHeicImages,
+                AllowsOverwrite = SettingsCopyToPCPage.OverwriteExistingFiles,
+                HeicSaveMode = PhotosSettingsPage.HeicSaveMode,
             };
 
             // Subscribe before the export starts, so no progress or completion event from the
@@ -400,7 +406,7 @@ namespace was.droidtransfer.features.photos
                     // handlers.
                     await Task.Run(async () =>
                     {
-                        await photosExportDataSource!.ExportAllItemsAsync(exportDestination, exportParams);
+                        await photosExportDataSource!.ExportAsync(exportDestination, exportParams);
                     });
                 }
                 catch (Exception exception)
@@ -428,7 +434,7 @@ namespace was.droidtransfer.features.photos
 
         private async Task DetermineTargetPathAndInformUserIfRequired()
         {
-            string? exportDestination = SettingsCopyToPCPage.DestinationPath;
+            string? exportDestination = PhotosSettingsPage.ExportDirectoryPath;
 
             if (exportDestination == null || string.IsNullOrWhiteSpace(exportDestination) || photosReader == null)
             {
@@ -448,7 +454,7 @@ namespace was.droidtransfer.features.photos
                     // inform the user about the issue and point him to the Settings-Page, as permission handling is not going to be handled for him automatically 
                     if (Visibility == Visibility.Visible)
                     {
-                        ExportPathWriter.ReportWriteFailure(null);
+                        PhotosSettingsPage.ExportDirectoryPath = null;
                         HideExportPageRequested?.Invoke(this, EventArgs.Empty);
                     }
                     ApplicationInsights.TrackException(exception, null);
@@ -461,7 +467,7 @@ namespace was.droidtransfer.features.photos
 
             await Task.Run(async () =>
             {
-                await PhotosIdentification.IdentifyNewItemsAsync(exportDestination, photosReader, IncludeVideoDefaults.IncludeVideos);
+                await PhotosIdentification.IdentifyMediaAsync(exportDestination, photosReader, PhotosSettingsPage.ExportIncludeVideo);
             });
         }
 
@@ -494,7 +500,7 @@ namespace was.droidtransfer.features.photos
             export_grid_copyprogress_controller.ProgressValue = e.ItemIndex;
             export_grid_copyprogress_controller.ProgressString = e.Title;
             await ForceRelayoutAsync(export_grid_appbar, -1, wasProgressCollapsed);
-            export_element_itemindex_textblock.Text = String.Format(AmountItemizationFormat, e.ItemIndex, e.MaximumItemIndex);
+            export_element_itemindex_textblock.Text = String.Format(Properties.Resources.AmountItemizationFormat, e.ItemIndex, e.MaximumItemIndex);
         }
 
         private void OnFinishedExportOperation(object? sender, CopyEventArgs e)
@@ -533,13 +539,13 @@ namespace was.droidtransfer.features.photos
                 var copyCompleteDialog = new CopyCompleteContentDialog(XamlRoot, false) { DestinationSaveLocation = copyArgs.DestinationPath };
                 // Deleting from the phone is offered only when at least one item was actually
                 // copied.
-                if (exportWorker.CopiedItems.Count > 0)
+                if (exportWorker.Items.Count > 0)
                 {
-                    copyCompleteDialog.PrimaryButtonText = DeleteCopiedItemsButtonText;
+                    copyCompleteDialog.PrimaryButtonText = Properties.Resources.DeleteCopiedItemsButtonText;
                     copyCompleteDialog.IsPrimaryButtonEnabled = true;
                 }
 
-                (string, string)? copySummary = exportWorker.GetCopySummary();
+                (string, string)? copySummary = exportWorker.GetStatusMessage();
                 if (copySummary.HasValue)
                 {
                     string? copyCompleteMessage = CreateCopyCompleteMessage(copySummary.Value.Item1, copySummary.Value.Item2);
@@ -553,7 +559,7 @@ namespace was.droidtransfer.features.photos
                 // copied items from the device.
                 if (await ContentDialogManager.TryShowAsync(copyCompleteDialog, ContentDialogPlacement.Popup, false, default) == ContentDialogResult.Primary)
                 {
-                    DeleteItemsRequested?.Invoke(this, exportWorker.CopiedItems);
+                    DeleteItemsRequested?.Invoke(this, exportWorker.Items);
                 }
             }
 
@@ -589,14 +595,14 @@ namespace was.droidtransfer.features.photos
         {
             switch (args.PropertyName)
             {
-                case "PhotosDateGrouping":
+                case nameof(PhotosSettingsPage.DateGroupingType):
                     // A change of grouping setting regroups the existing items in place, with no
                     // new search of the device.
-                    DateGrouper.Regroup(DateGroupingDefaults.Grouping);
+                    DateGrouper.DateGroupingType = PhotosSettingsPage.DateGroupingType;
                     break;
 
-                case "CopyDestinationPath":
-                case "IncludeVideos":
+                case nameof(PhotosSettingsPage.ExportDirectoryPath):
+                case nameof(PhotosSettingsPage.ExportIncludeVideo):
                     // Marking the notification as already raised means a search started by a
                     // settings change never fires FoundNewItemsForExport.
                     newItemsNotificationRaised = true;

@@ -68,9 +68,9 @@ namespace was.droidtransfer.features.photos
         {
             // Relayout runs before the session is dropped and the view reset, so it still sees the
             // old photo state.
-            await PhotoRelayout.RelayoutAsync(this);
+            await RelayoutPhotosAsync();
             photoSession = null;
-            PhotoReset.Reset(this);
+            RaiseAllPropertiesChanged();
             copyProgressController.Reset();
 
             // Forces a relayout after the progress controller has been reset, then runs a
@@ -89,7 +89,7 @@ namespace was.droidtransfer.features.photos
                 SeverityLevel.Information,
                 new Dictionary<string, string>
                 {
-                    ["Info"] = PhotoFormatter.Format(data).ToString()
+                    ["Info"] = string.Join(", ", data.Items)
                 });
         }
 
@@ -104,7 +104,7 @@ namespace was.droidtransfer.features.photos
             copyProgressController.Visibility = Visibility.Visible;
             copyProgressController.ProgressMaximumValue = e.Target;
             copyProgressController.ProgressValue = e.Progress;
-            copyProgressController.ProgressString = ProgressStrings2.GetText();
+            copyProgressController.ProgressString = Properties.Resources.AlbumsLoading;
             // Passes -1 and the earlier collapsed state instead of the fixed 400 used on reset, so
             // repeated progress ticks do not each force a full relayout.
             await ForceRelayoutAsync(commandBar, -1, visibility);
@@ -138,7 +138,7 @@ namespace was.droidtransfer.features.photos
             copyProgressController.Visibility = Visibility.Visible;
             copyProgressController.ProgressMaximumValue = e.Target;
             copyProgressController.ProgressValue = e.Progress;
-            copyProgressController.ProgressString = ProgressStrings.GetText();
+            copyProgressController.ProgressString = Properties.Resources.AlbumAdding;
             await ForceRelayoutAsync(commandBar, -1, visibility);
 
             if (AndroidClient != null)
@@ -163,9 +163,9 @@ namespace was.droidtransfer.features.photos
 
         private async void OnAlbumsLoadingCompleted(StringList data)
         {
-            await PhotoRelayout.RelayoutAsync(this);
+            await RelayoutPhotosAsync();
             photoSession = null;
-            PhotoReset.Reset(this);
+            RaiseAllPropertiesChanged();
             copyProgressController.Reset();
 
             await ForceRelayoutAsync(commandBar, 400, true);
@@ -180,7 +180,7 @@ namespace was.droidtransfer.features.photos
                 SeverityLevel.Information,
                 new Dictionary<string, string>
                 {
-                    ["Info"] = PhotoFormatter.Format(data).ToString()
+                    ["Info"] = string.Join(", ", data.Items)
                 });
         }
     }

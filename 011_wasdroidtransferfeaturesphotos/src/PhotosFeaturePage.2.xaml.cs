@@ -13,6 +13,7 @@ using was.azure.applicationinsights;
 using was.droidtransfer.features;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.dialogs;
+using was.droidtransfer.features.photos.data;
 
 namespace was.droidtransfer.features.photos
 {
@@ -40,7 +41,7 @@ namespace was.droidtransfer.features.photos
 
         private async void StartLoadingStuffAsync()
         {
-            DataLoadErrors.Clear(EDeviceFunctionality.PhotosAndroidAccess);
+            DataLoadErrors.Clear(EDeviceFunctionality.Photos);
 
             FeatureLoadStatus = EFeatureLoadStatus.Loading;
 
@@ -48,18 +49,18 @@ namespace was.droidtransfer.features.photos
             var dispatcherQueue = DispatcherQueue;
 
             // AndroidClient and DispatcherQueue are read once into locals so that later awaits see
-            // the same instances; if either is missing the page goes straight to FatalError.
+            // the same instances; if either is missing the page goes straight to Error.
             if (androidClient == null || dispatcherQueue == null)
             {
                 ApplicationInsights.TrackTrace(StringTable.GetString(14282), SeverityLevel.Error,
                     new Dictionary<string, string> { [StringTable.GetString(14152)] = StringTable.GetString(14148) });
 
-                DataLoadErrors.SetError(EDeviceFunctionality.PhotosAndroidAccess,
+                DataLoadErrors.SetError(EDeviceFunctionality.Photos,
                         (AndroidClient == null ? StringTable.GetString(13953) :
                         StringTable.GetString(14193)) + StringTable.GetString(13982)
                     , false);
 
-                FeatureLoadStatus = EFeatureLoadStatus.FatalError;
+                FeatureLoadStatus = EFeatureLoadStatus.Error;
                 return;
             }
 
@@ -82,9 +83,9 @@ namespace was.droidtransfer.features.photos
                 try
                 {
                     await androidClient.SendAsync(new AndroidRequest(StringTable.GetString(13987), [StringTable.GetString(14031), true]));
-                    if (!await photosReader.PreparePhotosStorageAsync(androidClient, default))
+                    if (!await photosReader.LoadAlbumsAsync(androidClient, default))
                     {
-                        FeatureLoadStatus = EFeatureLoadStatus.FatalError;
+                        FeatureLoadStatus = EFeatureLoadStatus.Error;
                         return;
                     }
 
@@ -92,7 +93,7 @@ namespace was.droidtransfer.features.photos
                     // an error.
                     if (photosReader.Albums.Count == 0)
                     {
-                        FeatureLoadStatus = EFeatureLoadStatus.NoPhotosOrVideos;
+                        FeatureLoadStatus = EFeatureLoadStatus.EmptyData;
                         return;
                     }
 
@@ -101,7 +102,8 @@ namespace was.droidtransfer.features.photos
                     androidClient.OnDeviceConnectionLostEvent += OnDeviceConnectionLost;
                     ImagePreviewPage.AndroidClient = androidClient;
 
-                    contentPage.AttachReader(photosReader);
+                    contentPage.Reader = photosReader;
+                    PhotosThumbnailControl.ActiveReader = photosReader;
                     dispatcherQueue.TryEnqueue(ResetAlbumSelection);
 
                     FeatureLoadStatus = EFeatureLoadStatus.Loaded;
@@ -113,7 +115,7 @@ namespace was.droidtransfer.features.photos
                 catch (Exception ex)
                 {
                     was.azure.applicationinsights.ApplicationInsights.TrackException(ex);
-                    FeatureLoadStatus = EFeatureLoadStatus.FatalError;
+                    FeatureLoadStatus = EFeatureLoadStatus.Error;
                 }
             }
             finally
@@ -149,13 +151,13 @@ namespace was.droidtransfer.features.photos
 
             isLoading = false;
 
-            // Albums load only while the overlay is hidden; ArgumentException and COMException
+            // The deferred dialog is shown only while the overlay is hidden; ArgumentException and COMException
             // from enqueueing are ignored.
             if (overlayGrid.Visibility != Visibility.Visible)
             {
                 try
                 {
-                    secondaryDialog.DispatcherQueue.TryEnqueue(LoadAlbumsAsync);
+                    secondaryDialog.DispatcherQueue.TryEnqueue(ShowSecondaryDialogAfterDelay);
                 }
                 catch (System.ArgumentException)
                 {
@@ -168,6 +170,20 @@ namespace was.droidtransfer.features.photos
                     was.azure.applicationinsights.ApplicationInsights.TrackException(ex);
                 }
             }
+        }
+
+        /// <summary>
+        /// Reads the albums from the phone again, after an upload, a removal or a change made by another
+        /// feature, and selects the album selected before (matched by Id), else the first one.
+        /// </summary>
+        private async Task RelayoutPhotosAsync()
+        {
+            var selectedAlbum = albumList.SelectedItems.OfType<PhotosAlbum>().FirstOrDefault();
+            if (AndroidClient == null || !await photosReader.LoadAlbumsAsync(AndroidClient))
+                return;
+
+            BindAlbums(photosReader.Albums);
+            albumList.SelectedItem = photosReader.Albums.FirstOrDefault(a => a.Id == selectedAlbum?.Id) ?? photosReader.Albums.FirstOrDefault();
         }
     }
 }

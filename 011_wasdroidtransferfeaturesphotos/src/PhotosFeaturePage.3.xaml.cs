@@ -38,7 +38,8 @@ public sealed partial class PhotosFeaturePage :
     private async void RefreshSelectedItems()
     {
         ApplicationInsights.TrackEvent(StringTable.GetString(13883), null);
-        await ItemsRefresher.RefreshAsync(this, PhotoQuery.GetSelectedItems(contentPage));
+        // The grid is rebuilt, so its tiles read their thumbnails again.
+        contentPage.RefreshItemsSource();
     }
 
     /// <summary>
@@ -47,9 +48,9 @@ public sealed partial class PhotosFeaturePage :
     private async void OnPageLoaded()
     {
         ApplicationInsights.TrackEvent(StringTable.GetString(13911), null);
-        // The folder prompt appears only when no dialog host is current; cancelling either the
+        // The folder prompt appears only when no export folder is set; cancelling either the
         // dialog or the picker leaves the overlay hidden.
-        if (DialogHost.GetCurrent() == null)
+        if (PhotosSettingsPage.ExportDirectoryPath == null)
         {
             if (await ContentDialogManager.TryShowAsync(genericDialog, ContentDialogPlacement.Popup, false, default(CancellationToken)) != ContentDialogResult.Primary)
             {
@@ -63,7 +64,7 @@ public sealed partial class PhotosFeaturePage :
             }
 
             // Persisted before the overlay is shown, so later exports reuse this folder.
-            ExportPathWriter.Save(folderPath);
+            PhotosSettingsPage.ExportDirectoryPath = folderPath;
         }
 
         mainContentGrid.Visibility = Visibility.Collapsed;
@@ -79,24 +80,24 @@ public sealed partial class PhotosFeaturePage :
 
         // Priority order: selected items, then visible items, then selected albums; the first
         // non-empty source wins and the rest are ignored.
-        PhotosItem[] items = PhotoQuery.GetSelectedItems(contentPage).ToArray();
+        PhotosItem[] items = contentPage.SelectedItems.ToArray();
         if (items.Length != 0)
         {
-            await ItemsImporter.RunAsync(this, items, AlbumFolderDefaults.GetDefault());
+            await CopyPhotosAsync(items, !PhotosSettingsPage.CreateAlbumFolders);
             return;
         }
 
-        items = PhotoFilter.GetVisibleItems(contentPage).ToArray();
+        items = contentPage.PhotoItems.ToArray();
         if (items.Length != 0)
         {
-            await ItemsImporter.RunAsync(this, items, AlbumFolderDefaults.GetDefault());
+            await CopyPhotosAsync(items, !PhotosSettingsPage.CreateAlbumFolders);
             return;
         }
 
         PhotosAlbum[] albums = albumList.SelectedItems.OfType<PhotosAlbum>().ToArray();
         if (albums.Length != 0)
         {
-            await AlbumExporter.ExportAsync(this, albums);
+            await CopyAlbumsAsync(albums);
         }
     }
 
@@ -107,7 +108,7 @@ public sealed partial class PhotosFeaturePage :
     {
         // Nothing happens without access or with an empty selection; items is enumerated here and
         // again later, so it must be re-enumerable.
-        if (!PermissionChecks.CheckAccess(this) || !items.Any())
+        if (!AreFileOperationsAvailable || !items.Any())
         {
             return;
         }
@@ -141,12 +142,11 @@ public sealed partial class PhotosFeaturePage :
             return;
         }
 
-        // Lazy query: it is evaluated once by Any() and again inside RequestPermission, so the
-        // album filter cache is consulted twice.
+        // Lazy query: it is evaluated once by Any() and again inside RequestPermission.
         IEnumerable<string> folders = items
-            .Where(AlbumFilterCache.Instance.IsItemInFolder)
-            .Select(AlbumFilterCache.Instance.GetItemName);
-        // Only items inside album folders need external-storage permission; a refused request
+            .Where(item => !item.IsInternal)
+            .Select(item => item.DataPath);
+        // Only items outside internal storage need external-storage permission; a refused request
         // abandons the delete after the user has already confirmed it.
         if (folders.Any()
             && !await ExternalStorageUtilities.RequestPermission(client, folders, externalPermissionsRequiredDialog, externalPermissionsRequestedDialog))
@@ -165,7 +165,7 @@ public sealed partial class PhotosFeaturePage :
             }
 
             photoSession = remover;
-            PhotoReset.Reset(this);
+            RaiseAllPropertiesChanged();
         }
         catch (OperationCanceledException)
         {
@@ -188,12 +188,12 @@ public sealed partial class PhotosFeaturePage :
             PhotosItem[] itemArray = items.ToArray();
             foreach (PhotosItem item in itemArray)
             {
-                PhotoMarker.Mark(item, true);
+                item.IsMarkedForDeletion = true;
             }
 
-            ExportCleanup.Clean(contentPage);
+            contentPage.RefreshItemsSource();
             // Cancellation ends the removal silently; other failures are only logged.
-            await ExportRunner.RunAsync(remover, itemArray, client);
+            await remover.RemoveAsync(itemArray, client);
         }
         catch (OperationCanceledException)
         {
@@ -209,8 +209,7 @@ public sealed partial class PhotosFeaturePage :
     /// </summary>
     private async Task CopyAlbumsAsync(IEnumerable<PhotosAlbum> albums)
     {
-        ItemCountClosure counter = ExportSessionFactory.Create();
-        if (!PermissionChecks.CheckAccess(this))
+        if (!AreFileOperationsAvailable)
         {
             return;
         }
@@ -219,16 +218,14 @@ public sealed partial class PhotosFeaturePage :
         copyProgressController.Visibility = Visibility.Visible;
         copyProgressController.ProgressMaximumValue = 1;
         copyProgressController.ProgressValue = 1;
-        copyProgressController.ProgressString = ProgressLabels.GetPreparing();
+        copyProgressController.ProgressString = Properties.Resources.CopyPreparingText;
 
-        List<PhotosExportBatch> batches = await AlbumLoader.LoadBatchesAsync(photosReader, albums, true);
-        // Reset before summing, since the counter may carry a count from an earlier use.
-        counter.count = 0;
-        batches.ForEach(counter.AddItemCount);
+        List<PhotosExportBatch> batches = await PhotosExportWorker.GetAlbumItemsAsync(photosReader, albums, true);
+        int count = batches.Sum(batch => batch.Items.Count());
 
         // Licensed users skip the allowance check; trial users are blocked when the total item
         // count across all batches exceeds the allowance, so no partial copy happens.
-        if (!DetermineLicenseValid() && !TokenAllowance.IsAllowedForKey(StringTable.GetString(13699), counter.count))
+        if (!DetermineLicenseValid() && !TokenAllowance.IsAllowedForKey(StringTable.GetString(13699), count))
         {
             int allowance = TokenAllowance.GetAllowanceForKey(StringTable.GetString(13699));
             // A zero or negative allowance shows the dialog without a limit message.
@@ -236,6 +233,6 @@ public sealed partial class PhotosFeaturePage :
             return;
         }
 
-        await PhotoCopier.CopyAsync(this, batches);
+        await OnCopyToPCAsync(batches);
     }
 }

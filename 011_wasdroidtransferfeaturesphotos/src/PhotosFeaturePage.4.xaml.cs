@@ -74,8 +74,8 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 			}
 
 			exportWorker = new PhotosExportWorker(photosReader, items);
-			exportWorker.OnStartCopyingItem += OnCopyCompleted;
-			exportWorker.OnAllItemsCopied += OnCopyProgress;
+			exportWorker.OnStartCopyingItem += OnCopyProgress;
+			exportWorker.OnAllItemsCopied += OnCopyCompleted;
 			photoSession = exportWorker;
         }
 		catch (OperationCanceledException)
@@ -87,7 +87,7 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 			loadLock.Release();
 		}
 
-		ActivateProgressAnimations(this);
+		IsWorking = photoSession != null;
 
 		try
 		{
@@ -101,10 +101,10 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 				androidClient.OnDeviceConnectionLostEvent += OnDeviceConnectionLost;
 
 				var options = new PhotosExportOptions();
-				options.SetOverwrite(SettingsCopyToPCPage.OverwriteExistingFiles);
-				options.SetDestinationPath(PickAnyFolderPage.DestinationPath);
+				options.AllowsOverwrite = SettingsCopyToPCPage.OverwriteExistingFiles;
+				options.HeicSaveMode = PhotosSettingsPage.HeicSaveMode;
 
-				await PhotosHelper.ExportUsingConventionAsync(exportWorker, destinationFolderPath, options);
+				await exportWorker.ExportAsync(destinationFolderPath, options);
 			}
 	        catch (OperationCanceledException) { }
 			catch (Exception e)
@@ -117,7 +117,7 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 			// Cleared in finally so that a failed or cancelled export never leaves the page
 			// thinking a session is still active.
 			photoSession = null;
-			ActivateProgressAnimations(this);
+			IsWorking = photoSession != null;
 
 			// The flag enabled before the export is switched back off on every exit path, but only
 			// while the device is still connected.
@@ -130,7 +130,7 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 
 	private async Task CopyPhotosAsync(IEnumerable<PhotosItem> photos, bool copyAsSingle)
 	{
-		if (!CanCopyPhotos())
+		if (!AreFileOperationsAvailable)
 		{
 			return;
 		}
@@ -145,7 +145,8 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 			return;
 		}
 
-		var batches = PhotosExportBatch.CreateBatches(photos, copyAsSingle);
+		// One batch per album, each in its own sub-folder unless the photos are copied as one set.
+		var batches = PhotosExportWorker.GroupItemsByAlbum(photos, !copyAsSingle);
 		await OnCopyToPCAsync(batches);
 	}
 
@@ -156,8 +157,8 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
 		{
 			// The handlers are detached here so this worker cannot call back into the page again
 			// after completion.
-			exportWorker.OnStartCopyingItem -= OnCopyCompleted;
-			exportWorker.OnAllItemsCopied -= OnCopyProgress;
+			exportWorker.OnStartCopyingItem -= OnCopyProgress;
+			exportWorker.OnAllItemsCopied -= OnCopyCompleted;
 		}
 
 		copyProgressController.Reset();
@@ -169,14 +170,14 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
         {
             if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
             {
-                var dialog = new CopyCompleteContentDialog(XamlRoot, exportWasCancelled: false)
+                var dialog = new CopyCompleteContentDialog(XamlRoot, false)
                 {
                     DestinationSaveLocation = e.DestinationPath
                 };
 
                 if (exportWorker != null)
                 {
-                    var export = PhotosHelper.ApplyCopyStatistics(exportWorker);
+                    var export = exportWorker.GetStatusMessage();
                     if (export is { } value)
                     {
                         var message = CreateCopyCompleteMessage(value.Item1, value.Item2);
@@ -251,9 +252,9 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
         // folder name stays null.
         if (albumList.SelectedItems.Count == 1 &&
             albumList.SelectedItem is PhotosAlbum album &&
-            album.Type == PhotosAlbumType.Album)
+            album.AlbumType == PhotosAlbumType.Album)
         {
-            uploadFolderName = album.Name;
+            uploadFolderName = album.Title;
         }
 
         var uploadItems = new List<UploadItem>();
@@ -264,13 +265,13 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
             // without notice.
             if (storageItem is StorageFile file && 
                 file.IsAvailable && 
-                PhotosFeatureHelper.IsSupportedPhotoType(file.FileType))
+                MediaTypeHelper.IsSupportedMediaExtension(file.FileType))
             {
-                uploadItems.Add(UploadItem.Create(file.Path, uploadFolderName));
+                uploadItems.Add(new UploadItem(file.Path, uploadFolderName));
             }
             else if (storageItem is StorageFolder storageFolder)
             {
-                var options = new QueryOptions(CommonFileQuery.OrderByName, PhotosFeatureHelper.SupportedPhotoTypes);
+                var options = new QueryOptions(CommonFileQuery.OrderByName, MediaTypeHelper.AllMediaExtensions);
 
                 var files = await storageFolder.CreateFileQueryWithOptions(options).GetFilesAsync();
                 if (files.Count > 0)
@@ -278,11 +279,11 @@ public sealed partial class PhotosFeaturePage : FeaturePage, IFeaturePage
                     // Query results are filtered by extension again, so only supported types are
                     // uploaded.
                     uploadItems.AddRange(
-                        files.Where(f => PhotosFeatureHelper.IsSupportedPhotoType(f.FileType)).Select(f => UploadItem.Create(f.Path, uploadFolderName)));
+                        files.Where(f => MediaTypeHelper.IsSupportedMediaExtension(f.FileType)).Select(f => new UploadItem(f.Path, uploadFolderName)));
                 }
             }
         }
 
-        await UploadFilesAsync(uploadItems);
+        await HandleCopySelectedToCacheAsync(uploadItems);
     }
 }

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using was.droidtransfer.features.photos.api;
 using was.droidtransfer.features.photos.data;
-using was.droidtransfer.features.photos.displays;
 using was.droidtransfer.features.photos.upload;
 using was.azure.applicationinsights;
 
@@ -25,7 +23,7 @@ namespace was.droidtransfer.features.photos
         {
             ApplicationInsights.TrackEvent("PhotosFeaturePage.OnUploadFilesClicked");
 
-            if (!IsDemoRestricted())
+            if (!IsFileImportAvailable)
             {
                 return;
             }
@@ -39,7 +37,7 @@ namespace was.droidtransfer.features.photos
                 return;
             }
 
-            var files = await PickFilePaths(SupportedFileType.Files, PickerLocationId.Desktop);
+            var files = await PickFilePaths(MediaTypeHelper.AllMediaExtensions, PickerLocationId.Desktop);
 
             string targetName = null;
             // A target album is used only when exactly one album is selected and its type is
@@ -48,25 +46,25 @@ namespace was.droidtransfer.features.photos
             if (albumList.SelectedItems.Count == 1)
             {
                 var selectedAlbum = albumList.SelectedItem as PhotosAlbum;
-                if (selectedAlbum != null && selectedAlbum.PhotosAlbumType == PhotosAlbumType.Album)
+                if (selectedAlbum != null && selectedAlbum.AlbumType == PhotosAlbumType.Album)
                 {
-                    targetName = selectedAlbum.Id;
+                    targetName = selectedAlbum.Title;
                 }
             }
 
             var uploadFiles = files
-                .Where(picked => ContentHelper.IsPhoto(picked))
+                .Where(picked => MediaTypeHelper.IsSupportedMediaExtension(System.IO.Path.GetExtension(picked)))
                 .Select(picked => new UploadItem(picked, targetName))
                 .ToList();
 
-            await UploadFilesAsync(uploadFiles);
+            await HandleCopySelectedToCacheAsync(uploadFiles);
         }
 
         private async void OnUploadFolderClicked(object sender, RoutedEventArgs e)
         {
             ApplicationInsights.TrackEvent("PhotosFeaturePage.OnUploadFolderClicked");
 
-            if (!IsDemoRestricted())
+            if (!IsFileImportAvailable)
             {
                 return;
             }
@@ -77,15 +75,15 @@ namespace was.droidtransfer.features.photos
                 return;
             }
 
-            var stFolder = await GetDestinationFolder(SupportedFileType.Files, PickerLocationId.Desktop);
+            var stFolder = await GetDestinationFolder(MediaTypeHelper.AllMediaExtensions, PickerLocationId.Desktop);
             if (stFolder == null)
             {
                 return;
             }
 
             // The query takes the folder's files sorted by name and limited to the supported file
-            // types. Photos are then filtered again with ContentHelper.IsPhoto.
-            var queryOption = new QueryOptions(CommonFileQuery.OrderByName, SupportedFileType.Files);
+            // types. Photos are then filtered again by their extension.
+            var queryOption = new QueryOptions(CommonFileQuery.OrderByName, MediaTypeHelper.AllMediaExtensions);
             var files = await stFolder.CreateFileQueryWithOptions(queryOption).GetFilesAsync();
 
             // An empty folder ends here, before the album lookup and before UploadFilesAsync is
@@ -99,54 +97,53 @@ namespace was.droidtransfer.features.photos
             if (albumList.SelectedItems.Count == 1)
             {
                 var selectedAlbum = albumList.SelectedItem as PhotosAlbum;
-                if (selectedAlbum != null && selectedAlbum.PhotosAlbumType == PhotosAlbumType.Album)
+                if (selectedAlbum != null && selectedAlbum.AlbumType == PhotosAlbumType.Album)
                 {
-                    folderName = selectedAlbum.Id;
+                    folderName = selectedAlbum.Title;
                 }
             }
 
             // The cast picks the IEnumerable<IStorageFile> view of the query result so that LINQ
             // can filter it.
             var uploadFiles = ((IEnumerable<IStorageFile>)files)
-                .Where(picked => ContentHelper.IsPhoto(picked))
-                .Select(picked => new UploadItem(picked, folderName))
+                .Where(picked => MediaTypeHelper.IsSupportedMediaExtension(picked.FileType))
+                .Select(picked => new UploadItem(picked.Path, folderName))
                 .ToList();
 
-            await UploadFilesAsync(uploadFiles);
+            await HandleCopySelectedToCacheAsync(uploadFiles);
         }
 
         private async void OnDownloadClicked(object sender, RoutedEventArgs e)
         {
             ApplicationInsights.TrackEvent("PhotosFeaturePage.OnDownloadClicked");
 
-            // Albums whose CanBeDownloaded is false are skipped. If none remain, nothing is read
-            // from the phone.
-            var albumsToDownload = albumList.SelectedItems.OfType<PhotosAlbum>().Where(item => item.CanBeDownloaded);
+            // With no album selected, nothing is read from the phone.
+            var albumsToDownload = albumList.SelectedItems.OfType<PhotosAlbum>();
             if (!albumsToDownload.Any())
             {
                 return;
             }
 
-            // Items are deduplicated by DataId, not by object identity, because each album read
-            // returns its own item instances.
-            var itemsToDownload = new HashSet<string>();
+            // Items are deduplicated by Id, not by object identity, because each album read
+            // may return its own item instances.
+            var itemsToDownload = new HashSet<long>();
             var downloads = new List<PhotosItem>();
 
             foreach (var item in albumsToDownload)
             {
-                var items = await photosReader.GetItemsForAlbumAsync(item);
+                var items = await photosReader.ReadAlbumItemsAsync(item);
                 foreach (var data in items)
                 {
-                    // HashSet.Add returns false for a DataId already seen, so a photo that sits in
+                    // HashSet.Add returns false for an Id already seen, so a photo that sits in
                     // several selected albums is queued only once, in the order it first appears.
-                    if (itemsToDownload.Add(data.DataId))
+                    if (itemsToDownload.Add(data.Id))
                     {
                         downloads.Add(data);
                     }
                 }
             }
 
-            await DownloadItemsAsync(downloads);
+            await CopyPhotosAsync(downloads, false);
         }
 
         private async void OnDeleteClicked(object sender, RoutedEventArgs e)
@@ -159,33 +156,34 @@ namespace was.droidtransfer.features.photos
                 return;
             }
 
-            await DeleteAlbumsAsync(albums);
+            // A photo sits in its folder album and in the libraries: each is removed once.
+            await DeleteItemsAsync((await photosReader.ReadItemsAsync(albums)).Distinct());
         }
 
         private async void OnMoveClick(IEnumerable<PhotosItem> items)
         {
-            await ImportItemsAsync(items, false);
+            await CopyPhotosAsync(items, false);
         }
 
         private async void OnAlbumItems(IEnumerable<PhotosItem> items)
         {
-            await DownloadItemsAsync(items);
+            await CopyPhotosAsync(items, false);
         }
 
         private async void OnItemsChanged(IEnumerable<PhotosItem> items)
         {
-            // An empty list leaves the overlay and main content visibility unchanged and starts no
-            // download.
+            // An empty list leaves the overlay and main content visibility unchanged and removes
+            // nothing.
             if (!items.Any())
             {
                 return;
             }
 
-            // The overlay is hidden and the main content shown before the download starts.
+            // The overlay is hidden and the main content shown before the removal starts.
             overlayGrid.Visibility = Visibility.Collapsed;
             mainContentGrid.Visibility = Visibility.Visible;
 
-            await DownloadItemsAsync(items);
+            await DeleteItemsAsync(items);
         }
     }
 }

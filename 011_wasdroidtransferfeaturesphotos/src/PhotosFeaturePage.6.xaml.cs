@@ -29,7 +29,7 @@ namespace was.droidtransfer.features.photos
             // progress.
             copyProgressController.ProgressMaximumValue = 1;
             copyProgressController.ProgressValue = 1;
-            copyProgressController.ProgressString = global::was.droidtransfer.features.photos.Resources.TextForceMediaDatabaseUpdate;
+            copyProgressController.ProgressString = Properties.Resources.TextForceMediaDatabaseUpdate;
             await ForceRelayoutAsync(commandBar, -1, wasCollapsed);
             // Captured before the album list is rebuilt, then matched by Id, because the refreshed
             // list holds new album objects.
@@ -39,12 +39,12 @@ namespace was.droidtransfer.features.photos
                 try
                 {
                     await AndroidClient.SendAsync(new AndroidRequest(StringTable.GetString(13057), new object[] { StringTable.GetString(13101), true }));
-                    var result = await photosReader.UpdateMediaIndexAsync(AndroidClient);
+                    var result = await photosReader.LoadAlbumsAsync(AndroidClient);
                     if (result)
                     {
-                        InitializeAlbumSelector(photosReader.PhotosAlbums);
+                        BindAlbums(photosReader.Albums);
                         if (selectedAlbum != null)
-                            albumList.SelectedItem = photosReader.PhotosAlbums.FirstOrDefault(a => a.Id == selectedAlbum.Id);
+                            albumList.SelectedItem = photosReader.Albums.FirstOrDefault(a => a.Id == selectedAlbum.Id);
                     }
                 }
                 catch (Exception ex)
@@ -90,7 +90,7 @@ namespace was.droidtransfer.features.photos
                         if (photoSession != default && !(photoSession is PhotoUploader))
                             return;
                         photoSession = uploader;
-                        PhotoReset.ResetState(this);
+                        RaiseAllPropertiesChanged();
                         await ExternalStorageUtilities.TryEnableExternalStorge(androidClient, sdCardDetectedDialog, externalPermissionsRequestedDialog);
                     }
                     catch (OperationCanceledException)
@@ -112,7 +112,7 @@ namespace was.droidtransfer.features.photos
                 // storage setup.
                 try
                 {
-                    await uploader.UploadAsync(selectedItems, androidClient);
+                    await uploader.EnqueueItemsAsync(selectedItems, androidClient);
                 }
                 catch (OperationCanceledException)
                 {

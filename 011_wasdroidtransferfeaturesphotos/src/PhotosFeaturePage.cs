@@ -3,14 +3,12 @@ using System.Linq;
 using System.Threading.Tasks;
 using was.droidtransfer.features.photos.data;
 using was.droidtransfer.features.photos.data.readers;
-using was.droidtransfer.features.photos.data.writers;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Navigation;
 using Windows.Storage;
 using was.android.communication.client;
-using was.android.communication.core;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.dialogs;
@@ -32,11 +30,13 @@ namespace was.droidtransfer.features.photos {
 			mainContentGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 			mainContentGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Star) });
 
-			overlayGrid = new Grid();
+			// The overlay (the new-photos export page) is shown in place of the main grid only on request.
+			overlayGrid = new Grid { Visibility = Visibility.Collapsed };
 			Grid.SetRowSpan(overlayGrid, 2);
 
-			genericDialog = new ContentDialog();
-			secondaryDialog = new ContentDialog();
+			// The export page's two questions: choose the export folder first; show the new photos found.
+			genericDialog = new ContentDialog { Content = Properties.Resources.ChooseExportFolderQuestion, PrimaryButtonText = Properties.Resources.Yes, CloseButtonText = Properties.Resources.No };
+			secondaryDialog = new ContentDialog { Content = Properties.Resources.ShowNewPhotosQuestion, PrimaryButtonText = Properties.Resources.Yes, CloseButtonText = Properties.Resources.No };
 			confirmDeleteDialog = new ConfirmDeleteMediaContentDialog();
 			sdCardDetectedDialog = new SdCardDetectedContentDialog();
 			externalPermissionsRequiredDialog = new ExternalPermissionsRequiredContentDialog();
@@ -44,9 +44,9 @@ namespace was.droidtransfer.features.photos {
 			fullFilesPermissionsDialog = new RequestFullFilesPermissionsContentDialog();
 
 			exportPage = new PhotosExportPage();
-			ExportEventBinder.Subscribe(exportPage, OnAlbumsChanged);
-			ExportProgressBinder.Subscribe(exportPage, OnLoadingCompleted);
-			ExportItemsBinder.Subscribe(exportPage, OnItemsChanged);
+			exportPage.FoundNewItemsForExport += (sender, args) => ShowSecondaryDialogAfterDelay();
+			exportPage.HideExportPageRequested += OnLoadingCompleted;
+			exportPage.DeleteItemsRequested += (sender, items) => OnItemsChanged(items);
 
 			overlayGrid.Children.Add(genericDialog);
 			overlayGrid.Children.Add(secondaryDialog);
@@ -59,7 +59,7 @@ namespace was.droidtransfer.features.photos {
 
 			var splitView = new SplitView { AllowDrop = true, IsPaneOpen = true, DisplayMode = SplitViewDisplayMode.Inline };
 			splitView.DragOver += OnDragOver;
-			splitView.Drop += OnDropAsync;
+			splitView.Drop += OnDrop;
 			Grid.SetRow(splitView, 1);
 
 			albumNameBox = new TextBox();
@@ -74,9 +74,9 @@ namespace was.droidtransfer.features.photos {
 			var albumMenu = new MenuFlyout();
 			albumMenu.Opening += OnAlbumMenuOpening;
 			firstMenuItem = new MenuFlyoutItem();
-			firstMenuItem.Click += OnDeleteClick;
+			firstMenuItem.Click += OnDeleteClicked;
 			deleteMenuItem = new MenuFlyoutItem();
-			deleteMenuItem.Click += OnRefreshClickAsync;
+			deleteMenuItem.Click += async (sender, args) => await HandleSelectAlbum();
 			albumMenu.Items.Add(firstMenuItem);
 			albumMenu.Items.Add(deleteMenuItem);
 			albumList.ContextFlyout = albumMenu;
@@ -90,8 +90,8 @@ namespace was.droidtransfer.features.photos {
 			emptyStateGrid = new Grid();
 
 			contentPage = new PhotosContentPage();
-			ContentSelectionBinder.Subscribe(contentPage, OnMoveClick);
-			ContentChangeBinder.Subscribe(contentPage, OnAlbumItemsChanged);
+			contentPage.CopyRequested += (sender, items) => OnMoveClick(items);
+			contentPage.DeleteRequested += async (sender, items) => await DeleteItemsAsync(items);
 
 			var contentArea = new Grid();
 			contentArea.Children.Add(emptyStateGrid);
@@ -104,19 +104,19 @@ namespace was.droidtransfer.features.photos {
 			copyProgressController.OnCancelTapped += OnDataRefreshRequested;
 
 			firstAppBarButton = new AppBarButton();
-			firstAppBarButton.Click += OnRenameClick;
+			firstAppBarButton.Click += (sender, args) => RefreshSelectedItems();
 			exportButton = new AppBarButton();
-			exportButton.Click += OnRefreshClick;
+			exportButton.Click += (sender, args) => ExportSelection();
 			removeButton = new AppBarButton();
 			fourthAppBarButton = new AppBarButton();
-			fourthAppBarButton.Click += OnNavigatingFrom;
+			fourthAppBarButton.Click += async (sender, args) => await DeleteItemsAsync(contentPage.SelectedItems.ToArray());
 			fifthAppBarButton = new AppBarButton();
 			fifthAppBarButton.Click += OnContentPageClick;
 
 			var shareMenuItem = new MenuFlyoutItem();
-			shareMenuItem.Click += OnShareClick;
+			shareMenuItem.Click += OnUploadFilesClicked;
 			var selectAllMenuItem = new MenuFlyoutItem();
-			selectAllMenuItem.Click += OnSelectAllClick;
+			selectAllMenuItem.Click += OnUploadFolderClicked;
 			var removeMenu = new MenuFlyout();
 			removeMenu.Items.Add(shareMenuItem);
 			removeMenu.Items.Add(selectAllMenuItem);
@@ -131,9 +131,13 @@ namespace was.droidtransfer.features.photos {
 
 			mainContentGrid.Children.Add(commandBar);
 			mainContentGrid.Children.Add(splitView);
-			mainContentGrid.Children.Add(overlayGrid);
 
-			Content = mainContentGrid;
+			// The overlay stands beside the main grid, so collapsing the one shows the other.
+			var rootGrid = new Grid();
+			rootGrid.Children.Add(mainContentGrid);
+			rootGrid.Children.Add(overlayGrid);
+
+			Content = rootGrid;
 
 			Loading += (sender, args) => {
 				exportPage.AndroidClient = AndroidClient;
@@ -151,7 +155,7 @@ namespace was.droidtransfer.features.photos {
 			// Item templates are built from XAML without bindings, so the title is pushed in here;
 			// a missing album shows an empty title.
 			if (args.ItemContainer.ContentTemplateRoot is Grid grid && grid.Children.Count > 0 && grid.Children[0] is TextBlock title)
-				title.Text = (args.Item as PhotosAlbum)?.Name ?? string.Empty;
+				title.Text = (args.Item as PhotosAlbum)?.Title ?? string.Empty;
 		}
 
 		#endregion
@@ -165,7 +169,7 @@ namespace was.droidtransfer.features.photos {
 		private void OnCopyProgressAsync(object? sender, ProgressEventArgs args) {
 			_ = DispatcherQueue.TryEnqueue(Microsoft.UI.Dispatching.DispatcherQueuePriority.Low,
 				async () => {
-					copyProgressController.CopyProgressBar.Value = args.Progress;
+					copyProgressController.ProgressValue = args.Progress;
 					// IsWorking is cleared only when progress is exactly 100; a stream that ends
 					// at 99 or jumps past 100 leaves the page working.
 					if (args.Progress == 100) {
@@ -180,25 +184,25 @@ namespace was.droidtransfer.features.photos {
 		private void OnContentPageClick(object sender, RoutedEventArgs e) {
 			ApplicationInsights.TrackEvent("appbar-add");
 
-            PhotosExportPage.PresentPage(contentPage);
+            OnPageLoaded();
 		}
 
 		private void OnSearchTextChanged(object sender, TextChangedEventArgs e) {
 			// Empty search restores the full album list; otherwise matching is case-insensitive
 			// substring on Name, re-evaluated lazily each time PhotosAlbums is enumerated.
 			if (string.IsNullOrEmpty(albumNameBox.Text))
-				PhotosAlbums = photosReader.PhotosAlbums;
+				PhotosAlbums = photosReader.Albums;
 			else
-				PhotosAlbums = photosReader.PhotosAlbums.Where(i => i.Name.Contains(albumNameBox.Text, StringComparison.OrdinalIgnoreCase));
+				PhotosAlbums = photosReader.Albums.Where(i => i.Title.Contains(albumNameBox.Text, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>
-		/// Refresh must run before PhotosAlbums is reassigned so the list binds the reloaded
-		/// albums, then the first album is selected.
+		/// The export page gets the reader before PhotosAlbums is reassigned so the list binds the
+		/// reloaded albums, then the first album is selected.
 		/// </summary>
 		private void ResetAlbumSelection() {
-			AlbumListRefresher.Refresh(exportPage, photosReader);
-			PhotosAlbums = photosReader.PhotosAlbums;
+			exportPage.ActiveReader = photosReader;
+			PhotosAlbums = photosReader.Albums;
 			albumList.SelectedIndex = 0;
 		}
 

@@ -81,7 +81,40 @@ namespace was.droidtransfer.features.photos
 
     private readonly PhotosReader photosReader = new PhotosReader();
 
-    public CollectionViewSource PhotoAlbums => (CollectionViewSource)Resources[ "AlbumGroups" ];
+    /// <summary>
+    /// Set once the code-built layout stands, so InitializeComponent builds it only once.
+    /// </summary>
+    private bool isInitialized;
+
+    private IEnumerable<PhotosAlbum> photosAlbums;
+
+    private bool isWorking;
+
+    /// <summary>
+    /// The albums the album list shows (all of them, or those the search matches).
+    /// </summary>
+    public IEnumerable<PhotosAlbum> PhotosAlbums
+    {
+      get => this.photosAlbums;
+      set
+      {
+        this.photosAlbums = value;
+        this.PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( nameof( this.PhotosAlbums ) ) );
+      }
+    }
+
+    /// <summary>
+    /// Set while a copy to the PC runs, cleared when it ends.
+    /// </summary>
+    public bool IsWorking
+    {
+      get => this.isWorking;
+      set
+      {
+        this.isWorking = value;
+        this.PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( nameof( this.IsWorking ) ) );
+      }
+    }
 
     /// <summary>
     /// File operations need the main grid shown, no running session, and at least one selected or
@@ -90,11 +123,11 @@ namespace was.droidtransfer.features.photos
     /// </summary>
     public bool AreFileOperationsAvailable => mainContentGrid.Visibility == Visibility.Visible &&
                                               this.photoSession == null
-                                              && ( PhotoQuery.GetSelectedItems( this.contentPage ).Any()
-                                                   || PhotoFilter.GetCheckedItems( this.contentPage ).Any()
+                                              && ( this.contentPage.SelectedItems.Any()
+                                                   || this.contentPage.PhotoItems.Any()
                                                    || ( albumList.SelectedItems?.Any() ?? false ) );
 
-    public Visibility FileOperationsVisibility => !this.FileOperationsAreHidden
+    public Visibility FileOperationsVisibility => !this.AreFileOperationsAvailable
                                                     ? Visibility.Collapsed
                                                     : Visibility.Visible;
 
@@ -106,17 +139,16 @@ namespace was.droidtransfer.features.photos
                                                && ( this.photoSession == null
                                                     || this.photoSession is PhotoUploader );
 
-    public Visibility FileImportVisibility => !this.FileImportIsHidden
+    public Visibility FileImportVisibility => !this.IsFileImportAvailable
                                                 ? Visibility.Collapsed
                                                 : Visibility.Visible;
 
     /// <summary>
-    /// Only albums with an AlbumId count as user albums. Albums whose AlbumId is null never enable
-    /// this state.
+    /// Only albums of the Album type count as user albums. Libraries never enable this state.
     /// </summary>
-    public bool AreUserAlbumsSelected => this.FileOperationsAreHidden
+    public bool AreUserAlbumsSelected => this.AreFileOperationsAvailable
                                        && albumList.SelectedItems.OfType<PhotosAlbum>()
-                                                   .Any( photosAlbum => photosAlbum.AlbumId != null );
+                                                   .Any( photosAlbum => photosAlbum.AlbumType == PhotosAlbumType.Album );
 
     /// <summary>
     /// This allows only one load at a time.
@@ -137,45 +169,33 @@ namespace was.droidtransfer.features.photos
       // for the page's whole lifetime.
       this.uploader = new PhotoUploader();
 
-      this.uploader.OperationProgressEvent += this.OnUploadProgress;
+      this.uploader.ProgressChanged += this.OnAlbumAddingStarted;
 
-      this.uploader.OperationReportEvent += this.OnDataProgress;
+      this.uploader.ItemProgressChanged += this.OnProgressChanged;
 
-      this.uploader.OperationFinishedEvent += this.OnDataLoaded;
+      this.uploader.UploadCompleted += ( sender, failed ) => this.OnAlbumsCleared( failed );
 
       this.remover = new PhotosRemovalOperation();
 
-      this.remover.OperationProgressEvent += this.OnExportProgress;
+      this.remover.Started += this.OnAlbumRemovalStarted;
 
-      this.remover.OperationReportEvent += this.OnCopyProgressAsync;
+      this.remover.Progressed += this.OnCopyProgressAsync;
 
-      this.remover.OperationFinishedEvent += this.OnExportItemsChangedAsync;
+      this.remover.Finished += ( sender, failed ) => this.OnAlbumsLoadingCompleted( failed );
     }
 
-    protected override async void OnNavigatedTo( NavigationEventArgs e )
+    public void LoadFeatureData( object dataExtract )
     {
-      base.OnNavigatedTo( e );
-
-      // The empty state shows until loading completes, and OnLoadingCompleted then reveals the
-      // main grid.
-      emptyStateGrid.Visibility = Visibility.Visible;
-
-      mainContentGrid.Visibility = Visibility.Collapsed;
-
-      await this.InitializeAsync();
-    }
-
-    public async void LoadFeatureData( object dataExtract )
-    {
-      this.AndroidClient.OnDeviceConnectionLostEvent += this.OnDeviceConnectionLost;
+      // The loader sets the load status (Loading, then Loaded, EmptyData or Error) and subscribes the
+      // disconnect handler once the albums are loaded.
+      this.StartLoadingStuffAsync();
     }
 
     public void UnloadFeatureData()
     {
       // Repeated calls, or calls before anything was loaded, return early. This keeps the device
       // handler from being detached twice.
-      if(this.FeatureLoadStatus == EFeatureLoadStatus.Unloaded
-         || this.FeatureLoadStatus == EFeatureLoadStatus.None)
+      if(this.FeatureLoadStatus == EFeatureLoadStatus.Unloaded)
       {
         return;
       }
@@ -195,14 +215,14 @@ namespace was.droidtransfer.features.photos
       // order inside each group, so every album type lists its albums in that order.
       IOrderedEnumerable<PhotosAlbum> sortedAlbums = photosAlbums
       .OrderBy( pa => pa.LibraryType )
-      .ThenBy( pa => pa.Name );
+      .ThenBy( pa => pa.Title );
 
-      // The groups are ordered by AlbumType. The resulting groups become the grouped source behind
+      // The groups are ordered by AlbumType (libraries first) and laid out one after the other in
       // the album list.
-      this.PhotoAlbums.Source = sortedAlbums
+      this.PhotosAlbums = sortedAlbums
                                .GroupBy( p => p.AlbumType )
-                               .OrderBy( pGrouping => pGrouping.Key );
-      this.PropertyChanged?.Invoke( this, new PropertyChangedEventArgs( nameof( this.PhotoAlbums ) ) );
+                               .OrderBy( pGrouping => pGrouping.Key )
+                               .SelectMany( pGrouping => pGrouping );
 
       // The availability flags depend on the album list, so bindings are refreshed whenever new
       // albums are bound.
@@ -226,9 +246,8 @@ namespace was.droidtransfer.features.photos
     {
       if(albumList.SelectedItems.Count > 0)
       {
-        this.contentPage.SetAlbums( albumList.SelectedItems.OfType<PhotosAlbum>().ToList() );
-
-        this.contentPage.LoadPhotosData();
+        // Setting the albums makes the content page load their photos.
+        this.contentPage.PhotosAlbums = albumList.SelectedItems.OfType<PhotosAlbum>().ToList();
       }
 
       // This runs even when the selection becomes empty. The content page then keeps its previous
@@ -287,7 +306,7 @@ namespace was.droidtransfer.features.photos
     {
       // Drops are refused unless import is allowed. With no accepted operation set, the system
       // shows the drag as not allowed.
-      if(!this.FileImportIsHidden)
+      if(!this.IsFileImportAvailable)
       {
         return;
       }
@@ -305,11 +324,11 @@ namespace was.droidtransfer.features.photos
         && this.albumList.SelectedItem is PhotosAlbum photosAlbum
         && photosAlbum.AlbumType == PhotosAlbumType.Album)
       {
-        e.DragUIOverride.Caption = String.Format( PhotosContentPage.DropImagesToUploadCaptionFormat, photosAlbum.Name );
+        e.DragUIOverride.Caption = String.Format( Properties.Resources.DropImagesToUploadCaptionFormat, photosAlbum.Title );
       }
       else
       {
-        e.DragUIOverride.Caption = PhotosContentPage.DropImagesToUploadCaption;
+        e.DragUIOverride.Caption = Properties.Resources.DropImagesToUploadCaption;
       }
 
       e.DragUIOverride.IsCaptionVisible = true;

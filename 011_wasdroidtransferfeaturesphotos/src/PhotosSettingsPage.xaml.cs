@@ -5,10 +5,8 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using was.android.connect.common;
-using was.android.connect.common.dialog;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.photos.export;
-using was.std.android.connect.client;
 using was.winui.dna;
 using Windows.Storage;
 using Windows.Storage.Pickers;
@@ -94,10 +92,10 @@ public sealed partial class PhotosSettingsPage : Microsoft.UI.Xaml.Controls.Page
     }
 
     public static HeicImageSaveMode HeicSaveMode {
-        // An undefined or missing number falls back to OnlyHeic.
+        // An undefined or missing number falls back to SaveHeic.
         get => ApplicationData.Current.LocalSettings.Values[nameof(HeicSaveMode)] is int exportIncludeHeicValue && Enum.IsDefined(typeof(HeicImageSaveMode), exportIncludeHeicValue)
                    ? (HeicImageSaveMode)exportIncludeHeicValue
-                   : HeicImageSaveMode.OnlyHeic;
+                   : HeicImageSaveMode.SaveHeic;
         set {
             if (value == HeicSaveMode)
                 return;
@@ -226,11 +224,11 @@ public sealed partial class PhotosSettingsPage : Microsoft.UI.Xaml.Controls.Page
     }
 
     private void onBorderExportDirTapped(object sender, Microsoft.UI.Xaml.Input.TappedRoutedEventArgs e) {
-        this.showHideTeachingTip(teachingTipExportDir);
+        this.hideAllTips(teachingTipExportDir);
     }
 
     private void onBorderEportHeicSaveModeTapped(object sender, Microsoft.UI.Xaml.Input.TappedRoutedEventArgs e) {
-        this.showHideTeachingTip(teachingTipEporotHeicSaveModeHelp);
+        this.hideAllTips(teachingTipEporotHeicSaveModeHelp);
     }
 
     private void onTbxExportDirTextChanged(object sender, TextChangedEventArgs e) {

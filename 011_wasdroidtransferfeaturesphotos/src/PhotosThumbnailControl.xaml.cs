@@ -15,7 +15,7 @@ namespace was.droidtransfer.features.photos
     public sealed partial class PhotosThumbnailControl : Page
     {
         // field init order is important, the dependency property has to be defined first
-        public readonly DependencyProperty ExportGroupItemProperty =
+        public static readonly DependencyProperty ExportGroupItemProperty =
             DependencyProperty.Register(nameof(ExportGroupItem), typeof(PhotosExportGroupItem), typeof(PhotosThumbnailControl),
                 new PropertyMetadata(null, PropertyChangedCallback));
 
@@ -43,7 +43,7 @@ namespace was.droidtransfer.features.photos
                     newExportItemViewModel.PropertyChanged += itemView.ExportGroupItem_PropertyChanged;
                     // This raises Checked or Unchecked, which writes the same value back to the
                     // new group item.
-                    itemView.ExportGroupToggleButton.IsChecked = newExportItemViewModel.IsChecked;
+                    itemView.ExportGroupToggleButton.IsChecked = newExportItemViewModel.IsSelectedForExport;
                     itemView.ExportGroupBorder.Visibility = Visibility.Visible;//switch visibility only after bindings were set
                 }
                 else
@@ -55,10 +55,10 @@ namespace was.droidtransfer.features.photos
 
         private void ExportGroupItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(PhotosExportGroupItem.IsChecked)
+            if (e.PropertyName == nameof(PhotosExportGroupItem.IsSelectedForExport)
                 && sender is PhotosExportGroupItem groupItem && groupItem == this.ExportGroupItem)
             {
-                ExportGroupToggleButton.IsChecked = this.ExportGroupItem.IsChecked;
+                ExportGroupToggleButton.IsChecked = this.ExportGroupItem.IsSelectedForExport;
             }
         }
 
@@ -78,7 +78,7 @@ namespace was.droidtransfer.features.photos
             // Set the group first, then keep it in ShowItem, which would otherwise clear it and
             // collapse the border.
             this.ExportGroupItem = item;
-            ShowItem(item.Item, true);
+            ShowItem(item.PhotosItem, true);
         }
 
         internal void ShowItem(PhotosItem item, bool keepGroupItem = false)
@@ -95,7 +95,7 @@ namespace was.droidtransfer.features.photos
             VideoMetadataGrid.Visibility = Visibility.Collapsed;
             FailureGrid.Visibility = Visibility.Collapsed;
             CloudVideoIcon.Visibility = item.IsVideo ? Visibility.Visible : Visibility.Collapsed;
-            CloudPhotoIcon.Visibility = item.IsImage ? Visibility.Visible : Visibility.Collapsed;
+            CloudPhotoIcon.Visibility = !item.IsVideo ? Visibility.Visible : Visibility.Collapsed;
             // Each badge border follows its icon, so an item that is neither video nor image shows
             // no badge.
             VideoIconBorder.Visibility = CloudVideoIcon.Visibility;
@@ -165,7 +165,7 @@ namespace was.droidtransfer.features.photos
             await readSemaphore.WaitAsync();
             try
             {
-                return (this.boundItem == item) ? await reader.ReadThumb(item) : null;
+                return (this.boundItem == item) ? await reader.OpenThumbnailAsync(item) : null;
             }
             finally
             {
@@ -179,7 +179,7 @@ namespace was.droidtransfer.features.photos
         {
             if (ExportGroupItem != null)
             {
-                ExportGroupItem.IsChecked = false;
+                ExportGroupItem.IsSelectedForExport = false;
             }
         }
 
@@ -187,7 +187,7 @@ namespace was.droidtransfer.features.photos
         {
             if (ExportGroupItem != null)
             {
-                ExportGroupItem.IsChecked = true;
+                ExportGroupItem.IsSelectedForExport = true;
             }
         }
     }

@@ -102,4 +102,19 @@ namespace was.android.connect.common
         public const string FILE_COPY_REQUEST = "files.copy";
         public const string PREVENT_DEVICE_SLEEP = "prevent_device_sleep";
     }
+
+    /// <summary>Request keys sent around a contacts backup write or restore; the stand-in phone doesn't
+    /// answer them.</summary>
+    public static class RequestKeys
+    {
+        public const string DeleteAllContactsRequest = nameof(DeleteAllContactsRequest);
+        public const string DeleteExistingData = nameof(DeleteExistingData);
+    }
+
+    /// <summary>Request keys sent around a contacts upload; the stand-in phone doesn't answer them.</summary>
+    public static class Data
+    {
+        public const string ActionEditContactsBackup = nameof(ActionEditContactsBackup);
+        public const string PropertyStart = nameof(PropertyStart);
+    }
 }

@@ -38,36 +38,36 @@ namespace was.droidtransfer.features.photos.converters
             if (value is not PhotosAlbum album)
                 return String.Empty;
 
-            var type = album.AlbumType();
+            var type = album.AlbumType;
             switch (type)
             {
                 case PhotosAlbumType.Library:
                 {
-                    switch(album.LibraryType())
+                    switch(album.LibraryType)
                     {
                         // Undefined and unknown library types both fall back to the all-photos
                         // label.
                         case PhotosLibraryType.Undefined:
-                            return Resources.Instance.Photos.LibraryAllPhotos;
+                            return Properties.Resources.LibraryAllPhotos;
                         case PhotosLibraryType.Main:
-                            return Resources.Instance.Photos.LibraryUserCreatedPhotos;
+                            return Properties.Resources.LibraryUserCreatedPhotos;
                         case PhotosLibraryType.Images:
-                            return Resources.Instance.Photos.LibraryImages;
+                            return Properties.Resources.LibraryImages;
                         case PhotosLibraryType.Video:
-                            return Resources.Instance.Photos.LibraryVideos;
+                            return Properties.Resources.LibraryVideos;
                         case PhotosLibraryType.RecentlyAdded:
-                            return Resources.Instance.Photos.LibraryRecentlyAssignedPhotos;
+                            return Properties.Resources.LibraryRecentlyAssignedPhotos;
                         case PhotosLibraryType.Raw:
-                            return Resources.Instance.Photos.LibraryRaw;
+                            return Properties.Resources.LibraryRaw;
                         default:
-                            return Resources.Instance.Photos.LibraryAllPhotos;
+                            return Properties.Resources.LibraryAllPhotos;
                     }
                 }
                 // Plain albums and unknown album types share the generic album label.
                 case PhotosAlbumType.Album:
-                    return Resources.Instance.Photos.Album;
+                    return Properties.Resources.Album;
                 default:
-                    return Resources.Instance.Photos.Album;
+                    return Properties.Resources.Album;
             }
         }
 
@@ -80,7 +80,7 @@ namespace was.droidtransfer.features.photos.converters
         {
             // Takes either an album type or an album; anything else is treated as a plain album.
             var alignment = value is PhotosAlbumType ? (PhotosAlbumType)value :
-                value is PhotosAlbum ? ((PhotosAlbum)value).AlbumType() : PhotosAlbumType.Album;
+                value is PhotosAlbum ? ((PhotosAlbum)value).AlbumType : PhotosAlbumType.Album;
 
             // Returns alignment names, so libraries line up right and everything else left.
             return alignment switch

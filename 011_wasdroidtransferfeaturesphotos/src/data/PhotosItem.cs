@@ -85,6 +85,12 @@ public class PhotosItem : IClientFile
     /// Gets or sets a value indicating whether this item is marked for deletion
     /// </summary>
     public bool IsMarkedForDeletion { get; set; }
+
+    /// <summary>
+    /// Gets the date the file was last modified, in seconds since the Unix epoch (0 when unknown); the
+    /// thumbnail cache keys on it.
+    /// </summary>
+    public long DateModified { get; }
     #endregion
 
     #region Constructor and destructor
@@ -98,8 +104,9 @@ public class PhotosItem : IClientFile
     {
         // A missing bucket name falls back to a localized placeholder, so AlbumName is never null
         // for photos.
-        this.AlbumName = photoMediaEntry.BucketDisplayName ?? Strings.StringNames.DirectoryUnknown.GetLocalized();
+        this.AlbumName = photoMediaEntry.BucketDisplayName ?? Properties.Resources.DirectoryUnknown;
         this.Orientation = photoMediaEntry.Orientation;
+        this.DateModified = photoMediaEntry.DateModified;
 
         // DateTaken is in milliseconds and DateModified is in seconds since the Unix epoch, so
         // they need different Add calls. For example, DateTaken 1000 gives 00:00:01 UTC. If
@@ -120,7 +127,8 @@ public class PhotosItem : IClientFile
         // This is the only place that sets IsVideo. Items built from photo entries keep false, and
         // Orientation keeps 0.
         this.IsVideo = true;
-        this.AlbumName = videoMediaEntry.BucketDisplayName ?? Strings.StringNames.DirectoryUnknown.GetLocalized();
+        this.AlbumName = videoMediaEntry.BucketDisplayName ?? Properties.Resources.DirectoryUnknown;
+        this.DateModified = videoMediaEntry.DateModified;
 
         // This uses the same fallback order and units as the photo constructor.
         this.DateUtc = videoMediaEntry.DateTaken > 0
@@ -135,7 +143,7 @@ public class PhotosItem : IClientFile
     {
         this.Id = entry.Id;
         // Name is never null here, because the IsHEIC and IsRAW checks call EndsWith on it.
-        this.Name = entry.DisplayName ?? Strings.StringNames.FileUnknown.GetLocalized();
+        this.Name = entry.DisplayName ?? Properties.Resources.FileUnknown;
         // DataPath is copied without a null fallback, unlike Name.
         this.DataPath = entry.DataPath;
         this.IsInternal = entry.IsInternal;

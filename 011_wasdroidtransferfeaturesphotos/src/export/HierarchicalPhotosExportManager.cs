@@ -33,7 +33,7 @@ namespace was.droidtransfer.features.photos.export
         /// <summary>
         /// Groups is ordered newest Created first each time it is read.
         /// </summary>
-        public IEnumerable<PhotosExportGroup> Groups => this.groupTable.Values.OrderByDescending(i => i.Created);
+        public IEnumerable<PhotosExportGroup> Groups => this.groupTable.Values.OrderByDescending(i => i.Date);
 
         private PhotosExportDateGroupingType dateGroupingType;
 
@@ -50,7 +50,7 @@ namespace was.droidtransfer.features.photos.export
                 this.dateGroupingType = value;
                 // The items are collected before the table is cleared, then regrouped under the
                 // new type. Groups is raised from inside Group before DateGroupingType is raised.
-                var items = this.groupTable.Values.SelectMany(i => i.Items).Select(i => i.Data).ToArray();
+                var items = this.groupTable.Values.SelectMany(i => i.Items).Select(i => i.PhotosItem).ToArray();
                 this.groupTable.Clear();
                 this.Group(items);
                 this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DateGroupingType)));
@@ -100,11 +100,11 @@ namespace was.droidtransfer.features.photos.export
                 // Each key maps to exactly one group, created the first time an item needs it.
                 if (!this.groupTable.TryGetValue(grp, out PhotosExportGroup gr))
                 {
-                    gr = PhotosExportGroup.Create(grp);
+                    gr = new PhotosExportGroup(grp);
                     this.groupTable[grp] = gr;
                 }
 
-                gr.Items.Add(PhotosExportGroupItem.Create(item));
+                gr.Items.Add(new PhotosExportGroupItem(item));
             }
 
             // One notification is raised per call, not per item.

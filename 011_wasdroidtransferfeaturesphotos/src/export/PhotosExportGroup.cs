@@ -14,6 +14,18 @@ namespace was.droidtransfer.features.photos.export
     public class PhotosExportGroup : INotifyPropertyChanged, IComparable<PhotosExportGroup>, IGrouping<PhotosExportGroup, PhotosExportGroupItem>
     {
         public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The title of the group of items without a date (and of every item when no date grouping is
+        /// chosen). It is empty, so the export puts these items in the destination folder itself.
+        /// </summary>
+        public const string NO_DATETIME_HEADER = "";
+
+        /// <summary>
+        /// Joins year, month and day in a group title; a title is the export's sub-folder, so the
+        /// folders nest as year, month, day.
+        /// </summary>
+        public static readonly char SEPERATOR = System.IO.Path.DirectorySeparatorChar;
         
         private readonly string _title;
         private readonly IList<PhotosExportGroupItem> _items;

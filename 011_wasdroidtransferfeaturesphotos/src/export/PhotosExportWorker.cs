@@ -71,13 +71,13 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         if (!items.Any())
             return [];
 
-        return [items.ToSingle(destinationPath)];
+        return [new PhotosExportBatch(items, destinationPath)];
     }
     
     public static List<PhotosExportBatch> GroupItemsByAlbum(IEnumerable<PhotosItem> items, bool createSubFolders)
     {
-        return items.GroupBy(i => i.MediaStoreFolderName)
-            .Select(g => g.ToSingle(createSubFolders ? g.Key : null))
+        return items.GroupBy(i => i.AlbumName)
+            .Select(g => new PhotosExportBatch(g, createSubFolders ? g.Key : null))
             .ToList();
     }
 
@@ -88,10 +88,10 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         
         foreach (var album in albums)
         {
-            var items = await photosReader.GetItemsFromAlbumAsync(album, default);
+            var items = await photosReader.ReadAlbumItemsAsync(album, default);
 
             if (items.Any())
-                readSources.Add(items.ToSingle(createSubFolders ? album.Name : null));
+                readSources.Add(new PhotosExportBatch(items, createSubFolders ? album.Title : null));
         }
 
         return readSources;
@@ -111,7 +111,7 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         // completion reports Cancel. This also guarantees destinationPath is non-null wherever the
         // loop uses it.
         RequestCancelOperation = string.IsNullOrWhiteSpace(destinationPath);
-        var copyStatus = ECopyStatus.None;
+        var copyStatus = ECopyStatus.Ongoing;
 
         // Only successful items copies will be added to this collection
         _successfulItems.Clear();
@@ -125,14 +125,14 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                 try
                 {
                     // Establish save folder path based on whether a folder path has been assigned
-                    var folder = item.ExportFolderName is not null
-                        ? Path.Combine(destinationPath!, item.ExportFolderName)
+                    var folder = item.Name is not null
+                        ? Path.Combine(destinationPath!, item.Name)
                         : destinationPath!;
 
                     // Ensure the target directory exists
                     if (!Directory.Exists(folder) && !Directory.CreateDirectory(folder).Exists)
                     {
-                        copyStatus = ECopyStatus.Error;
+                        copyStatus = ECopyStatus.Fail;
                         // If the folder can't be created the whole export stops, not just this
                         // batch; later batches are left in the queue.
                         break;
@@ -150,7 +150,7 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
 
                         var eventArgs = new CopyEventArgs(destinationPath)
                         {
-                            Title = photosItem.DisplayName,
+                            Title = photosItem.Name,
                             ItemIndex = NumberOfItemsCopied,
                             MaximumItemIndex = TotalItemCount
                         };
@@ -171,8 +171,8 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                         try
                         {
                             //  Derive save path
-                            savePath = FileSystemUtilities.GetSafeSavePath(folder, photosItem.DisplayName,
-                                exportOptions.OverwriteExistingFiles);
+                            savePath = FileSystemUtilities.GetSafeSavePath(folder, photosItem.Name,
+                                exportOptions.AllowsOverwrite);
                         }
                         catch (Exception)
                         {
@@ -180,24 +180,24 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                             _ = photosItem.IsVideo
                                 ? VideosFailed++
                                 : PhotosFailed++;
-                            copyStatus = ECopyStatus.Error;
+                            copyStatus = ECopyStatus.Fail;
                             // A bad save path counts as a failure and skips only this item; the
                             // rest of the batch continues.
                             continue;
                         }
 
                         //  Handle HEIC saving
-                        if (photosItem.IsHeic && exportOptions.HeicSaveMode == HeicImageSaveMode.JpgOnly)
+                        if (photosItem.IsHEIC && exportOptions.HeicSaveMode == HeicImageSaveMode.SaveJpg)
                         {
                             // OpenImageReadStreamAsync returns a task, so this null check only
                             // catches a missing task; a task that yields null is caught after the
                             // await below.
-                            var stream = Reader.OpenImageReadStreamAsync(photosItem);
+                            var stream = Reader.OpenOriginalAsync(photosItem);
                             if (stream is null)
                             {
                                 FailureCount++;
                                 PhotosFailed++;
-                                copyStatus = ECopyStatus.Error;
+                                copyStatus = ECopyStatus.Fail;
                                 continue;
                             }
 
@@ -210,7 +210,7 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                                 {
                                     FailureCount++;
                                     PhotosFailed++;
-                                    copyStatus = ECopyStatus.Error;
+                                    copyStatus = ECopyStatus.Fail;
                                     // The continue runs the finally block first, so jpgStream is
                                     // still disposed, and the using on memStream releases the read
                                     // stream.
@@ -225,12 +225,12 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                                 {
                                     FailureCount++;
                                     PhotosFailed++;
-                                    copyStatus = ECopyStatus.Error;
+                                    copyStatus = ECopyStatus.Fail;
                                     continue;
                                 }
 
                                 // Ensure filename is sufficiently unique so as not to overwrite existing files with other extensions
-                                var filepath = exportOptions.OverwriteExistingFiles
+                                var filepath = exportOptions.AllowsOverwrite
                                     ? Path.ChangeExtension(savePath, StringTable.GetString(10722))
                                     : Path.Combine(folder,
                                         FileSystemUtilities.GetUniqueSafeFileName(
@@ -260,14 +260,14 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                                     PhotosCopied++;
                                     // DateTime.MinValue means no capture date is known, so the
                                     // file keeps the creation date it got when written.
-                                    if (photosItem.DateTaken != DateTime.MinValue)
-                                        FileSystemUtilities.SetCreationDate(filepath, photosItem.DateTaken);
+                                    if (photosItem.Date != DateTime.MinValue)
+                                        FileSystemUtilities.SetCreationDate(filepath, photosItem.Date);
                                 }
                                 else
                                 {
                                     FailureCount++;
                                     PhotosFailed++;
-                                    copyStatus = ECopyStatus.Error;
+                                    copyStatus = ECopyStatus.Fail;
                                 }
                             }
                             finally
@@ -275,17 +275,17 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                                 jpgStream?.Dispose();
                             }
                         }
-                        else if (await Reader.SaveFileAsync(photosItem, savePath, exportOptions)
+                        else if (await Reader.ExportItemAsync(photosItem, savePath, exportOptions)
                                  && File.Exists(savePath))
                         {
                             // Continue on successful save of regular photo
                             _successfulItems.Add(photosItem);
 
                             //  Handle conversion of HEIC to JPG
-                            if (photosItem.IsHeic && exportOptions.HeicSaveMode == HeicImageSaveMode.BundleJpg)
+                            if (photosItem.IsHEIC && exportOptions.HeicSaveMode == HeicImageSaveMode.SaveBoth)
                             {
                                 // Ensure filename is sufficiently unique so as not to overwrite existing files with other extensions
-                                var filepath = exportOptions.OverwriteExistingFiles
+                                var filepath = exportOptions.AllowsOverwrite
                                     ? Path.ChangeExtension(savePath, StringTable.GetString(10722))
                                     : Path.Combine(folder,
                                         FileSystemUtilities.GetUniqueSafeFileName(
@@ -305,14 +305,14 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                                     // failed even though its original was saved.
                                     SuccessCount++;
                                     PhotosCopied++;
-                                    if (photosItem.DateTaken != DateTime.MinValue)
-                                        FileSystemUtilities.SetCreationDate(filepath, photosItem.DateTaken);
+                                    if (photosItem.Date != DateTime.MinValue)
+                                        FileSystemUtilities.SetCreationDate(filepath, photosItem.Date);
                                 }
                                 else
                                 {
                                     FailureCount++;
                                     PhotosFailed++;
-                                    copyStatus = ECopyStatus.Error;
+                                    copyStatus = ECopyStatus.Fail;
                                 }
                             }
                             else
@@ -331,7 +331,7 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                                 VideosFailed++;
                             else
                                 PhotosFailed++;
-                            copyStatus = ECopyStatus.Error;
+                            copyStatus = ECopyStatus.Fail;
                         }
                     }
                 }
@@ -340,29 +340,29 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
                     // Errors that escape the per-item handlers abandon the rest of the current
                     // batch, but the outer loop still moves on to the next batch.
                     ApplicationInsights.TrackException(e);
-                    copyStatus = ECopyStatus.Error;
+                    copyStatus = ECopyStatus.Fail;
                 }
                 catch (Exception e)
                 {
                     ApplicationInsights.TrackException(e);
-                    copyStatus = ECopyStatus.Error;
+                    copyStatus = ECopyStatus.Fail;
                 }
             }
         }
         catch (Exception e)
         {
             ApplicationInsights.TrackException(e);
-            copyStatus = ECopyStatus.Error;
+            copyStatus = ECopyStatus.Fail;
         }
 
         // Set copying to complete
-        if (copyStatus == ECopyStatus.None)
-            copyStatus = ECopyStatus.Success;
+        if (copyStatus == ECopyStatus.Ongoing)
+            copyStatus = ECopyStatus.OK;
         // This is set to the total even after cancel or failure, so progress shows complete once
         // the run ends.
         NumberOfItemsCopied = TotalItemCount;
         OnAllCopyingComplete(this,
-            new CopyEventArgs(destinationPath) { CopyStatus = RequestCancelOperation == true ? ECopyStatus.Cancel : copyStatus, DestinationPath = destinationPath });
+            new CopyEventArgs(destinationPath) { CopyStatus = RequestCancelOperation == true ? ECopyStatus.Cancelled : copyStatus, DestinationPath = destinationPath });
     }
 
     /// <summary>
@@ -387,11 +387,11 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         {
             // One item uses the singular word, any other count uses the plural, so 1 gives one
             // image and 3 gives three images.
-            var photosText = $"{PhotosCopied.ToString(countFormat)}{separator}{(PhotosCopied == 1 ? Resources.Resources.Image : Resources.Resources.Images)}";
+            var photosText = $"{PhotosCopied.ToString(countFormat)}{separator}{(PhotosCopied == 1 ? Properties.Resources.Image : Properties.Resources.Images)}";
             if (VideosCopied > 0)
             {
-                var videosText = $"{VideosCopied.ToString(countFormat)}{separator}{(VideosCopied == 1 ? Resources.Resources.Video : Resources.Resources.Videos)}";
-                infoMessage = lineBreak + string.Format(Resources.Resources.ImagesAndVideos, photosText, videosText) + lineBreak;
+                var videosText = $"{VideosCopied.ToString(countFormat)}{separator}{(VideosCopied == 1 ? Properties.Resources.Video : Properties.Resources.Videos)}";
+                infoMessage = lineBreak + string.Format(Properties.Resources.ImagesAndVideos, photosText, videosText) + lineBreak;
             }
             else
             {
@@ -400,7 +400,7 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         }
         else if (VideosCopied > 0)
         {
-            infoMessage = $"{lineBreak}{VideosCopied.ToString(countFormat)}{separator}{(VideosCopied == 1 ? Resources.Resources.Video : Resources.Resources.Videos)}{lineBreak}";
+            infoMessage = $"{lineBreak}{VideosCopied.ToString(countFormat)}{separator}{(VideosCopied == 1 ? Properties.Resources.Video : Properties.Resources.Videos)}{lineBreak}";
         }
 
         // Add information about failures
@@ -409,11 +409,11 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         // same layout.
         if (PhotosFailed > 0)
         {
-            var photosText = $"{PhotosFailed.ToString(countFormat)}{separator}{(PhotosFailed == 1 ? Resources.Resources.Image : Resources.Resources.Images)}";
+            var photosText = $"{PhotosFailed.ToString(countFormat)}{separator}{(PhotosFailed == 1 ? Properties.Resources.Image : Properties.Resources.Images)}";
             if (VideosFailed > 0)
             {
-                var videosText = $"{VideosFailed.ToString(countFormat)}{separator}{(VideosFailed == 1 ? Resources.Resources.Video : Resources.Resources.Videos)}";
-                failMessage = lineBreak + string.Format(Resources.Resources.ImagesAndVideos, photosText, videosText) + lineBreak;
+                var videosText = $"{VideosFailed.ToString(countFormat)}{separator}{(VideosFailed == 1 ? Properties.Resources.Video : Properties.Resources.Videos)}";
+                failMessage = lineBreak + string.Format(Properties.Resources.ImagesAndVideos, photosText, videosText) + lineBreak;
             }
             else
             {
@@ -422,7 +422,7 @@ internal class PhotosExportWorker : CollectionOperationWorker<PhotosExportBatch>
         }
         else if (VideosFailed > 0)
         {
-            failMessage = $"{lineBreak}{VideosFailed.ToString(countFormat)}{separator}{(VideosFailed == 1 ? Resources.Resources.Video : Resources.Resources.Videos)}{lineBreak}";
+            failMessage = $"{lineBreak}{VideosFailed.ToString(countFormat)}{separator}{(VideosFailed == 1 ? Properties.Resources.Video : Properties.Resources.Videos)}{lineBreak}";
         }
 
         return (infoMessage, failMessage);

@@ -43,17 +43,17 @@ namespace was.droidtransfer.features.photos.removal
 				{
 					if (cancelled) break;
 					progressData.Progress += 1;
-					progressData.Status = photoItem.Id;
+					progressData.Status = photoItem.Id.ToString();
 					this.Progressed?.Invoke(this, progressData);
 					// Checking again after Progressed lets a cancel raised from a progress handler
 					// stop the run before this item's request is sent.
 					if (cancelled) break;
-					var request = new AndroidRequest(StringTable.GetString(11144), photoItem.AlbumPath);
+					var request = new AndroidRequest(StringTable.GetString(11144), photoItem.DataPath);
 					var response = await client.SendAsync(request, RequestMode.User);
 					// A missing response, or a payload that is not a string, counts as a failed
 					// removal.
 					if (response == null || !(response.responseObject is string))
-						failed.Add(photoItem.AlbumPath);
+						failed.Add(photoItem.DataPath);
 				}
 
 				return true;
@@ -67,7 +67,7 @@ namespace was.droidtransfer.features.photos.removal
 			{
 				// This runs on every exit, including the early null-argument return, so listeners
 				// always get Finished. On that early return the array is empty.
-				this.Finished?.Invoke(this, failed.ToArray());
+				this.Finished?.Invoke(this, new StringList(failed.ToArray()));
 			}
 		}
 

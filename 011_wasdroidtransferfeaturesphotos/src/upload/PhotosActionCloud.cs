@@ -17,6 +17,13 @@ namespace was.droidtransfer.features.photos.upload
     /// </summary>
     class UploadItem
     {
+        /// <summary>
+        /// The image types (upper-case extensions, with their MIME type) that go to the phone as images;
+        /// every other file goes as the other content type.
+        /// </summary>
+        private static readonly Dictionary<string, string> MimeTypes =
+            MediaTypeHelper.ImageFileExtensions.ToDictionary(extension => extension.ToUpperInvariant(), extension => "image/" + extension.TrimStart('.'));
+
         public UploadItem(string sourcePath, string destinationName = null)
         {
             SourcePath = sourcePath;
@@ -193,10 +200,10 @@ namespace was.droidtransfer.features.photos.upload
                             }
 
                             // Files land under DestinationName/all, plus the content-type folder
-                            // unless it is blank or "all". A null DestinationName makes
-                            // Path.Combine throw, which is not caught here.
-                            string fullFinalName = string.IsNullOrWhiteSpace(item.ContentType) || item.ContentType == "all" ? Path.Combine(item.DestinationName, "all", filename) :
-                                Path.Combine(item.DestinationName, "all", item.ContentType, filename);
+                            // unless it is blank or "all". Without a destination album (no single
+                            // album selected) they land under all/.
+                            string fullFinalName = string.IsNullOrWhiteSpace(item.ContentType) || item.ContentType == "all" ? Path.Combine(item.DestinationName ?? string.Empty, "all", filename) :
+                                Path.Combine(item.DestinationName ?? string.Empty, "all", item.ContentType, filename);
 
                             if (await FileNetworkStream.UploadToClient(file, fullFinalName, client) == false)
                             {
@@ -225,7 +232,7 @@ namespace was.droidtransfer.features.photos.upload
                 }
                 // UploadCompleted fires on success, cancel and early return, with a copy of the
                 // failed set.
-                UploadCompleted?.Invoke(this, Enumerable.ToHashSet(filesFailed));
+                UploadCompleted?.Invoke(this, new StringList(Enumerable.ToHashSet(filesFailed)));
             }
         }
 

@@ -41,7 +41,7 @@ namespace was.droidtransfer.features.photos.data.identification
         public async Task IdentifyMediaAsync(string path, PhotosReader photosReader, bool includeVideo)
         {
             //if media identification is already running, skip this request
-            if (IdentificationState != PhotosIdentificationState.Idle)
+            if (IdentificationState != PhotosIdentificationState.Stopped)
                 return;
 
             if (!Directory.Exists(path))
@@ -51,7 +51,7 @@ namespace was.droidtransfer.features.photos.data.identification
             // both start a run.
             lock (identificationToken)
             {
-                if (IdentificationState != PhotosIdentificationState.Idle)
+                if (IdentificationState != PhotosIdentificationState.Stopped)
                     return;
 
                 IdentificationState = PhotosIdentificationState.Running;
@@ -61,7 +61,7 @@ namespace was.droidtransfer.features.photos.data.identification
             {
                 IdentificationStarted?.Invoke(this, EventArgs.Empty);
 
-                var photoItemsUnlocked = await photosReader.LoadItemsAsync(PhotosFilter.GetAllAlbumsLibraryPhotos());
+                var photoItemsUnlocked = await photosReader.ReadItemsAsync(photosReader.Albums.Where(album => album.LibraryType == PhotosLibraryType.Main));
 
                 if (!includeVideo)
                     photoItemsUnlocked = photoItemsUnlocked.Where(photoItem => !photoItem.IsVideo);
@@ -176,8 +176,7 @@ namespace was.droidtransfer.features.photos.data.identification
             }
             finally
             {
-                // Ends in Stopped, not Idle, so another IdentifyMediaAsync call returns at once
-                // until the state is set back to Idle elsewhere.
+                // Ends in Stopped, the idle state, so the next IdentifyMediaAsync call can run.
                 IdentificationState = PhotosIdentificationState.Stopped;
                 IdentificationFinished?.Invoke(this, EventArgs.Empty);
             }

@@ -13,7 +13,6 @@ using was.android.connect.common;
 using was.android.connect.common.files;
 using was.android.connect.common.media;
 using was.azure.applicationinsights;
-using was.droidtransfer.features.photos.dependencies;
 using was.droidtransfer.features.photos.export;
 using was.droidtransfer.features.utilities;
 using static was.droidtransfer.features.photos.commands.AndroidCommand;
@@ -67,7 +66,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
             // with photos listed before videos.
             foreach (var entry in photoEntries.OrderByDescending(e => e.DateAdded))
             {
-                PhotosItem item = entry.ToPhotosItem();
+                PhotosItem item = new(entry);
                 AddItemToAlbums(item, entry.BucketId, parentAlbums, recentThresholdDate, albumsByAlbumName);
             }
         }
@@ -87,7 +86,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
         {
             foreach (var entry in videoEntries.OrderByDescending(e => e.DateAdded))
             {
-                PhotosItem item = entry.ToPhotosItem();
+                PhotosItem item = new(entry);
                 AddItemToAlbums(item, entry.BucketId, parentAlbums, recentThresholdDate, albumsByAlbumName);
             }
         }
@@ -98,7 +97,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
         // return sorted albums
         return
             from album in albums
-            orderby album.Type, album.LibraryType, album.Name.ToLowerInvariant()
+            orderby album.AlbumType, album.LibraryType, album.Title.ToLowerInvariant()
             select album;
     }
 
@@ -108,7 +107,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
         // indexes 0 to 4 and "all" is always index 0.
         PhotosAlbum album = new(albums.Count, name, PhotosAlbumType.Library, type);
         albums.Add(album);
-        parentAlbums.Add(type, album.Index);
+        parentAlbums.Add(type, album.Id);
     }
 
     private void AddItemToAlbums(
@@ -122,7 +121,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
         AddItemToAlbum(item, parentAlbums[PhotosLibraryType.Main]);
 
         // An item lands in either Video or Images, never both; Raw is a subset of Images.
-        if (item.IsVideo())  // video
+        if (item.IsVideo)  // video
         {
             AddItemToAlbum(item, parentAlbums[PhotosLibraryType.Video]);
         }
@@ -130,7 +129,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
         {
             AddItemToAlbum(item, parentAlbums[PhotosLibraryType.Images]);
 
-            if (item.Format.IsRaw())
+            if (item.IsRAW)
             {
                 AddItemToAlbum(item, parentAlbums[PhotosLibraryType.Raw]);
             }
@@ -157,8 +156,8 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
             {
                 PhotosAlbum album = new(albums.Count, item.AlbumName, PhotosAlbumType.Album, PhotosLibraryType.Undefined);
                 albums.Add(album);
-                albumsByAlbumName.Add(albumName, album.Index);
-                albumIndex = album.Index;
+                albumsByAlbumName.Add(albumName, album.Id);
+                albumIndex = album.Id;
             }
 
             AddItemToAlbum(item, albumIndex);
@@ -178,7 +177,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
     public Task<IEnumerable<PhotosItem>> ReadItemsAsync(PhotosAlbum item, CancellationToken cancellationToken = default)
     {
         // Returns null rather than an empty sequence for an album index that holds no items.
-        if (!itemsByAlbumIndex.TryGetValue(item.Index, out var photos))
+        if (!itemsByAlbumIndex.TryGetValue(item.Id, out var photos))
         {
             return Task.FromResult(default(IEnumerable<PhotosItem>));
         }
@@ -194,9 +193,9 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
             return cachedThumbnail;
         }
 
-        var request = item.IsVideo()
-            ? new AndroidRequest(GetVideoThumbnail, item.Id, item.DateTaken)
-            : new AndroidRequest(GetImageThumbnail, item.Id, item.DateTaken, 128);
+        var request = item.IsVideo
+            ? new AndroidRequest(GetVideoThumbnail, item.Id, item.Date)
+            : new AndroidRequest(GetImageThumbnail, item.Id, item.Date, 128);
         var response = await androidClient.SendAsync(request, new RequestMode(timeout: TimeSpan.FromSeconds(30)));
         // Empty or missing thumbnail data is not cached, so the next call asks the device again.
         if (response?.responseObject is not byte[] thumbnailData || thumbnailData.Length == 0)
@@ -256,9 +255,9 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
 
     public async Task<IRandomAccessStream> GetFileDataAsync(PhotosItem item)
     {
-        var command = item.IsVideo() ? GetVideoData : GetImageData;
+        var command = item.IsVideo ? GetVideoData : GetImageData;
 
-        var request = new AndroidRequest(command, item.Id, item.DateTaken);
+        var request = new AndroidRequest(command, item.Id, item.Date);
         var response = await androidClient.SendAsync(request, new RequestMode(timeout: TimeSpan.FromMinutes(1)));
         // A null response, a non-byte payload and zero bytes all map to null.
         if (response?.responseObject is not byte[] data || data.Length == 0)
@@ -272,7 +271,7 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
     public async Task<bool> ExportFileDataAsync(PhotosItem item, string path, PhotosExportOptions options)
     {
         // streaming first
-        var isCompleted = await FileNetworkStream.StreamFromClient(new FileSummary { Path = item.NativePath, IsFile = true }, path, androidClient);
+        var isCompleted = await FileNetworkStream.StreamFromClient(new FileSummary { Path = item.DataPath, IsFile = true }, path, androidClient);
         // A partial stream may leave a truncated file behind; it is removed before the fallback
         // rewrites the path, and if it cannot be removed the export reports failure.
         if (!isCompleted)
@@ -290,9 +289,9 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
             }
 
             // fallback to slower method
-            var command = item.IsVideo() ? GetVideoData : GetImageData;
+            var command = item.IsVideo ? GetVideoData : GetImageData;
 
-            var request = new AndroidRequest(command, item.Id, item.DateTaken);
+            var request = new AndroidRequest(command, item.Id, item.Date);
             var response = await androidClient.SendAsync(request, new RequestMode(timeout: TimeSpan.FromMinutes(1)));
 
             byte[] data = response?.responseObject as byte[];
@@ -337,6 +336,6 @@ internal sealed class PhotosLibraryReader(AndroidClient androidClient) : IPhotos
     {
         // The "all" album (index 0) is kept even when empty; every other album is dropped once it
         // has no items, so the library view always has at least one album.
-        return album.Index != 0 && (!itemsByAlbumIndex.TryGetValue(album.Index, out var photos) || photos.Count == 0);
+        return album.Id != 0 && (!itemsByAlbumIndex.TryGetValue(album.Id, out var photos) || photos.Count == 0);
     }
 }

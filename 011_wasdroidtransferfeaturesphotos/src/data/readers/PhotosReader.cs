@@ -25,9 +25,9 @@ public class PhotosReader
 
         // The reader is replaced on every load and is kept even when loading fails, so later reads
         // go to the last client given.
-        photosReader = ClientFactory.dnj(client);
+        photosReader = new PhotosLibraryReader(client);
 
-        var loaded = await AlbumSource2.dnl(photosReader, token);
+        var loaded = await photosReader.ReadAlbumsAsync(token);
         if (loaded == null)
             return false;
 
@@ -42,7 +42,7 @@ public class PhotosReader
         if (photosReader == null)
             return Array.Empty<PhotosItem>();
 
-        var items = await AlbumItemSource.dnn(photosReader, album, token);
+        var items = await photosReader.ReadItemsAsync(album, token);
 
         return items ?? Array.Empty<PhotosItem>();
     }
@@ -62,7 +62,7 @@ public class PhotosReader
             if (token.IsCancellationRequested)
                 return Array.Empty<PhotosItem>();
 
-            var items = await AlbumItemSource.dnn(photosReader, album, token);
+            var items = await photosReader.ReadItemsAsync(album, token);
             // An album whose items come back null is skipped and the other albums are still read.
             if (items != null)
                 result.AddRange(items);
@@ -73,16 +73,16 @@ public class PhotosReader
 
     internal async Task<IRandomAccessStream> OpenOriginalAsync(PhotosItem item) =>
         photosReader == null
-            ? null : await OriginalSource.dnh(photosReader, item);
+            ? null : await photosReader.GetFileDataAsync(item);
 
     internal async Task<IRandomAccessStream> OpenThumbnailAsync(PhotosItem item) =>
         photosReader == null
-            ? null : await ThumbnailSource.dnd(photosReader, item);
+            ? null : await photosReader.GetThumbnailAsync(item);
 
     internal async Task<IRandomAccessStream> OpenPreviewAsync(PhotosItem item) =>
         photosReader == null
-            ? null : await PreviewSource.dnf(photosReader, item);
+            ? null : await photosReader.GetCachedThumbnailAsync(item);
 
     internal async Task<bool> ExportItemAsync(PhotosItem item, string fileName, PhotosExportOptions options) =>
-        photosReader != null && await PhotoExporter.dnb(photosReader, item, fileName, options);
+        photosReader != null && await photosReader.ExportFileDataAsync(item, fileName, options);
 }

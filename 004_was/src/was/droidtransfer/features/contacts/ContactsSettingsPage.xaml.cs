@@ -3,7 +3,7 @@ namespace was.droidtransfer.features.contacts;
 using System;
 using System.ComponentModel;
 using Windows.Storage;
-using App.droidtransfer.features.contacts.export;
+using was.droidtransfer.features.contacts.export;
 using was.std.android.contacts.data;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
@@ -31,12 +31,12 @@ public sealed partial class ContactsSettingsPage : Page
     {
         get
         {
-            // Stored as int; a missing, non-int or out-of-range value falls back to FirstLast
+            // Stored as int; a missing, non-int or out-of-range value falls back to FirstThenLast
             // rather than throwing.
             if (ApplicationData.Current.LocalSettings.Values["Contacts_DisplayNameOrder"] is int order && Enum.IsDefined(typeof(VCardNameOrder), order))
                 return (VCardNameOrder)order;
 
-            return VCardNameOrder.FirstLast;
+            return VCardNameOrder.FirstThenLast;
 
         }
         set
@@ -67,7 +67,7 @@ public sealed partial class ContactsSettingsPage : Page
             if (ApplicationData.Current.LocalSettings.Values["Contacts_SortOrder"] is int order && Enum.IsDefined(typeof(VCardNameOrder), order))
                 return (VCardNameOrder)order;
 
-            return VCardNameOrder.FirstLast;
+            return VCardNameOrder.FirstThenLast;
 
         }
         set

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using was.droidtransfer.features.utilities;
 using was.std.android.contacts.data;
 
-namespace App.droidtransfer.features.contacts.export;
+namespace was.droidtransfer.features.contacts.export;
 
 /// <summary>
 /// Exporter of contacts to a CSV file whose e-mail, phone, address and organization columns are sized to the contacts.
@@ -83,31 +83,29 @@ internal static class ContactCsvExporter
         {
             // Each e-mail takes two columns, Type then Value, and the row loop must append the
             // same two in the same order.
-            sb.AppendFormat(",E-mail %{0} - Type,E-mail %{0} - Value", i);
+            sb.AppendFormat(",E-mail {0} - Type,E-mail {0} - Value", i);
         }
 
         for (int i = 1; i <= telStat.TelCount; i++)
         {
-            sb.AppendFormat(",Phone %{0} - Type,Phone %{0} - Value", i);
+            sb.AppendFormat(",Phone {0} - Type,Phone {0} - Value", i);
         }
 
         for (int i = 1; i <= telStat.AdrCount; i++)
         {
             // Nine columns per address; the filled and empty branches in the row writer must both
             // produce this many cells.
-            sb.AppendFormat(",Address %{0} - Type,Address %{0} - Label,Address %{0} - Street,Address %{0} - City,Address %{0} - POBox,Address %{0} - Region,Address %{0} - Postal Code,Address %{0} - Country,Address %{0} - Extended Address", i);
+            sb.AppendFormat(",Address {0} - Type,Address {0} - Label,Address {0} - Street,Address {0} - City,Address {0} - POBox,Address {0} - Region,Address {0} - Postal Code,Address {0} - Country,Address {0} - Extended Address", i);
         }
 
         for (int i = 1; i <= telStat.OrgCount; i++)
         {
-            sb.AppendFormat(",Organization %{0} - Org", i);
+            sb.AppendFormat(",Organization {0} - Org", i);
         }
 
         for (int i = 1; i <= telStat.UrlCount; i++)
         {
-            // The format has no placeholder, so the index argument is ignored and the header gets
-            // one fixed column name.
-            sb.AppendFormat(",NOTUSED", i);
+            sb.AppendFormat(",Website {0} - Value", i);
         }
 
         sb.Append("\r\n");
@@ -175,7 +173,7 @@ internal static class ContactCsvExporter
             }
             else
             {
-                sb.Append(',');
+                sb.Append(",,");
             }
         }
 
@@ -188,7 +186,7 @@ internal static class ContactCsvExporter
             }
             else
             {
-                sb.Append(',');
+                sb.Append(",,");
             }
         }
 
@@ -215,7 +213,7 @@ internal static class ContactCsvExporter
             }
             else
             {
-                sb.Append(",,,,,,,");
+                sb.Append(",,,,,,,,,");
             }
         }
 
@@ -223,8 +221,7 @@ internal static class ContactCsvExporter
         {
             if (c.Org?.Count > i)
             {
-                // Each organization cell starts with this literal marker, not with a comma.
-                sb.Append("%ORG%");
+                sb.Append(',');
                 sb.Append(CSVUtilities.FormatValue(c.Org[i]));
             }
             else
@@ -237,7 +234,7 @@ internal static class ContactCsvExporter
         {
             if (!string.IsNullOrWhiteSpace(c.UrlString))
             {
-                sb.Append("%ORG%");
+                sb.Append(',');
                 sb.Append(CSVUtilities.FormatValue(c.UrlString));
             }
             else
@@ -258,21 +255,17 @@ internal static class ContactCsvExporter
     {
         string d;
 
-        // Any location other than Home, Work or Pref, including later enum values, maps to the
-        // catch-all marker.
+        // Any location other than Home or Work, including later enum values, is Other.
         switch (locationType)
         {
             case Location.Home:
-                d = "%HOM%";
+                d = "Home";
                 break;
             case Location.Work:
-                d = "%WOR%";
-                break;
-            case Location.Pref:
-                d = "%PRE%";
+                d = "Work";
                 break;
             default:
-                d = "%OTH%";
+                d = "Other";
                 break;
         }
 

@@ -1,4 +1,4 @@
-namespace App.droidtransfer.features.contacts.export;
+namespace was.droidtransfer.features.contacts.export;
 
 /// <summary>
 /// Outlook is the first member, so an unset CSVExportFormat value means Outlook.
@@ -8,7 +8,11 @@ public enum CSVExportFormat
     Outlook, GoogleContacts
 }
 
+/// <summary>
+/// How VCardExportWorker saves: SingleOperation (the default) walks the contacts one by one,
+/// MultipleFiles writes one vCard file per contact into a folder in one batch.
+/// </summary>
 internal enum ContactExportKind
 {
-    Standard, Extended
+    SingleOperation, MultipleFiles
 }

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using was.droidtransfer.features.utilities;
 using was.std.android.contacts.data;
 
-namespace App.droidtransfer.features.contacts.export;
+namespace was.droidtransfer.features.contacts.export;
 
 /// <summary>
 /// Exporter of contacts to a CSV file with a fixed set of columns.
@@ -70,9 +70,9 @@ internal static class DetailedCsvExporter
     /// <param name="sb">StringBuilder to append to</param>
     private static void AppendCSVTelHeader(StringBuilder sb)
     {
-        // The header has 28 names, and every row must give exactly these cells in exactly this
+        // The header has 34 names, and every row must give exactly these cells in exactly this
         // order.
-        sb.Append("Given Name,Additional Names,Family Name,Honorific Prefix,Honorific Suffix,Nickname,E-mail 1 - Value,E-mail 2 - Value,E-mail 3 - Value,Home Phone - Value,Mobile Phone - Value,Home Phone 1 - Value,Mobile Phone 1 - Value,Phone 1 - Value,Role,Organization Name,Home Address - Street,Home Address - City,Home Address - Region,Home Address - Postal Code,Home Address - Country,Work Address - Street,Work Address - City,Work Address - Region,Work Address - Postal Code,Work Address - Country,Website 1 - Value,Notes\r\n");
+        sb.Append("Given Name,Additional Names,Family Name,Honorific Prefix,Honorific Suffix,Nickname,E-mail 1 - Value,E-mail 2 - Value,E-mail 3 - Value,Home Phone - Value,Home Phone 1 - Value,Work Phone - Value,Work Phone 1 - Value,Mobile Phone - Value,Phone 1 - Value,Role,Organization Name,Work Address - Street,Work Address - City,Work Address - Region,Work Address - Postal Code,Work Address - Country,Home Address - Street,Home Address - City,Home Address - Region,Home Address - Postal Code,Home Address - Country,Other Address - Street,Other Address - City,Other Address - Region,Other Address - Postal Code,Other Address - Country,Website 1 - Value,Notes\r\n");
     }
 
     /// <summary>
@@ -250,7 +250,6 @@ internal static class DetailedCsvExporter
             sb.Append(",");
         }
         sb.AppendFormat(",{0}", CSVUtilities.FormatValue(c.Note));
-        // The row ends with a trailing comma after Notes, one cell more than the header names.
-        sb.Append(",\r\n");
+        sb.Append("\r\n");
     }
 }

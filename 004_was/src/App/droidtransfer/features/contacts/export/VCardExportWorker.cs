@@ -3,7 +3,7 @@ using was.droidtransfer.features.settings;
 using was.droidtransfer.features.utilities;
 using was.std.android.contacts.data;
 
-namespace App.droidtransfer.features.contacts.export;
+namespace was.droidtransfer.features.contacts.export;
 
 /// <summary>
 ///     Worker class for exporting contacts to PC.
@@ -103,7 +103,7 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
 
             case ContactExportKind.MultipleFiles:
                 // Save one vcard per file
-                this.SaveContactsMultipleIterations(destination);
+                await this.SaveContactsMultipleIterations(destination);
                 break;
         }
 
@@ -112,7 +112,7 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
 
         this.OnAllCopyingComplete(this, new CopyEventArgs(destination)
         {
-            CopyStatus = this.RequestCancelOperation ? ECopyStatus.Cancel : ECopyStatus.Success,
+            CopyStatus = this.RequestCancelOperation ? ECopyStatus.Cancelled : ECopyStatus.OK,
             DestinationPath = this.DestinationPath
         });
     }
@@ -250,7 +250,7 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
     ///     Use for background item saving operations
     /// </summary>
     /// <param name="safePath">The base path to save the items to. This does not include any file names.</param>
-    private async void SaveContactsMultipleIterations(string? safePath)
+    private async Task SaveContactsMultipleIterations(string? safePath)
     {
         if(null == this.ItemQueue)
         {
@@ -275,17 +275,10 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
         ECopyStatus validateResult;
         try
         {
-            if(SingletonHolder076.czp() != 0)
-            {
-                await SingletonHolder392.dyi(safePath, this.ItemQueue);
-            }
-            else
-            {
-                await VCardWriter.WriteMultipleAsync(safePath, this.ItemQueue);
-            }
+            await VCardWriter.WriteMultipleAsync(safePath, this.ItemQueue);
 
-            // Validation checks the base path passed in, not each file written.
-            validateResult = this.ValidateCopySuccess(safePath);
+            // safePath is the folder the files were written to; ValidateCopySuccess checks one file.
+            validateResult = Directory.Exists(safePath) ? ECopyStatus.OK : ECopyStatus.Fail;
 
             // If validation fails on multiple, it means something was wrong with the input stream
             if(validateResult == ECopyStatus.Fail)

@@ -4,11 +4,14 @@ using was.azure.applicationinsights;
 using was.droidtransfer.features.backup;
 using was.droidtransfer.features.contacts.io;
 
-namespace droidtransfer.features.contacts.io.v1;
+namespace was.droidtransfer.features.contacts.io.v1;
 
 internal class ContactBackupWriter(string filePath)
-  : BackupWriter(filePath, "Contacts", new CryptoKey("be679b1f5408f14c", 0x00, 0x00, 0x00, 0x00)), IContactWriter
+  : BackupWriter(filePath, FormatIdentifier, new CryptoKey("be679b1f5408f14c", 0x00, 0x00, 0x00, 0x00)), IContactWriter
 {
+  // The block format takes 4-character format ids and tags (BackupWriter, Box); the boxes use these tags too.
+  internal const string FormatIdentifier = "Cont", ContactTag = "CONT", ImageTag = "IMAG", GroupTag = "GROU";
+
   public override int VersionMajor => 1;
 
   public override int VersionMinor => 0;
@@ -59,7 +62,7 @@ internal class ContactBackupWriter(string filePath)
       // Every new block is appended at the end of the stream, whatever the position was after the
       // previous write.
       _stream.SeekToEnd();
-      (var blockId, var blockSize) = await BeginBlockAsync("CONTACT", cancellationToken);
+      (var blockId, var blockSize) = await BeginBlockAsync(ContactTag, cancellationToken);
 
       // The id comes first in the block, before any text or sub-block.
       blockSize += await _stream.WriteInt32Async(idOwnDevice, cancellationToken);
@@ -136,7 +139,7 @@ internal class ContactBackupWriter(string filePath)
         return false;
 
       _stream.SeekToEnd();
-      (var blockId, var blockSize) = await BeginBlockAsync("IMAGE", cancellationToken);
+      (var blockId, var blockSize) = await BeginBlockAsync(ImageTag, cancellationToken);
 
       blockSize += await _stream.WriteInt32Async(id, cancellationToken);
       blockSize += await _stream.WriteInt32Async(contactId, cancellationToken);
@@ -203,7 +206,7 @@ internal class ContactBackupWriter(string filePath)
         return false;
 
       _stream.SeekToEnd();
-      (var blockId, var blockSize) = await BeginBlockAsync("GROUP", cancellationToken);
+      (var blockId, var blockSize) = await BeginBlockAsync(GroupTag, cancellationToken);
 
       blockSize += await _stream.WriteInt32Async(idOwnDevice, cancellationToken);
       blockSize += await WriteTextBoxAsync("TITL", data.Title, cancellationToken);

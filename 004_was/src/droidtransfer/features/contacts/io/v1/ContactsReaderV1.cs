@@ -10,7 +10,7 @@ using was.droidtransfer.features.contacts.io.data;
 using was.android.connect.common.contact;
 using was.azure.applicationinsights;
 
-namespace droidtransfer.features.contacts.io.v1;
+namespace was.droidtransfer.features.contacts.io.v1;
 
 internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposable
 {
@@ -20,7 +20,7 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
 
     public override Int32 VersionMajor => 1;
 
-    public ContactsReaderV1(String path) : base(path, StringTable.cly(18562), new CryptoKey(StringTable.cly(18523), 0x00, 0x00, 0x00, 0x00))
+    public ContactsReaderV1(String path) : base(path, StringTable.Lookup(18562), new CryptoKey(StringTable.Lookup(18523), 0x00, 0x00, 0x00, 0x00))
     {
     }
 
@@ -31,17 +31,17 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
     protected override async Task ParseBlockAsync(String path, Int64 position, Int32 length, CancellationToken cancellationToken)
     {
         DataStream data = null;
-        if (path == StringTable.cly(18490))
+        if (path == StringTable.Lookup(18490))
         {
             data = await _stream.ReadDataAsync(length, cancellationToken);
             await ParseContactBoxAsync(position, length, data, cancellationToken);
         }
-        else if (path == StringTable.cly(18481))
+        else if (path == StringTable.Lookup(18481))
         {
             data = await _stream.ReadDataAsync(length, cancellationToken);
             await ParsePhotoBoxAsync(position, length, data, cancellationToken);
         }
-        else if (path == StringTable.cly(18484))
+        else if (path == StringTable.Lookup(18484))
         {
             data = await _stream.ReadDataAsync(length, cancellationToken);
             await ParseGroupBoxAsync(position, length, data, cancellationToken);
@@ -65,7 +65,7 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         // replace an earlier one.
         if (_contacts.ContainsKey(contact.Id))
         {
-            throw new InvalidDataException(StringTable.cly(18918));
+            throw new InvalidDataException(StringTable.Lookup(18918));
         }
         while (!stream.IsAtEnd)
         {
@@ -78,13 +78,13 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(18882))
+            if (text == StringTable.Lookup(18882))
             {
                 // Only the last display name in a block is kept; repeated tags overwrite earlier
                 // values, unlike the list fields below, which accumulate.
                 contact.DisplayName = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18873))
+            else if (text == StringTable.Lookup(18873))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
@@ -94,42 +94,42 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
                     contact.Organization = await ParseOrganizationAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken);
                 }
             }
-            else if (text == StringTable.cly(18876))
+            else if (text == StringTable.Lookup(18876))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.PhoneNumbers.Add(await ParsePhoneNumberAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.cly(18837))
+            else if (text == StringTable.Lookup(18837))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
-                    contact.EMails.Add(await ParseEmailAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
+                    contact.EmailAddresses.Add(await ParseEmailAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.cly(18818))
+            else if (text == StringTable.Lookup(18818))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.Addresses.Add(await ParseAddressAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.cly(18809))
+            else if (text == StringTable.Lookup(18809))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
-                    contact.WebSites.Add(await ParseWebsiteAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
+                    contact.Websites.Add(await ParseWebsiteAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.cly(18812))
+            else if (text == StringTable.Lookup(18812))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.Nickname = await ParseNicknameAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken);
                 }
             }
-            else if (text == StringTable.cly(18803))
+            else if (text == StringTable.Lookup(18803))
             {
                 contact.Note = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -154,27 +154,27 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(19017))
+            if (text == StringTable.Lookup(19017))
             {
                 organization.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(19020))
+            else if (text == StringTable.Lookup(19020))
             {
                 organization.Company = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(19011))
+            else if (text == StringTable.Lookup(19011))
             {
                 organization.Department = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18968))
+            else if (text == StringTable.Lookup(18968))
             {
                 organization.JobDescription = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(19451))
+            else if (text == StringTable.Lookup(19451))
             {
                 organization.OfficeLocation = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(19454))
+            else if (text == StringTable.Lookup(19454))
             {
                 organization.Title = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -197,35 +197,35 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(18475))
+            if (text == StringTable.Lookup(18475))
             {
                 address.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18478))
+            else if (text == StringTable.Lookup(18478))
             {
                 address.Street = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18469))
+            else if (text == StringTable.Lookup(18469))
             {
                 address.Neighborhood = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18456))
+            else if (text == StringTable.Lookup(18456))
             {
                 address.City = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18463))
+            else if (text == StringTable.Lookup(18463))
             {
                 address.Country = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18450))
+            else if (text == StringTable.Lookup(18450))
             {
                 address.Region = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18930))
+            else if (text == StringTable.Lookup(18930))
             {
                 address.PostCode = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18921))
+            else if (text == StringTable.Lookup(18921))
             {
                 address.FullAddress = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -248,11 +248,11 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(18774))
+            if (text == StringTable.Lookup(18774))
             {
                 nickname.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18765))
+            else if (text == StringTable.Lookup(18765))
             {
                 nickname.Name = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -275,11 +275,11 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(19141))
+            if (text == StringTable.Lookup(19141))
             {
                 phoneNumber.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(19128))
+            else if (text == StringTable.Lookup(19128))
             {
                 phoneNumber.Number = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -302,11 +302,11 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(22277))
+            if (text == StringTable.Lookup(22277))
             {
                 email.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(20719))
+            else if (text == StringTable.Lookup(20719))
             {
                 email.Address = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -329,11 +329,11 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(19135))
+            if (text == StringTable.Lookup(19135))
             {
                 webSite.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(19091))
+            else if (text == StringTable.Lookup(19091))
             {
                 webSite.Url = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -398,10 +398,10 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
                 });
             }
         }
-        if (contact.EMails.Count > 0)
+        if (contact.EmailAddresses.Count > 0)
         {
-            contactDetail.EMails = new List<ContactEmail>(contact.EMails.Count);
-            foreach (ContactEmailBox email in contact.EMails)
+            contactDetail.EMails = new List<ContactEmail>(contact.EmailAddresses.Count);
+            foreach (ContactEmailBox email in contact.EmailAddresses)
             {
                 contactDetail.EMails.Add(new ContactEmail
                 {
@@ -424,10 +424,10 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
                 });
             }
         }
-        if (contact.WebSites.Count > 0)
+        if (contact.Websites.Count > 0)
         {
             contactDetail.WebSites = new List<ContactWebsite>();
-            foreach (ContactWebsiteBox webSite in contact.WebSites)
+            foreach (ContactWebsiteBox webSite in contact.Websites)
             {
                 contactDetail.WebSites.Add(new ContactWebsite
                 {
@@ -439,9 +439,9 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         }
         // Only the photo id is carried over; the image bytes are fetched separately through
         // ReadContactPhotoAsync.
-        if (contact.DefaultPhoto != null)
+        if (contact.Photo != null)
         {
-            contactDetail.PhotoId = contact.DefaultPhoto.Id;
+            contactDetail.PhotoId = contact.Photo.Id;
         }
         return contactDetail;
     }
@@ -452,32 +452,32 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         ContactPhotoBox contactPhotoBox = new ContactPhotoBox(num, position, length);
         if (_photos.ContainsKey(contactPhotoBox.Id))
         {
-            throw new InvalidDataException(StringTable.cly(18752));
+            throw new InvalidDataException(StringTable.Lookup(18752));
         }
         // A photo names its owning contact, and that contact must already be in the dictionary, so
         // contact blocks have to come before the photo blocks that refer to them or parsing fails.
         num = await stream.ReadInt32Async(cancellationToken);
         if (!_contacts.TryGetValue(num, out ContactBox contact))
         {
-            throw new InvalidDataException(StringTable.cly(18722));
+            throw new InvalidDataException(StringTable.Lookup(18722));
         }
         Int32 offset = await stream.ReadInt32Async(cancellationToken);
         // The thumbnail must start at or after the end of this photo block, so its data never
         // overlaps the block that describes it; a smaller offset is rejected as corrupt.
         if (offset < position + length)
         {
-            throw new InvalidDataException(StringTable.cly(19192));
+            throw new InvalidDataException(StringTable.Lookup(19192));
         }
         num = await stream.ReadInt32Async(cancellationToken);
         // A thumbnail must have a positive size; zero or negative sizes are rejected.
         if (num <= 0)
         {
-            throw new InvalidDataException(StringTable.cly(19175));
+            throw new InvalidDataException(StringTable.Lookup(19175));
         }
-        contactPhotoBox.Thumbnail = new Box(StringTable.cly(19150), offset, num);
+        contactPhotoBox.DataBox = new Box(StringTable.Lookup(19150), offset, num);
         // Each photo becomes the contact's default photo, so a later photo for the same contact
         // replaces the earlier one.
-        contact.DefaultPhoto = contactPhotoBox;
+        contact.Photo = contactPhotoBox;
         _photos[contactPhotoBox.Id] = contactPhotoBox;
     }
 
@@ -487,7 +487,7 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         ContactGroupBox contactGroup = new ContactGroupBox(num, position, length);
         if (_groups.ContainsKey(contactGroup.Id))
         {
-            throw new InvalidDataException(StringTable.cly(18867));
+            throw new InvalidDataException(StringTable.Lookup(18867));
         }
         while (!stream.IsAtEnd)
         {
@@ -496,11 +496,11 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 continue;
             }
-            if (text == StringTable.cly(18824))
+            if (text == StringTable.Lookup(18824))
             {
-                contactGroup.Title = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
+                contactGroup.DisplayName = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.cly(18831))
+            else if (text == StringTable.Lookup(18831))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
@@ -533,7 +533,7 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         // example 12 bytes give three ids.
         if (array.Length % 4 != 0)
         {
-            throw new InvalidDataException(StringTable.cly(18806));
+            throw new InvalidDataException(StringTable.Lookup(18806));
         }
         HashSet<Int32> hashSet = new HashSet<Int32>();
         for (Int32 i = 0; i < array.Length / 4; i++)
@@ -556,7 +556,7 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         return new ContactGroup
         {
             Id = group.Id,
-            Title = group.Title,
+            Title = group.DisplayName,
             ContactIds = group.ContactIds.Select((Int32 id) => (Int64)id).ToList(),
             IsVisible = true,
             IsDeleted = false
@@ -572,7 +572,7 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         {
             // An unknown contact id is an argument error, which is also reported to telemetry
             // before being rethrown.
-            return _contacts.TryGetValue(contactId, out var value) ? ToContactDetail(value) : throw new ArgumentException(StringTable.cly(18441), StringTable.cly(18924));
+            return _contacts.TryGetValue(contactId, out var value) ? ToContactDetail(value) : throw new ArgumentException(StringTable.Lookup(18441), StringTable.Lookup(18924));
         }
         catch (Exception e)
         {
@@ -612,20 +612,20 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         {
             // Photos are looked up by the photo id read from the photo block, and a missing photo
             // yields null rather than an error.
-            if (!_photos.TryGetValue(contactId, out var value) || value.Thumbnail == null)
+            if (!_photos.TryGetValue(contactId, out var value) || value.DataBox == null)
             {
                 return null;
             }
-            Byte[] array = new Byte[value.Thumbnail.Size];
+            Byte[] array = new Byte[value.DataBox.Size];
             // Photo bytes are read lazily from the backing stream, so the position change happens
             // under the lock to keep concurrent readers from moving the shared stream between seek
             // and read.
-            _stream.Position = value.Thumbnail.Position;
-            await _stream.ReadAsync(array.AsMemory(0, value.Thumbnail.Size), cancellationToken);
+            _stream.Position = value.DataBox.Position;
+            await _stream.ReadAsync(array.AsMemory(0, value.DataBox.Size), cancellationToken);
             // The key is applied with the thumbnail's absolute file position, the same kind of
             // offset the parsers pass alongside each read, so the decryption appears to depend on
             // where the bytes sit in the file and not only on the bytes themselves.
-            _cryptoKey.Decrypt(ref array, (Int32)value.Thumbnail.Position);
+            _cryptoKey.Decrypt(ref array, (Int32)value.DataBox.Position);
             return array;
         }
         catch (Exception e)

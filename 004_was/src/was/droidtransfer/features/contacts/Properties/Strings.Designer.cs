@@ -49,355 +49,355 @@ namespace was.droidtransfer.features.contacts.Properties {
         
         internal static string LocalizedText01 {
             get {
-                return ResourceManager.GetString(StringTable.cly(20383), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(20383), resourceCulture);
             }
         }
         
         internal static string LocalizedText02 {
             get {
-                return ResourceManager.GetString(StringTable.cly(19122), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(19122), resourceCulture);
             }
         }
         
         internal static string LocalizedText03 {
             get {
-                return ResourceManager.GetString(StringTable.cly(19094), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(19094), resourceCulture);
             }
         }
         
         internal static string LocalizedText04 {
             get {
-                return ResourceManager.GetString(StringTable.cly(19057), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(19057), resourceCulture);
             }
         }
         
         internal static string LocalizedText05 {
             get {
-                return ResourceManager.GetString(StringTable.cly(19046), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(19046), resourceCulture);
             }
         }
         
         internal static string LocalizedText06 {
             get {
-                return ResourceManager.GetString(StringTable.cly(19014), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(19014), resourceCulture);
             }
         }
         
         internal static string LocalizedText07 {
             get {
-                return ResourceManager.GetString(StringTable.cly(18975), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(18975), resourceCulture);
             }
         }
         
         internal static string LocalizedText08 {
             get {
-                return ResourceManager.GetString(StringTable.cly(22322), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(22322), resourceCulture);
             }
         }
         
         internal static string LocalizedText09 {
             get {
-                return ResourceManager.GetString(StringTable.cly(22301), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(22301), resourceCulture);
             }
         }
         
         internal static string LocalizedText10 {
             get {
-                return ResourceManager.GetString(StringTable.cly(22281), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(22281), resourceCulture);
             }
         }
         
         internal static string LocalizedText11 {
             get {
-                return ResourceManager.GetString(StringTable.cly(20728), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(20728), resourceCulture);
             }
         }
         
         internal static string LocalizedText12 {
             get {
-                return ResourceManager.GetString(StringTable.cly(20706), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(20706), resourceCulture);
             }
         }
         
         internal static string LocalizedText13 {
             get {
-                return ResourceManager.GetString(StringTable.cly(23857), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(23857), resourceCulture);
             }
         }
         
         internal static string LocalizedText14 {
             get {
-                return ResourceManager.GetString(StringTable.cly(23835), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(23835), resourceCulture);
             }
         }
         
         internal static string LocalizedText15 {
             get {
-                return ResourceManager.GetString(StringTable.cly(23823), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(23823), resourceCulture);
             }
         }
         
         internal static string LocalizedText16 {
             get {
-                return ResourceManager.GetString(StringTable.cly(24297), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(24297), resourceCulture);
             }
         }
         
         internal static string LocalizedText17 {
             get {
-                return ResourceManager.GetString(StringTable.cly(24249), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(24249), resourceCulture);
             }
         }
         
         internal static string LocalizedText18 {
             get {
-                return ResourceManager.GetString(StringTable.cly(24072), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(24072), resourceCulture);
             }
         }
         
         internal static string LocalizedText19 {
             get {
-                return ResourceManager.GetString(StringTable.cly(24708), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(24708), resourceCulture);
             }
         }
         
         internal static string LocalizedText20 {
             get {
-                return ResourceManager.GetString(StringTable.cly(24639), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(24639), resourceCulture);
             }
         }
         
         internal static string LocalizedText21 {
             get {
-                return ResourceManager.GetString(StringTable.cly(25042), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(25042), resourceCulture);
             }
         }
         
         internal static string LocalizedText22 {
             get {
-                return ResourceManager.GetString(StringTable.cly(25314), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(25314), resourceCulture);
             }
         }
         
         internal static string LocalizedText23 {
             get {
-                return ResourceManager.GetString(StringTable.cly(25220), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(25220), resourceCulture);
             }
         }
         
         internal static string LocalizedText24 {
             get {
-                return ResourceManager.GetString(StringTable.cly(25552), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(25552), resourceCulture);
             }
         }
         
         internal static string LocalizedText25 {
             get {
-                return ResourceManager.GetString(StringTable.cly(25483), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(25483), resourceCulture);
             }
         }
         
         internal static string LocalizedText26 {
             get {
-                return ResourceManager.GetString(StringTable.cly(25364), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(25364), resourceCulture);
             }
         }
         
         internal static string LocalizedText27 {
             get {
-                return ResourceManager.GetString(StringTable.cly(27862), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(27862), resourceCulture);
             }
         }
         
         internal static string LocalizedText28 {
             get {
-                return ResourceManager.GetString(StringTable.cly(27678), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(27678), resourceCulture);
             }
         }
         
         internal static string LocalizedText29 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28159), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28159), resourceCulture);
             }
         }
         
         internal static string LocalizedText30 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28319), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28319), resourceCulture);
             }
         }
         
         internal static string LocalizedText31 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28436), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28436), resourceCulture);
             }
         }
         
         internal static string LocalizedText32 {
             get {
-                return ResourceManager.GetString(StringTable.cly(26780), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(26780), resourceCulture);
             }
         }
         
         internal static string LocalizedText33 {
             get {
-                return ResourceManager.GetString(StringTable.cly(26748), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(26748), resourceCulture);
             }
         }
         
         internal static string LocalizedText34 {
             get {
-                return ResourceManager.GetString(StringTable.cly(26705), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(26705), resourceCulture);
             }
         }
         
         internal static string LocalizedText35 {
             get {
-                return ResourceManager.GetString(StringTable.cly(26991), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(26991), resourceCulture);
             }
         }
         
         internal static string LocalizedText36 {
             get {
-                return ResourceManager.GetString(StringTable.cly(27485), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(27485), resourceCulture);
             }
         }
         
         internal static string LocalizedText37 {
             get {
-                return ResourceManager.GetString(StringTable.cly(29763), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(29763), resourceCulture);
             }
         }
         
         internal static string LocalizedText38 {
             get {
-                return ResourceManager.GetString(StringTable.cly(29734), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(29734), resourceCulture);
             }
         }
         
         internal static string LocalizedText39 {
             get {
-                return ResourceManager.GetString(StringTable.cly(29703), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(29703), resourceCulture);
             }
         }
         
         internal static string LocalizedText40 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30168), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30168), resourceCulture);
             }
         }
         
         internal static string LocalizedText41 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30151), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30151), resourceCulture);
             }
         }
         
         internal static string LocalizedText42 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30119), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30119), resourceCulture);
             }
         }
         
         internal static string LocalizedText43 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30041), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30041), resourceCulture);
             }
         }
         
         internal static string LocalizedText44 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30587), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30587), resourceCulture);
             }
         }
         
         internal static string LocalizedText45 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30557), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30557), resourceCulture);
             }
         }
         
         internal static string LocalizedText46 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30523), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30523), resourceCulture);
             }
         }
         
         internal static string LocalizedText47 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30499), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30499), resourceCulture);
             }
         }
         
         internal static string LocalizedText48 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30500), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30500), resourceCulture);
             }
         }
         
         internal static string LocalizedText49 {
             get {
-                return ResourceManager.GetString(StringTable.cly(30473), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(30473), resourceCulture);
             }
         }
         
         internal static string LocalizedText50 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28914), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28914), resourceCulture);
             }
         }
         
         internal static string LocalizedText51 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28889), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28889), resourceCulture);
             }
         }
         
         internal static string LocalizedText52 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28866), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28866), resourceCulture);
             }
         }
         
         internal static string LocalizedText53 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28841), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28841), resourceCulture);
             }
         }
         
         internal static string LocalizedText54 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28817), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28817), resourceCulture);
             }
         }
         
         internal static string LocalizedText55 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28788), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28788), resourceCulture);
             }
         }
         
         internal static string LocalizedText56 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28757), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28757), resourceCulture);
             }
         }
         
         internal static string LocalizedText57 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28727), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28727), resourceCulture);
             }
         }
         
         internal static string LocalizedText58 {
             get {
-                return ResourceManager.GetString(StringTable.cly(28680), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(28680), resourceCulture);
             }
         }
         
         internal static string LocalizedText59 {
             get {
-                return ResourceManager.GetString(StringTable.cly(29165), resourceCulture);
+                return ResourceManager.GetString(StringTable.Lookup(29165), resourceCulture);
             }
         }
     }

@@ -1,5 +1,5 @@
 using was.droidtransfer.features.backup;
-using droidtransfer.features.contacts.io.v1;
+using was.droidtransfer.features.contacts.io.v1;
 using System;
 using System.IO;
 using System.Threading;
@@ -38,7 +38,7 @@ namespace was.droidtransfer.features.contacts.io
             switch (fileFormat) {
                 case 0:
                 case 1:
-                    writer = SingletonHolder157.dfx(filePath);
+                    writer = new ContactBackupWriter(filePath);
                     break;
                 default:
                     throw new ArgumentException("Invalid version", nameof(fileFormat));
@@ -47,7 +47,7 @@ namespace was.droidtransfer.features.contacts.io
             IContactWriter file = writer;
             // The writer is set up with maxContacts and the token before it is handed back, so a
             // cancelled or failing setup throws instead of returning a writer.
-            await SingletonHolder158.dfz(file, maxContacts, token);
+            await file.WriteHeaderAsync(maxContacts, token);
 
             return file;
         }
@@ -65,10 +65,10 @@ namespace was.droidtransfer.features.contacts.io
             ContactsReaderV1 reader;
             // Only major version 1 is read; any other result, including an unreadable file, ends
             // in InvalidDataException.
-            var t = await BackupFileValidator.GetMajorFileVersionAsync(filePath, StringTable.cly(18575), token); 
+            var t = await BackupFileValidator.GetMajorFileVersionAsync(filePath, StringTable.Lookup(18575), token); 
 
             if (t == 1) { 
-                reader = SingletonHolder159.dgb(filePath);
+                reader = new ContactsReaderV1(filePath);
             }
             else {
                 throw new InvalidDataException("invalid file or permission to read");
@@ -76,7 +76,7 @@ namespace was.droidtransfer.features.contacts.io
 
             IContactReader backupFile = reader;
             // The reader is prepared before it is returned, so callers get it ready to read.
-            await SingletonHolder160.dgd(backupFile, token);
+            await backupFile.OpenAsync(token);
 
             return backupFile;
         }

@@ -1,4 +1,3 @@
-using was.android.connect.client;
 using was.android.connect.common;
 using was.android.connect.common.contact;
 using was.android.connect.common.files;

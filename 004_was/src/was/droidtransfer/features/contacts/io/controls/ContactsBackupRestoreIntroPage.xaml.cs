@@ -16,7 +16,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
         public ContactsBackupRestoreIntroPage()
         {
-            SingletonHolder266.doi(this);
+            this.InitializeComponent();
         }
 
 
@@ -40,7 +40,7 @@ namespace was.droidtransfer.features.contacts.io.controls
         /// </summary>
         private void BackupButton_Click(object sender, RoutedEventArgs e)
         {
-            ApplicationInsights.TrackEvent(StringTable.cly(24238));
+            ApplicationInsights.TrackEvent(StringTable.Lookup(24238));
 
             // With no subscriber, or after navigating away, the click is tracked but does nothing
             // else.
@@ -49,14 +49,14 @@ namespace was.droidtransfer.features.contacts.io.controls
 
         private void RestoreButton_Click(object sender, RoutedEventArgs e)
         {
-            ApplicationInsights.TrackEvent(StringTable.cly(26489));
+            ApplicationInsights.TrackEvent(StringTable.Lookup(26489));
 
             this.RestoreRequested?.Invoke(this, EventArgs.Empty);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            ApplicationInsights.TrackEvent(StringTable.cly(26445));
+            ApplicationInsights.TrackEvent(StringTable.Lookup(26445));
 
             this.CancelRequested?.Invoke(this, EventArgs.Empty);
         }

@@ -20,7 +20,7 @@ namespace was.droidtransfer.features.contacts.io.controls
     /// <summary>
     /// Page guiding through the backup and restore of the device contacts.
     /// </summary>
-    public sealed partial class ContactsBackupRestorePage : global::was.droidtransfer.features.FeaturePage, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class ContactsBackupRestorePage : global::was.droidtransfer.features.FeaturePage
     {
         /// <summary>
         /// Occurring when the contacts of the connected device are requested.
@@ -77,6 +77,24 @@ namespace was.droidtransfer.features.contacts.io.controls
         }
 
         /// <summary>
+        /// Enables the page's cancel button while no backup or restore runs; a running one is
+        /// cancelled through its progress page instead.
+        /// </summary>
+        private void SetUiState(bool isIdle)
+        {
+            this.CanCancel = isIdle;
+        }
+
+        /// <summary>
+        /// Returns to the intro page after a backup or restore ended early.
+        /// </summary>
+        private void SetUiStateToIntro()
+        {
+            this.SetUiState(true);
+            this.Reset();
+        }
+
+        /// <summary>
         /// Occurring when the canel button has been pressed.
         /// </summary>
         /// <param name="sender">Sender of the event.</param>
@@ -101,14 +119,12 @@ namespace was.droidtransfer.features.contacts.io.controls
             {
                 intro.BackupRequested -= this.OnIntroBackupRequested;
                 intro.RestoreRequested -= this.OnIntroRestoreRequested;
-                intro.Finished -= this.OnIntroFinished;
+                intro.CancelRequested -= this.OnIntroFinished;
             }
             else if (this.RootFrame.Content is ContactsBackupRestoreSelectionPage selection)
             {
-                // On the selection page BackupRequested means confirm and RestoreRequested means
-                // leave without confirming.
-                selection.BackupRequested -= this.OnSelectionConfirmed;
-                selection.RestoreRequested -= this.OnSelectionCanceled;
+                selection.ConfirmRequested -= this.OnSelectionConfirmed;
+                selection.BackRequested -= this.OnSelectionCanceled;
             }
         }
 
@@ -123,12 +139,12 @@ namespace was.droidtransfer.features.contacts.io.controls
             {
                 intro.BackupRequested += this.OnIntroBackupRequested;
                 intro.RestoreRequested += this.OnIntroRestoreRequested;
-                intro.Finished += this.OnIntroFinished;
+                intro.CancelRequested += this.OnIntroFinished;
             }
             else if (this.RootFrame.Content is ContactsBackupRestoreSelectionPage selection)
             {
-                selection.BackupRequested += this.OnSelectionConfirmed;
-                selection.RestoreRequested += this.OnSelectionCanceled;
+                selection.ConfirmRequested += this.OnSelectionConfirmed;
+                selection.BackRequested += this.OnSelectionCanceled;
             }
         }
 
@@ -173,7 +189,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                 progressNotifier.IsIndeterminate = true;
             }
 
-            var path = await FeaturePage.PickFilePath(".vcf", global::Windows.Storage.Pickers.PickerLocationId.Desktop);
+            var path = await FeaturePage.PickFilePath(".wscb", global::Windows.Storage.Pickers.PickerLocationId.Desktop);
 
             if (path == null)
                 return;
@@ -191,14 +207,14 @@ namespace was.droidtransfer.features.contacts.io.controls
                     progressNotifier.CancellationRequested += stopDeviceActivity;
                     this.RootFrame.Navigate(typeof(ContactsBackupRestoreProgressPage), progressNotifier);
 
-                    using (IContactReader reader = await was.std.android.contacts.data.VCardContentFile.FromFile(path, cancellationSource.Token))
+                    using (IContactReader reader = await ContactFileImport.ReadBackupAsync(path, cancellationSource.Token))
                     {
                         // Cancel only sets the token; these checks turn it into the exception the
                         // catch below handles, since the reader calls may return normally.
                         if (cancellationSource.IsCancellationRequested)
                             throw new OperationCanceledException(cancellationSource.Token);
 
-                        List<ContactDetail> contacts = await reader.GetContacts(cancellationSource.Token);
+                        List<ContactDetail> contacts = await reader.ReadContactsAsync(cancellationSource.Token);
 
                         if (cancellationSource.IsCancellationRequested)
                             throw new OperationCanceledException(cancellationSource.Token);
@@ -221,13 +237,13 @@ namespace was.droidtransfer.features.contacts.io.controls
                             // made; an empty or null photo leaves PictureData unchanged.
                             if (content.PhotoId != 0)
                             {
-                                var photo = await reader.GetPhoto(content.PhotoId, cancellationSource.Token);
+                                var photo = await reader.ReadContactPhotoAsync(content.PhotoId, cancellationSource.Token);
                                 if (photo != null && photo.Length > 0)
                                     content.PictureData = photo;
                             }
                         }
 
-                        var contactGroups = await reader.GetGroups(cancellationSource.Token);
+                        var contactGroups = await reader.ReadContactGroupsAsync(cancellationSource.Token);
 
                         if (cancellationSource.IsCancellationRequested)
                             throw new OperationCanceledException(cancellationSource.Token);
@@ -288,7 +304,7 @@ namespace was.droidtransfer.features.contacts.io.controls
             if (!(this.RootFrame.Content is ContactsBackupRestoreSelectionPage selection))
                 return;
 
-            data.ContactsBackupRestoreSelectionContext? selectionContext = selection.BackupRestoreContext;
+            data.ContactsBackupRestoreSelectionContext? selectionContext = selection.Context;
 
             if (!selectionContext.HasValue)
                 return;
@@ -342,10 +358,10 @@ namespace was.droidtransfer.features.contacts.io.controls
                 progressNotifier.IsIndeterminate = true;
             }
 
-            string destinationFile = await FeaturePage.GetDestinationFilePath(localization.Phrases.AssociatedFileExtensionDescriptionVCF, global::Windows.Storage.Pickers.PickerLocationId.Desktop, new Dictionary<string, List<string>>
+            string destinationFile = await FeaturePage.GetDestinationFilePath(localization.Phrases.DefaultContactsRestoreName, global::Windows.Storage.Pickers.PickerLocationId.Desktop, new Dictionary<string, List<string>>
             {
                 {
-                    localization.Phrases.AssociatedFileExtensionDescriptionVCF, [PersistStorageNameHelper.AddExtension(localization.Phrases.DefaultContactsRestoreName)]
+                    localization.Phrases.AssociatedFileExtensionDescriptionBackup, [.. ContactFileExtensions.BackupExtensions]
                 }
             });
 
@@ -382,7 +398,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                         // parsing.
                         _ = int.TryParse(was.android.communication.client.DeviceInformationStore.DeviceInformation?.AndroidSdk ?? "5", out int androidSdk);
 
-                        using (IContactWriter writer = await ContentProvider.Create(destinationFile, androidSdk, false, 0, cancellationSource.Token))
+                        using (IContactWriter writer = await ContactFileImport.ImportContactsAsync(destinationFile, androidSdk, false, 0, cancellationSource.Token))
                         {
                             progressNotifier.Progress = 0;
                             // Contacts and groups share one bar; for 40 contacts and 5 groups the
@@ -406,12 +422,12 @@ namespace was.droidtransfer.features.contacts.io.controls
                                 // A contact that was not written, or one without a photo id, gets
                                 // no photo; the photo is attached with the same ContactId that was
                                 // cast to int, so ids above int.MaxValue wrap.
-                                if (!await writer.AddContact(contact, cancellationSource.Token) || content.PhotoId == 0)
+                                if (!await writer.WriteContactAsync(contact, cancellationSource.Token) || content.PhotoId == 0)
                                     continue;
 
                                 if (content.PictureData != null && content.PictureData.Length != 0)
                                 {
-                                    await writer.SetPhoto(content.PhotoId, content.PictureData, (int)content.ContactId, cancellationSource.Token);
+                                    await writer.WriteContactPhotoAsync(content.PhotoId, content.PictureData, (int)content.ContactId, cancellationSource.Token);
                                 }
                                 else if (this.AndroidClient != null)
                                 {
@@ -421,7 +437,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                                     await content.RetrievePictureAsync(this.AndroidClient);
 
                                     if (content.PictureData != null && content.PictureData.Length != 0)
-                                        await writer.SetPhoto(content.PhotoId, content.PictureData, (int)content.ContactId, cancellationSource.Token);
+                                        await writer.WriteContactPhotoAsync(content.PhotoId, content.PictureData, (int)content.ContactId, cancellationSource.Token);
                                 }
                             }
 
@@ -433,7 +449,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                                 progressNotifier.Message = group.Title ?? string.Empty;
                                 progressNotifier.Progress += 1;
 
-                                await writer.AddGroup(group, cancellationSource.Token);
+                                await writer.WriteContactGroupAsync(group, cancellationSource.Token);
                             }
 
                             if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
@@ -539,51 +555,11 @@ namespace was.droidtransfer.features.contacts.io.controls
                         progressNotifier.MaxProgress = vCards.Count;
                         progressNotifier.IsIndeterminate = false;
 
-                        foreach (var content in vCards)
+                        success = await ContactsDeviceUploader.AddContactsAsync(androidClient, vCards, existingVCards, contact =>
                         {
-                            if (cancellationSource.IsCancellationRequested)
-                                break;
-
-                            var contact = content.AsContactDetail();
-
                             progressNotifier.Message = contact.DisplayName ?? string.Empty;
                             progressNotifier.Progress += 1;
-
-                            bool containsContact = false;
-                            // Each new contact is compared against every existing one, so the cost
-                            // is the product of both counts; a single match skips it.
-                            foreach (var oldContent in existingVCards)
-                            {
-                                if (cancellationSource.IsCancellationRequested)
-                                    break;
-                                if (content.IsSimilarTo(oldContent))
-                                {
-                                    containsContact = true;
-                                    break;
-                                }
-                            }
-
-                            // Skipped duplicates do not set success, so restoring only duplicates
-                            // reports false to Finished.
-                            if (containsContact)
-                                continue;
-
-                            if (cancellationSource.IsCancellationRequested)
-                                break;
-
-                            request = new AndroidRequest("com0c6b086745d085122ecd966eb70a67", new object[] { contact });
-                            var response = await androidClient.SendAsync(request);
-
-                            // Only a long response counts as a created contact; any other or null
-                            // response leaves it uncreated and sends no photo.
-                            if (response?.responseObject is long contactId)
-                            {
-                                success = true;
-
-                                if (content.PictureData != null && content.PictureData.Length > 0)
-                                    await androidClient.SendAsync(new AndroidRequest("me15c4994c082c41328a99d67c479d31", new object[] { contactId, content.PictureData }));
-                            }
-                        }
+                        }, cancellationSource.Token);
 
                         if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
                             await this.ShowDialog(localization.Phrases.ContactsRestoreSuccessMessageTitle, localization.Phrases.ContactsRestoreSuccessMessage);

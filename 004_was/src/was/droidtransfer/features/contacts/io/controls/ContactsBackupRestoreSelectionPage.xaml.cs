@@ -9,9 +9,7 @@ using Microsoft.UI.Xaml.Navigation;
 using was.azure.applicationinsights;
 using was.android.connect.common.contact;
 using was.droidtransfer.features.contacts.io.data;
-using was.droidtransfer.settings.contacts;
 using was.droidtransfer.settings.internationalization;
-using was.droidtransfer.settings.secondary;
 using was.std.android.contacts.data;
 
 namespace was.droidtransfer.features.contacts.io.controls;
@@ -56,9 +54,9 @@ public sealed partial class ContactsBackupRestoreSelectionPage : Page, INotifyPr
 	protected override void OnNavigatedTo(NavigationEventArgs e)
 	{
 		base.OnNavigatedTo(e);
-		// Settings is a shared instance, so the handler is removed in OnNavigatedFrom to stop it
+		// The settings event is static and shared, so the handler is removed in OnNavigatedFrom to stop it
 		// calling into a page that has gone.
-		SettingsContacts.Default.PropertyChanged += OnSettingsChanged;
+		ContactsSettingsPage.PropertyChanged += OnSettingsChanged;
 		if(e.Parameter is ContactsBackupRestoreSelectionContext context) Context = context;
 	}
 
@@ -67,7 +65,7 @@ public sealed partial class ContactsBackupRestoreSelectionPage : Page, INotifyPr
 		base.OnNavigatedFrom(e);
 		// Setting null runs InitializeView, which empties both lists.
 		Context = null;
-		SettingsContacts.Default.PropertyChanged -= OnSettingsChanged;
+		ContactsSettingsPage.PropertyChanged -= OnSettingsChanged;
 	}
 
 	private void InitializeView()
@@ -120,7 +118,7 @@ public sealed partial class ContactsBackupRestoreSelectionPage : Page, INotifyPr
 			// This runs even when the context is cleared. Setting index 0 raises the selection
 			// handler, which selects every contact again.
 			_nameOrderRadioButtons.SelectedIndex = 0;
-			if(SettingsContacts.Default.NameOrder == VCardNameOrder.FirstLast)
+			if(ContactsSettingsPage.ContactsDisplayNameOrder == VCardNameOrder.FirstThenLast)
 			{
 				_firstNameRadioButton.IsChecked = true;
 				_lastNameRadioButton.IsChecked = false;
@@ -243,22 +241,22 @@ public sealed partial class ContactsBackupRestoreSelectionPage : Page, INotifyPr
 	private void OnAllRadioButtonsChecked(object sender, RoutedEventArgs e)
 	{
 		ApplicationInsights.TrackEvent("NameImportOrderFirstLastPerformed");
-		ApplicationSettings.Default.NameOrder = VCardNameOrder.FirstLast;
-		SettingsContacts.Default.NameOrder = VCardNameOrder.FirstLast;
+		ContactsSettingsPage.ContactsSortOrder = VCardNameOrder.FirstThenLast;
+		ContactsSettingsPage.ContactsDisplayNameOrder = VCardNameOrder.FirstThenLast;
 	}
 
 	private void OnNoneRadioButtonsChecked(object sender, RoutedEventArgs e)
 	{
 		ApplicationInsights.TrackEvent("NameImportOrderLastFirstPerformed");
-		ApplicationSettings.Default.NameOrder = VCardNameOrder.LastFirst;
-		SettingsContacts.Default.NameOrder = VCardNameOrder.LastFirst;
+		ContactsSettingsPage.ContactsSortOrder = VCardNameOrder.LastThenFirst;
+		ContactsSettingsPage.ContactsDisplayNameOrder = VCardNameOrder.LastThenFirst;
 	}
 
 	private void OnSettingsChanged(object? sender, PropertyChangedEventArgs e)
 	{
 		// Only a change to ShowContactsCategories refilters the list; other settings are ignored
 		// here.
-		if(e.PropertyName == nameof(SettingsContacts.Default.ShowContactsCategories)) UpdateContacts();
+		if(e.PropertyName == "ShowContactsCategories") UpdateContacts();
 	}
 
 	private void OnCancelClick(object sender, RoutedEventArgs e)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.UI.Xaml.Controls;
@@ -18,7 +17,6 @@ using was.droidtransfer.features.settings;
 using was.droidtransfer.localization;
 using was.std.android.contacts.data;
 using was.std.android.contacts.extensions;
-using was.windows.ui.messages;
 using Strings = was.droidtransfer.localization.Resources;
 
 namespace was.droidtransfer.features.contacts.io.controls
@@ -26,7 +24,7 @@ namespace was.droidtransfer.features.contacts.io.controls
     /// <summary>
     /// Page used to present contacts to be transfered to device.
     /// </summary>
-    public sealed partial class ContactsUploadPage : global::Microsoft.UI.Xaml.Controls.Page, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class ContactsUploadPage : global::Microsoft.UI.Xaml.Controls.Page
     {
         /// <summary>
         /// Raised to request the contacts that are already on the device.
@@ -102,8 +100,8 @@ namespace was.droidtransfer.features.contacts.io.controls
             // subscriptions.
             if (this.pagesFrame.Content is ContactsBackupRestoreSelectionPage selectionPage)
             {
-                selectionPage.Completed -= SelectionPage_Completed;
-                selectionPage.Cancelled -= SelectionPage_Cancelled;
+                selectionPage.ConfirmRequested -= SelectionPage_Completed;
+                selectionPage.BackRequested -= SelectionPage_Cancelled;
             }
         }
 
@@ -111,8 +109,8 @@ namespace was.droidtransfer.features.contacts.io.controls
         {
             if (this.pagesFrame.Content is ContactsBackupRestoreSelectionPage selectionPage)
             {
-                selectionPage.Completed += SelectionPage_Completed;
-                selectionPage.Cancelled += SelectionPage_Cancelled;
+                selectionPage.ConfirmRequested += SelectionPage_Completed;
+                selectionPage.BackRequested += SelectionPage_Cancelled;
             }
         }
 
@@ -202,7 +200,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                 // load-failure message.
                 if (File.Exists(path) && (extension = Path.GetExtension(path)) != null)
                 {
-                    if (VCardReader.IsVcardFlavoredExtension(extension))
+                    if (ContactFileExtensions.IsSupportedVCardExtension(extension))
                     {
                         // Read vCard contact file:
 
@@ -214,8 +212,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                         if (contacts.Count == 0)
                         {
-                            await InfoMessageBox.SendAsync(
-                                this,
+                            await InputMessageBox_ShowAsync(
                                 Strings.NoContactsCaption,
                                 Strings.NoContactsInSelectedFileMessage);
 
@@ -225,14 +222,13 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                         groups = new List<ContactGroup>();
                     }
-                    else if (CVSReader.IsCommaSeparatedValuesExtension(extension))
+                    else if (ContactFileExtensions.IsSupportedCSVExtension(extension))
                     {
-                        contacts = await CVSReader.ReadFileAsync(path);
+                        contacts = await csv.CsvContactReader.ReadContactsAsync(path);
 
                         if (contacts.Count == 0)
                         {
-                            await InfoMessageBox.SendAsync(
-                                this,
+                            await InputMessageBox_ShowAsync(
                                 Strings.NoContactsCaption,
                                 Strings.NoContactsInSelectedCsvFileMessage);
 
@@ -242,11 +238,11 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                         groups = new List<ContactGroup>();
                     }
-                    else if (ContactsDatabaseReader.IsDatabaseExtension(extension))
+                    else if (ContactFileExtensions.IsSupportedBackupExtension(extension))
                     {
                         // Each cancellation check throws OperationCanceledException, so the catch
                         // below ends the load with RaiseFinished and shows no error box.
-                        using (IContactReader reader = await ContactsDatabaseReader.OpenAsync(path, cancelTokenSource.Token))
+                        using (IContactReader reader = await ContactFileImport.ReadBackupAsync(path, cancelTokenSource.Token))
                         {
                             if (cancelTokenSource.IsCancellationRequested)
                                 throw new OperationCanceledException(cancelTokenSource.Token);
@@ -258,8 +254,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                             if (details.Count == 0)
                             {
-                                await InfoMessageBox.SendAsync(
-                                    this,
+                                await InputMessageBox_ShowAsync(
                                     Strings.NoContactsCaption,
                                     Strings.NoContactsInSelectedBackupMessage);
 
@@ -275,14 +270,14 @@ namespace was.droidtransfer.features.contacts.io.controls
                             {
                                 if (c.PhotoId != 0)
                                 {
-                                    var pictureData = await reader.ReadPhotoAsync(c.PhotoId, cancelTokenSource.Token);
+                                    var pictureData = await reader.ReadContactPhotoAsync(c.PhotoId, cancelTokenSource.Token);
 
                                     if (pictureData != null && pictureData.Length != 0)
                                         c.PictureData = pictureData;
                                 }
                             }
 
-                            groups = await reader.ReadGroupsAsync(cancelTokenSource.Token);
+                            groups = await reader.ReadContactGroupsAsync(cancelTokenSource.Token);
 
                             if (cancelTokenSource.IsCancellationRequested)
                                 throw new OperationCanceledException(cancelTokenSource.Token);
@@ -303,8 +298,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                     }
                     else
                     {
-                        await InfoMessageBox.SendAsync(
-                            this,
+                        await InputMessageBox_ShowAsync(
                             Strings.ErrorCaption,
                             Strings.SelectedFileNotValid);
 
@@ -314,8 +308,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                 }
                 else
                 {
-                    await InfoMessageBox.SendAsync(
-                        this,
+                    await InputMessageBox_ShowAsync(
                         Strings.ErrorCaption,
                         Strings.LoadingOfContactsFailedMessage);
 
@@ -352,8 +345,7 @@ namespace was.droidtransfer.features.contacts.io.controls
             {
                 ApplicationInsights.TrackException(exc);
 
-                await InfoMessageBox.SendAsync(
-                    this,
+                await InputMessageBox_ShowAsync(
                     Strings.ErrorCaption,
                     Strings.LoadingOfContactsFailedMessage);
 
@@ -405,7 +397,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
             // Any path whose extension is missing or not a vCard extension switches to grouping by
             // extension; only an all-vCard set is read as one batch below.
-            if (paths.Any(p => Path.GetExtension(p) is not string extension || !VCardReader.IsVcardFlavoredExtension(extension)))
+            if (paths.Any(p => Path.GetExtension(p) is not string extension || !ContactFileExtensions.IsSupportedVCardExtension(extension)))
             {
                 // Groups are ordered by ascending count, so the smallest extension group is the
                 // one picked; with a tie, OrderBy keeps the first-seen group first because it is a
@@ -414,8 +406,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                 if (ordered.Any() is false)
                 {
-                    await InfoMessageBox.SendAsync(
-                        this,
+                    await InputMessageBox_ShowAsync(
                         Strings.ErrorCaption,
                         Strings.LoadingOfContactsFailedMessage);
 
@@ -423,7 +414,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                     return;
                 }
 
-                if (VCardReader.IsVcardFlavoredExtension(ordered.First().Key ?? string.Empty))
+                if (ContactFileExtensions.IsSupportedVCardExtension(ordered.First().Key ?? string.Empty))
                 {
                     // Only the vCard files of the smallest group are kept, so files with other
                     // extensions in the selection are dropped from this batch.
@@ -469,8 +460,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                 if (contacts.Count == 0)
                 {
-                    await InfoMessageBox.SendAsync(
-                        this,
+                    await InputMessageBox_ShowAsync(
                         Strings.NoContactsCaption,
                         Strings.NoContactsInSelectedFileMessage);
 
@@ -504,8 +494,7 @@ namespace was.droidtransfer.features.contacts.io.controls
             {
                 ApplicationInsights.TrackException(exc);
 
-                await InfoMessageBox.SendAsync(
-                    this,
+                await InputMessageBox_ShowAsync(
                     Strings.ErrorCaption,
                     Strings.LoadingOfContactsFailedMessage);
 
@@ -560,7 +549,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
             if (androidClient is null)
             {
-                await InfoMessageBox.SendAsync(this, Strings.ErrorCaption, Strings.NoDeviceConnectedMessage);
+                await InputMessageBox_ShowAsync(Strings.ErrorCaption, Strings.NoDeviceConnectedMessage);
                 Finished?.Invoke(this, false);
                 return;
             }
@@ -597,63 +586,17 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                 // Cancelling stops the loop with break instead of throwing, so contacts added so
                 // far stay on the device and the completion path below still runs.
-                foreach (var c in contacts)
+                hasResults = await ContactsDeviceUploader.AddContactsAsync(androidClient, contacts, existingContacts, ad =>
                 {
-                    if (cancelTokenSource.IsCancellationRequested)
-                        break;
-
-                    var ad = c.AsContactDetail();
-
                     progressNotifier.Message = ad.DisplayName ?? String.Empty;
                     // Progress counts contacts that are skipped as duplicates too, so it reaches
                     // MaxProgress when the loop finishes without being cancelled.
                     progressNotifier.Progress += 1;
-
-                    var isExisting = false;
-
-                    // Duplicate detection is a linear IsSimilarTo scan, so the cost grows with the
-                    // number of selected contacts times the number of device contacts.
-                    foreach (var e in existingContacts)
-                    {
-                        if (cancelTokenSource.IsCancellationRequested)
-                            break;
-
-                        if (c.IsSimilarTo(e))
-                        {
-                            isExisting = true;
-                            break;
-                        }
-                    }
-
-                    if (isExisting)
-                        continue;
-
-                    if (cancelTokenSource.IsCancellationRequested)
-                        break;
-
-                    var request1 = new AndroidRequest(Data.ActionAddContact, ad);
-                    var response = await androidClient.SendAsync(request1);
-                    
-                    // The picture is sent only when the add response holds the new contact id as a
-                    // long; any other response counts as not added.
-                    if (response?.responseObject is long contactId)
-                    {
-                        hasResults = true;
-                    
-                        if (c.PictureData != null && c.PictureData.Length > 0)
-                        {
-                            _ = await androidClient.SendAsync(new AndroidRequest(
-                                Data.ActionSetContactPictureData,
-                                contactId,
-                                c.PictureData));
-                        }
-                    }
-                }
+                }, cancelTokenSource.Token);
 
                 if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
                 {
-                    await InfoMessageBox.SendAsync(
-                        this,
+                    await InputMessageBox_ShowAsync(
                         Strings.CopyingFinishedCaption,
                         Strings.ImportedContactsMessage);
                 }
@@ -670,8 +613,7 @@ namespace was.droidtransfer.features.contacts.io.controls
             {
                 ApplicationInsights.TrackException(exc);
 
-                await InfoMessageBox.SendAsync(
-                    this,
+                await InputMessageBox_ShowAsync(
                     Strings.ErrorCaption,
                     Strings.CopyingContactsFailureMessage);
 

@@ -25,7 +25,7 @@ namespace was.droidtransfer.features.contacts.io.csv {
 			if (headerLine == null || string.IsNullOrWhiteSpace(headerLine)) return [];
 			// Only the header is lowercased, so column names match case-insensitively. Row values
 			// keep their case, which is why GetLocation sees them unchanged.
-			string[] header = SingletonHolder247.dmv(headerLine.ToLower());
+			string[] header = CsvParser.SplitFields(headerLine.ToLower());
 			ContactColumnMap columns = new ContactColumnMap(header);
 			List<VCardContent> contacts = new List<VCardContent>();
 			while (!reader.EndOfStream) {
@@ -33,28 +33,28 @@ namespace was.droidtransfer.features.contacts.io.csv {
 				// skips it.
 				string? line = await reader.ReadLineAsync() ?? string.Empty;
 				if (!string.IsNullOrWhiteSpace(line)) {
-					string[] values = SingletonHolder247.dmv(line);
+					string[] values = CsvParser.SplitFields(line);
 					// Every lookup passes the column index from the map. An index of -1 means the
 					// header has no such column.
 					VCardContent contact = new VCardContent() {
-						Fn = SingletonHolder260.dnw(ref values, columns.FormattedNameIndex)!,
-						N = new NDefinition(SingletonHolder261.dny(ref values, columns.FamilyNameIndex)!, SingletonHolder261.dny(ref values, columns.NameIndex)!) {
-							AdditionalNames = SingletonHolder260.dnw(ref values, columns.AdditionalNamesIndex)!,
-							HonorificPrefixes = SingletonHolder260.dnw(ref values, columns.HonorificPrefixIndex)!,
-							HonorificSuffixes = SingletonHolder260.dnw(ref values, columns.HonorificSuffixIndex)!
+						Fn = CsvParser.GetFieldOrNull(ref values, columns.FormattedNameIndex)!,
+						N = new NDefinition(CsvParser.GetFieldOrEmpty(ref values, columns.FamilyNameIndex)!, CsvParser.GetFieldOrEmpty(ref values, columns.NameIndex)!) {
+							AdditionalNames = CsvParser.GetFieldOrNull(ref values, columns.AdditionalNamesIndex)!,
+							HonorificPrefixes = CsvParser.GetFieldOrNull(ref values, columns.HonorificPrefixIndex)!,
+							HonorificSuffixes = CsvParser.GetFieldOrNull(ref values, columns.HonorificSuffixIndex)!
 						},
-						Note = SingletonHolder260.dnw(ref values, columns.NoteIndex)!
+						Note = CsvParser.GetFieldOrNull(ref values, columns.NoteIndex)!
 					};
 					// A nickname list is created only when the lookup returns a value, so the list
 					// stays null otherwise.
-					string? nickname = SingletonHolder260.dnw(ref values, columns.NicknameIndex);
+					string? nickname = CsvParser.GetFieldOrNull(ref values, columns.NicknameIndex);
 					if (nickname != null) {
 						contact.Nickname = new List<string> { nickname };
 					}
 					void AddEmail(ContactColumnMap.ValueColumn column) {
 						EmailDefinition email = new EmailDefinition() {
-							LocationType = CsvContactReader2.GetLocation(SingletonHolder260.dnw(ref values, column.LocationIndex)!),
-							EmailAddress = SingletonHolder260.dnw(ref values, column.ValueIndex)!
+							LocationType = CsvContactReader2.GetLocation(CsvParser.GetFieldOrNull(ref values, column.LocationIndex)!),
+							EmailAddress = CsvParser.GetFieldOrNull(ref values, column.ValueIndex)!
 						};
 						// An email group adds an entry only when its address is non-blank; the
 						// list is created on first use.
@@ -65,8 +65,8 @@ namespace was.droidtransfer.features.contacts.io.csv {
 					foreach (var emailColumn in columns.EmailColumns) AddEmail(emailColumn);
 					void AddTel(ContactColumnMap.ValueColumn column) {
 						TelDefinition tel = new TelDefinition() {
-							LocationType = CsvContactReader2.GetLocation(SingletonHolder260.dnw(ref values, column.LocationIndex)!),
-							TelephoneNumber = SingletonHolder260.dnw(ref values, column.ValueIndex)!
+							LocationType = CsvContactReader2.GetLocation(CsvParser.GetFieldOrNull(ref values, column.LocationIndex)!),
+							TelephoneNumber = CsvParser.GetFieldOrNull(ref values, column.ValueIndex)!
 						};
 						// Same rule as email: blank numbers are dropped and the list is created
 						// lazily.
@@ -76,19 +76,19 @@ namespace was.droidtransfer.features.contacts.io.csv {
 					};
 					foreach (var telColumn in columns.TelColumns) AddTel(telColumn);
 					foreach (ContactColumnMap.AddressColumn addressColumn in columns.AddressColumns) {
-						Location location = CsvContactReader2.GetLocation(SingletonHolder260.dnw(ref values, addressColumn.LocationIndex)!);
+						Location location = CsvContactReader2.GetLocation(CsvParser.GetFieldOrNull(ref values, addressColumn.LocationIndex)!);
 						// The CSV has no label, geo or delivery columns, so these always take
 						// empty or None values.
 						string label = string.Empty;
 						DeliveryTypeGeo geo = DeliveryTypeGeo.None;
 						DeliveryTypePhysical physical = DeliveryTypePhysical.None;
-						string street = SingletonHolder261.dny(ref values, addressColumn.StreetIndex)!;
-						string locality = SingletonHolder261.dny(ref values, addressColumn.LocalityIndex)!;
-						string region = SingletonHolder261.dny(ref values, addressColumn.RegionIndex)!;
-						string postCode = SingletonHolder261.dny(ref values, addressColumn.PostCodeIndex)!;
-						string country = SingletonHolder261.dny(ref values, addressColumn.CountryIndex)!;
-						string poBox = SingletonHolder261.dny(ref values, addressColumn.PoBoxIndex)!;
-						AdrDefinition address = new AdrDefinition(label, geo, physical, SingletonHolder261.dny(ref values, addressColumn.ExtendedAddressIndex)!, locality, location, region, country, postCode, street, poBox);
+						string street = CsvParser.GetFieldOrEmpty(ref values, addressColumn.StreetIndex)!;
+						string locality = CsvParser.GetFieldOrEmpty(ref values, addressColumn.LocalityIndex)!;
+						string region = CsvParser.GetFieldOrEmpty(ref values, addressColumn.RegionIndex)!;
+						string postCode = CsvParser.GetFieldOrEmpty(ref values, addressColumn.PostCodeIndex)!;
+						string country = CsvParser.GetFieldOrEmpty(ref values, addressColumn.CountryIndex)!;
+						string poBox = CsvParser.GetFieldOrEmpty(ref values, addressColumn.PoBoxIndex)!;
+						AdrDefinition address = new AdrDefinition(label, geo, physical, CsvParser.GetFieldOrEmpty(ref values, addressColumn.ExtendedAddressIndex)!, locality, location, poBox, postCode, region, street, country);
 						// The address is kept when at least one part is non-blank. A type column
 						// alone does not produce an address.
 						if (!string.IsNullOrWhiteSpace(address.StreetAddress) || !string.IsNullOrWhiteSpace(address.Locality) || !string.IsNullOrWhiteSpace(address.PoBox) || !string.IsNullOrWhiteSpace(address.Region) || !string.IsNullOrWhiteSpace(address.PostCode) || !string.IsNullOrWhiteSpace(address.Country) || !string.IsNullOrWhiteSpace(address.ExtendedAddress)) {
@@ -96,14 +96,14 @@ namespace was.droidtransfer.features.contacts.io.csv {
 						}
 					}
 					foreach (ContactColumnMap.ValueColumn orgColumn in columns.OrgColumns) {
-						string? org = SingletonHolder260.dnw(ref values, orgColumn.ValueIndex);
+						string? org = CsvParser.GetFieldOrNull(ref values, orgColumn.ValueIndex);
 						// Every non-null organization value is added, in group order.
 						if (org != null) {
 							(contact.Org ??= new List<string>()).Add(org);
 						}
 					}
 					foreach (ContactColumnMap.ValueColumn urlColumn in columns.UrlColumns) {
-						string? url = SingletonHolder260.dnw(ref values, urlColumn.ValueIndex);
+						string? url = CsvParser.GetFieldOrNull(ref values, urlColumn.ValueIndex);
 						if (url != null) {
 							// Only the first non-null URL is kept; later URL groups cannot
 							// overwrite it.

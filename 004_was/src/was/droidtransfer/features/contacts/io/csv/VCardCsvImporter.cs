@@ -21,44 +21,44 @@ namespace was.droidtransfer.features.contacts.io.csv
 
                 // Only the header is lower-cased before lookup, so column matching ignores the
                 // header's case while the data rows keep their original case.
-                string[] header = SingletonHolder247.dmv(line.ToLower());
+                string[] header = CsvParser.SplitFields(line.ToLower());
 
                 // Array.IndexOf returns -1 for a column the header lacks; every reader below
                 // receives that -1 as it stands, so an absent column has to be tolerated there.
-                int out_2__first_name_index = Array.IndexOf(header, StringTable.cly(21123));
-                int out_2__middle_name_index = Array.IndexOf(header, StringTable.cly(21063));
-                int out_2__last_name_index = Array.IndexOf(header, StringTable.cly(21043));
-                int out_2__prefix_index = Array.IndexOf(header, StringTable.cly(21037));
-                int out_2__suffix_index = Array.IndexOf(header, StringTable.cly(21022));
-                int out_2__nickname_index = Array.IndexOf(header, StringTable.cly(21486));
-                int out_2__email_1_value_index = Array.IndexOf(header, StringTable.cly(21465));
-                int out_2__email_2_value_index = Array.IndexOf(header, StringTable.cly(21462));
-                int out_2__email_3_value_index = Array.IndexOf(header, StringTable.cly(21433));
-                int out_2__home_phone_1_index = Array.IndexOf(header, StringTable.cly(21416));
-                int out_2__home_phone_2_index = Array.IndexOf(header, StringTable.cly(21413));
-                int out_2__business_phone_1_index = Array.IndexOf(header, StringTable.cly(21392));
-                int out_2__business_phone_2_index = Array.IndexOf(header, StringTable.cly(21377));
-                int out_2__mobile_phone_index = Array.IndexOf(header, StringTable.cly(21360));
-                int out_2__other_phone_index = Array.IndexOf(header, StringTable.cly(21359));
-                int out_2__organization_1_title_index = Array.IndexOf(header, StringTable.cly(21339));
-                int out_2__organization_1_name_index = Array.IndexOf(header, StringTable.cly(21333));
-                int out_2__address_1_street_index = Array.IndexOf(header, StringTable.cly(21325));
-                int out_2__address_1_city = Array.IndexOf(header, StringTable.cly(21309));
-                int out_2__address_1_region = Array.IndexOf(header, StringTable.cly(21294));
-                int out_2__address_1_postal_code = Array.IndexOf(header, StringTable.cly(21279));
-                int out_2__address_1_country = Array.IndexOf(header, StringTable.cly(21250));
-                int out_2__address_2_street_index = Array.IndexOf(header, StringTable.cly(23786));
-                int out_2__address_2_city = Array.IndexOf(header, StringTable.cly(23782));
-                int out_2__address_2_region = Array.IndexOf(header, StringTable.cly(23760));
-                int out_2__address_2_postal_code = Array.IndexOf(header, StringTable.cly(23757));
-                int out_2__address_2_country = Array.IndexOf(header, StringTable.cly(23740));
-                int out_2__address_3_street_index = Array.IndexOf(header, StringTable.cly(23712));
-                int out_2__address_3_city = Array.IndexOf(header, StringTable.cly(23711));
-                int out_2__address_3_region = Array.IndexOf(header, StringTable.cly(23636));
-                int out_2__address_3_postal_code = Array.IndexOf(header, StringTable.cly(23595));
-                int out_2__address_3_country = Array.IndexOf(header, StringTable.cly(23904));
-                int out_2__website_1_value_index = Array.IndexOf(header, StringTable.cly(23895));
-                int out_2__note_index = Array.IndexOf(header, StringTable.cly(23865));
+                int out_2__first_name_index = Array.IndexOf(header, StringTable.Lookup(21123));
+                int out_2__middle_name_index = Array.IndexOf(header, StringTable.Lookup(21063));
+                int out_2__last_name_index = Array.IndexOf(header, StringTable.Lookup(21043));
+                int out_2__prefix_index = Array.IndexOf(header, StringTable.Lookup(21037));
+                int out_2__suffix_index = Array.IndexOf(header, StringTable.Lookup(21022));
+                int out_2__nickname_index = Array.IndexOf(header, StringTable.Lookup(21486));
+                int out_2__email_1_value_index = Array.IndexOf(header, StringTable.Lookup(21465));
+                int out_2__email_2_value_index = Array.IndexOf(header, StringTable.Lookup(21462));
+                int out_2__email_3_value_index = Array.IndexOf(header, StringTable.Lookup(21433));
+                int out_2__home_phone_1_index = Array.IndexOf(header, StringTable.Lookup(21416));
+                int out_2__home_phone_2_index = Array.IndexOf(header, StringTable.Lookup(21413));
+                int out_2__business_phone_1_index = Array.IndexOf(header, StringTable.Lookup(21392));
+                int out_2__business_phone_2_index = Array.IndexOf(header, StringTable.Lookup(21377));
+                int out_2__mobile_phone_index = Array.IndexOf(header, StringTable.Lookup(21360));
+                int out_2__other_phone_index = Array.IndexOf(header, StringTable.Lookup(21359));
+                int out_2__organization_1_title_index = Array.IndexOf(header, StringTable.Lookup(21339));
+                int out_2__organization_1_name_index = Array.IndexOf(header, StringTable.Lookup(21333));
+                int out_2__address_1_street_index = Array.IndexOf(header, StringTable.Lookup(21325));
+                int out_2__address_1_city = Array.IndexOf(header, StringTable.Lookup(21309));
+                int out_2__address_1_region = Array.IndexOf(header, StringTable.Lookup(21294));
+                int out_2__address_1_postal_code = Array.IndexOf(header, StringTable.Lookup(21279));
+                int out_2__address_1_country = Array.IndexOf(header, StringTable.Lookup(21250));
+                int out_2__address_2_street_index = Array.IndexOf(header, StringTable.Lookup(23786));
+                int out_2__address_2_city = Array.IndexOf(header, StringTable.Lookup(23782));
+                int out_2__address_2_region = Array.IndexOf(header, StringTable.Lookup(23760));
+                int out_2__address_2_postal_code = Array.IndexOf(header, StringTable.Lookup(23757));
+                int out_2__address_2_country = Array.IndexOf(header, StringTable.Lookup(23740));
+                int out_2__address_3_street_index = Array.IndexOf(header, StringTable.Lookup(23712));
+                int out_2__address_3_city = Array.IndexOf(header, StringTable.Lookup(23711));
+                int out_2__address_3_region = Array.IndexOf(header, StringTable.Lookup(23636));
+                int out_2__address_3_postal_code = Array.IndexOf(header, StringTable.Lookup(23595));
+                int out_2__address_3_country = Array.IndexOf(header, StringTable.Lookup(23904));
+                int out_2__website_1_value_index = Array.IndexOf(header, StringTable.Lookup(23895));
+                int out_2__note_index = Array.IndexOf(header, StringTable.Lookup(23865));
                 var output__result = new List<VCardContent>();
 
                 while (true)
@@ -70,47 +70,47 @@ namespace was.droidtransfer.features.contacts.io.csv
                     // Blank rows are skipped but do not end the loop; only EndOfStream does.
                     if (!string.IsNullOrWhiteSpace(line))
                     {
-                        string[] element = SingletonHolder247.dmv(line);
+                        string[] element = CsvParser.SplitFields(line);
 
                         var out_2__vcardcontent = new VCardContent
                         {
-                            N = new NDefinition(SingletonHolder261.dny(ref element, out_2__last_name_index), SingletonHolder261.dny(ref element, out_2__first_name_index))
+                            N = new NDefinition(CsvParser.GetFieldOrEmpty(ref element, out_2__last_name_index), CsvParser.GetFieldOrEmpty(ref element, out_2__first_name_index))
                             {
-                                AdditionalNames = SingletonHolder260.dnw(ref element, out_2__middle_name_index),
-                                HonorificPrefixes = SingletonHolder260.dnw(ref element, out_2__prefix_index),
-                                HonorificSuffixes = SingletonHolder260.dnw(ref element, out_2__suffix_index),
+                                AdditionalNames = CsvParser.GetFieldOrNull(ref element, out_2__middle_name_index),
+                                HonorificPrefixes = CsvParser.GetFieldOrNull(ref element, out_2__prefix_index),
+                                HonorificSuffixes = CsvParser.GetFieldOrNull(ref element, out_2__suffix_index),
                             },
-                            Note = SingletonHolder260.dnw(ref element, out_2__note_index),
-                            Role = SingletonHolder260.dnw(ref element, out_2__organization_1_title_index),
-                            UrlString = SingletonHolder260.dnw(ref element, out_2__website_1_value_index),
+                            Note = CsvParser.GetFieldOrNull(ref element, out_2__note_index),
+                            Role = CsvParser.GetFieldOrNull(ref element, out_2__organization_1_title_index),
+                            UrlString = CsvParser.GetFieldOrNull(ref element, out_2__website_1_value_index),
                         };
 
-                        string nickname = SingletonHolder260.dnw(ref element, out_2__nickname_index);
+                        string nickname = CsvParser.GetFieldOrNull(ref element, out_2__nickname_index);
                         if (nickname != null)
                             out_2__vcardcontent.Nickname = new List<string> { nickname };
 
                         // Up to three e-mail columns are read in this order, and each non-null
                         // value is appended, so the list keeps the spreadsheet's column order.
-                        SingletonHolder263.doc(ref element, out_2__email_1_value_index, out_2__vcardcontent);
-                        SingletonHolder263.doc(ref element, out_2__email_2_value_index, out_2__vcardcontent);
-                        SingletonHolder263.doc(ref element, out_2__email_3_value_index, out_2__vcardcontent);
+                        AddEmail(ref element, out_2__email_1_value_index, out_2__vcardcontent);
+                        AddEmail(ref element, out_2__email_2_value_index, out_2__vcardcontent);
+                        AddEmail(ref element, out_2__email_3_value_index, out_2__vcardcontent);
 
-                        SingletonHolder264.doe(ref element, out_2__home_phone_1_index, out_2__vcardcontent, Location.Home, false);
-                        SingletonHolder264.doe(ref element, out_2__home_phone_2_index, out_2__vcardcontent, Location.Home, false);
-                        SingletonHolder264.doe(ref element, out_2__business_phone_1_index, out_2__vcardcontent, Location.Work, false);
-                        SingletonHolder264.doe(ref element, out_2__business_phone_2_index, out_2__vcardcontent, Location.Work, false);
+                        AddTelephone(ref element, out_2__home_phone_1_index, out_2__vcardcontent, Location.Home, false);
+                        AddTelephone(ref element, out_2__home_phone_2_index, out_2__vcardcontent, Location.Home, false);
+                        AddTelephone(ref element, out_2__business_phone_1_index, out_2__vcardcontent, Location.Work, false);
+                        AddTelephone(ref element, out_2__business_phone_2_index, out_2__vcardcontent, Location.Work, false);
                         // The mobile column is the only phone stored with the cell flag set, and
                         // it is filed under Home.
-                        SingletonHolder264.doe(ref element, out_2__mobile_phone_index, out_2__vcardcontent, Location.Home, true);
-                        SingletonHolder264.doe(ref element, out_2__other_phone_index, out_2__vcardcontent, Location.Home, false);
+                        AddTelephone(ref element, out_2__mobile_phone_index, out_2__vcardcontent, Location.Home, true);
+                        AddTelephone(ref element, out_2__other_phone_index, out_2__vcardcontent, Location.Home, false);
 
-                        string organization = SingletonHolder260.dnw(ref element, out_2__organization_1_name_index);
+                        string organization = CsvParser.GetFieldOrNull(ref element, out_2__organization_1_name_index);
                         if (organization != null)
                             out_2__vcardcontent.Org = new List<string> { organization };
 
                         // The first address is filed as Work and the second and third as Home, so
                         // swapping these calls changes the location each address gets.
-                        SingletonHolder265.dog(ref element,
+                        AddAddress(ref element,
                             out_2__address_1_street_index,
                             out_2__address_1_city,
                             out_2__address_1_region,
@@ -118,7 +118,7 @@ namespace was.droidtransfer.features.contacts.io.csv
                             out_2__address_1_country,
                             out_2__vcardcontent, Location.Work);
 
-                        SingletonHolder265.dog(ref element,
+                        AddAddress(ref element,
                             out_2__address_2_street_index,
                             out_2__address_2_city,
                             out_2__address_2_region,
@@ -126,7 +126,7 @@ namespace was.droidtransfer.features.contacts.io.csv
                             out_2__address_2_country,
                             out_2__vcardcontent, Location.Home);
 
-                        SingletonHolder265.dog(ref element,
+                        AddAddress(ref element,
                             out_2__address_3_street_index,
                             out_2__address_3_city,
                             out_2__address_3_region,
@@ -157,7 +157,7 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// </summary>
         static void AddEmail(ref string[] output, int index, VCardContent output_contact)
         {
-            string telephoneBase64 = SingletonHolder260.dnw(ref output, index);
+            string telephoneBase64 = CsvParser.GetFieldOrNull(ref output, index);
             if (telephoneBase64 == null)
                 return;
 
@@ -179,7 +179,7 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// </summary>
         static void AddTelephone(ref string[] output, int index, VCardContent output_contact, Location location = Location.Home, bool isCell = false)
         {
-            string telephoneBase64 = SingletonHolder260.dnw(ref output, index);
+            string telephoneBase64 = CsvParser.GetFieldOrNull(ref output, index);
             if (telephoneBase64 == null)
                 return;
 
@@ -204,16 +204,16 @@ namespace was.droidtransfer.features.contacts.io.csv
         {
             var adrDefinition = new AdrDefinition(
                 string.Empty,
-                DeliveryTypeGeo.Undefined,
-                DeliveryTypePhysical.Undefined,
+                DeliveryTypeGeo.None,
+                DeliveryTypePhysical.None,
                 string.Empty,
-                SingletonHolder261.dny(ref output, index_city),
+                CsvParser.GetFieldOrEmpty(ref output, index_city),
                 location,
                 string.Empty,
-                SingletonHolder261.dny(ref output, index_postal_code),
-                SingletonHolder261.dny(ref output, index_region),
-                SingletonHolder261.dny(ref output, index_street),
-                SingletonHolder261.dny(ref output, index_country)
+                CsvParser.GetFieldOrEmpty(ref output, index_postal_code),
+                CsvParser.GetFieldOrEmpty(ref output, index_region),
+                CsvParser.GetFieldOrEmpty(ref output, index_street),
+                CsvParser.GetFieldOrEmpty(ref output, index_country)
                 );
 
             // An all-blank address is discarded, so missing address columns never add an empty

@@ -2,7 +2,7 @@ using was.droidtransfer.features.backup;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Postal address entry stored under the tag "CONTADDR". Every part may stay null, and
+    /// Postal address entry stored under the tag "ADRS". Every part may stay null, and
     /// FullAddress is kept separately from the individual parts.
     /// </summary>
     public class ContactAddressBox : LabelBox {
@@ -53,7 +53,7 @@ namespace was.droidtransfer.features.contacts.io.data {
         /// yet.
         /// </summary>
         public ContactAddressBox() : this(0, 0) { }
-        public ContactAddressBox(Int64 position, Int32 size) : base("CONTADDR", position, size) {
+        public ContactAddressBox(Int64 position, Int32 size) : base("ADRS", position, size) {
         }
         #endregion
     }

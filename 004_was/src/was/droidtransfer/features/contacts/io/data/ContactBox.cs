@@ -1,8 +1,9 @@
 using was.droidtransfer.features.backup;
+using was.droidtransfer.features.contacts.io.v1;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// A single contact stored under the tag "CONTACT". It owns lists for phones, e-mails, websites
+    /// A single contact stored under the tag "CONT". It owns lists for phones, e-mails, websites
     /// and addresses, which start empty and are never replaced.
     /// </summary>
     public class ContactBox : Box {
@@ -64,7 +65,7 @@ namespace was.droidtransfer.features.contacts.io.data {
         /// </summary>
         public ContactBox(Int32 id) : this(id, 0, 0) {
         }
-        public ContactBox(Int32 id, Int64 position, Int32 size) : base("CONTACT", position, size) {
+        public ContactBox(Int32 id, Int64 position, Int32 size) : base(ContactBackupWriter.ContactTag, position, size) {
             m_contactId = id;
         }
         #endregion

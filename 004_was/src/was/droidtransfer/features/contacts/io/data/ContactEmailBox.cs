@@ -2,7 +2,7 @@ using was.droidtransfer.features.backup;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// E-mail entry stored under the tag "CONTEMAIL". Its label comes from LabelBox.
+    /// E-mail entry stored under the tag "MAIL". Its label comes from LabelBox.
     /// </summary>
     public class ContactEmailBox : LabelBox {
         #region member
@@ -18,7 +18,7 @@ namespace was.droidtransfer.features.contacts.io.data {
 
         #region constructor
         public ContactEmailBox() : this(0, 0) { }
-        public ContactEmailBox(Int64 position, Int32 size) : base("CONTEMAIL", position, size) {
+        public ContactEmailBox(Int64 position, Int32 size) : base("MAIL", position, size) {
         }
         #endregion
     }

@@ -1,8 +1,9 @@
 using was.droidtransfer.features.backup;
+using was.droidtransfer.features.contacts.io.v1;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Group stored under the tag "GROUP". It lists its members by contact id rather than holding
+    /// Group stored under the tag "GROU". It lists its members by contact id rather than holding
     /// the contacts themselves.
     /// </summary>
     public class ContactGroupBox : Box {
@@ -30,7 +31,7 @@ namespace was.droidtransfer.features.contacts.io.data {
         #region constructor
         public ContactGroupBox(Int32 id) : this(id, 0, 0) {
         }
-        public ContactGroupBox(Int32 id, Int64 position, Int32 size) : base("GROUP", position, size) {
+        public ContactGroupBox(Int32 id, Int64 position, Int32 size) : base(ContactBackupWriter.GroupTag, position, size) {
             m_groupId = id;
         }
         #endregion

@@ -2,7 +2,7 @@ using was.droidtransfer.features.backup;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Nickname entry stored under the tag "CONTNICK". A contact keeps at most one.
+    /// Nickname entry stored under the tag "NICK". A contact keeps at most one.
     /// </summary>
     public class ContactNicknameBox : LabelBox {
         #region member
@@ -18,7 +18,7 @@ namespace was.droidtransfer.features.contacts.io.data {
 
         #region constructor
         public ContactNicknameBox() : this(0, 0) { }
-        public ContactNicknameBox(Int64 position, Int32 size) : base("CONTNICK", position, size) {
+        public ContactNicknameBox(Int64 position, Int32 size) : base("NICK", position, size) {
         }
         #endregion
     }

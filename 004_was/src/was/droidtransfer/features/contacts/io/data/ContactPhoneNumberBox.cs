@@ -2,7 +2,7 @@ using was.droidtransfer.features.backup;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Phone number entry stored under the tag "CONTPHONE". The number is kept as text, exactly as
+    /// Phone number entry stored under the tag "PHON". The number is kept as text, exactly as
     /// given.
     /// </summary>
     public class ContactPhoneNumberBox : LabelBox {
@@ -19,7 +19,7 @@ namespace was.droidtransfer.features.contacts.io.data {
 
         #region constructor
         public ContactPhoneNumberBox() : this(0, 0) { }
-        public ContactPhoneNumberBox(Int64 position, Int32 size) : base("CONTPHONE", position, size) {
+        public ContactPhoneNumberBox(Int64 position, Int32 size) : base("PHON", position, size) {
         }
         #endregion
     }

@@ -1,8 +1,9 @@
 using was.droidtransfer.features.backup;
+using was.droidtransfer.features.contacts.io.v1;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Photo stored under the tag "CONTPHOTO". It is linked to a contact by id, and the image
+    /// Photo stored under the tag "IMAG". It is linked to a contact by id, and the image
     /// itself sits in DataBox, which stays null until set.
     /// </summary>
     public class ContactPhotoBox : Box {
@@ -22,7 +23,7 @@ namespace was.droidtransfer.features.contacts.io.data {
         #region constructor
         public ContactPhotoBox(Int32 id) : this(id, 0, 0) {
         }
-        public ContactPhotoBox(Int32 id, Int64 position, Int32 size) : base("CONTPHOTO", position, size) {
+        public ContactPhotoBox(Int32 id, Int64 position, Int32 size) : base(ContactBackupWriter.ImageTag, position, size) {
             m_contactId = id;
         }
         #endregion

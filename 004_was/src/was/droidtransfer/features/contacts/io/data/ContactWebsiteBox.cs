@@ -2,7 +2,7 @@ using was.droidtransfer.features.backup;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Website entry stored under the tag "WEBSITE".
+    /// Website entry stored under the tag "WEBS".
     /// </summary>
     public class ContactWebsiteBox : LabelBox {
         #region member
@@ -18,7 +18,7 @@ namespace was.droidtransfer.features.contacts.io.data {
 
         #region constructor
         public ContactWebsiteBox() : this(0, 0) { }
-        public ContactWebsiteBox(Int64 position, Int32 size) : base("WEBSITE", position, size) {
+        public ContactWebsiteBox(Int64 position, Int32 size) : base("WEBS", position, size) {
         }
         #endregion
     }

@@ -2,7 +2,7 @@ using was.droidtransfer.features.backup;
 
 namespace was.droidtransfer.features.contacts.io.data {
     /// <summary>
-    /// Organization entry stored under the tag "ORG". Every field is optional and may stay null.
+    /// Organization entry stored under the tag "ORGA". Every field is optional and may stay null.
     /// </summary>
     public class OrganizationBox : LabelBox {
         #region member
@@ -38,7 +38,7 @@ namespace was.droidtransfer.features.contacts.io.data {
 
         #region constructor
         public OrganizationBox() : this(0, 0) { }
-        public OrganizationBox(Int64 position, Int32 size) : base("ORG", position, size) {
+        public OrganizationBox(Int64 position, Int32 size) : base("ORGA", position, size) {
         }
         #endregion
     }

@@ -13,4 +13,9 @@ namespace was.droidtransfer.features.contacts.io.events {
         public List<VCardContent> Contacts => m_contacts;
         public List<ContactGroup> Groups => m_groups;
     }
+
+    /// <summary>
+    /// Handlers get the sender and the request data in ContactsRequestEventArgs.
+    /// </summary>
+    public delegate void ContactsRequestEventHandler(object sender, ContactsRequestEventArgs e);
 }

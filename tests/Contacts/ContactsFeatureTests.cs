@@ -1,0 +1,233 @@
+using System.Text.Json;
+using was.android.communication.client;
+using was.android.connect.common.contact;
+using was.droidtransfer.features.backup;
+using was.droidtransfer.features.contacts.export;
+using was.droidtransfer.features.contacts.io;
+using was.droidtransfer.features.contacts.io.csv;
+using was.droidtransfer.features.contacts.io.v1;
+using was.droidtransfer.features.copying;
+using was.std.android.contacts.data;
+using was.std.android.contacts.extensions;
+using was.std.android.contacts.services;
+using Xunit;
+
+namespace Tests.Contacts;
+
+/// <summary>
+/// The contacts feature (004) against the stand-in phone: the jobs ContactsFeaturePage starts.
+/// No contact has a website, and names are shown first name first: the other paths read the
+/// hidden string table, which throws on this machine.
+/// </summary>
+[Collection("StandInPhone")]
+public class ContactsFeatureTests
+{
+    private static readonly List<ContactDetail> PhoneContacts =
+    [
+        new()
+        {
+            Id = 1, DisplayName = "Anna Maria Berg", Nickname = new ContactNickname { Name = "Annie" },
+            Organization = new ContactOrganization { Company = "Acme", Title = "Engineer" },
+            PhoneNumbers = [new ContactPhone { Number = "555 0101", Type = (int)ContactPhoneType.Home }, new ContactPhone { Number = "555 0102", Type = (int)ContactPhoneType.Work }],
+            EMails = [new ContactEmail { Address = "anna@example.org", Type = (int)ContactEmailType.Work }, new ContactEmail { Address = "annie@example.org", Type = (int)ContactEmailType.Home }],
+            Addresses = [new ContactAddress { Street = "1 Main St", City = "Springfield", Region = "IL", PostCode = "62701", Country = "USA", Type = (int)ContactAddressType.Home }],
+        },
+        new() { Id = 5, DisplayName = "Bob Adams", Note = "Neighbour, plays chess", EMails = [new ContactEmail { Address = "bob@example.org", Type = (int)ContactEmailType.Home }] },
+        new() { Id = 7, DisplayName = "Zoe Quinn", PhoneNumbers = [new ContactPhone { Number = "555 0199", Type = (int)ContactPhoneType.Mobile }] },
+    ];
+
+    /// <summary>A temporary stand-in phone holding the given contacts, connected to a new client.</summary>
+    private sealed class Phone : IDisposable
+    {
+        private readonly string _previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
+
+        public Phone(List<ContactDetail> contacts)
+        {
+            File.WriteAllText(Path.Combine(Folder, "contacts.json"), JsonSerializer.Serialize(contacts));
+            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", Folder);
+            VCardContent.DisplayNameOrder = VCardContent.SortOrder = VCardNameOrder.FirstThenLast;
+        }
+
+        public string Folder { get; } = Directory.CreateTempSubdirectory("phone004-").FullName;
+        public AndroidClient Client { get; } = new();
+
+        public List<ContactDetail> Contacts() =>
+            JsonSerializer.Deserialize<List<ContactDetail>>(File.ReadAllText(Path.Combine(Folder, "contacts.json")), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+
+        /// <summary>The phone's contacts as the feature page lists them.</summary>
+        public async Task<List<VCardContent>> ListAsync()
+        {
+            Assert.True(await Client.AttemptLoopbackConnect());
+            Assert.True(await ContactsService.LoadContactsFromDeviceAsync(Client));
+            return ContactsService.Contacts;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", _previous);
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    [Fact]
+    public async Task SeveralContactsAreExportedAsOneVCardFileEach()
+    {
+        using var phone = new Phone(PhoneContacts);
+        var contacts = await phone.ListAsync();
+        var folder = Directory.CreateTempSubdirectory("vcards-").FullName;
+        try
+        {
+            var worker = new VCardExportWorker(contacts);
+            CopyEventArgs completed = null;
+            worker.OnAllItemsCopied += (_, e) => completed = e;
+
+            await worker.ExportAsync(folder, ContactExportKind.MultipleFiles);
+
+            Assert.Equal(ECopyStatus.OK, completed?.CopyStatus);
+            Assert.Equal((3, 0), (worker.SuccessCount, worker.FailureCount));
+            Assert.Equal(["Anna Maria Berg.vcf", "Bob Adams.vcf", "Zoe Quinn.vcf"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+            var anna = Assert.Single(await VCardReader.ReadFileAsync(Path.Combine(folder, "Anna Maria Berg.vcf")));
+            Assert.Equal(("Anna", "Berg"), (anna.N.GivenName, anna.N.FamilyName));
+            Assert.Equal(["Annie"], anna.Nickname);
+            Assert.Equal(["555 0101", "555 0102"], anna.Tel.Select(t => t.TelephoneNumber));
+            var address = Assert.Single(anna.Adr);
+            Assert.Equal(("1 Main St", "Springfield", "IL", "62701", "USA"), (address.StreetAddress, address.Locality, address.Region, address.PostCode, address.Country));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>Splits CSV text into rows of cells, each row as wide as the header.</summary>
+    private static List<string[]> Rows(string csv)
+    {
+        var rows = csv.Split("\r\n", StringSplitOptions.RemoveEmptyEntries).Select(CsvParser.SplitFields).ToList();
+        Assert.All(rows, row => Assert.Equal(rows[0].Length, row.Length));
+        return rows;
+    }
+
+    private static string Cell(List<string[]> rows, int row, string column) => rows[row][Array.IndexOf(rows[0], column)];
+
+    [Fact]
+    public async Task CsvExportInGoogleLayoutSizesColumnsToTheContacts()
+    {
+        using var phone = new Phone(PhoneContacts);
+        var rows = Rows(ContactCsvExporter.BuildContactsCsv(await phone.ListAsync()));
+
+        Assert.Equal(4, rows.Count);
+        Assert.Contains("E-mail 2 - Value", rows[0]);
+        Assert.DoesNotContain("E-mail 3 - Value", rows[0]);
+        Assert.Equal("Anna Maria Berg", Cell(rows, 1, "Name"));
+        Assert.Equal(("Work", "anna@example.org"), (Cell(rows, 1, "E-mail 1 - Type"), Cell(rows, 1, "E-mail 1 - Value")));
+        Assert.Equal(("Home", "IL", "USA"), (Cell(rows, 1, "Address 1 - Type"), Cell(rows, 1, "Address 1 - Region"), Cell(rows, 1, "Address 1 - Country")));
+        Assert.Equal("Acme", Cell(rows, 1, "Organization 1 - Org"));
+        Assert.Equal("Neighbour, plays chess", Cell(rows, 2, "Notes"));
+        Assert.Equal(("", "555 0199"), (Cell(rows, 3, "E-mail 1 - Value"), Cell(rows, 3, "Phone 1 - Value")));
+    }
+
+    [Fact]
+    public async Task CsvExportInDetailedLayoutPutsEachValueUnderItsHeader()
+    {
+        using var phone = new Phone(PhoneContacts);
+        var rows = Rows(DetailedCsvExporter.BuildDetailedCsv(await phone.ListAsync()));
+
+        Assert.Equal(4, rows.Count);
+        Assert.Equal(("Anna", "Berg", "Annie"), (Cell(rows, 1, "Given Name"), Cell(rows, 1, "Family Name"), Cell(rows, 1, "Nickname")));
+        Assert.Equal(("555 0101", "555 0102", ""), (Cell(rows, 1, "Home Phone - Value"), Cell(rows, 1, "Work Phone - Value"), Cell(rows, 1, "Mobile Phone - Value")));
+        Assert.Equal(("Engineer", "Acme"), (Cell(rows, 1, "Role"), Cell(rows, 1, "Organization Name")));
+        Assert.Equal(("Springfield", "IL", ""), (Cell(rows, 1, "Home Address - City"), Cell(rows, 1, "Home Address - Region"), Cell(rows, 1, "Work Address - City")));
+        Assert.Equal("Neighbour, plays chess", Cell(rows, 2, "Notes"));
+        Assert.Equal("555 0199", Cell(rows, 3, "Mobile Phone - Value"));
+    }
+
+    /// <summary>Lists the top-level blocks of a contacts backup: type and the id each starts with.</summary>
+    private sealed class BlockLister(string path) : BackupReader(path, ContactBackupWriter.FormatIdentifier, new CryptoKey("be679b1f5408f14c", 0, 0, 0, 0))
+    {
+        public override int VersionMajor => 1;
+        public List<(string Type, int Id)> Blocks { get; } = [];
+
+        protected override async Task ParseBlockAsync(string type, long position, int size, CancellationToken cancellationToken)
+        {
+            using var data = await _stream.ReadDataAsync(size, cancellationToken);
+            Blocks.Add((type, type == ContactBackupWriter.ContactTag || type == ContactBackupWriter.ImageTag ? await data.ReadInt32Async(cancellationToken) : 0));
+        }
+    }
+
+    /// <summary>
+    /// The backup the backup/restore page writes. Reading it back for a restore goes through
+    /// ContactsReaderV1, whose tags and key are hidden strings (they throw here), so the file is
+    /// checked block by block instead.
+    /// </summary>
+    [Fact]
+    public async Task BackupHoldsEveryContactAndPhotoInFourCharacterBlocks()
+    {
+        using var phone = new Phone(PhoneContacts);
+        var contacts = await phone.ListAsync();
+        contacts[0].PhotoId = 11;
+        contacts[0].PictureData = [1, 2, 3, 4, 5];
+        var path = Path.Combine(phone.Folder, "Contacts.wscb");
+
+        using (var writer = await ContactFileImport.ImportContactsAsync(path, 34))
+        {
+            foreach (var content in contacts)
+            {
+                Assert.True(await writer.WriteContactAsync(content.AsContactDetail()));
+                if (content.PhotoId != 0)
+                    Assert.True(await writer.WriteContactPhotoAsync(content.PhotoId, content.PictureData, (int)content.ContactId));
+            }
+            Assert.True(await writer.WriteContactGroupAsync(new ContactGroup { Id = 2, Title = "Family", ContactIds = [1, 5] }));
+        }
+
+        Assert.Equal(1, await BackupFileValidator.GetMajorFileVersionAsync(path, ContactBackupWriter.FormatIdentifier));
+        using var lister = new BlockLister(path);
+        await lister.OpenAsync();
+        Assert.Equal(34, lister.DeviceVersion);
+        Assert.Equal([("CONT", 1), ("IMAG", 11), ("PIXL", 0), ("CONT", 5), ("CONT", 7), ("GROU", 0)], lister.Blocks);
+    }
+
+    [Fact]
+    public async Task ContactsFromAVCardFileAreCopiedToThePhoneUnlessAlreadyThere()
+    {
+        using var phone = new Phone(PhoneContacts);
+        var onPhone = await phone.ListAsync();
+        var file = Path.Combine(phone.Folder, "upload.vcf");
+        File.WriteAllText(file,
+            "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Berg;Anna;Maria;;\r\nFN:Anna Maria Berg\r\nTEL;TYPE=home:555 0101\r\nEND:VCARD\r\n" +
+            "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Young;Carl;;;\r\nFN:Carl Young\r\nTEL;TYPE=CELL:555 0300\r\nEMAIL;TYPE=internet:carl@example.org\r\nEND:VCARD\r\n" +
+            "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Lee;Dora;;;\r\nFN:Dora Lee\r\nNOTE:From the club\r\nEND:VCARD\r\n");
+        var fromFile = (await VCardReader.ReadFileAsync(file)).ToList();
+        var reported = new List<string>();
+
+        var added = await ContactsDeviceUploader.AddContactsAsync(phone.Client, fromFile, onPhone, c => reported.Add(c.DisplayName), CancellationToken.None);
+
+        Assert.True(added);
+        Assert.Equal(["Anna Maria Berg", "Carl Young", "Dora Lee"], reported);
+        var now = phone.Contacts();
+        Assert.Equal(["Anna Maria Berg", "Bob Adams", "Zoe Quinn", "Carl Young", "Dora Lee"], now.Select(c => c.DisplayName));
+        var carl = now[3];
+        Assert.Equal(("555 0300", "carl@example.org"), (Assert.Single(carl.PhoneNumbers).Number, Assert.Single(carl.EMails).Address));
+        Assert.Equal("From the club", now[4].Note);
+    }
+
+    [Fact]
+    public async Task CsvAddressColumnsLandInTheirAddressFields()
+    {
+        var file = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllText(file, "fn,given-name,family-name,adr 1 - type,adr 1 - street,adr 1 - locality,adr 1 - region,adr 1 - postal,adr 1 - country,adr 1 - pobox\n" +
+                "Ann Lee,Ann,Lee,work,5 High St,Leeds,West Yorkshire,LS1 4AB,UK,PO 9\n");
+
+            var contact = Assert.Single(await CsvContactReader2.ReadContactsAsync(file));
+
+            var address = Assert.Single(contact.Adr);
+            Assert.Equal(("5 High St", "Leeds", "West Yorkshire", "LS1 4AB", "UK", "PO 9", Location.Work),
+                (address.StreetAddress, address.Locality, address.Region, address.PostCode, address.Country, address.PoBox, address.LocationType));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
+}
