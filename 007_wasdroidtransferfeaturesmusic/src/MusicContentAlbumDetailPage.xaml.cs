@@ -10,8 +10,6 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
-using static was.droidtransfer.features.music.data.DbDataProvider;
-using was.droidtransfer.features.music.helper;
 
 namespace was.droidtransfer.features.music;
 
@@ -66,8 +64,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
     {
         base.OnNavigatedTo(e);
 
-        MusicPageHelper.PropagatePageProperties(MusicContentSongsListControl, PropagatePropertyChanged);
-        MusicPageHelper.RegisterVdControlCallbacks(MusicContentSongsListControl);
+        MusicContentSongsListControl.PropertyChanged += PropagatePropertyChanged;
 
         // GetAnimation returns null when no source was prepared under this key, such as on a
         // direct navigation, so TryStart is reached only when a source is present.
@@ -96,8 +93,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
             ConnectedAnimationService.GetForCurrentView().PrepareToAnimate("BackToAlbums", cover);
         }
 
-        MusicPageHelper.RemoveLoadingPropertiesPropagation(MusicContentSongsListControl);
-        MusicPageHelper.UnregisterVdControlCallbacks(MusicContentSongsListControl, PropagatePropertyChanged);
+        MusicContentSongsListControl.PropertyChanged -= PropagatePropertyChanged;
 
         // Turning caching off while leaving means the next navigation to this page type creates a
         // new instance, so a different album is shown instead of the cached one.
@@ -109,7 +105,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
     {
         // Only changes to IsLoadingContainerChildren are handled; every other property name is
         // ignored.
-        if (e.PropertyName == nameof(IsLoadingContainerChildren))
+        if (e.PropertyName == nameof(MusicContentSongsPage.IsLoadingContainerChildren))
         {
             UpdatePlayAllButton();
         }
@@ -125,7 +121,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
             return;
         }
 
-        BitmapImage image = await MusicCoverHelper.GetAlbumCoverAsync(albumId);
+        BitmapImage image = await MusicLibrary.LoadArtworkAsync(currentAlbum.TrackDatabaseIdForRepresentativeArtwork is long trackId ? trackId : albumId);
         // A null image keeps the placeholder icon set up in OnNavigatedTo.
         if (image == null)
         {
@@ -158,7 +154,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
     public async Task ReloadAlbumTracksAsync()
     {
         IEnumerable<TrackDetail> tracks = await GetAlbumTracksAsync();
-        MusicContentSongsListControl.LoadAndSortTracks(tracks, null, true);
+        MusicContentSongsListControl.DisplayTracks(tracks, null, true);
     }
 
     public async Task<IEnumerable<TrackDetail>> GetAlbumTracksAsync()
@@ -168,7 +164,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
             return Enumerable.Empty<TrackDetail>();
         }
 
-        List<TrackDetail> tracks = await DbData.GetAlbumTracksAsync(album.id);
+        List<TrackDetail> tracks = await MusicLibrary.LoadAlbumTracksAsync(album.id);
         if (tracks == null)
         {
             return Enumerable.Empty<TrackDetail>();
@@ -179,7 +175,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
         string genreFilter = GenreFilter;
         if (genreFilter != null)
         {
-            tracks.RemoveAll(track => !string.Equals(genreFilter, track.genre, StringComparison.OrdinalIgnoreCase));
+            tracks.RemoveAll(track => !string.Equals(genreFilter, track.Genre, StringComparison.OrdinalIgnoreCase));
         }
 
         string searchQuery = SearchQuery;
@@ -191,7 +187,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
         }
 
         // Sorting happens after filtering, so the comparer only sees tracks that remain.
-        tracks.Sort(new TrackDetailComparerByTrackSort(trackSort));
+        tracks.Sort(new TrackComparer(trackSort));
         return tracks;
     }
 
@@ -211,18 +207,18 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
 
     public override Task<IEnumerable<MusicExportContainer>> GetContainersForCopying(bool selectedOnly = false) => MusicContentSongsListControl.GetContainersForCopying(selectedOnly);
 
-    public override (IEnumerable<TrackDetail> tracks, int startIndex) GetTracksForPlayback()
+    public override (IEnumerable<TrackDetail> Tracks, int SelectedIndex) GetTracksForPlayback()
     {
-        return MusicContentSongsListControl.GetSelectedTrackDetails();
+        return MusicContentSongsListControl.GetTracksForPlayback();
     }
 
     private void cover_PointerEntered(object sender, PointerRoutedEventArgs e)
     {
         if (album != null)
         {
-            // The hover play button is shown only for albums that are not singles. Leaving the
+            // The hover play button is shown only for albums with more than one track. Leaving the
             // cover hides it again whatever the album type.
-            if (!album.issingles)
+            if (album.TrackCount > 1)
             {
                 playButton.Visibility = Visibility.Visible;
             }
@@ -247,7 +243,7 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
     private void PlayPageContent()
     {
         // Playback always starts at index 0 here. The start index returned by
-        // GetSelectedTrackDetails is not used.
-        MusicPageHelper.PlayPageContent(App.MainWindow, MusicContentSongsListControl.GetSelectedTrackDetails().Item1, 0);
+        // GetTracksForPlayback is not used.
+        MusicPlayback.Play(MusicContentSongsListControl.GetTracksForPlayback().Item1, 0);
     }
 }

@@ -65,7 +65,7 @@ namespace was.droidtransfer.features.music
         {
             base.OnNavigatedTo(e);
 
-            AlbumList.ParentFrame = Frame;
+            AlbumList.ContentFrame = Frame;
             AlbumList.PropertyChanged += AlbumList_PropertyChanged;
 
             if (e.NavigationMode == global::Microsoft.UI.Xaml.Navigation.NavigationMode.Back)
@@ -75,7 +75,7 @@ namespace was.droidtransfer.features.music
                 {
                     return;
                 }
-                global::was.droidtransfer.features.music.data.Album lastSelectedAlbum = AlbumList.LastSelectedAlbum;
+                global::was.droidtransfer.features.music.data.Album lastSelectedAlbum = AlbumList.SelectedAlbum;
                 if (lastSelectedAlbum == null)
                 {
                     return;
@@ -109,7 +109,7 @@ namespace was.droidtransfer.features.music
             if (e.Parameter is global::was.droidtransfer.features.music.data.Artist artist)
             {
                 Artist = artist;
-                NavigateToItunesArtistButton.Visibility = (Artist.itunesArtistViewUrl != null) ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed;
+                NavigateToItunesArtistButton.Visibility = (Artist.ItunesArtistViewUrl != null) ? global::Microsoft.UI.Xaml.Visibility.Visible : global::Microsoft.UI.Xaml.Visibility.Collapsed;
             }
             else
             {
@@ -141,8 +141,8 @@ namespace was.droidtransfer.features.music
             {
                 return;
             }
-            var artistImage = await artist.GetFromCacheOrItunesAsync();
-            if (artistImage != null && artistImage.ImageSource is global::Microsoft.UI.Xaml.Media.ImageSource imageSource)
+            var imageSource = await global::was.droidtransfer.features.music.data.MusicLibrary.LoadArtistArtworkAsync(artist);
+            if (imageSource != null)
             {
                 ProgressRing.Visibility = global::Microsoft.UI.Xaml.Visibility.Collapsed;
                 ArtistProfileImage.Source = imageSource;
@@ -152,24 +152,24 @@ namespace was.droidtransfer.features.music
 
         private void RefreshAlbumSort()
         {
-            if (AlbumList.AutoSortSelected)
+            if (!AlbumList.ViewSource.IsSourceGrouped)
             {
                 SortButton.IsEnabled = false;
                 SortButtonIcon.Glyph = "\uE8F9";
-                SortButtonTextBlock.Text = Commands.CmdAutomatic.Title;
+                SortButtonTextBlock.Text = SortOptionLabels.CmdAutomatic;
             }
             else
             {
                 SortButton.IsEnabled = true;
                 SortButtonIcon.Glyph = "\uE8CB";
-                SortButtonTextBlock.Text = Commands.CmdChooseSort.Title;
+                SortButtonTextBlock.Text = SortOptionLabels.CmdChooseSort;
             }
         }
 
         public async global::System.Threading.Tasks.Task ReloadArtistAlbumsAsync()
         {
             var artistAlbums = await GetArtistAlbumsAsync();
-            AlbumList.RefreshAlbumCollection(artistAlbums);
+            AlbumList.ShowAlbums(artistAlbums, AlbumSort);
 
         }
 
@@ -177,7 +177,7 @@ namespace was.droidtransfer.features.music
         {
             global::was.droidtransfer.features.music.MusicContentArtistDetailPage.AlbumFilter filter = new();
             global::was.droidtransfer.features.music.data.Artist artist = _Artist;
-            var list = artist != null ? await artist.GetAlbumsAsync() : null;
+            var list = artist != null ? await global::was.droidtransfer.features.music.data.MusicLibrary.LoadArtistAlbumsAsync(artist) : null;
             if (list == null)
             {
                 return global::System.Linq.Enumerable.Empty<global::was.droidtransfer.features.music.data.Album>();
@@ -192,13 +192,13 @@ namespace was.droidtransfer.features.music
             {
                 list.RemoveAll(new global::System.Predicate<global::was.droidtransfer.features.music.data.Album>(filter.MismatchesSearchQuery));
             }
-            list.Sort(global::was.droidtransfer.features.music.sorting.AlbumSorting.CreateComparer(AlbumSort));
+            list.Sort(new global::was.droidtransfer.features.music.data.AlbumComparer(AlbumSort));
             return list;
         }
 
         private void AlbumList_PropertyChanged(object sender, global::System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == "ArtistAlbumFilterChanged")
+            if (e.PropertyName == nameof(AlbumsPage.ViewSource))
             {
                 RefreshAlbumSort();
             }
@@ -233,7 +233,7 @@ namespace was.droidtransfer.features.music
 
         private void ArtistProfileImageBorder_PointerEntered(object sender, global::Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
         {
-            if (!AlbumList.AutoSortSelected)
+            if (AlbumList.ViewSource.IsSourceGrouped)
             {
                 AlbumListIconShadow.Visibility = global::Microsoft.UI.Xaml.Visibility.Visible;
             }
@@ -256,19 +256,19 @@ namespace was.droidtransfer.features.music
 
         private void OpenPlayerPage()
         {
-            FolderListMenuViewModel.PlayTracks(GetTracksForPlayback().Item1, 0);
+            MusicPlayback.Play(GetTracksForPlayback().Item1, 0);
         }
 
         private async void NavigateToArtist_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
             global::was.droidtransfer.features.music.data.Artist artist = Artist;
-            string itunesArtistViewUrl = artist != null ? artist.itunesArtistViewUrl : null;
+            string itunesArtistViewUrl = artist != null ? artist.ItunesArtistViewUrl : null;
             if (itunesArtistViewUrl == null)
             {
                 return;
             }
 
-            await global::Windows.System.Launcher.LaunchUriAsync(new global::System.Uri("music:" + Artist?.itunesArtistViewUrl));
+            await global::Windows.System.Launcher.LaunchUriAsync(new global::System.Uri("music:" + Artist?.ItunesArtistViewUrl));
         }
 
         internal sealed class AlbumFilter
@@ -282,7 +282,7 @@ namespace was.droidtransfer.features.music
 
             internal bool MismatchesSearchQuery(global::was.droidtransfer.features.music.data.Album song)
             {
-                return song.Artist == null || !song.Artist.Contains(SearchQuery, global::System.StringComparison.OrdinalIgnoreCase);
+                return song.AlbumArtist == null || !song.AlbumArtist.Contains(SearchQuery, global::System.StringComparison.OrdinalIgnoreCase);
             }
 
             public string SearchQuery;

@@ -69,25 +69,25 @@ namespace was.droidtransfer.features.music
 
         private static global::System.Collections.Generic.IEnumerable<global::was.droidtransfer.features.music.data.ArtistGroup> GetArtistGroup(global::System.Collections.Generic.IEnumerable<global::was.droidtransfer.features.music.data.Artist> e)
         {
-            return e.GroupBy(g => char.ToUpper((g.name ?? " ").FirstOrDefault())).OrderBy(g => g.Key).Select(g => new global::was.droidtransfer.features.music.data.ArtistGroup(g));
+            return e.GroupBy(g => char.ToUpper((g.Name ?? " ").FirstOrDefault())).OrderBy(g => g.Key).Select(g => new global::was.droidtransfer.features.music.data.ArtistGroup(g));
         }
 
         private void DisplayProblem()
         {
-            if (!string.IsNullOrWhiteSpace(this.deviceSerialNumber))
+            if (!string.IsNullOrWhiteSpace(PhoneModelName))
             {
-                if (!string.IsNullOrWhiteSpace(this.deviceDisplayName))
+                if (!string.IsNullOrWhiteSpace(PhoneFriendlyName))
                 {
-                    this.ArtistMessageText.Text = string.Format(global::StringTable.ct.h(5140221485585189053, 7875810992606679781), this.deviceDisplayName, this.deviceSerialNumber);
+                    this.ArtistMessageText.Text = string.Format(global::StringTable.ct.h(5140221485585189053, 7875810992606679781), PhoneFriendlyName, PhoneModelName);
                 }
                 else
                 {
-                    this.ArtistMessageText.Text = string.Format(global::StringTable.ct.h(3602914897897814461, -721966882642921463), this.deviceSerialNumber);
+                    this.ArtistMessageText.Text = string.Format(global::StringTable.ct.h(3602914897897814461, -721966882642921463), PhoneModelName);
                 }
             }
-            else if (!string.IsNullOrWhiteSpace(this.deviceDisplayName))
+            else if (!string.IsNullOrWhiteSpace(PhoneFriendlyName))
             {
-                this.ArtistMessageText.Text = string.Format(global::StringTable.ct.h(6271599666349567883, 6456576667433221431), this.deviceDisplayName);
+                this.ArtistMessageText.Text = string.Format(global::StringTable.ct.h(6271599666349567883, 6456576667433221431), PhoneFriendlyName);
             }
             else
             {
@@ -123,7 +123,7 @@ namespace was.droidtransfer.features.music
             var allTracks = new System.Collections.Generic.List<global::was.droidtransfer.features.music.data.TrackDetail>();
             foreach (var artist in artists)
             {
-                var albums = await global::was.droidtransfer.features.music.services.DatabaseService.GetAlbumsByArtistAsync(artist).ConfigureAwait(true);
+                var albums = await global::was.droidtransfer.features.music.data.MusicLibrary.LoadArtistAlbumsAsync(artist).ConfigureAwait(true);
                 if (albums == null)
                 {
                     continue;
@@ -131,18 +131,18 @@ namespace was.droidtransfer.features.music
 
                 foreach (var album in albums)
                 {
-                    if (global::was.droidtransfer.features.music.mtp.MtpObject.HasMetadataOnly(album) || album.id == null)
+                    if (album.ContainsOnlyRemoteTracks || album.id == null)
                     {
                         continue;
                     }
 
-                    var tracks = await global::was.droidtransfer.features.music.services.DatabaseService.GetTracksByAlbumAsync(album.id).ConfigureAwait(true);
+                    var tracks = await global::was.droidtransfer.features.music.data.MusicLibrary.LoadAlbumTracksAsync(album.id).ConfigureAwait(true);
                     if (tracks == null)
                     {
                         continue;
                     }
 
-                    allTracks.AddRange(tracks.Where(t => global::was.droidtransfer.features.music.mtp.MtpObject.IsTransferable(t)));
+                    allTracks.AddRange(tracks.Where(t => t.IsAbleToPerformOperations));
                 }
             }
 
@@ -154,15 +154,14 @@ namespace was.droidtransfer.features.music
                 return global::System.Linq.Enumerable.Empty<global::was.droidtransfer.features.music.export.MusicExportContainer>();
             }
 
-            return new[] { new global::was.droidtransfer.features.music.data.MusicContainerItem(allTracks) };
+            return new[] { new global::was.droidtransfer.features.music.export.MusicExportContainer(allTracks) };
         }
 
-        public override (global::System.Collections.Generic.IEnumerable<global::was.droidtransfer.features.music.data.TrackDetail> Tracks, int StartIndex) GetTracksForPlayback() => this.GetTracksFromArtist(this.artistsGridView.SelectedItem as global::was.droidtransfer.features.music.data.Artist);
+        public override (global::System.Collections.Generic.IEnumerable<global::was.droidtransfer.features.music.data.TrackDetail> Tracks, int SelectedIndex) GetTracksForPlayback() => this.GetTracksFromArtist(this.artistsGridView.SelectedItem as global::was.droidtransfer.features.music.data.Artist);
 
         private (global::System.Collections.Generic.IEnumerable<global::was.droidtransfer.features.music.data.TrackDetail> Tracks, int StartIndex) GetTracksFromArtist(global::was.droidtransfer.features.music.data.Artist destinationArtist)
         {
-            var dbConnection = global::was.droidtransfer.features.music.services.DatabaseService.GetDatabaseConnection();
-            if (dbConnection == null)
+            if (global::was.droidtransfer.features.music.data.MusicLibrary.AllEntries == null)
             {
                 return (global::System.Linq.Enumerable.Empty<global::was.droidtransfer.features.music.data.TrackDetail>(), 0);
             }
@@ -180,7 +179,7 @@ namespace was.droidtransfer.features.music
 
             foreach (var artist in selectedArtistAlbums)
             {
-                var albums = global::was.droidtransfer.features.music.services.DatabaseService.GetAlbumsByArtistAsync(artist).Result;
+                var albums = global::was.droidtransfer.features.music.data.MusicLibrary.LoadArtistAlbumsAsync(artist).Result;
                 if (albums == null || albums.Count == 0)
                 {
                     continue;
@@ -188,18 +187,18 @@ namespace was.droidtransfer.features.music
 
                 foreach (var album in albums)
                 {
-                    if (global::was.droidtransfer.features.music.mtp.MtpObject.HasMetadataOnly(album) || album.id == null)
+                    if (album.ContainsOnlyRemoteTracks || album.id == null)
                     {
                         continue;
                     }
 
-                    var tracks = global::was.droidtransfer.features.music.services.DatabaseService.GetTracksByAlbumAsync(album.id).Result;
+                    var tracks = global::was.droidtransfer.features.music.data.MusicLibrary.LoadAlbumTracksAsync(album.id).Result;
                     if (tracks == null || tracks.Count == 0)
                     {
                         continue;
                     }
 
-                    tracks.RemoveAll(t => !global::was.droidtransfer.features.music.mtp.MtpObject.IsTransferable(t));
+                    tracks.RemoveAll(t => !t.IsAbleToPerformOperations);
 
                     if (tracks.Count == 0)
                     {
@@ -251,23 +250,22 @@ namespace was.droidtransfer.features.music
                 var item = args.Item;
                 if (item is global::was.droidtransfer.features.music.data.Artist e)
                 {
-                    if (string.IsNullOrWhiteSpace(e.name))
+                    if (string.IsNullOrWhiteSpace(e.Name))
                     {
                         return;
                     }
 
-                    var imageStreamSource = await e.GetImageSource().ConfigureAwait(true);
+                    var imageStreamSource = await global::was.droidtransfer.features.music.data.MusicLibrary.LoadArtistArtworkAsync(e).ConfigureAwait(true);
                     if (imageStreamSource != null)
                     {
                         try
                         {
                             var imageContainer = args.ItemContainer;
-                            if (imageContainer != null && imageContainer.ContentTemplateRoot is global::Microsoft.UI.Xaml.Controls.StackPanel stackPanel && imageStreamSource.AsSource() != null)
+                            if (imageContainer != null && imageContainer.ContentTemplateRoot is global::Microsoft.UI.Xaml.Controls.StackPanel stackPanel)
                             {
                                 ((global::Microsoft.UI.Xaml.Controls.FontIcon)stackPanel.FindName("BlankImage")).Visibility = global::Microsoft.UI.Xaml.Visibility.Collapsed;
                                 var artistImage = (global::Microsoft.UI.Xaml.Controls.Image)stackPanel.FindName("ArtistImage");
-                                artistImage.Source = imageStreamSource.AsSource();
-                                e.ArtistImageUrl = imageStreamSource.Url();
+                                artistImage.Source = imageStreamSource;
                                 artistImage.Visibility = global::Microsoft.UI.Xaml.Visibility.Visible;
                             }
                         }
@@ -353,7 +351,7 @@ namespace was.droidtransfer.features.music
             var destinationArtist = (sender as global::Microsoft.UI.Xaml.Controls.Border)?.DataContext as global::was.droidtransfer.features.music.data.Artist;
             if (destinationArtist != null)
             {
-                var albums = await global::was.droidtransfer.features.music.services.DatabaseService.GetAlbumsByArtistAsync(destinationArtist).ConfigureAwait(true);
+                var albums = await global::was.droidtransfer.features.music.data.MusicLibrary.LoadArtistAlbumsAsync(destinationArtist).ConfigureAwait(true);
                 if (albums == null)
                 {
                     return;
@@ -367,13 +365,13 @@ namespace was.droidtransfer.features.music
                         continue;
                     }
 
-                    var tracks = await global::was.droidtransfer.features.music.services.DatabaseService.GetTracksByAlbumAsync(album.id).ConfigureAwait(true);
+                    var tracks = await global::was.droidtransfer.features.music.data.MusicLibrary.LoadAlbumTracksAsync(album.id).ConfigureAwait(true);
                     if (tracks == null)
                     {
                         continue;
                     }
 
-                    allTracks.AddRange(tracks.Where(t => global::was.droidtransfer.features.music.mtp.MtpObject.IsTransferable(t)));
+                    allTracks.AddRange(tracks.Where(t => t.IsAbleToPerformOperations));
                 }
 
                 if (allTracks.Count == 0)
@@ -384,13 +382,16 @@ namespace was.droidtransfer.features.music
                     return;
                 }
 
-                _ = global::was.droidtransfer.features.mtp.MtpHandler.Instance.Rebuild(global::was.droidtransfer.features.mtp.MtpHandler.Instance.DeviceId!, allTracks, 0);
+                MusicPlayback.Play(allTracks, 0);
             }
         }
 
         private void AvailableArtist_OpenMusicContent_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            this.OpenMusicContent();
+            if (this.artistsGridView.SelectedItem is global::was.droidtransfer.features.music.data.Artist artist)
+            {
+                this.HandlePlayRequest(artist);
+            }
         }
 
         private async void HelpButton_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
@@ -417,12 +418,12 @@ namespace was.droidtransfer.features.music
 
         private void PlayerAddToPlaylistButton_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            this.AddToPlaylist();
+            this.RequestPlayback();
         }
 
         private void PlayingContentPlayButton_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            this.PlayContent();
+            this.RequestPlayback();
         }
     }
 }

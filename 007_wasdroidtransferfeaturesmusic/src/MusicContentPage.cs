@@ -30,7 +30,11 @@ public abstract class MusicContentPage : Page {
     /// </summary>
     public static event EventHandler RequestedDeleteSelection;
 
-    public static MusicReader MusicReader => MusicReader.Instance();
+    /// <summary>
+    /// The phone's names for the empty-library texts; they stay null until assigned from outside this class.
+    /// </summary>
+    public static string PhoneFriendlyName { get; set; }
+    public static string PhoneModelName { get; set; }
 
     /// <summary>
     /// Indicates whether music can be copied to the PC.

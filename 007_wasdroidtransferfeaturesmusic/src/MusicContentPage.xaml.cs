@@ -11,11 +11,8 @@ using Microsoft.UI.Xaml.Media.Animation;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Microsoft.UI.Xaml.Navigation;
 using was.droidtransfer.features.dialogs;
-using was.droidtransfer.features.messages;
-using was.droidtransfer.features.music.common;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.export;
-using was.droidtransfer.features.music.player;
 using Windows.System;
 
 namespace was.droidtransfer.features.music;
@@ -57,9 +54,9 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
             // Albums that come from the device source do not count, so a list holding only such
             // albums is reported as empty.
             if (ViewSource.Source is IEnumerable<Album> source)
-                return !source.Any(x => !x.DeviceSource);
+                return !source.Any(x => !x.ContainsOnlyRemoteTracks);
             if (ViewSource.Source is IEnumerable<AlbumGroup> groupedSource)
-                return !groupedSource.Any(x => x.Any(a => !a.DeviceSource));
+                return !groupedSource.Any(x => x.Any(a => !a.ContainsOnlyRemoteTracks));
             return true;
         }
     }
@@ -90,7 +87,7 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
             return;
 
         var animation = ConnectedAnimationService.GetForCurrentView()
-            .GetAnimation(Constants.CONNECTED_ANIMATION_KEY_ALBUM);
+            .GetAnimation(Const.CONNECTED_ANIMATION_KEY_ALBUM);
 
         if(animation == null)
             return;
@@ -148,17 +145,17 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
         switch(sort) {
             case EAlbumSort.Artist:
                 // A missing artist is grouped under the localized unknown label, not under null.
-                return albums.GroupBy(x => x.artist ?? Strings.Resources.Unknown).OrderBy(x => x.Key).Select(x => new AlbumGroup(x));
+                return albums.GroupBy(x => x.AlbumArtist ?? Strings.Resources.Unknown).OrderBy(x => x.Key).Select(x => new AlbumGroup(x));
             case EAlbumSort.Year:
                 // Keys are compared as strings, so four-digit years sort newest first. Where the
                 // unknown-year label falls depends on its text.
-                return albums.GroupBy(x => x.year > 0 ? x.year.ToString() : Strings.Resources.UnknownYear).OrderByDescending(x => x.Key).Select(x => new AlbumGroup(x));
+                return albums.GroupBy(x => x.Year > 0 ? x.Year.ToString() : Strings.Resources.UnknownYear).OrderByDescending(x => x.Key).Select(x => new AlbumGroup(x));
             case EAlbumSort.Genre:
-                return albums.GroupBy(x => x.genre ?? Strings.Resources.Unknown).OrderBy(x => x.Key).Select(x => new AlbumGroup(x));
+                return albums.GroupBy(x => x.Genre ?? Strings.Resources.Unknown).OrderBy(x => x.Key).Select(x => new AlbumGroup(x));
             default:
                 // Albums are grouped by the upper-cased first character of the title. A null title
                 // falls into the space group, and an empty title into the default-character group.
-                return albums.GroupBy(x => char.ToUpper((x.Title ?? " ").FirstOrDefault())).OrderBy(x => x.Key).Select(x => new AlbumGroup(x));
+                return albums.GroupBy(x => char.ToUpper((x.Name ?? " ").FirstOrDefault())).OrderBy(x => x.Key).Select(x => new AlbumGroup(x));
         }
     }
 
@@ -167,8 +164,8 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
         // The message names the product and model when both are known, then whichever one is
         // known, and otherwise falls back to a generic text.
         NoMusicTextBlock.Text =
-            !string.IsNullOrWhiteSpace(DeviceProvider.Music.Data.Model) ? (!string.IsNullOrWhiteSpace(DeviceProvider.Music.Data.Product) ? string.Format(Strings.Resources.MUSIC_NONE_AVAILABLE_NAMED, DeviceProvider.Music.Data.Product, DeviceProvider.Music.Data.Model) : string.Format(Strings.Resources.MUSIC_NONE_AVAILABLE_MODELED, DeviceProvider.Music.Data.Model)) :
-            !string.IsNullOrWhiteSpace(DeviceProvider.Music.Data.Product) ? string.Format(Strings.Resources.MUSIC_NONE_AVAILABLE_PRODUCT, DeviceProvider.Music.Data.Product) :
+            !string.IsNullOrWhiteSpace(PhoneModelName) ? (!string.IsNullOrWhiteSpace(PhoneFriendlyName) ? string.Format(Strings.Resources.MUSIC_NONE_AVAILABLE_NAMED, PhoneFriendlyName, PhoneModelName) : string.Format(Strings.Resources.MUSIC_NONE_AVAILABLE_MODELED, PhoneModelName)) :
+            !string.IsNullOrWhiteSpace(PhoneFriendlyName) ? string.Format(Strings.Resources.MUSIC_NONE_AVAILABLE_PRODUCT, PhoneFriendlyName) :
             Strings.Resources.MUSIC_NONE_AVAILABLE;
         AlbumsGridView.Visibility = Visibility.Collapsed;
         NoMusicGrid.Visibility = Visibility.Visible;
@@ -179,7 +176,7 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
     /// every shown album is considered. Device-source albums never count.
     /// </summary>
     public override bool HasContainersForCopying(bool context = false) => (context || AlbumsGridView.SelectedItems.Count > 0 ? AlbumsGridView.SelectedItems.OfType<Album>() : ViewSource.Source is IEnumerable<AlbumGroup> src ? src.SelectMany(x => x) : 
-        ViewSource.Source is IEnumerable<Album> albums ? albums : []).Any(x => !x.DeviceSource);
+        ViewSource.Source is IEnumerable<Album> albums ? albums : []).Any(x => !x.ContainsOnlyRemoteTracks);
 
     public override async Task<IEnumerable<MusicExportContainer>> GetContainersForCopying(bool context = false)
     {
@@ -195,13 +192,13 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
         foreach(var album in albums) {
             // Albums from the device source, or without an id, have no tracks to copy and are
             // skipped.
-            if(album.DeviceSource || album.id == null)
+            if(album.ContainsOnlyRemoteTracks || album.id == null)
                 continue;
 
-            var trax = await MusicProvider.GetTracksForAlbum(album.id);
+            var trax = await MusicLibrary.LoadAlbumTracksAsync(album.id);
 
             if(trax != null)
-                tracks.AddRange(trax.Where(x => x.CanPlayback));
+                tracks.AddRange(trax.Where(x => x.IsAbleToPerformOperations));
         }
 
         // Nothing is copied when no chosen album yields a playable track. The dialog explains why,
@@ -214,10 +211,10 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
         }
 
         // All tracks from all chosen albums go into one export container.
-        return [new() { TrackDetails = tracks }];
+        return [new MusicExportContainer(tracks)];
     }
 
-    public override (IEnumerable<TrackDetail>, int) GetTracksForPlayback()
+    public override (IEnumerable<TrackDetail> Tracks, int SelectedIndex) GetTracksForPlayback()
     {
         return GetTracksAndInitialIndexForPlayingWithFirstInSelection(AlbumsGridView.SelectedItem as Album);
     }
@@ -250,14 +247,14 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
             if(alby.id == null)
                 continue;
 
-            var tracks = MusicProvider.GetTracksForAlbum(alby.id).Result;
+            var tracks = MusicLibrary.LoadAlbumTracksAsync(alby.id).Result;
 
             if(tracks == null || tracks.Count == 0)
                 continue;
 
             // Unplayable tracks are removed before the offset is taken, so the index points at the
             // first playable track of the chosen album.
-            tracks.RemoveAll(x => !x.CanPlayback);
+            tracks.RemoveAll(x => !x.IsAbleToPerformOperations);
 
             if(tracks.Count == 0)
                 continue;
@@ -322,7 +319,7 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
             // Artwork is only fetched in phase 1, and only while the container still belongs to
             // this album.
             if(args.Phase == 1 && args.ItemContainer.Tag == item) {
-                image = await ArtworkProvider.GetImageForAlbum(id);
+                image = await MusicLibrary.LoadArtworkAsync(item.TrackDatabaseIdForRepresentativeArtwork is long trackId ? trackId : id);
 
                 if(image == null)
                     return;
@@ -391,7 +388,7 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
             var animation = ConnectedAnimationService.GetForCurrentView();
             // The animation is prepared before navigating so the detail page can pick it up under
             // the same key.
-            animation.PrepareToAnimate(Constants.CONNECTED_ANIMATION_KEY_ALBUM, highlight);
+            animation.PrepareToAnimate(Const.CONNECTED_ANIMATION_KEY_ALBUM, highlight);
         }
 
         // The album is remembered so back navigation can find its container and run the return
@@ -418,7 +415,7 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
             return;
             
         // The play overlay is offered only for albums that are not from the device source.
-        if(overlay.DataContext is Album album && !album.DeviceSource)
+        if(overlay.DataContext is Album album && !album.ContainsOnlyRemoteTracks)
             overlay.Visibility = Visibility.Visible;
     }
 
@@ -436,23 +433,23 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
         if(sender is not Border border)
             return;
 
-        if(border.DataContext is not Album album || album.DeviceSource || album.id == null)
+        if(border.DataContext is not Album album || album.ContainsOnlyRemoteTracks || album.id == null)
             return;
 
-        var tracks = await MusicProvider.GetTracksForAlbum(album.id);
+        var tracks = await MusicLibrary.LoadAlbumTracksAsync(album.id);
         
         if(tracks == null) 
             return;
 
         // The dialog appears only when every track of the album is unplayable.
-        if(tracks.All(t => t.CanPlayback == false)) {
+        if(tracks.All(t => t.IsAbleToPerformOperations == false)) {
             NoMusicDialog.Title = Strings.Resources.NO_MUSIC_CAN_BE_PLAYED_BACK;
             NoMusicDialogBodyTextBlock.Text = Strings.Resources.PLAY_INCOMPATIBLE_REASON;
             await ContentDialogManager.TryShowAsync(NoMusicDialog);
             return;
         }
 
-        MusicPlayer.Instance.Play(tracks, 0);
+        MusicPlayback.Play(tracks, 0);
     }
 
     #endregion Navigation
@@ -476,17 +473,17 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
 
     void FlyoutMenuItem_ClickQueueAction(object sender, RoutedEventArgs e)
     {
-        Play();
+        RequestPlayback();
     }
 
     void FlyoutMenuItem_ClickPlayNext(object sender, RoutedEventArgs e)
     {
-        PlayNext();
+        RequestPlayback();
     }
 
     void FlyoutMenuItem_ClickAppendQueue(object sender, RoutedEventArgs e)
     {
-        Append();
+        RequestPlayback();
     }
     #endregion Flyout Event Handling
 }

@@ -35,9 +35,9 @@ namespace was.droidtransfer.features.music {
     public bool AreAllTracksUnavailable {
       get {
         if (TrackData.Source is IEnumerable<TrackGroup> groups)
-          return !groups.SelectMany(g => g).Any(t => t.IsAvailable);
+          return !groups.SelectMany(g => g).Any(t => t.IsAbleToPerformOperations);
         if (TrackData.Source is IEnumerable<TrackDetail> s)
-          return !s.Any(t => t.IsAvailable);
+          return !s.Any(t => t.IsAbleToPerformOperations);
         return true;
       }
     }
@@ -77,17 +77,17 @@ namespace was.droidtransfer.features.music {
     ~MusicContentSongsPage() => UnregisterEvents();
 
     public void RegisterEvents() {
-      Music.Instance.PlaybackTrackFinished += Events_OnPlaybackTrackFinished;
-      Music.Instance.PlaybackStarted += Events_OnPlaybackStarted;
-      Music.Instance.PropertyChanged += Events_OnPropertyChange;
-      App.ExportManager.ExportStatusChange += Events_OnExportStatusChange;
+      MusicPlayback.TrackUnloaded += Events_OnPlaybackTrackFinished;
+      MusicPlayback.TrackLoaded += Events_OnPlaybackStarted;
+      MusicPlayback.PropertyChanged += Events_OnPropertyChange;
+      MusicExportHistory.StatusUpdated += Events_OnExportStatusChange;
     }
 
     public void UnregisterEvents() {
-      App.ExportManager.ExportStatusChange -= Events_OnExportStatusChange;
-      Music.Instance.PropertyChanged -= Events_OnPropertyChange;
-      Music.Instance.PlaybackStarted -= Events_OnPlaybackStarted;
-      Music.Instance.PlaybackTrackFinished -= Events_OnPlaybackTrackFinished;
+      MusicExportHistory.StatusUpdated -= Events_OnExportStatusChange;
+      MusicPlayback.PropertyChanged -= Events_OnPropertyChange;
+      MusicPlayback.TrackLoaded -= Events_OnPlaybackStarted;
+      MusicPlayback.TrackUnloaded -= Events_OnPlaybackTrackFinished;
     }
 
     public void DisplayTracks(IEnumerable<TrackDetail> tracks, ETrackSort? groupMode = null,
@@ -148,12 +148,12 @@ namespace was.droidtransfer.features.music {
           break;
         case ETrackSort.Duration:
           // Duration mode yields a single aggregate group, not one group per key.
-          g = new TrackGroup[] { TrackGroup.GetAggregateDuration(HistoryMusic.Instance, e) };
+          g = new TrackGroup[] { new TrackGroup(TimeSpan.FromMilliseconds(e.Sum(t => (double)t.Duration)), e) };
           break;
         // Groups by the upper-cased first letter of the title. A null or empty title falls under '
         // ', which sorts before letters and digits.
         default:
-          g = e.GroupBy(t => char.ToUpper(t.Title?.FirstOrDefault() ?? ' '))
+          g = e.GroupBy(t => char.ToUpper(t.TrackName?.FirstOrDefault() ?? ' '))
                 .OrderBy(a => a.Key)
                 .Select(p1 => new TrackGroup(p1));
           break;
@@ -240,7 +240,7 @@ namespace was.droidtransfer.features.music {
 
       // Unavailable tracks are dropped after the emptiness check, so an all-unavailable choice
       // reaches the branch below.
-      exportingTracks.RemoveAll(t => !t.IsAvailable);
+      exportingTracks.RemoveAll(t => !t.IsAbleToPerformOperations);
 
       if (exportingTracks.Count == 0) {
         // The dialog is shown only for a whole-list request, and it is not awaited; the empty
@@ -255,11 +255,11 @@ namespace was.droidtransfer.features.music {
         return Task.FromResult(Enumerable.Empty<MusicExportContainer>());
       }
 
-      // All chosen tracks go into one container through the cast, not one container per track.
-      return Task.FromResult((new[] { (MusicExportContainer)exportingTracks }).AsEnumerable());
+      // All chosen tracks go into one container, not one container per track.
+      return Task.FromResult((new[] { new MusicExportContainer(exportingTracks) }).AsEnumerable());
     }
 
-    public override (IEnumerable<TrackDetail>, int) GetTracksForPlayback() {
+    public override (IEnumerable<TrackDetail> Tracks, int SelectedIndex) GetTracksForPlayback() {
       return GetTracksForPlayback(null);
     }
 
@@ -270,7 +270,7 @@ namespace was.droidtransfer.features.music {
       IEnumerable<TrackDetail> source = TrackData.Source is IEnumerable<TrackGroup> groups
         ? groups.SelectMany(g => g)
         : TrackData.Source as IEnumerable<TrackDetail> ?? Enumerable.Empty<TrackDetail>();
-      List<TrackDetail> list = source.Where(t => t.IsAvailable).ToList();
+      List<TrackDetail> list = source.Where(t => t.IsAbleToPerformOperations).ToList();
       if (list.Count == 0) {
         NoTracksToExportDialog.Title = "Music unavailable";
         NoTracksToExportDialogText.Text = "The selected tracks are currently being exported. To export selected" +
@@ -284,7 +284,7 @@ namespace was.droidtransfer.features.music {
       else {
         // Starts at the first available selected track, in selection order, not list order.
         TrackDetail t = TrackListView.SelectedItems.OfType<TrackDetail>()
-          .FirstOrDefault(t => t.IsAvailable);
+          .FirstOrDefault(t => t.IsAbleToPerformOperations);
         if (t is not null)
           return (list, list.IndexOf(t));
         else {
@@ -319,19 +319,13 @@ namespace was.droidtransfer.features.music {
         trackNum.Visibility = ShowTrackNumbers ? Visibility.Visible : Visibility.Collapsed;
         TrackDetail e = (TrackDetail)args.Item;
         FontIcon playIcon = (FontIcon)container.FindName("PlayIcon");
-        TrackDetail track = Music.Instance.Current;
+        TrackDetail track = MusicPlayback.LoadedTrack;
         // Make sure to explictly overwrite tool tip when not used, or it can persist from a previous item
-        if (track is not null && e.Id == track.Id) {
-          playIcon.Glyph = Music.Instance.State != MusicPlaybackState.Paused ? "\ue39b" : "\ue77c";
+        if (track is not null && e.DatabaseId == track.DatabaseId) {
+          playIcon.Glyph = MusicPlayback.PlaybackState != MusicPlaybackState.Paused ? "\ue39b" : "\ue77c";
           ToolTipService.SetToolTip(playIcon, null);
         }
-        else if (e.IsExclusive) {
-          playIcon.Glyph = "\ue8d8";
-          ToolTipService.SetToolTip(playIcon,
-                                    "This track was detected to be exclusive to another platform and will not be" +
-                                    " available for export.");
-        }
-        else if (!e.IsAvailable) {
+        else if (!e.IsAbleToPerformOperations) {
           playIcon.Glyph = "\ue8d6";
           ToolTipService.SetToolTip(playIcon,
                                     "This track is not available for playback or export as its location was not" +
@@ -345,7 +339,7 @@ namespace was.droidtransfer.features.music {
         // Success, failure and unexported states each set both glyph and foreground, so a recycled
         // container never keeps another track's status.
         FontIcon iTunesExportStatusIcon = (FontIcon)container.FindName("ITunesExportStatusIcon");
-        (Brush background, string glyph) = e.Status switch {
+        (Brush background, string glyph) = MusicExportHistory.GetExportStatus(e) switch {
           EMusicExportStatus.ExportFailed => (FailureTextBrush, "\ue865"),
           EMusicExportStatus.ExportedLocal => (SuccessTextBrush, "\ue73e"),
           EMusicExportStatus.ExportedITunes => (SuccessTextBrush, "\ue73e"),
@@ -353,7 +347,7 @@ namespace was.droidtransfer.features.music {
         };
         iTunesExportStatusIcon.Foreground = background;
         iTunesExportStatusIcon.Glyph = glyph;
-        ToolTipService.SetToolTip(iTunesExportStatusIcon, e.Status switch {
+        ToolTipService.SetToolTip(iTunesExportStatusIcon, MusicExportHistory.GetExportStatus(e) switch {
           EMusicExportStatus.ExportFailed => "The export to iTunes failed.",
           EMusicExportStatus.ExportedLocal => "The track was exported to {ExportPath}.",
           EMusicExportStatus.ExportedITunes => "The track was exported to {ExportPath}.",
@@ -371,19 +365,19 @@ namespace was.droidtransfer.features.music {
     private ListViewItem GetIndexContainer(TrackDetail e) {
       ListViewItem container = TrackListView.ContainerFromItem(e) as ListViewItem;
       if (container is null) {
-        return GetIndexContainer(e.Id);
+        return GetIndexContainer(e.DatabaseId);
       }
       return container;
     }
 
     private ListViewItem GetIndexContainer(long e) {
       if (TrackData.Source is IEnumerable<TrackDetail> l) {
-        TrackDetail track = l.FirstOrDefault(t => t.Id == e);
+        TrackDetail track = l.FirstOrDefault(t => t.DatabaseId == e);
         if (track is not null)
           return TrackListView.ContainerFromItem(track) as ListViewItem;
       }
       else if (TrackData.Source is IEnumerable<TrackGroup> sl) {
-        TrackDetail track = sl.SelectMany(i => i).FirstOrDefault(t => t.Id == e);
+        TrackDetail track = sl.SelectMany(i => i).FirstOrDefault(t => t.DatabaseId == e);
         if (track is not null)
           return TrackListView.ContainerFromItem(track) as ListViewItem;
       }
@@ -395,21 +389,21 @@ namespace was.droidtransfer.features.music {
       // Taps whose source carries no TrackDetail context are ignored.
       if ((args.OriginalSource as FrameworkElement)?.DataContext is not TrackDetail track)
         return;
-      if (!track.IsAvailable)
+      if (!track.IsAbleToPerformOperations)
         return;
 
-      TrackDetail curTrack = Music.Instance.Current;
-      if (curTrack is not null && track.Id == curTrack.Id) {
-        if (Music.Instance.State == MusicPlaybackState.Paused) {
-          Music.Instance.Resume();
+      TrackDetail curTrack = MusicPlayback.LoadedTrack;
+      if (curTrack is not null && track.DatabaseId == curTrack.DatabaseId) {
+        if (MusicPlayback.PlaybackState == MusicPlaybackState.Paused) {
+          MusicPlayback.Resume();
         }
         else {
-          Music.Instance.Pause();
+          MusicPlayback.Pause();
         }
       }
       else {
         (IEnumerable<TrackDetail> t, int i) = GetTracksForPlayback(track);
-        Music.Instance.PlayTracks(t, i);
+        MusicPlayback.Play(t, i);
       }
     }
 
@@ -422,16 +416,16 @@ namespace was.droidtransfer.features.music {
       TrackDetail track = originalSource.DataContext as TrackDetail;
       if (track is null)
         return;
-      if (!track.IsAvailable)
+      if (!track.IsAbleToPerformOperations)
         return;
 
       FontIcon child = (FontIcon)((Grid)originalSource.Child).FindName("PlayIcon");
-      TrackDetail currentTrack = Music.Instance.Current;
+      TrackDetail currentTrack = MusicPlayback.LoadedTrack;
       // Over the track that is playing, the hover glyph differs from the one shown for any other
       // available track.
       child.Glyph = currentTrack is not null
-                    && track.Id == currentTrack.Id
-                    && Music.Instance.State == MusicPlaybackState.Playing ? "\ue62e" : "\ue768";
+                    && track.DatabaseId == currentTrack.DatabaseId
+                    && MusicPlayback.PlaybackState == MusicPlaybackState.Playing ? "\ue62e" : "\ue768";
     }
 
     private void tbPlayTrack_OnPointerExited(object sender, PointerRoutedEventArgs e) {
@@ -444,15 +438,15 @@ namespace was.droidtransfer.features.music {
       TrackDetail track = originalSource.DataContext as TrackDetail;
       if (track is null)
         return;
-      if (!track.IsAvailable)
+      if (!track.IsAbleToPerformOperations)
         return;
 
       FontIcon child = (FontIcon)((Grid)originalSource.Child).FindName("PlayIcon");
-      TrackDetail currentTrack = Music.Instance.Current;
+      TrackDetail currentTrack = MusicPlayback.LoadedTrack;
       // Leaving a row restores the resting glyph: by pause state for the current track, empty for
       // others.
-      child.Glyph = currentTrack is not null && track.Id == currentTrack.Id
-        ? Music.Instance.State == MusicPlaybackState.Paused ? "\uebe6" : "\uebf2"
+      child.Glyph = currentTrack is not null && track.DatabaseId == currentTrack.DatabaseId
+        ? MusicPlayback.PlaybackState == MusicPlaybackState.Paused ? "\uebe6" : "\uebf2"
         : "";
     }
 
@@ -462,24 +456,24 @@ namespace was.droidtransfer.features.music {
 
       if (originalSource.DataContext is not TrackDetail track)
         return;
-      if (!track.IsAvailable)
+      if (!track.IsAbleToPerformOperations)
         return;
 
-      TrackDetail curTrack = Music.Instance.Current;
-      if (curTrack is not null && track.Id == curTrack.Id) {
-        if (Music.Instance.State == MusicPlaybackState.Paused) {
-          Music.Instance.Resume();
+      TrackDetail curTrack = MusicPlayback.LoadedTrack;
+      if (curTrack is not null && track.DatabaseId == curTrack.DatabaseId) {
+        if (MusicPlayback.PlaybackState == MusicPlaybackState.Paused) {
+          MusicPlayback.Resume();
           originalSource.Glyph = "\ue34a";
         }
         else {
-          Music.Instance.Pause();
+          MusicPlayback.Pause();
           originalSource.Glyph = "\ue34c";
         }
       }
       else {
         originalSource.Glyph = "\ue34a";
         (IEnumerable<TrackDetail> t, int i) = GetTracksForPlayback(track);
-        Music.Instance.PlayTracks(t, i);
+        MusicPlayback.Play(t, i);
       }
     }
 
@@ -499,10 +493,10 @@ namespace was.droidtransfer.features.music {
       // strings must stay identical.
       if (mf.Items.FirstOrDefault(i => i.Name == "TrackFlyoutPlaybackItem") is not MenuFlyoutItem playbackControlItem)
         return;
-      if (Music.Instance.State == MusicPlaybackState.Playing) {
-        TrackDetail oldTrack = Music.Instance.Current;
+      if (MusicPlayback.PlaybackState == MusicPlaybackState.Playing) {
+        TrackDetail oldTrack = MusicPlayback.LoadedTrack;
         if (oldTrack is not null && TrackListView.SelectedItems.OfType<TrackDetail>()
-                                                 .Any(t => t.Id == oldTrack.Id)) {
+                                                 .Any(t => t.DatabaseId == oldTrack.DatabaseId)) {
           playbackControlItem.Text = "Pause current track";
           ((FontIcon)playbackControlItem.Icon).Glyph = "\ue768";
           return;
@@ -520,12 +514,27 @@ namespace was.droidtransfer.features.music {
       // The action is chosen by the text FlyoutMenu_Opening set, not by playback state at click
       // time.
       if (item.Text == "Pause current track") {
-        Music.Instance.Pause();
+        MusicPlayback.Pause();
       }
       else {
         PlaySelectedTracks();
       }
     }
+
+    /// <summary>
+    /// Stays false: the list is filled in one step by DisplayTracks.
+    /// </summary>
+    public bool IsLoadingContainerChildren { get; private set; }
+
+    private void PlaySelectedTracks() {
+      List<TrackDetail> selected = TrackListView.SelectedItems.OfType<TrackDetail>().Where(t => t.IsAbleToPerformOperations).ToList();
+      if (selected.Count > 0)
+        MusicPlayback.Play(selected);
+    }
+
+    private void TracksPlayAll_OnClick() => MusicPlayback.Play(GetTracksForPlayback(null).Item1);
+
+    private void TracksShuffleAll_OnClick() => MusicPlayback.Play(GetTracksForPlayback(null).Item1.OrderBy(_ => Random.Shared.Next()).ToList());
 
     private void TracksPlayAll_OnClick(object sender, RoutedEventArgs e) => TracksPlayAll_OnClick();
 
@@ -566,7 +575,7 @@ namespace was.droidtransfer.features.music {
     private void Events_OnPropertyChange(object e, PropertyChangedEventArgs x) {
       void UpdateHighlightIcon() {
         // Captures the current track when the event fires, before the enqueued update runs.
-        if (Music.Instance.Current is not { } newTrack) return;
+        if (MusicPlayback.LoadedTrack is not { } newTrack) return;
 
         // Use try/catch to just fail silently for errors due to rapid changes in data source
         try {
@@ -582,7 +591,7 @@ namespace was.droidtransfer.features.music {
             return;
           
           FontIcon icon = (FontIcon)((Grid)((Border)container.ContentTemplateRoot).Child).FindName("PlayIcon");
-          icon.Glyph = Music.Instance.State switch {
+          icon.Glyph = MusicPlayback.PlaybackState switch {
             MusicPlaybackState.Stopped => "",
             MusicPlaybackState.Paused => "\uebe6",
             _ => "\uebf2"
@@ -592,7 +601,7 @@ namespace was.droidtransfer.features.music {
 
       // Only playback state changes refresh the icon. Other property changes on the player are
       // ignored.
-      if (x.PropertyName == "State")
+      if (x.PropertyName == nameof(MusicPlayback.PlaybackState))
         UpdateHighlightIcon();
     }
 

@@ -18,31 +18,31 @@ using Microsoft.UI.Xaml.Navigation;
 using System.Runtime.InteropServices.WindowsRuntime;
 using was.android.connect.common;
 using was.azure.applicationinsights;
+using was.droidtransfer.features.music.audio;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.export;
 using was.droidtransfer.features.music.removal;
-using was.droidtransfer.features.preferences;
+using was.droidtransfer.features.music.sync.iTunes;
 using was.droidtransfer.features.utilities;
-using was.logging;
 using static was.droidtransfer.features.data.MediaFileExtensions;
 
 namespace was.droidtransfer.features.music;
 
 public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotifyPropertyChanged
 {
-    private async void ImportFolder_Click(object sender, RoutedEventArgs e)
+    private async void ImportFiles_Click(object sender, RoutedEventArgs e)
     {
-        ApplicationInsights.TrackEvent(nameof(ImportFolder_Click));
+        ApplicationInsights.TrackEvent(nameof(ImportFiles_Click));
 
-        // Stop with no tracking beyond the event if the page guard refuses.
-        if (!PageGuard.CanProceed(this))
+        // Stop with no tracking beyond the event while import is not available.
+        if (!IsFileImportAvailable)
         {
             return;
         }
 
         // A licensed user always proceeds. Otherwise the trial allowance for this key is checked
         // with an amount of 1, and the picker only opens if it allows that.
-        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(nameof(Properties.ApplicationInsightsKeys.AllowMusicImport), 1);
+        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey, 1);
 
         if (!valid)
         {
@@ -51,19 +51,19 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         }
 
         var files = await PickFilePaths(AudioExtensions, PickerLocationId.Desktop);
-        await FileImportService.DoImport(this, files);
+        await ImportFilesAsync(files);
     }
 
-    private async void ImportFiles_Click(object sender, RoutedEventArgs e)
+    private async void ImportFolder_Click(object sender, RoutedEventArgs e)
     {
-        ApplicationInsights.TrackEvent(nameof(ImportFiles_Click));
+        ApplicationInsights.TrackEvent(nameof(ImportFolder_Click));
 
-        if (!PageGuard.CanProceed(this))
+        if (!IsFileImportAvailable)
         {
             return;
         }
 
-        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(nameof(Properties.ApplicationInsightsKeys.AllowMusicImport), 1);
+        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey, 1);
 
         if (!valid)
         {
@@ -90,21 +90,21 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                 var files = storageFiles.Where(f => !f.Name.Contains(Properties.Resources.CreatedByDroidTransferExtension))
                     .Select(f => f.Path);
 
-                await FileImportService.DoImport(this, files);
+                await ImportFilesAsync(files.ToList());
             }
         }
     }
 
     private async void ReloadMusic_Click(object sender, RoutedEventArgs e)
     {
-        ApplicationInsights.TrackEvent(StringTable.Get(31953));
-        await ListReloader.Reload(this);
+        ApplicationInsights.TrackEvent(StringTable.Lookup(31953));
+        await RefreshContentAsync();
     }
 
     private async void RefreshAlbums_Click(object sender, RoutedEventArgs e)
     {
-        ApplicationInsights.TrackEvent(StringTable.Get(27649));
-        await AlbumRefreshService.Refresh(this);
+        ApplicationInsights.TrackEvent(StringTable.Lookup(27649));
+        RefreshContent();
     }
 
     private async void ExportToWindows_Click(object sender, RoutedEventArgs e)
@@ -115,10 +115,10 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         {
             // ToList takes a single snapshot, so the count check and the transfer use the same
             // entries.
-            var musicEntries = AudioEntryProvider.GetAvailableMusicEntries()?.ToList();
+            var musicEntries = MusicLibrary.AllEntries?.ToList();
             if (musicEntries != null && musicEntries.Count != 0)
             {
-                var destination = await GetDestinationFolderPath(Properties.ApplicationInsightsKeys.LastMusicTransferDirectory, PickerLocationId.Desktop);
+                var destination = await GetDestinationFolderPath(suggestedStartLocation: PickerLocationId.Desktop);
                 if (destination != null)
                 {
                     // External storage is enabled, with its dialogs, while the main grid is still
@@ -129,7 +129,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                     rootGrid.Visibility = Visibility.Collapsed;
                     syncPage.Visibility = Visibility.Visible;
 
-                    await MusicListBuilder.DoTransfer(syncPage, musicEntries, AndroidClient, destination);
+                    await syncPage.BeginLocalSync(musicEntries, AndroidClient, destination);
                 }
             }
         }
@@ -140,9 +140,9 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         ApplicationInsights.TrackEvent(nameof(DownloadPlaylist_Click));
 
         // Downloading also requires storage to be available; otherwise the click does nothing.
-        if (AndroidClient != null && StorageAvailability.IsAvailable())
+        if (AndroidClient != null && ITunesWrapper.IsInstalled)
         {
-            var musicEntries = AudioEntryProvider.GetAvailableMusicEntries()?.ToList();
+            var musicEntries = MusicLibrary.AllEntries?.ToList();
             if (musicEntries != null && musicEntries.Count != 0)
             {
                 await ExternalStorageUtilities.TryEnableExternalStorge(AndroidClient, sdCardDetectedDialog, externalPermissionsRequestedDialog);
@@ -150,7 +150,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                 rootGrid.Visibility = Visibility.Collapsed;
                 syncPage.Visibility = Visibility.Visible;
 
-                await MusicListLoader.DoTransfer(syncPage, musicEntries, AndroidClient);
+                await syncPage.BeginITunesSync(musicEntries, AndroidClient);
             }
         }
     }
@@ -171,10 +171,77 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                 // If the frame shows any other page, the typed text is dropped and no search runs.
                 if (contentFrame.Content is MusicContentPage musicContentPage)
                 {
-                    SearchQueryApplier.Search(musicContentPage, sender.Text);
-                    ListRefresher.RefreshLocalMusic(this);
+                    musicContentPage.SearchQuery = sender.Text;
+                    OnListCompleted();
                 }
             }
         }
     }
+
+    /// <summary>
+    /// Sets the first song sort option without raising OnTrackSortSelectionChanged, by
+    /// detaching the handler around the SelectedIndex assignment. Re-attaching after the
+    /// assignment also keeps a repeated call from subscribing twice.
+    /// </summary>
+    private void InitializeSortOptions()
+    {
+        songsSortBox.ItemsSource = new[] {
+            SortOptionLabels.SongSortOption1,
+            SortOptionLabels.SongSortOption2,
+            SortOptionLabels.SongSortOption3,
+            SortOptionLabels.SongSortOption4,
+            SortOptionLabels.SongSortOption5,
+            SortOptionLabels.SongSortOption6
+        };
+        songsSortBox.SelectionChanged -= OnTrackSortSelectionChanged;
+        songsSortBox.SelectedIndex = 0;
+        songsSortBox.SelectionChanged += OnTrackSortSelectionChanged;
+    }
+
+    /// <summary>
+    /// Same pattern for albums: index 0 is selected silently, then the handler is attached
+    /// once.
+    /// </summary>
+    private void InitializeFilterOptions()
+    {
+        albumsSortBox.ItemsSource = new[] {
+            SortOptionLabels.AlbumSortOption1,
+            SortOptionLabels.AlbumSortOption2,
+            SortOptionLabels.AlbumSortOption3,
+            SortOptionLabels.AlbumSortOption4
+        };
+        albumsSortBox.SelectionChanged -= OnAlbumSortSelectionChanged;
+        albumsSortBox.SelectedIndex = 0;
+        albumsSortBox.SelectionChanged += OnAlbumSortSelectionChanged;
+    }
+
+    private void ReloadPage()
+    {
+        OnListCompleted();
+    }
+
+    /// <summary>
+    /// async void, so any exception from InitializeMusicPlayback is not observed by the caller
+    /// and is raised on the synchronization context.
+    /// </summary>
+    private async void InitializeAsync()
+    {
+        await InitializeMusicPlayback();
+    }
+
+    /// <summary>
+    /// Hands the player what it needs to load and report tracks: the page's dispatcher queue, the
+    /// reader for album art and the phone client.
+    /// </summary>
+    private Task InitializeMusicPlayback()
+    {
+        MusicPlayback.DispatcherQueue = DispatcherQueue;
+        MusicPlayback.MusicReader = musicReader;
+        MusicPlayback.AndroidClient = AndroidClient;
+        return Task.CompletedTask;
+    }
+
+    private void OnLibraryChanged(object sender, EventArgs e) => OnListCompleted();
+
+    private async void CopyToPC_Click(object sender, RoutedEventArgs e) => await ExportMediaToTransferFolder();
 }

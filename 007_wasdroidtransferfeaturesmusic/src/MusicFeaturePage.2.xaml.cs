@@ -39,57 +39,6 @@ namespace was.droidtransfer.features.music
             return returnValue;
         }
 
-        /// <summary>
-        /// Sets the first song sort option without raising OnTrackSortSelectionChanged, by
-        /// detaching the handler around the SelectedIndex assignment. Re-attaching after the
-        /// assignment also keeps a repeated call from subscribing twice.
-        /// </summary>
-        private void InitializeSortOptions()
-        {
-            songsSortBox.ItemsSource = new[] {
-                SortOptionLabels.SongSortOption1,
-                SortOptionLabels.SongSortOption2,
-                SortOptionLabels.SongSortOption3,
-                SortOptionLabels.SongSortOption4,
-                SortOptionLabels.SongSortOption5,
-                SortOptionLabels.SongSortOption6
-            };
-            songsSortBox.SelectionChanged -= OnTrackSortSelectionChanged;
-            songsSortBox.SelectedIndex = 0;
-            songsSortBox.SelectionChanged += OnTrackSortSelectionChanged;
-        }
-
-        /// <summary>
-        /// Same pattern for albums: index 0 is selected silently, then the handler is attached
-        /// once.
-        /// </summary>
-        private void InitializeFilterOptions()
-        {
-            albumsSortBox.ItemsSource = new[] {
-                SortOptionLabels.AlbumSortOption1,
-                SortOptionLabels.AlbumSortOption2,
-                SortOptionLabels.AlbumSortOption3,
-                SortOptionLabels.AlbumSortOption4
-            };
-            albumsSortBox.SelectionChanged -= OnAlbumSortSelectionChanged;
-            albumsSortBox.SelectedIndex = 0;
-            albumsSortBox.SelectionChanged += OnAlbumSortSelectionChanged;
-        }
-
-        private void ReloadPage()
-        {
-            PageNotifier.Refresh(this);
-        }
-
-        /// <summary>
-        /// async void, so any exception from InitializeMusicPlayback is not observed by the caller
-        /// and is raised on the synchronization context.
-        /// </summary>
-        private async void InitializeAsync()
-        {
-            await InitializeMusicPlayback();
-        }
-
         [global::System.CodeDom.Compiler.GeneratedCode("Microsoft.UI.Xaml.Markup.Compiler", " 3.0.0.2605")]
         [global::System.Diagnostics.DebuggerNonUserCode]
         private static class ElementSetters
@@ -473,8 +422,8 @@ namespace was.droidtransfer.features.music
                     // converter feeds both title and artist. When the converter returns null, the
                     // second table string is shown instead, and an empty string if that is also
                     // null.
-                    ElementSetters.SetText(this.titleText, (global::System.String)this.GetResource("TrackTitleToNowPlayingLocalizedStringConverter").Convert(value, typeof(global::System.String), StringTable.Get(31517), null), StringTable.Get(31505));
-                    ElementSetters.SetText(this.artistText, (global::System.String)this.GetResource("TrackTitleToNowPlayingLocalizedStringConverter").Convert(value, typeof(global::System.String), StringTable.Get(30948), null), StringTable.Get(30967));
+                    ElementSetters.SetText(this.titleText, (global::System.String)this.GetResource("TrackTitleToNowPlayingLocalizedStringConverter").Convert(value, typeof(global::System.String), StringTable.Lookup(31517), null), StringTable.Lookup(31505));
+                    ElementSetters.SetText(this.artistText, (global::System.String)this.GetResource("TrackTitleToNowPlayingLocalizedStringConverter").Convert(value, typeof(global::System.String), StringTable.Lookup(30948), null), StringTable.Lookup(30967));
                 }
             }
 
@@ -511,7 +460,7 @@ namespace was.droidtransfer.features.music
                 {
                     // Position text and slider share one double. The slider value is set after the
                     // text, and in an active connector that assignment triggers PushSeekToPlayer.
-                    ElementSetters.SetText(this.positionText, (global::System.String)this.GetResource("PlaybackTimeSpanToPlaybackPositionFormedStringConverter").Convert(value, typeof(global::System.String), StringTable.Get(32688), null), null);
+                    ElementSetters.SetText(this.positionText, (global::System.String)this.GetResource("PlaybackTimeSpanToPlaybackPositionFormedStringConverter").Convert(value, typeof(global::System.String), StringTable.Lookup(32688), null), null);
                     ElementSetters.SetValue(this.seekSlider, value);
                 }
             }
@@ -524,7 +473,7 @@ namespace was.droidtransfer.features.music
                     // clamped by the slider itself, which in an active connector also pushes the
                     // clamped position back to the player.
                     ElementSetters.SetMaximum(this.seekSlider, value);
-                    ElementSetters.SetText(this.durationText, (global::System.String)this.GetResource("PlaybackTimeSpanToPlaybackTotalDurationFormedStringConverter").Convert(value, typeof(global::System.String), StringTable.Get(32117), null), null);
+                    ElementSetters.SetText(this.durationText, (global::System.String)this.GetResource("PlaybackTimeSpanToPlaybackTotalDurationFormedStringConverter").Convert(value, typeof(global::System.String), StringTable.Lookup(32117), null), null);
                 }
             }
 
@@ -599,7 +548,7 @@ namespace was.droidtransfer.features.music
                 {
                     // The maximum comes from a table string parsed as a double through
                     // XamlBindingHelper. That parse throws if the string does not form a number.
-                    ElementSetters.SetMaximum(this.seekSlider, (global::System.Double)global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Double), StringTable.Get(26284)));
+                    ElementSetters.SetMaximum(this.seekSlider, (global::System.Double)global::Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(global::System.Double), StringTable.Lookup(26284)));
                 }
             }
 
@@ -719,7 +668,7 @@ namespace was.droidtransfer.features.music
                         }
                         // Property names are compared with table strings, so a renamed property on
                         // the page no longer matches and its change is silently missed.
-                        if (propName == StringTable.Get(26258))
+                        if (propName == StringTable.Lookup(26258))
                         {
                             if (dataSource != null)
                             {
@@ -730,42 +679,42 @@ namespace was.droidtransfer.features.music
                                 bindings.RefreshPlaybackFlags(UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(26116))
+                        else if (propName == StringTable.Lookup(26116))
                         {
                             if (dataSource != null)
                             {
                                 bindings.SetControlsEnabled(dataSource.IsPlaybackControlsEnabled, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(26534))
+                        else if (propName == StringTable.Lookup(26534))
                         {
                             if (dataSource != null)
                             {
                                 bindings.SetControlsVisibility(dataSource.PlaybackControlsVisibility, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(26492))
+                        else if (propName == StringTable.Lookup(26492))
                         {
                             if (dataSource != null)
                             {
                                 bindings.SetSecondaryEnabled(dataSource.IsSecondaryControlsEnabled, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(26442))
+                        else if (propName == StringTable.Lookup(26442))
                         {
                             if (dataSource != null)
                             {
                                 bindings.SetSecondaryVisibility(dataSource.SecondaryControlsVisibility, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(26419))
+                        else if (propName == StringTable.Lookup(26419))
                         {
                             if (dataSource != null)
                             {
                                 bindings.SetRepeatEnabled(dataSource.IsRepeatEnabled, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(26610))
+                        else if (propName == StringTable.Lookup(26610))
                         {
                             if (dataSource != null)
                             {
@@ -822,35 +771,35 @@ namespace was.droidtransfer.features.music
                             }
                             return;
                         }
-                        if (propName == StringTable.Get(26384))
+                        if (propName == StringTable.Lookup(26384))
                         {
                             if (dataSource != null)
                             {
                                 bindings.UpdateFromTrack(dataSource.CurrentTrack, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(25828))
+                        else if (propName == StringTable.Lookup(25828))
                         {
                             if (dataSource != null)
                             {
                                 bindings.UpdateVolume(dataSource.Volume, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(25827))
+                        else if (propName == StringTable.Lookup(25827))
                         {
                             if (dataSource != null)
                             {
                                 bindings.UpdatePlaybackState(dataSource.PlaybackState, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(25841))
+                        else if (propName == StringTable.Lookup(25841))
                         {
                             if (dataSource != null)
                             {
                                 bindings.UpdatePosition(dataSource.PlaybackPosition, UpdateFlag);
                             }
                         }
-                        else if (propName == StringTable.Get(25794))
+                        else if (propName == StringTable.Lookup(25794))
                         {
                             if (dataSource != null)
                             {

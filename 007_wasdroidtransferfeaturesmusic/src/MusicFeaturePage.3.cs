@@ -11,36 +11,19 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Dispatching;
 
-using was.android.communication.common;
 using was.android.communication.client;
 using was.android.connect.common;
 using was.azure.applicationinsights;
-using was.ui.navigation;
 
 using was.droidtransfer.features.utilities;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.settings;
 using was.droidtransfer.features.dialogs;
-using was.droidtransfer.features.state;
-using was.droidtransfer.features.connectivity;
 using was.droidtransfer.features.copying;
-using was.droidtransfer.features.iphone;
-using was.droidtransfer.features.iphone.data;
-using was.droidtransfer.features.iphone.dialogs;
-using was.droidtransfer.features.iphone.musicexport;
-using was.droidtransfer.features.iphone.export;
-using was.droidtransfer.features.unplayable;
 using was.droidtransfer.features.music.data;
-using was.droidtransfer.features.music.activation;
 using was.droidtransfer.features.music.export;
-using was.droidtransfer.features.music.csvexport;
-using was.droidtransfer.features.music.dialogs;
-using was.droidtransfer.features.music.properties;
+using was.droidtransfer.features.music.options;
 using was.droidtransfer.features.music.removal;
-using was.droidtransfer.features.music.musicparsing;
-using was.droidtransfer.features.music.copying;
-using was.droidtransfer.features.music.trialmode;
-using was.droidtransfer.features.music.data.reregistration;
 
 using Windows.Foundation;
 using Windows.Storage.Pickers;
@@ -52,7 +35,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
 {
     private async Task DeleteTracks()
     {
-        if (!PageValidator.IsValid(this))
+        if (!AreFileOperationsAvailable)
             return;
 
         var mc = this.contentFrame.Content as MusicContentPage;
@@ -63,8 +46,8 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         if (androidClient == null)
             return;
 
-        var exportContainers = await ContainerExportProvider.GetExportContainers(mc, true);
-        var tracks = exportContainers.SelectMany(FilterHelpers.Instance.AsTracks).ToList();
+        var exportContainers = await mc.GetContainersForCopying(true);
+        var tracks = exportContainers.SelectMany(c => c).ToList();
 
         if (tracks.Count == 0)
             return;
@@ -94,9 +77,9 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         if (await ContentDialogManager.TryShowAsync(this.confirmDeleteDialog, ContentDialogPlacement.Popup, false, default) != ContentDialogResult.Primary)
             return;
 
-        var paths = tracks.Where(FilterHelpers.Instance.IsTrackTitleMatch).Select(FilterHelpers.Instance.GetTrackTitle);
+        var paths = tracks.Where(t => !string.IsNullOrEmpty(t.Path)).Select(t => t.Path);
 
-        // External storage permission is requested only when at least one track matches by title;
+        // External storage permission is requested only when at least one track has a path;
         // if the request is refused, nothing is deleted.
         if (paths.Any())
         {
@@ -116,13 +99,13 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
             if (this.importSource != null)
                 return;
 
-            removal = MusicTransferFactory.CreateRemover();
-            RemovalProgressBinder.Bind(removal, this.OnSyncProgressCompleted);
-            RemovalStatusBinder.Bind(removal, this.OnSyncProgressChanged);
-            RemovalItemBinder.Bind(removal, this.OnTrackSelectionChanged);
+            removal = new TrackRemover();
+            removal.ProgressChanged += this.OnSyncProgressCompleted;
+            removal.ItemProgressChanged += this.OnSyncProgressChanged;
+            removal.RemovalFinished += this.OnTrackSelectionChanged;
             this.importSource = removal;
 
-            PageNotifier.Notify(this);
+            OnListCompleted();
         }
 
         try
@@ -131,11 +114,11 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
 
             foreach (var track in tracks)
             {
-                TrackFavoriteSetter.Set(track, true);
-                MusicLibrary.favoriteTrackIds.Add((long)TrackIdResolver.Resolve(track));
+                track.IsMarkedForRemoval = true;
+                MusicLibrary.favoriteTrackIds.Add(track.DatabaseId);
             }
 
-            await TransferExecutor.ExecuteAsync(removal, tracks, androidClient);
+            await removal.RemoveTracksAsync(tracks, androidClient);
         }
         catch (OperationCanceledException) { }
         catch (Exception e)
@@ -155,15 +138,14 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         if (content == null)
             return Enumerable.Empty<Album>();
 
-        var albums = await AlbumQueryService.QueryAsync(ContentSourceResolver.Resolve(content), ContentQueryResolver.Resolve(content));
+        var albums = await MusicLibrary.LoadAlbumsAsync(content.GenreFilter, content.SearchQuery);
 
         // A null query result becomes an empty sequence, so callers never receive null.
         if (albums == null)
             return Enumerable.Empty<Album>();
 
-        // Albums are sorted in place using the key from AlbumSortKeyProvider before they are
-        // returned.
-        albums.Sort(AlbumSortComparerFactory.Create(AlbumSortKeyProvider.Get()));
+        // Albums are sorted in place using the saved album sort before they are returned.
+        albums.Sort(new AlbumComparer(MusicSortSettings.AlbumSort));
 
         return albums;
     }
@@ -174,19 +156,20 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         if (mc == null)
             return Enumerable.Empty<Artist>();
 
-        var artists = await ArtistQueryService.QueryAsync(ContentSourceResolver.Resolve(mc), ContentQueryResolver.Resolve(mc));
+        var artists = await MusicLibrary.LoadArtistsAsync(mc.GenreFilter, mc.SearchQuery);
 
         if (artists == null)
             return Enumerable.Empty<Artist>();
 
-        artists.Sort(ArtistComparerFactory.Create());
+        artists.Sort(new ArtistComparer());
 
         return artists;
     }
 
     private async Task ExportMediaToTransferFolder()
     {
-        var copyContext = CopyJobContextFactory.Create();
+        string outputPath;
+        MusicExportWorker exportService;
 
         // Early exit while another transfer owns importSource; this check is repeated under the
         // lock further down.
@@ -208,10 +191,10 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                     new Dictionary<string, string>() { { nameof(this.contentFrame.Content), this.contentFrame.Content?.GetType().Name ?? string.Empty } });
             return;
         }
-        var exportContainers = await ContainerExportProvider.GetExportContainers(mc, false);
+        var exportContainers = await mc.GetContainersForCopying(false);
 
         // Nothing is copied when there are no containers or none of them has a media list.
-        if (!exportContainers.Any() || exportContainers.All(t => t.ExportableMedias == null))
+        if (!exportContainers.Any() || exportContainers.All(t => t.IsEmpty))
             return;
 
         if (!this.DetermineLicenseValid())
@@ -219,7 +202,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
             // Trial users are checked against the total number of exportable media across all
             // containers, with a null media list counting as zero.
             if (!TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey,
-                exportContainers.Sum(t => t.ExportableMedias != null ? t.ExportableMedias.Count() : 0)))
+                exportContainers.Sum(t => t.Count)))
             {
                 var remaining = TokenAllowance.GetAllowanceForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
 
@@ -235,11 +218,11 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         // The save path comes either from a folder picker or from settings; a cancelled picker
         // gives null, and the copy is then abandoned.
         if (SettingsCopyToPCPage.AlwaysSelectSavePathOnSave)
-            copyContext.outputPath = await FeaturePage.GetDestinationFolderPath(MusicContentPageBase.ActiveTransferGroupName1stVariant, PickerLocationId.Desktop);
+            outputPath = await FeaturePage.GetDestinationFolderPath(suggestedStartLocation: PickerLocationId.Desktop);
         else
-            copyContext.outputPath = SettingsCopyToPCPage.SavePath;
+            outputPath = SettingsCopyToPCPage.SavePath;
 
-        if (copyContext.outputPath == null)
+        if (outputPath == null)
             return;
 
         object tpdlock = this.navigationLock;
@@ -251,12 +234,12 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
             // first.
             if (this.importSource != null)
                 return;
-            copyContext.exportService = CopyJobFactory.Create(client, exportContainers);
-            copyContext.exportService.OnStartCopyingItem += this.HandleCopyStarted;
-            copyContext.exportService.OnAllItemsCopied += this.HandleAllItemsCopied;
-            this.importSource = copyContext.exportService;
+            exportService = new MusicExportWorker(client, exportContainers);
+            exportService.OnStartCopyingItem += this.OnCopyCompleted;
+            exportService.OnAllItemsCopied += this.OnCopyOperationStopped;
+            this.importSource = exportService;
 
-            PageNotifier.Notify(this);
+            OnListCompleted();
         }
 
         try
@@ -272,20 +255,19 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
 
                 try
                 {
-                    // Initialization is queued onto the progress controller's own dispatcher queue
-                    // rather than awaited, so the export below starts without waiting for it; only
-                    // the enqueue call is guarded here.
-                    this.copyProgressController.DispatcherQueue.TryEnqueue(this.InitializeAsync);
+                    // The progress display is started through the page's dispatcher queue rather
+                    // than awaited, so the export below starts without waiting for it; only the
+                    // enqueue call is guarded here.
+                    this.OnStartCopy(exportService, new CopyEventArgs(outputPath));
                 }
                 catch (OperationCanceledException) { }
 
-                var options = MusicExportOptionsFactory.Create(ExportSourceProvider.Get());
-                ExportOverwriteConfigurer.Set(options, SettingsCopyToPCPage.OverwriteExistingFiles);
-                ExportDestinationConfigurer.Set(options, ExportDestinationProvider.Get());
-                copyContext.Options = options;
+                var options = new MusicExportOptions(MusicSettingsPage.ExportFileStructure);
+                options.AllowsOverwrite = SettingsCopyToPCPage.OverwriteExistingFiles;
+                options.ExportMusicArtwork = MusicSettingsPage.ExportMusicArtwork;
 
                 // The export runs on a thread-pool thread so the UI thread stays responsive.
-                await Task.Run(copyContext.RunExportAsync);
+                await Task.Run(() => exportService.ExportAllAsync(outputPath, options));
             }
             catch (OperationCanceledException) { }
             catch (Exception e)
@@ -298,7 +280,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
             // The finally block releases importSource and notifies the page even when the export
             // throws or is cancelled, so a new transfer can start afterwards.
             this.importSource = null;
-            PageNotifier.Notify(this);
+            OnListCompleted();
 
             // The phone is told to leave single-file transfer mode only while still connected; the
             // flag was set to true before the copy and is reset to false here.

@@ -8,40 +8,43 @@ using was.android.connect.common;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.copying;
 using was.droidtransfer.features.dialogs;
+using was.android.communication.client;
+using was.droidtransfer.features.music.data;
+using was.droidtransfer.features.music.data.readers;
 using was.droidtransfer.features.music.export;
 using was.droidtransfer.features.settings;
 
 namespace was.droidtransfer.features.music
 {
-    public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotifyPropertyChanged, global::Microsoft.UI.Xaml.Markup.IComponentConnector
+    public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotifyPropertyChanged
     {
         /// <summary>
-        /// Subscribes to library, selection and connection events before the load starts, so
-        /// changes that arrive while the library is still loading are not missed.
+        /// Subscribes to library, playback and connection events before the load starts, so
+        /// changes that arrive while the library is still loading are not missed. The navigation
+        /// page hands the client in; null (a reload) keeps the client the page already has.
         /// </summary>
-        private async void OnLoaded(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
+        public async void LoadFeatureData(object dataExtract)
         {
+            AndroidClient = dataExtract as AndroidClient ?? AndroidClient;
             if (AndroidClient != null)
             {
-                WindowsMediaPlayerService.IsWindowsMediaPlayerInstalled(AndroidClient);
+                MusicContentPage.AppDispatcherQueue = DispatcherQueue;
+                MusicPlayback.TrackThumbnailLoaded += OnBitmapReceived;
 
-                PageSelectionProvider.GetSelection(this).Initialize(DispatcherQueue);
-                PageSelectionProvider.GetSelection(this).ArtworkLoaded += OnArtworkLoaded;
-
-                MusicLibraryEvents.MediaSelectionChanged += OnMediaSelectionChanged;
-                MusicLibraryEvents.SelectedTracksChanged += OnSelectedItemsChanged;
-                MusicLibraryEvents.LibraryChanged += OnLibraryChanged;
+                MusicContentPage.RequestedPlayback += OnAddToPlaylistRequested;
+                MusicLibrary.LibraryChanged += OnLibraryChanged;
 
                 AndroidClient.OnDeviceConnectionLostEvent += OnCopyStateChanged;
 
                 FeatureLoadStatus = EFeatureLoadStatus.Loading;
 
-                musicReader = new MusicFeatureViewModel(AndroidClient);
+                musicReader = new MusicReader(AndroidClient);
+                InitializeAsync();
 
                 songsSortBox.DispatcherQueue.TryEnqueue(InitializeSortOptions);
                 albumsSortBox.DispatcherQueue.TryEnqueue(InitializeFilterOptions);
 
-                // If this task throws, the exception escapes an async void handler and
+                // If this task throws, the exception escapes an async void method and
                 // FeatureLoadStatus stays Loading.
                 loadTask = HandleMusicAppTypeAvailabilityAsync();
 
@@ -52,17 +55,18 @@ namespace was.droidtransfer.features.music
                     isMusicAvailableOnTheDevice = await loadTask;
                 }
 
-                // Reports a failed load, not an empty page, when the device has no music library.
-                FeatureLoadStatus = isMusicAvailableOnTheDevice
-                    ? EFeatureLoadStatus.Loaded
-                    : EFeatureLoadStatus.InitializionFailed;
+                // Reports a failed load when the library could not be read, and an empty page when
+                // it holds no tracks.
+                FeatureLoadStatus = !isMusicAvailableOnTheDevice
+                    ? EFeatureLoadStatus.Error
+                    : MusicLibrary.AllEntries?.Count > 0 ? EFeatureLoadStatus.Loaded : EFeatureLoadStatus.EmptyData;
             }
             else
             {
-                ApplicationInsights.TrackTrace($"MusicFeaturePage.OnLoaded: AndroidClient is null. Fatal Error.", SeverityLevel.Error,
+                ApplicationInsights.TrackTrace($"MusicFeaturePage.LoadFeatureData: AndroidClient is null. Fatal Error.", SeverityLevel.Error,
                     new Dictionary<string, string>() { { "Reason", "AndroidClient instance passed to the service is null." } });
 
-                FeatureLoadStatus = EFeatureLoadStatus.InitializionFailed;
+                FeatureLoadStatus = EFeatureLoadStatus.Error;
             }
         }
 
@@ -82,23 +86,23 @@ namespace was.droidtransfer.features.music
             {
                 if (AndroidClient != null)
                 {
-                    await AndroidClient.SendAsync(new AndroidRequest(StringTable.Get(32618), new object[] { StringTable.Get(32563), true }));
+                    await AndroidClient.SendAsync(new AndroidRequest(StringTable.Lookup(32618), new object[] { StringTable.Lookup(32563), true }));
                 }
 
-                isMusicAvailableOnTheDevice = await MediaProviderCommands.IsMusicLibraryAvailableAsync();
+                isMusicAvailableOnTheDevice = await MusicReader.LoadMusicAsync();
 
                 if (isMusicAvailableOnTheDevice)
                 {
                     genres = new List<string>()
                     {
-                        ALL_PLAYLISTS_AND_GENRES
+                        Strings.Resources.ALL_PLAYLISTS_AND_GENRES
                     };
 
-                    var list = await MediaProviderCommands.GetListOfGenresAsync();
+                    var list = await MusicReader.GetAllGenresAsync();
 
                     if (list != null)
                     {
-                        AppleMusicEnvConfig.Instance.InsertGenres(list);
+                        MusicLibrary.Genres = list;
                         // The sort is case-insensitive and treats a null genre as an empty string,
                         // so null entries sort first instead of throwing. The "all" entry stays at
                         // index 0 because it is added before the sorted range.
@@ -123,7 +127,7 @@ namespace was.droidtransfer.features.music
                 // switched on.
                 if (AndroidClient != null)
                 {
-                    await AndroidClient.SendAsync(new AndroidRequest(StringTable.Get(32618), new object[] { StringTable.Get(32563), false }));
+                    await AndroidClient.SendAsync(new AndroidRequest(StringTable.Lookup(32618), new object[] { StringTable.Lookup(32563), false }));
                 }
             }
 
@@ -132,6 +136,8 @@ namespace was.droidtransfer.features.music
 
         private void OnCopyCompleted(object sender, global::was.droidtransfer.features.copying.CopyEventArgs e)
         {
+            // Each started track uses one unit of the trial copy allowance.
+            TokenAllowance.DecrementCountForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
             DispatcherQueue.TryEnqueue(async () =>
             {
                 // The fade-in runs only on the transition from collapsed to visible; later
@@ -145,7 +151,7 @@ namespace was.droidtransfer.features.music
 
                 // Progress is set from the item index, so the bar shows e.g. 3 of 10 when
                 // ItemIndex is 3 and MaximumItemIndex is 10.
-                await ForceRelayoutAsync(commandBar, fadeInMilliseconds: -1, fadeIn: wasCollapsed);
+                await ForceRelayoutAsync(commandBar, -1, wasCollapsed);
             });
         }
 
@@ -162,7 +168,7 @@ namespace was.droidtransfer.features.music
                 copyProgressController.ProgressMaximumValue = 1;
                 copyProgressController.ProgressValue = 0;
 
-                await ForceRelayoutAsync(commandBar, fadeInMilliseconds: -1, fadeIn: wasCollapsed);
+                await ForceRelayoutAsync(commandBar, -1, wasCollapsed);
             });
         }
 
@@ -176,7 +182,7 @@ namespace was.droidtransfer.features.music
             {
                 copyProgressController.Reset();
 
-                await ForceRelayoutAsync(commandBar, fadeInMilliseconds: 400, fadeIn: true);
+                await ForceRelayoutAsync(commandBar, 400, true);
 
                 commandBar?.UpdateLayout();
             });
@@ -194,8 +200,8 @@ namespace was.droidtransfer.features.music
                     if (container != null)
                     {
                         string copyCompleteMessage = FeaturePage.CreateCopyCompleteMessage<MusicExportContainer>(container,
-                            c => c.Any(),
-                            c => c.Count());
+                            Properties.Resources.Track,
+                            Properties.Resources.Tracks);
 
                         if (copyCompleteMessage != null)
                         {
@@ -207,7 +213,7 @@ namespace was.droidtransfer.features.music
                 }
 
                 // Only suggest reviews when the entire batch was successful
-                if (e.CopyStatus != global::was.droidtransfer.features.copying.ECopyStatus.Failed && container != null &&
+                if (e.CopyStatus != global::was.droidtransfer.features.copying.ECopyStatus.Fail && container != null &&
                     container.SuccessCount > 0 && container.FailureCount == 0)
                 {
                     await StoreRatings.RequestUserRatingAsync();

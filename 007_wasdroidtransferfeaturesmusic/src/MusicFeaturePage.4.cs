@@ -15,13 +15,10 @@ using was.android.communication.client;
 using was.android.connect.common;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.data;
-using was.droidtransfer.features.Interfaces;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.removal;
 using was.droidtransfer.features.music.upload;
-using was.droidtransfer.features.music.upload.playlist;
 using was.droidtransfer.features.utilities;
-using was.interop.windows.native;
 
 namespace was.droidtransfer.features.music
 {
@@ -33,10 +30,10 @@ namespace was.droidtransfer.features.music
         private async void LoadArtists(MusicContentArtistsPage page)
         {
             MusicContentArtistsPage artistsPage = page;
-            IEnumerable<Artist> artists = await ArtistQuery.GetArtistsAsync(this);
-            ArtistCache.SetArtists(artistsPage, artists);
+            IEnumerable<Artist> artists = await GetArtists();
+            artistsPage.DisplayArtists(artists);
 
-            PageNotifier.Notify(this);
+            OnListCompleted();
         }
 
         private async Task ImportFilesAsync(IEnumerable<string> files)
@@ -51,9 +48,9 @@ namespace was.droidtransfer.features.music
 
             // Without a valid license, the whole batch must fit in the remaining trial allowance;
             // a batch of 5 with 3 copies left is refused outright, not partly copied.
-            if (!DetermineLicenseValid() && !TokenAllowance.IsAllowedForKey(StringTable.Get(24694), count))
+            if (!DetermineLicenseValid() && !TokenAllowance.IsAllowedForKey(StringTable.Lookup(24694), count))
             {
-                int allowance = TokenAllowance.GetAllowanceForKey(StringTable.Get(24694));
+                int allowance = TokenAllowance.GetAllowanceForKey(StringTable.Lookup(24694));
                 // An allowance of zero passes null, so the dialog shows without the count-specific
                 // message.
                 await ShowTrialModeDialogAsync(allowance > 0 ? string.Format(TrialModeMediaCopyLimitReachedFormat, allowance) : null);
@@ -78,16 +75,16 @@ namespace was.droidtransfer.features.music
 
                 // An upload already in progress is reused, so a second drop of files joins the
                 // same uploader instead of starting a parallel one.
-                uploader = importSource as MusicUploader ?? UploadSessionFactory.Create();
+                uploader = importSource as MusicUploader ?? new MusicUploader();
                 // Handlers are attached under navigationLock so that importSource and its
                 // subscriptions are always set together; OnTrackListChanged detaches them and
                 // clears importSource when the upload ends.
-                UploadProgressBinder.Subscribe(uploader, new ProgressEventHandler(OnCopyProgressCompleted));
-                UploadStatusBinder.Subscribe(uploader, new ProgressEventHandler(OnCopyProgressChanged));
-                UploadItemBinder.Subscribe(uploader, new OperationChangedHandler(OnTrackListChanged));
+                uploader.Progress += new ProgressEventHandler(OnCopyProgressCompleted);
+                uploader.FileProgress += new ProgressEventHandler(OnCopyProgressChanged);
+                uploader.UploadFinished += new OperationChangedHandler(OnTrackListChanged);
                 importSource = uploader;
 
-                PageNotifier.Notify(this);
+                OnListCompleted();
             }
 
             try
@@ -95,8 +92,8 @@ namespace was.droidtransfer.features.music
                 // External storage is enabled before the request and upload so that tracks can
                 // target an SD card if one was detected.
                 await ExternalStorageUtilities.TryEnableExternalStorge(client, sdCardDetectedDialog, externalPermissionsRequestedDialog);
-                await client.SendAsync(new AndroidRequest(StringTable.Get(27388), new object[] { StringTable.Get(27332), true }));
-                await UploadRunner.RunAsync(uploader, files, client);
+                await client.SendAsync(new AndroidRequest(StringTable.Lookup(27388), new object[] { StringTable.Lookup(27332), true }));
+                await uploader.EnqueueFiles(files, client);
             }
             catch (OperationCanceledException)
             {
@@ -118,20 +115,20 @@ namespace was.droidtransfer.features.music
 
             // Unsubscribing first stops late progress events from reaching the page after removal
             // ends; importSource is then cleared so a new import can start.
-            RemovalProgressBinder.Unsubscribe(remover, new ProgressEventHandler(OnSyncProgressCompleted));
-            RemovalStatusBinder.Unsubscribe(remover, new ProgressEventHandler(OnSyncProgressChanged));
-            RemovalItemBinder.Unsubscribe(remover, new OperationChangedHandler(OnTrackSelectionChanged));
+            remover.ProgressChanged -= new ProgressEventHandler(OnSyncProgressCompleted);
+            remover.ItemProgressChanged -= new ProgressEventHandler(OnSyncProgressChanged);
+            remover.RemovalFinished -= new OperationChangedHandler(OnTrackSelectionChanged);
             importSource = null;
 
             if (AndroidClient != null)
             {
-                await AndroidClient.SendAsync(new AndroidRequest(StringTable.Get(24807), new object[] { StringTable.Get(24747), false }));
+                await AndroidClient.SendAsync(new AndroidRequest(StringTable.Lookup(24807), new object[] { StringTable.Lookup(24747), false }));
             }
 
             // Favorites are cleared before the rescan so that ids of removed tracks do not survive
             // into the rebuilt library.
             MusicLibrary.favoriteTrackIds.Clear();
-            await FolderScanner.ScanAsync(this);
+            await RefreshContentAsync();
 
             // The progress bar is reset only after the rescan, so it stays visible while the
             // library reloads.
@@ -139,11 +136,11 @@ namespace was.droidtransfer.features.music
             await ForceRelayoutAsync(commandBar, 400, true);
             commandBar?.UpdateLayout();
 
-            PageNotifier.Notify(this);
+            OnListCompleted();
 
-            ApplicationInsights.TrackTrace(StringTable.Get(24669), SeverityLevel.Information, new Dictionary<string, string>
+            ApplicationInsights.TrackTrace(StringTable.Lookup(24669), SeverityLevel.Information, new Dictionary<string, string>
             {
-                [StringTable.Get(24625)] = TrackInfoFormatter.GetCount(e).ToString()
+                [StringTable.Lookup(24625)] = e.Items.Count().ToString()
             });
         }
 
@@ -161,12 +158,12 @@ namespace was.droidtransfer.features.music
 
             FeatureFlags.FilesModified = true;
 
-            TrackDetail selectedTrack = SelectedTrackFinder.Find(PageSelectionProvider.GetCurrentPage(this));
-            // When the track being processed is the one currently selected, its page is
-            // invalidated so its detail view reflects the change.
-            if (selectedTrack != null && (e.Status?.Equals(SongNameReader.GetName(selectedTrack)) ?? false))
+            TrackDetail selectedTrack = MusicPlayback.LoadedTrack;
+            // When the track being processed is the one loaded in the player, playback is
+            // stopped so the removed track is no longer played.
+            if (selectedTrack != null && (e.Status?.Equals(selectedTrack.TrackName) ?? false))
             {
-                PageInvalidator.Invalidate(PageSelectionProvider.GetCurrentPage(this));
+                MusicPlayback.Stop();
             }
         }
 
@@ -176,14 +173,25 @@ namespace was.droidtransfer.features.music
             copyProgressController.Visibility = Visibility.Visible;
             copyProgressController.ProgressMaximumValue = e.Target;
             copyProgressController.ProgressValue = e.Progress;
-            copyProgressController.ProgressString = ProgressTextProvider2.GetText();
+            copyProgressController.ProgressString = e.Status ?? string.Empty;
 
             await ForceRelayoutAsync(commandBar, -1, wasCollapsed);
 
             if (AndroidClient != null)
             {
-                await AndroidClient.SendAsync(new AndroidRequest(StringTable.Get(24778), new object[] { StringTable.Get(24737), true }));
+                await AndroidClient.SendAsync(new AndroidRequest(StringTable.Lookup(24778), new object[] { StringTable.Lookup(24737), true }));
             }
+        }
+
+        private async void OnCopyProgressCompleted(object sender, ProgressEventArgs e)
+        {
+            bool wasCollapsed = copyProgressController.Visibility == Visibility.Collapsed;
+            copyProgressController.Visibility = Visibility.Visible;
+            copyProgressController.ProgressMaximumValue = e.Target;
+            copyProgressController.ProgressValue = e.Progress;
+            copyProgressController.ProgressString = e.Status ?? string.Empty;
+
+            await ForceRelayoutAsync(commandBar, -1, wasCollapsed);
         }
 
         private async void OnCopyProgressChanged(object sender, ProgressEventArgs e)
@@ -200,7 +208,7 @@ namespace was.droidtransfer.features.music
 
             // Each progress event spends one unit of the trial allowance, so the allowance drops
             // per copied track rather than per batch.
-            TokenAllowance.DecrementCountForKey(StringTable.Get(24749), 1);
+            TokenAllowance.DecrementCountForKey(StringTable.Lookup(24749), 1);
         }
 
         private async void OnTrackListChanged(object sender, StringSequenceHolder e)
@@ -213,25 +221,25 @@ namespace was.droidtransfer.features.music
 
             // Detaches the same three handlers attached in ImportFilesAsync; the upload is
             // finished once this runs, so importSource is released.
-            UploadProgressDetacher.Unsubscribe(uploader, new ProgressEventHandler(OnCopyProgressCompleted));
-            UploadStatusDetacher.Unsubscribe(uploader, new ProgressEventHandler(OnCopyProgressChanged));
-            UploadItemDetacher.Unsubscribe(uploader, new OperationChangedHandler(OnTrackListChanged));
+            uploader.Progress -= new ProgressEventHandler(OnCopyProgressCompleted);
+            uploader.FileProgress -= new ProgressEventHandler(OnCopyProgressChanged);
+            uploader.UploadFinished -= new OperationChangedHandler(OnTrackListChanged);
             importSource = null;
 
             if (AndroidClient != null)
             {
-                await AndroidClient.SendAsync(new AndroidRequest(StringTable.Get(24767), new object[] { StringTable.Get(24711), false }));
+                await AndroidClient.SendAsync(new AndroidRequest(StringTable.Lookup(24767), new object[] { StringTable.Lookup(24711), false }));
             }
 
-            await FolderScanner.ScanAsync(this);
+            await RefreshContentAsync();
 
             copyProgressController.Reset();
             await ForceRelayoutAsync(commandBar, 400, true);
             commandBar?.UpdateLayout();
 
-            ApplicationInsights.TrackTrace(StringTable.Get(24733), SeverityLevel.Information, new Dictionary<string, string>
+            ApplicationInsights.TrackTrace(StringTable.Lookup(24733), SeverityLevel.Information, new Dictionary<string, string>
             {
-                [StringTable.Get(24652)] = TrackInfoFormatter.GetCount(e).ToString()
+                [StringTable.Lookup(24652)] = e.Items.Count().ToString()
             });
         }
         #endregion Events Handlers

@@ -1,16 +1,11 @@
-using was.std.android.connect.client;
-using was.droidtransfer.core.interfaces;
 using was.azure.applicationinsights;
-using was.droidtransfer.core;
 using was.droidtransfer.features.data;
 using was.droidtransfer.features.music.data;
+using was.droidtransfer.features.music.data.readers;
+using was.droidtransfer.features.music.options;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
-using was.droidtransfer.features.music.contentpages;
-using was.droidtransfer.features.music.dialogs;
-using was.droidtransfer.features.music.dialogs.trialmode;
-using was.droidtransfer.services;
 using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Navigation;
 using System.ComponentModel;
@@ -27,8 +22,7 @@ namespace was.droidtransfer.features.music
     public sealed partial class MusicFeaturePage :
         FeaturePage,
         IFeaturePage,
-        INotifyPropertyChanged,
-        IComponentConnector
+        INotifyPropertyChanged
     {
         private async Task<IEnumerable<TrackDetail>> GetSortedTracksAsync()
         {
@@ -39,41 +33,41 @@ namespace was.droidtransfer.features.music
                 // yields null, so callers can always enumerate the result.
                 return Enumerable.Empty<TrackDetail>();
             }
-            List<TrackDetail> tracks = await SongLoader.LoadTracksAsync(ContentSourceResolver.Resolve(songsPage), ContentQueryResolver.Resolve(songsPage));
+            List<TrackDetail> tracks = await MusicLibrary.LoadTracksAsync(songsPage.GenreFilter, songsPage.SearchQuery);
             if (tracks == null)
             {
                 return Enumerable.Empty<TrackDetail>();
             }
-            tracks.Sort(TrackComparerFactory.Create(TrackSortSettings.GetSort()));
+            tracks.Sort(new TrackComparer(MusicSortSettings.TrackSort));
             return tracks;
         }
 
         private async void OnPageKeyDown(object sender, KeyRoutedEventArgs e)
         {
             // The event is tracked for every key press, before the Delete check.
-            ApplicationInsights.TrackEvent(StringTable.Get(25118), null);
+            ApplicationInsights.TrackEvent(StringTable.Lookup(25118), null);
             if (e.Key != VirtualKey.Delete)
             {
                 return;
             }
-            // Marking the key as handled before the awaited refresh stops the Delete key from also
+            // Marking the key as handled before the awaited deletion stops the Delete key from also
             // reaching parent controls.
             e.Handled = true;
-            await AlbumRefreshService.RunAsync(this);
+            await DeleteTracks();
         }
 
         private async void OnContentFrameNavigated(object sender, NavigationEventArgs e)
         {
-            await ListReloader.ReloadAsync(this);
+            await RefreshContentAsync();
         }
 
         private async void OnDeleteButtonClick(object sender, RoutedEventArgs e)
         {
-            ApplicationInsights.TrackEvent(StringTable.Get(25514), null);
-            await AlbumRefreshService.RunAsync(this);
+            ApplicationInsights.TrackEvent(StringTable.Lookup(25514), null);
+            await DeleteTracks();
         }
 
-        private async void OnSyncPageClosed(bool scanRequested)
+        private async void OnSyncPageClosed(object sender, bool scanRequested)
         {
             try
             {
@@ -86,14 +80,14 @@ namespace was.droidtransfer.features.music
                 // The flag is set before the scan so that code reading it during the scan sees the
                 // files as modified.
                 FeatureFlags.FilesModified = true;
-                await FolderScanner.ScanAsync(this);
+                await RefreshContentAsync();
                 copyProgressController.Reset();
                 await ForceRelayoutAsync(commandBar, 400, true);
                 commandBar?.UpdateLayout();
             }
             finally
             {
-                PageNotifier.Notify(this);
+                OnListCompleted();
             }
         }
 
@@ -115,7 +109,7 @@ namespace was.droidtransfer.features.music
                 await ShowTrialModeDialogAsync(null);
                 return;
             }
-            ApplicationInsights.TrackEvent(StringTable.Get(25423), null);
+            ApplicationInsights.TrackEvent(StringTable.Lookup(25423), null);
             // Using a set means a file dropped directly and also found inside a dropped folder is
             // imported only once.
             HashSet<string> importedPaths = new HashSet<string>();
@@ -151,7 +145,7 @@ namespace was.droidtransfer.features.music
                     }
                 }
             }
-            await FileImportService.ImportAsync(this, importedPaths);
+            await ImportFilesAsync(importedPaths);
         }
 
         private async Task RefreshContentAsync()
@@ -164,16 +158,16 @@ namespace was.droidtransfer.features.music
             // meaningful.
             copyProgressController.ProgressMaximumValue = 1;
             copyProgressController.ProgressValue = 1;
-            copyProgressController.ProgressString = ProgressTextProvider.GetText();
+            copyProgressController.ProgressString = Properties.Resources.RefreshingLibrary;
             await ForceRelayoutAsync(commandBar, -1, wasCollapsed);
-            // When the checker returns false, the cached content types are kept and the lists are
-            // not refreshed.
-            if (!await LibraryEmptyChecker.CheckAsync(this))
+            // When the library cannot be read again, the cached content types are kept and the
+            // lists are not refreshed.
+            if (!await MusicReader.LoadMusicAsync())
             {
                 return;
             }
             navigatedContentTypes.Clear();
-            ListRefresher.Refresh(this);
+            RefreshContent();
         }
 
         private async void ShowSongsPage(MusicContentSongsPage songsPage)
@@ -182,19 +176,18 @@ namespace was.droidtransfer.features.music
             {
                 return;
             }
-            // This blocks the calling thread until loadTask finishes, including the UI thread when
-            // called from there.
-            Task.WaitAll(new Task[] { loadTask });
-            IEnumerable<TrackDetail> tracks = await TrackProvider.GetTracksAsync(this);
-            TrackListApplier.Apply(songsPage, tracks, TrackSortSettings.GetSort(), false);
-            PageNotifier.Notify(this);
+            // Waits for the library load without blocking the UI thread.
+            await loadTask;
+            IEnumerable<TrackDetail> tracks = await GetSortedTracksAsync();
+            songsPage.DisplayTracks(tracks, MusicSortSettings.TrackSort, false);
+            OnListCompleted();
         }
 
         private async void SortAlbumsPage(AlbumsPage albumsPage)
         {
-            IEnumerable<Album> albums = await AlbumProvider.GetAlbumsAsync(this);
-            AlbumSorter.Apply(albumsPage, albums, AlbumSortKeyProvider.GetSort());
-            PageNotifier.Notify(this);
+            IEnumerable<Album> albums = await GetAlbums();
+            albumsPage.ShowAlbums(albums, MusicSortSettings.AlbumSort);
+            OnListCompleted();
         }
     }
 }

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using Windows.Foundation;
 using was.droidtransfer.features.data;
-using was.droidtransfer.features.game.coin;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.export;
 using System;

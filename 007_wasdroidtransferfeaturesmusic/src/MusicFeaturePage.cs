@@ -5,7 +5,8 @@ using System.Threading.Tasks;
 using was.droidtransfer.features.music.audio;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.data.readers;
-using was.droidtransfer.features.music.itunes;
+using was.droidtransfer.features.music.options;
+using was.droidtransfer.features.music.sync.iTunes;
 using was.droidtransfer.features.music.upload;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
@@ -45,7 +46,7 @@ namespace was.droidtransfer.features.music
 					&& importSource == null
 					&& contentFrame.Content is MusicContentPage musicContentPage)
 				{
-					return musicContentPage.IsAnyItemSelected(false);
+					return musicContentPage.HasContainersForCopying(false);
 				}
 
 				return false;
@@ -70,13 +71,13 @@ namespace was.droidtransfer.features.music
 
 		public bool AreITunesOperationsAvailable =>
 			AreFileOperationsAvailable
-			&& ITunesLibraryManager.IsITunesInstalled;
+			&& ITunesWrapper.IsInstalled;
 		
 		public Visibility ITunesOperationsVisibility => (AreITunesOperationsAvailable
 			? Visibility.Visible
 			: Visibility.Collapsed);
 
-		public MusicPlayback MusicPlayback => QueueManager.MusicPlayback;
+		public MusicPlayback MusicPlayback => MusicPlayback.Instance;
 
 		public MusicFeaturePage()
 		{
@@ -84,7 +85,7 @@ namespace was.droidtransfer.features.music
 			// this page from the start.
 			DataContext = this;
 			InitializeComponent();
-			FeatureType = EDeviceFunctionality.MusicManagement;
+			FeatureType = EDeviceFunctionality.Music;
 		}
 
 		protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -97,7 +98,7 @@ namespace was.droidtransfer.features.music
 			{
 				FeatureFlags.MusicModified = false;
 
-				if (FeatureLoadStatus == EFeatureLoadStatus.Ready)
+				if (FeatureLoadStatus == EFeatureLoadStatus.Loaded)
 				{
 					LoadFeatureData(null);
 				}
@@ -115,9 +116,9 @@ namespace was.droidtransfer.features.music
 				return;
 			}
 
-			MusicPlayback.BitmapReceived -= OnBitmapReceived;
-			MusicContentPage.PlayRequested -= OnAddToPlaylistRequested;
-			MusicContentPage.ContentChanged -= OnContentChanged;
+			MusicPlayback.TrackThumbnailLoaded -= OnBitmapReceived;
+			MusicContentPage.RequestedPlayback -= OnAddToPlaylistRequested;
+			MusicContentPage.ResetEvents();
 			MusicLibrary.LibraryChanged -= OnLibraryChanged;
 			if (AndroidClient != null)
 			{
@@ -154,8 +155,8 @@ namespace was.droidtransfer.features.music
 			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(AreFileOperationsAvailable)));
 			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(IsFileImportAvailable)));
 			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(AreITunesOperationsAvailable)));
-			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(QueueManager.CanSkipPrevious)));
-			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(QueueManager.CanSkipNext)));
+			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(FileOperationsVisibility)));
+			propertyChangedHandler?.Invoke(this, new PropertyChangedEventArgs(nameof(FileImportVisibility)));
 		}
 
 		private void OnNavigationViewSelectionChanged(NavigationView sender, NavigationViewSelectionChangedEventArgs args)
@@ -196,9 +197,9 @@ namespace was.droidtransfer.features.music
 		{
 			if (!(contentFrame.Content is MusicContentPage musicContentPage)) return;
 
-			var (trackDetails, primarySelectedIndex) = musicContentPage.RequestTrackDetailsForPlaylist();
+			var (trackDetails, primarySelectedIndex) = musicContentPage.GetTracksForPlayback();
 
-			MusicPlayback.StartPlayback(trackDetails, primarySelectedIndex);
+			MusicPlayback.Play(trackDetails, primarySelectedIndex);
 		}
 
 		/// <summary>
@@ -255,14 +256,14 @@ namespace was.droidtransfer.features.music
 			{
 				contentFrame.BackStack.Clear();
 
-				SelectSongsSort(TrackSortSettings.Current);
+				SetTrackSort(MusicSortSettings.TrackSort);
 				// navigatedContentTypes makes each list load only on the first visit to its type.
 				// Later visits reuse the page's content and fall through to OnListCompleted
 				// directly.
 				if (!navigatedContentTypes.Contains(typeof(MusicContentSongsPage))
 					&& navigatedContentTypes.Add(typeof(MusicContentSongsPage)))
 				{
-					LoadSongs(musicContentSongsPage);
+					ShowSongsPage(musicContentSongsPage);
 
 					// A load was started, so skip the immediate OnListCompleted here.
 					shouldInvokeListCompleted = false;
@@ -272,18 +273,18 @@ namespace was.droidtransfer.features.music
 			{
 				contentFrame.BackStack.Clear();
 
-				SelectAlbumsSort(AlbumSortKeyProvider.Current);
+				SetAlbumSort(MusicSortSettings.AlbumSort);
 				if (!navigatedContentTypes.Contains(typeof(AlbumsPage))
 					&& navigatedContentTypes.Add(typeof(AlbumsPage)))
 				{
-					LoadAlbums(albumsPage);
+					SortAlbumsPage(albumsPage);
 
 					shouldInvokeListCompleted = false;
 				}
 			}
 			else if (e.Content is MusicContentAlbumDetailPage musicContentAlbumDetailPage)
 			{
-				SelectSongsSort(musicContentAlbumDetailPage.SortOption);
+				SetTrackSort(musicContentAlbumDetailPage.TrackSort);
 				// Detail pages also skip OnListCompleted here.
 				shouldInvokeListCompleted = false;
 			}
@@ -301,12 +302,12 @@ namespace was.droidtransfer.features.music
 			}
 			else if (e.Content is MusicContentArtistDetailPage musicContentArtistDetailPage)
 			{
-				SelectAlbumsSort(musicContentArtistDetailPage.SortOption);
+				SetAlbumSort(musicContentArtistDetailPage.AlbumSort);
 				shouldInvokeListCompleted = false;
 			}
 
-			SetContentSource(contentPage.ContentSource);
-			SetContentQuery(contentPage.ContentQuery);
+			ApplySearchSuggestion(contentPage.GenreFilter);
+			SetSearchText(contentPage.SearchQuery);
 
 			if (shouldInvokeListCompleted)
 			{
@@ -322,14 +323,14 @@ namespace was.droidtransfer.features.music
 		{
 			if (contentFrame.Content is MusicContentSongsPage musicContentSongsPage)
 			{
-				LoadSongs(musicContentSongsPage);
+				ShowSongsPage(musicContentSongsPage);
 
 				return;
 			}
 
 			if (contentFrame.Content is AlbumsPage albumsPage)
 			{
-				LoadAlbums(albumsPage);
+				SortAlbumsPage(albumsPage);
 
 				return;
 			}
@@ -343,14 +344,14 @@ namespace was.droidtransfer.features.music
 
 			if (contentFrame.Content is MusicContentAlbumDetailPage musicContentAlbumDetailPage)
 			{
-				musicContentAlbumDetailPage.Reload();
+				_ = musicContentAlbumDetailPage.ReloadAlbumTracksAsync();
 
 				return;
 			}
 
 			if (contentFrame.Content is MusicContentArtistDetailPage musicContentArtistDetailPage)
 			{
-				musicContentArtistDetailPage.Reload();
+				_ = musicContentArtistDetailPage.ReloadArtistAlbumsAsync();
 
 				return;
 			}
@@ -364,20 +365,17 @@ namespace was.droidtransfer.features.music
 		}
 
 		/// <summary>
-		/// Builds the album from the current track. The name falls back to albumOrigin when album
-		/// is null, and the counts default to 0 when there is no track.
+		/// Builds the album from the current track; with no track every field stays empty.
 		/// </summary>
 		private void OnAlbumReferenceTapped(object sender, TappedRoutedEventArgs e)
 		{
 			contentFrame.Navigate(typeof(MusicContentAlbumDetailPage), new Album
 			{
-				name = MusicPlayback.GetTrack()?.album ?? MusicPlayback.GetTrack()?.albumOrigin?.name,
-				artist = MusicPlayback.GetTrack()?.artist,
-				id = MusicPlayback.GetTrack()?.albumOrigin?.id,
-				album_type = MusicPlayback.GetTrack()?.album_type,
-				disc_number = MusicPlayback.GetTrack()?.disc_number ?? 0,
-				total_tracks = MusicPlayback.GetTrack()?.album_total_tracks ?? 0,
-				release_date_precision = (long?)MusicPlayback.GetTrack()?.release_date_precision
+				Name = MusicPlayback.LoadedTrack?.Album,
+				AlbumArtist = MusicPlayback.LoadedTrack?.Artist,
+				id = MusicPlayback.LoadedTrack?.AlbumId,
+				Genre = MusicPlayback.LoadedTrack?.Genre,
+				Year = (int)(MusicPlayback.LoadedTrack?.Year ?? 0)
 			});
 		}
 
@@ -454,7 +452,7 @@ namespace was.droidtransfer.features.music
 
 		private void OnPositionSliderManipulationStarted(object sender, ManipulationStartedRoutedEventArgs e)
 		{
-			MusicPlayback.StartSeeking();
+			MusicPlayback.Pause();
 		}
 	}
 }

@@ -10,139 +10,80 @@ using was.droidtransfer.features.data;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.audio;
 using was.droidtransfer.features.music.export;
+using was.droidtransfer.features.music.options;
 using was.droidtransfer.features.music.sync;
 namespace was.droidtransfer.features.music;
 public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotifyPropertyChanged
 {
    private void OnSliderManipulationCompleted(object sender, Microsoft.UI.Xaml.Input.ManipulationCompletedRoutedEventArgs args)
     {
-        Page?.CeStartPlayback();
+        MusicPlayback.Resume();
     }
 
     private void OnPlayPauseClicked(object sender, RoutedEventArgs args)
     {
-        // With no playback controls yet, starting means taking the collection and position from
+        // With no loaded track yet, starting means taking the collection and position from
         // the page currently shown. Nothing plays if the frame holds another page type.
-        if (Page?.PlayPauseStopButton == null)
+        if (MusicPlayback.LoadedTrack == null)
         {
             var pageContent = this.contentFrame.Content as MusicContentPage;
             if (pageContent == null)
             {
                 return;
             }
-            var (idCollection, index) = pageContent.GetCurrentTrackCollectionAndIndex();
-            Page?.StartPlayback(idCollection, index);
+            var (idCollection, index) = pageContent.GetTracksForPlayback();
+            MusicPlayback.Play(idCollection, index);
             return;
         }
-        if (Page?.PlaybackState == MusicPlaybackState.Playing)
+        if (MusicPlayback.PlaybackState == MusicPlaybackState.Playing)
         {
-            Page?.CePausePlayback();
+            MusicPlayback.Pause();
         }
-        else if (Page?.PlaybackState == MusicPlaybackState.Paused || Page?.PlaybackState == MusicPlaybackState.Stopped)
+        else if (MusicPlayback.PlaybackState == MusicPlaybackState.Paused || MusicPlayback.PlaybackState == MusicPlaybackState.Stopped)
         {
-            Page?.CeStartPlayback();
+            MusicPlayback.Resume();
         }
     }
 
     private void OnNextClicked(object sender, RoutedEventArgs args)
     {
-        Page?.CeNextTrack();
+        MusicPlayback.Next();
     }
 
     private void OnPreviousClicked(object sender, RoutedEventArgs args)
     {
-        Page?.CePreviousTrack();
+        MusicPlayback.Previous();
     }
 
     private void OnCopyProgressCancelTapped(object? sender, EventArgs e)
     {
-        ApplicationInsights.TrackEvent(LogEvents.MusicPlaybackStopAppBar);
+        ApplicationInsights.TrackEvent(nameof(OnCopyProgressCancelTapped));
         var operation = importSource;
         if (operation == null)
         {
             return;
         }
 
-        operation.CeStopPlayback();
+        operation.CancelOperation();
     }
 
     /// <summary>
-    /// Any change of copy state, start or end, stops playback both in the import source and on the
-    /// page.
+    /// A lost connection cancels the running import, removal or export and stops playback.
     /// </summary>
     private void OnCopyStateChanged(object? sender, bool copying)
     {
         var operation = importSource;
         if (operation != null)
         {
-            operation.CeStopPlayback();
+            operation.CancelOperation();
         }
-        Page?.CeStopPlayback();
-    }
-
-    void HandleCopyStarted(object? sender, CopyEventArgs args)
-    {
-        try
-        {
-            // The copy raises this event off the UI thread, so the labels are set through the
-            // progress control's dispatcher queue.
-            var dq = this.copyProgressController.DispatcherQueue;
-            dq.TryEnqueue(() =>
-            {  
-                this.ContentControl.CurrentCopyItemName = args.Status;
-                this.ContentControl.CurrentCopyItemIndex = args.MaximumValue;
-            });
-        }
-        catch (System.OperationCanceledException)
-        {
-
-        }
-        // Each started item uses one unit of the trial copy allowance, whether or not the enqueue
-        // succeeded.
-        TokenAllowance.DecrementCountForKey(Instrumentation.Keys.MediaCopyLimitTrial);
-    }
-    void HandleAllItemsCopied(object? sender, CopyEventArgs args)
-    {
-        // Unsubscribing here keeps a reused container from calling these handlers again on a later
-        // copy.
-        if(sender is CopyFilesContainer cfc)
-        {
-            cfc.OnStartCopyingItem -= HandleCopyStarted;
-            cfc.OnAllItemsCopied -= HandleAllItemsCopied;
-        }
-        try
-        {
-            var dq = this.copyProgressController.DispatcherQueue;
-            dq.TryEnqueue(() =>
-            {
-                this.ContentControl.CurrentCopyItemName = args.Status;
-                this.ContentControl.CurrentCopyItemIndex = args.MaximumValue;
-            });
-            // The reload and count refresh run on the page's own queue. The list is reloaded only
-            // when the tag pane is active, while the counts are always refreshed.
-            this.DispatcherQueue.TryEnqueue(() =>
-            {
-                if (this.ContentControl.GetActiveTag == TagNamePane)
-                {
-                    TriggerReload();
-                }
-
-                _ = UpdateMediaFileCounts();
-            });
-        }
-        catch (System.OperationCanceledException)
-        {
-        }
-        catch(System.Exception exc)
-        {
-            ApplicationInsights.TrackException(exc);
-        }
+        MusicPlayback.Stop();
     }
 
     private void OnDragOver(object sender, DragEventArgs args)
     {
         // With no device connected the drop is not accepted, so the default no-op cursor stays.
-        if (!IsDeviceConnected)
+        if (AndroidClient?.IsConnected != true)
         {
             return;
         }
@@ -151,7 +92,7 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
             return;
         }
         args.AcceptedOperation = DataPackageOperation.Copy;
-        args.DragUIOverride.Caption = DropCaption;
+        args.DragUIOverride.Caption = Properties.Resources.DropCaption;
         args.DragUIOverride.IsCaptionVisible = true;
     }
 
@@ -163,19 +104,19 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     {
         if (!DetermineLicenseValid())
         {
-            if (!TokenAllowance.IsAllowedForKey(Instrumentation.Keys.MediaCopyLimitTrial, args.TrackCount))
+            if (!TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey, args.TrackCount))
             {
-                var allowance = TokenAllowance.GetAllowanceForKey(Instrumentation.Keys.MediaCopyLimitTrial);
+                var allowance = TokenAllowance.GetAllowanceForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
                 // With nothing left, null is passed, so the dialog gets no count message.
                 // Otherwise it shows how many copies remain.
                 _ = ShowTrialModeDialogAsync(allowance > 0
                     ? string.Format(TrialModeMediaCopyLimitReachedFormat, allowance)
                     : null);
-                args.IsAllowed = false;
+                args.HasPermission = false;
                 return;
             }
         }
-        args.IsAllowed = true;
+        args.HasPermission = true;
     }
 
     /// <summary>
@@ -183,7 +124,7 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     /// </summary>
     private void OnSyncRequestTracked(object? sender, EventArgs args)
     {
-        TokenAllowance.DecrementCountForKey(Instrumentation.Keys.MediaCopyLimitTrial);
+        TokenAllowance.DecrementCountForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
     }
 
     /// <summary>
@@ -224,8 +165,8 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
         searchBox.Text = value ?? "";
         if (this.contentFrame.Content is MusicContentPage page)
         {
-            page.FilterByPlaylistName(value);
-            this.CeMarkPlaybackPaneDirty();
+            page.GenreFilter = value;
+            OnListCompleted();
         }
     }
     /// <summary>
@@ -235,9 +176,9 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     private void SetSearchText(string value)
     {
         searchBox.QuerySubmitted -= OnSearchQuerySubmitted;
-        searchBox.TextChanged -= OnSearchTextChangedAsync;
+        searchBox.TextChanged -= MusicSearch_TextChanged;
         searchBox.Text = value ?? string.Empty;
-        searchBox.TextChanged += OnSearchTextChangedAsync;
+        searchBox.TextChanged += MusicSearch_TextChanged;
         searchBox.QuerySubmitted += OnSearchQuerySubmitted;
     }
     private void OnSearchQuerySubmitted(AutoSuggestBox e, AutoSuggestBoxQuerySubmittedEventArgs x)
@@ -247,8 +188,8 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
             return;
         }
 
-        page.FilterByArtistName(x.QueryText);
-        this.CeMarkPlaybackPaneDirty();
+        page.SearchQuery = x.QueryText;
+        OnListCompleted();
     }
     private void OnTrackSortSelectionChanged(object sender, SelectionChangedEventArgs args)
     {
@@ -257,12 +198,12 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
         var sortSelection = Enum.IsDefined(typeof(ETrackSort),  songsSortBox.SelectedIndex ) ? songsSortBox.SelectedIndex : 0;
         if (this.contentFrame.Content is MusicContentAlbumDetailPage detailsPage)
         {
-            detailsPage.SortByIndex((ETrackSort) sortSelection);
+            detailsPage.TrackSort = (ETrackSort)sortSelection;
         }
         else if (this.contentFrame.Content is MusicContentSongsPage songsPage)
         { 
-            SetCollectionSortOption((ETrackSort)sortSelection);
-            this.TriggerReload(songsPage);  
+            MusicSortSettings.TrackSort = (ETrackSort)sortSelection;
+            ShowSongsPage(songsPage);
         }
     }
     /// <summary>
@@ -282,12 +223,12 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
         var sortSelection = Enum.IsDefined(typeof(EAlbumSort),  albumsSortBox.SelectedIndex ) ? albumsSortBox.SelectedIndex : 0;
         if (this.contentFrame.Content is MusicContentArtistDetailPage detailsPage)
         {
-            detailsPage.FilterByMessageTypeAsing((EAlbumSort)sortSelection);
+            detailsPage.AlbumSort = (EAlbumSort)sortSelection;
         }
         else if (this.contentFrame.Content is AlbumsPage pageController)
         {
-            SetAlbumsSortOption((EAlbumSort)sortSelection);
-            this.TriggerReload(pageController);
+            MusicSortSettings.AlbumSort = (EAlbumSort)sortSelection;
+            SortAlbumsPage(pageController);
         }
     }
 }

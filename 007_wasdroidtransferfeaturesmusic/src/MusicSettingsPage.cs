@@ -67,12 +67,12 @@ namespace was.droidtransfer.features.music
 				bool wasSet = ApplicationData.Current.LocalSettings.Values[nameof(wasSet)] is bool storedWasSet && storedWasSet;
 				if( !wasSet )
 				{
-					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FirstComponent)]  = (int)EMusicFilePathComponent.Artist;
-					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.SecondComponent)] = (int)EMusicFilePathComponent.Album;
-					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.ThirdComponent)]  = (int)EMusicFilePathComponent.None;
-					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.UnitComponent)]   = (int)EMusicFilePathComponent.TrackNumber;
-					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.SubUnitComponent)]    = (int)EMusicFilePathComponent.SongName;
-					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.SubUnitTerminator)] = (int)EMusicFilePathComponent.None;
+					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FolderComponentA)]  = (int)EMusicFilePathComponent.Artist;
+					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FolderComponentB)] = (int)EMusicFilePathComponent.Album;
+					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FolderComponentC)]  = (int)EMusicFilePathComponent.None;
+					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FileNameComponentA)]   = (int)EMusicFilePathComponent.TrackNumber;
+					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FileNameComponentB)]    = (int)EMusicFilePathComponent.SongName;
+					ApplicationData.Current.LocalSettings.Values[nameof(MusicExportFileStructure.FileNameComponentC)] = (int)EMusicFilePathComponent.None;
 
 					ApplicationData.Current.LocalSettings.Values[nameof(wasSet)] = true;
 				}
@@ -81,12 +81,12 @@ namespace was.droidtransfer.features.music
 				// or undefined come back as None.
 				MusicExportFileStructure fileStructure = new MusicExportFileStructure();
 
-				fileStructure.FirstComponent  = GetComponent( nameof(MusicExportFileStructure.FirstComponent) );
-				fileStructure.SecondComponent = GetComponent( nameof(MusicExportFileStructure.SecondComponent) );
-				fileStructure.ThirdComponent  = GetComponent( nameof(MusicExportFileStructure.ThirdComponent) );
-				fileStructure.UnitComponent   = GetComponent( nameof(MusicExportFileStructure.UnitComponent) );
-				fileStructure.SubUnitComponent    = GetComponent( nameof(MusicExportFileStructure.SubUnitComponent) );
-				fileStructure.SubUnitTerminator = GetComponent( nameof(MusicExportFileStructure.SubUnitTerminator) );
+				fileStructure.FolderComponentA  = GetComponent( nameof(MusicExportFileStructure.FolderComponentA) );
+				fileStructure.FolderComponentB = GetComponent( nameof(MusicExportFileStructure.FolderComponentB) );
+				fileStructure.FolderComponentC  = GetComponent( nameof(MusicExportFileStructure.FolderComponentC) );
+				fileStructure.FileNameComponentA   = GetComponent( nameof(MusicExportFileStructure.FileNameComponentA) );
+				fileStructure.FileNameComponentB    = GetComponent( nameof(MusicExportFileStructure.FileNameComponentB) );
+				fileStructure.FileNameComponentC = GetComponent( nameof(MusicExportFileStructure.FileNameComponentC) );
 
 				// Cached before the handler is attached. The handler only refers to the sender,
 				// not to this field.
@@ -101,28 +101,28 @@ namespace was.droidtransfer.features.music
 
 					switch( e.PropertyName )
 					{
-						case nameof(MusicExportFileStructure.FirstComponent):
-							SetComponent( nameof(MusicExportFileStructure.FirstComponent), mefs.FirstComponent );
+						case nameof(MusicExportFileStructure.FolderComponentA):
+							SetComponent( nameof(MusicExportFileStructure.FolderComponentA), mefs.FolderComponentA );
 							break;
 
-						case nameof(MusicExportFileStructure.SecondComponent):
-							SetComponent( nameof(MusicExportFileStructure.SecondComponent), mefs.SecondComponent );
+						case nameof(MusicExportFileStructure.FolderComponentB):
+							SetComponent( nameof(MusicExportFileStructure.FolderComponentB), mefs.FolderComponentB );
 							break;
 
-						case nameof(MusicExportFileStructure.ThirdComponent):
-							SetComponent( nameof(MusicExportFileStructure.ThirdComponent), mefs.ThirdComponent );
+						case nameof(MusicExportFileStructure.FolderComponentC):
+							SetComponent( nameof(MusicExportFileStructure.FolderComponentC), mefs.FolderComponentC );
 							break;
 
-						case nameof(MusicExportFileStructure.UnitComponent):
-							SetComponent( nameof(MusicExportFileStructure.UnitComponent), mefs.UnitComponent );
+						case nameof(MusicExportFileStructure.FileNameComponentA):
+							SetComponent( nameof(MusicExportFileStructure.FileNameComponentA), mefs.FileNameComponentA );
 							break;
 
-						case nameof(MusicExportFileStructure.SubUnitComponent):
-							SetComponent( nameof(MusicExportFileStructure.SubUnitComponent), mefs.SubUnitComponent );
+						case nameof(MusicExportFileStructure.FileNameComponentB):
+							SetComponent( nameof(MusicExportFileStructure.FileNameComponentB), mefs.FileNameComponentB );
 							break;
 
-						case nameof(MusicExportFileStructure.SubUnitTerminator):
-							SetComponent( nameof(MusicExportFileStructure.SubUnitTerminator), mefs.SubUnitTerminator );
+						case nameof(MusicExportFileStructure.FileNameComponentC):
+							SetComponent( nameof(MusicExportFileStructure.FileNameComponentC), mefs.FileNameComponentC );
 							break;
 
 						// Unknown property names neither persist anything nor raise the page-level
@@ -184,22 +184,22 @@ namespace was.droidtransfer.features.music
 				cb.Items.Add( EMusicFilePathComponent.None );
 				cb.Items.Add( EMusicFilePathComponent.Artist );
 				cb.Items.Add( EMusicFilePathComponent.Album );
-				cb.Items.Add( EMusicFilePathComponent.Genre );
-				cb.Items.Add( EMusicFilePathComponent.Year );
-				cb.Items.Add( EMusicFilePathComponent.TrackNumber );
-				cb.Items.Add( EMusicFilePathComponent.SetNumber );
-				cb.Items.Add( EMusicFilePathComponent.TrackCount );
 				cb.Items.Add( EMusicFilePathComponent.SongName );
+				cb.Items.Add( EMusicFilePathComponent.Genre );
+				cb.Items.Add( EMusicFilePathComponent.TrackNumber );
+				cb.Items.Add( EMusicFilePathComponent.DiscNumber );
+				cb.Items.Add( EMusicFilePathComponent.Year );
+				cb.Items.Add( EMusicFilePathComponent.Playlist );
 			}
 
 			// Selections are set before the SelectionChanged handlers are attached, so loading
 			// stored values does not write them back.
-			AMMComponent1.SelectedIndex = (int)ExportFileStructure.FirstComponent;
-			AMMComponent2.SelectedIndex = (int)ExportFileStructure.SecondComponent;
-			AMMComponent3.SelectedIndex = (int)ExportFileStructure.ThirdComponent;
-			ASMComponent1.SelectedIndex = (int)ExportFileStructure.UnitComponent;
-			ASMComponent2.SelectedIndex = (int)ExportFileStructure.SubUnitComponent;
-			ASMComponent3.SelectedIndex = (int)ExportFileStructure.SubUnitTerminator;
+			AMMComponent1.SelectedIndex = (int)ExportFileStructure.FolderComponentA;
+			AMMComponent2.SelectedIndex = (int)ExportFileStructure.FolderComponentB;
+			AMMComponent3.SelectedIndex = (int)ExportFileStructure.FolderComponentC;
+			ASMComponent1.SelectedIndex = (int)ExportFileStructure.FileNameComponentA;
+			ASMComponent2.SelectedIndex = (int)ExportFileStructure.FileNameComponentB;
+			ASMComponent3.SelectedIndex = (int)ExportFileStructure.FileNameComponentC;
 
 			foreach( var cb in comboboxes )
 			{
@@ -211,22 +211,22 @@ namespace was.droidtransfer.features.music
 						switch( localCb.Tag )
 						{
 							case 0:
-								ExportFileStructure.FirstComponent = (EMusicFilePathComponent)localCb.SelectedIndex;
+								ExportFileStructure.FolderComponentA = (EMusicFilePathComponent)localCb.SelectedIndex;
 								break;
 							case 1:
-								ExportFileStructure.SecondComponent = (EMusicFilePathComponent)localCb.SelectedIndex;
+								ExportFileStructure.FolderComponentB = (EMusicFilePathComponent)localCb.SelectedIndex;
 								break;
 							case 2:
-								ExportFileStructure.ThirdComponent = (EMusicFilePathComponent)localCb.SelectedIndex;
+								ExportFileStructure.FolderComponentC = (EMusicFilePathComponent)localCb.SelectedIndex;
 								break;
 							case 3:
-								ExportFileStructure.UnitComponent = (EMusicFilePathComponent)localCb.SelectedIndex;
+								ExportFileStructure.FileNameComponentA = (EMusicFilePathComponent)localCb.SelectedIndex;
 								break;
 							case 4:
-								ExportFileStructure.SubUnitComponent = (EMusicFilePathComponent)localCb.SelectedIndex;
+								ExportFileStructure.FileNameComponentB = (EMusicFilePathComponent)localCb.SelectedIndex;
 								break;
 							case 5:
-								ExportFileStructure.SubUnitTerminator = (EMusicFilePathComponent)localCb.SelectedIndex;
+								ExportFileStructure.FileNameComponentC = (EMusicFilePathComponent)localCb.SelectedIndex;
 								break;
 							default:
 								return;
@@ -250,28 +250,28 @@ namespace was.droidtransfer.features.music
 
 				switch( e.PropertyName )
 				{
-					case nameof(MusicExportFileStructure.FirstComponent):
-						AMMComponent1.SelectedIndex = (int)((MusicExportFileStructure)s).FirstComponent;
+					case nameof(MusicExportFileStructure.FolderComponentA):
+						AMMComponent1.SelectedIndex = (int)((MusicExportFileStructure)s).FolderComponentA;
 						break;
 
-					case nameof(MusicExportFileStructure.SecondComponent):
-						AMMComponent2.SelectedIndex = (int)((MusicExportFileStructure)s).SecondComponent;
+					case nameof(MusicExportFileStructure.FolderComponentB):
+						AMMComponent2.SelectedIndex = (int)((MusicExportFileStructure)s).FolderComponentB;
 						break;
 
-					case nameof(MusicExportFileStructure.ThirdComponent):
-						AMMComponent3.SelectedIndex = (int)((MusicExportFileStructure)s).ThirdComponent;
+					case nameof(MusicExportFileStructure.FolderComponentC):
+						AMMComponent3.SelectedIndex = (int)((MusicExportFileStructure)s).FolderComponentC;
 						break;
 
-					case nameof(MusicExportFileStructure.UnitComponent):
-						ASMComponent1.SelectedIndex = (int)((MusicExportFileStructure)s).UnitComponent;
+					case nameof(MusicExportFileStructure.FileNameComponentA):
+						ASMComponent1.SelectedIndex = (int)((MusicExportFileStructure)s).FileNameComponentA;
 						break;
 
-					case nameof(MusicExportFileStructure.SubUnitComponent):
-						ASMComponent2.SelectedIndex = (int)((MusicExportFileStructure)s).SubUnitComponent;
+					case nameof(MusicExportFileStructure.FileNameComponentB):
+						ASMComponent2.SelectedIndex = (int)((MusicExportFileStructure)s).FileNameComponentB;
 						break;
 
-					case nameof(MusicExportFileStructure.SubUnitTerminator):
-						ASMComponent3.SelectedIndex = (int)((MusicExportFileStructure)s).SubUnitTerminator;
+					case nameof(MusicExportFileStructure.FileNameComponentC):
+						ASMComponent3.SelectedIndex = (int)((MusicExportFileStructure)s).FileNameComponentC;
 						break;
 				}
 			};
@@ -287,17 +287,18 @@ namespace was.droidtransfer.features.music
 		private void UpdateTextBlock()
 		{
 			var trackTestDetail = new TrackDetail( "Music/Example" );
-			trackTestDetail.Artist      = EMusicFilePathComponent.Genre;
-			trackTestDetail.AlbumArtist = EMusicFilePathComponent.Album;
-			trackTestDetail.Album       = EMusicFilePathComponent.Artist;
-			trackTestDetail.Genre       = EMusicFilePathComponent.Year;
-			trackTestDetail.Track       = 2;
-			trackTestDetail.TrackCount  = 1;
+			trackTestDetail.Artist      = EMusicFilePathComponent.Artist.ToString();
+			trackTestDetail.AlbumArtist = EMusicFilePathComponent.Artist.ToString();
+			trackTestDetail.Album       = EMusicFilePathComponent.Album.ToString();
+			trackTestDetail.Genre       = EMusicFilePathComponent.Genre.ToString();
+			trackTestDetail.TrackNumber = 2;
+			trackTestDetail.DiscNumber  = 1;
+			trackTestDetail.TrackName   = EMusicFilePathComponent.SongName.ToString();
 			trackTestDetail.Year        = (uint)DateTime.Now.Year;
 
 			var theTest = trackTestDetail;
 
-			ExamplePath.Text = ExtendExportPath.GetMusicDetail( ExportFileStructure, string.Empty, theTest, EMusicFilePathComponent.SongName );
+			ExamplePath.Text = ExportFileStructure.CreatePath( string.Empty, theTest );
 		}
 
 		/// <summary>

@@ -8,6 +8,11 @@ namespace was.droidtransfer.features.music
 		ByAlbum = 2,
 		ByGenre = 3,
 		ByYear = 4,
+		SongDateAddedAscending = 5,
+		SongDateAddedDescending = 6,
+		SongAlbumAsc = 7,
+		SongAlbumDesc = 8,
+		SongYearAsc = 9,
 	}
 
 	internal enum MusicOrderDirection

@@ -100,7 +100,7 @@ namespace was.droidtransfer.features.music
             TrackItem.SelectionChanged -= HandleTrackSelectionChanged;
             if (m_result != null)
             {
-                m_result.SyncCompleted -= HandleSyncCompleted;
+                m_result.DidSyncTrack -= HandleSyncCompleted;
             }
         }
 
@@ -156,9 +156,9 @@ namespace was.droidtransfer.features.music
         /// </summary>
         void CancelOrFinish()
         {
-            if (m_result != null && m_result.Status != SyncStatus.Idle)
+            if (m_result != null && m_result.CurrentOperation != MusicSyncOperationType.None)
             {
-                m_result?.Cancel();
+                m_result?.CancelOperation();
                 return;
             }
 
@@ -233,22 +233,22 @@ namespace was.droidtransfer.features.music
                 // service cannot raise DidSyncTrack through this page.
                 if (m_result != null)
                 {
-                    m_result.SyncCompleted -= HandleSyncCompleted;
+                    m_result.DidSyncTrack -= HandleSyncCompleted;
                 }
                 m_result = syncClient;
-                m_result.SyncCompleted += HandleSyncCompleted;
+                m_result.DidSyncTrack += HandleSyncCompleted;
 
                 // Initialize runs on the thread pool. The await resumes on the UI thread, which
                 // UpdateStatus and ProcessResult need because they touch controls.
-                var syncResult = await Task.Run(async () => await m_result.Initialize(androidEntries));
+                var syncResult = await Task.Run(async () => await m_result.DetermineTracksToSyncAsync(androidEntries));
 
                 switch (syncResult)
                 {
-                    case MusicSyncOperationResult.Success:
+                    case MusicSyncOperationResult.Completed:
                         UpdateStatus(m_result);
                         break;
                     // A canceled initialisation closes the page instead of showing an error.
-                    case MusicSyncOperationResult.Canceled:
+                    case MusicSyncOperationResult.Cancelled:
                         RaiseFinished();
                         break;
                     default:
@@ -271,8 +271,8 @@ namespace was.droidtransfer.features.music
         {
             try
             {
-                var targetCount = cloneResult.TracksOnTarget.Count();
-                var managedCount = cloneResult.TracksOnManagedApp.Count();
+                var targetCount = cloneResult.AndroidTracksToSync.Count();
+                var managedCount = cloneResult.SourceTracksToSync.Count();
                 // The page counts as having differences when either list is non-empty. With both
                 // empty, only the "already in sync" view and a centred Done button are left.
                 var hasDifferences = targetCount > 0 || managedCount > 0;
@@ -304,13 +304,13 @@ namespace was.droidtransfer.features.music
                         break;
                     case 1:
                         NewPlaylistIconEn.Text = Strings.Resources.SyncIconEnNoNewItems + ResourceHelpers.OneItemData + ", " +
-                            Strings.Resources.SyncIconEnFileSizeLabel + cloneResult.TracksOnTargetSize.ToFormattedFileSize() + ")";
+                            Strings.Resources.SyncIconEnFileSizeLabel + cloneResult.AndroidTracksToSync.Sum(t => t.Size).ToFormattedFileSize() + ")";
                         NewPlaylistSummaryTextBlock.Text = ResourceHelpers.GetNewItemData(m_itemFactory);
                         CopyToComputerButton.IsEnabled = true;
                         break;
                     default:
                         NewPlaylistIconEn.Text = Strings.Resources.SyncIconEnNoNewItems + String.Format(ResourceHelpers.ItemsData, targetCount) + ", " +
-                            Strings.Resources.SyncIconEnFileSizeLabel + cloneResult.TracksOnTargetSize.ToFormattedFileSize() + ")";
+                            Strings.Resources.SyncIconEnFileSizeLabel + cloneResult.AndroidTracksToSync.Sum(t => t.Size).ToFormattedFileSize() + ")";
                         NewPlaylistSummaryTextBlock.Text = String.Format(ResourceHelpers.GetNewItemsData(m_itemFactory), targetCount);
                         CopyToComputerButton.IsEnabled = true;
                         break;
@@ -367,9 +367,9 @@ namespace was.droidtransfer.features.music
                 // Managed-app tracks are added first, so sourceCount is the list length before the
                 // device tracks are appended. For example, 3 source tracks plus 5 device tracks
                 // gives a total of 8 and deviceCount 5.
-                m_tracks.AddRange(service.TracksOnManagedApp.Select(CreateSourceItem));
+                m_tracks.AddRange(service.SourceTracksToSync.Select(CreateSourceItem));
                 var sourceCount = m_tracks.Count;
-                m_tracks.AddRange(service.TracksOnTarget.Select(m => new TrackItem(m, TrackSource.AndroidDevice)));
+                m_tracks.AddRange(service.AndroidTracksToSync.Select(m => new TrackItem(m, TrackSource.AndroidDevice)));
                 var deviceCount = m_tracks.Count - sourceCount;
 
                 // Clearing showTracks stops the finally block from replacing the summary that
@@ -730,9 +730,9 @@ namespace was.droidtransfer.features.music
 
             // The permission request is given the size of the whole managed-app list, not a
             // selection.
-            var permission = new SyncPermissionEventArgs(m_result.TracksOnManagedApp.Count());
+            var permission = new SyncPermissionEventArgs(m_result.SourceTracksToSync.Count());
             this.SyncPermissionRequested?.Invoke(this, permission);
-            if (!permission.IsGranted)
+            if (!permission.HasPermission)
             {
                 return;
             }
@@ -747,11 +747,11 @@ namespace was.droidtransfer.features.music
             try
             {
                 var syncResult = await Task.Run(() => CopyTracksToDevice());
-                if (syncResult == MusicSyncOperationResult.Success)
+                if (syncResult == MusicSyncOperationResult.Completed)
                 {
                     UpdateStatus(m_result);
                 }
-                else if (syncResult == MusicSyncOperationResult.Canceled)
+                else if (syncResult == MusicSyncOperationResult.Cancelled)
                 {
                     RaiseFinished();
                 }
@@ -777,9 +777,9 @@ namespace was.droidtransfer.features.music
                 return;
             }
 
-            var permission = new SyncPermissionEventArgs(m_result.TracksOnTarget.Count());
+            var permission = new SyncPermissionEventArgs(m_result.AndroidTracksToSync.Count());
             this.SyncPermissionRequested?.Invoke(this, permission);
-            if (!permission.IsGranted)
+            if (!permission.HasPermission)
             {
                 return;
             }
@@ -797,11 +797,11 @@ namespace was.droidtransfer.features.music
                 // computer, whether it succeeds or is canceled.
                 m_canceled = true;
                 var syncResult = await Task.Run(() => CopyTracksToComputer());
-                if (syncResult == MusicSyncOperationResult.Success)
+                if (syncResult == MusicSyncOperationResult.Completed)
                 {
                     UpdateStatus(m_result);
                 }
-                else if (syncResult == MusicSyncOperationResult.Canceled)
+                else if (syncResult == MusicSyncOperationResult.Cancelled)
                 {
                     RaiseFinished();
                 }
@@ -860,7 +860,7 @@ namespace was.droidtransfer.features.music
 
             var permission = new SyncPermissionEventArgs(selected.Count);
             this.SyncPermissionRequested?.Invoke(this, permission);
-            if (!permission.IsGranted)
+            if (!permission.HasPermission)
             {
                 return;
             }
@@ -883,24 +883,24 @@ namespace was.droidtransfer.features.music
                 // the device. A mix goes through SyncTracksAsync in both directions.
                 if (selected.All(m => m.TrackType == TrackSource.AndroidDevice))
                 {
-                    syncResult = await Task.Run(async () => await m_result.CopyToComputerAsync(selected.Select(m => m.Track)));
+                    syncResult = await Task.Run(async () => await m_result.SyncAndroidTracksToSourceAsync(selected.Select(m => m.Track)));
                 }
                 else if (selected.All(m => m.TrackType != TrackSource.AndroidDevice))
                 {
-                    syncResult = await Task.Run(async () => await m_result.CopyToDeviceAsync(selected.Select(m => m.Track)));
+                    syncResult = await Task.Run(async () => await m_result.SyncSourceTracksToAndroidAsync(selected.Select(m => m.Track)));
                 }
                 else
                 {
                     syncResult = await Task.Run(async () => await m_result.SyncTracksAsync(selected.Select(m => m.Track)));
                 }
 
-                if (syncResult == MusicSyncOperationResult.Success)
+                if (syncResult == MusicSyncOperationResult.Completed)
                 {
                     // After success the review list is reloaded rather than showing the summary,
                     // so tracks that were synced drop out of the lists.
                     await LoadTracks(m_result);
                 }
-                else if (syncResult == MusicSyncOperationResult.Canceled)
+                else if (syncResult == MusicSyncOperationResult.Cancelled)
                 {
                     RaiseFinished();
                 }
@@ -968,12 +968,12 @@ namespace was.droidtransfer.features.music
 
         async Task<MusicSyncOperationResult> CopyTracksToDevice()
         {
-            return await m_result.CopyToDeviceAsync(null);
+            return await m_result.SyncSourceTracksToAndroidAsync(null);
         }
 
         async Task<MusicSyncOperationResult> CopyTracksToComputer()
         {
-            return await m_result.CopyToComputerAsync(null);
+            return await m_result.SyncAndroidTracksToSourceAsync(null);
         }
     }
 }

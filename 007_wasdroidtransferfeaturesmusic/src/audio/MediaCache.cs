@@ -171,7 +171,7 @@ namespace was.droidtransfer.features.music.audio
         {
             try
             {
-                var filePath = e?.LocalFilePath;
+                var filePath = e?.LocalCopyPath;
                 if (!string.IsNullOrWhiteSpace(filePath) && File.Exists(filePath))
                 {
                     File.Delete(filePath);
@@ -249,13 +249,13 @@ namespace was.droidtransfer.features.music.audio
                         {
                             var mediaEntry = new MediaEntry
                             {
-                                DataPath = (string)element,
-                                Size = element.SizeInBytes
+                                DataPath = element.Path,
+                                Size = element.FileSize
                             };
                             bool transferSuccessful = cacheFilePath != null ? await MediaNetworkStream.StreamFromClient(mediaEntry, cacheFilePath, this.client) : false;
                             if (transferSuccessful)
                             {
-                                element.UpdateLocalFilePath(cacheFilePath);
+                                element.LocalCopyPath = cacheFilePath;
                                 eventStatus = EMediaCacheStatus.Cached;
                             }
                         }
@@ -302,7 +302,7 @@ namespace was.droidtransfer.features.music.audio
 
                 // The name comes from the current tick count plus the track's extension, for
                 // example 638400000000000000.mp3.
-                var destinationFilePath = Path.Combine(this.CachePath, $"{DateTime.Now.Ticks}{Path.GetExtension(e)}");
+                var destinationFilePath = Path.Combine(this.CachePath, $"{DateTime.Now.Ticks}{Path.GetExtension(e.Path)}");
                 var maxAttempt = 3;
                 // Up to three attempts, half a second apart, to delete a file already at that
                 // name; after three failures the path is returned anyway.

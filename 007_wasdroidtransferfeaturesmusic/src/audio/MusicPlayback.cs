@@ -69,7 +69,7 @@ namespace was.droidtransfer.features.music.audio
 				if (currentTrack == value) return;
 				// Tracks with the same primary key count as the same track, so reloading it raises
 				// neither TrackUnloaded nor TrackLoaded.
-				if (currentTrack != null && value != null && currentTrack.GetPrimaryKey() == value.GetPrimaryKey()) return;
+				if (currentTrack != null && value != null && currentTrack.DatabaseId == value.DatabaseId) return;
 
 				if (currentTrack != null) TrackUnloaded?.Invoke(this, currentTrack);
 
@@ -236,7 +236,7 @@ namespace was.droidtransfer.features.music.audio
 						}
 						else
 						{
-							if(!tracklist.Any(e => e.IsDownloaded()))
+							if(!tracklist.Any(e => e.IsAbleToPerformOperations))
 							{
 								Stop();
 								return;
@@ -257,9 +257,8 @@ namespace was.droidtransfer.features.music.audio
 						// always points one past the loaded track. Rewind and the "more tracks
 						// left" checks rely on this.
 						var possible = tracklist[trackListNextTo++];
-						if (possible.IsDownloaded())
+						if (possible.IsAbleToPerformOperations)
 						{
-							possible.DownloadingStarted();
 							track = possible;
 						}
 					}
@@ -325,8 +324,7 @@ namespace was.droidtransfer.features.music.audio
                         // The phone is told a transfer is starting. The finally block always sends
                         // the matching false, including on failure.
                         await AndroidClient!.SendAsync(new AndroidRequest("/music", new object[] { "nextTrack", true }));
-                        track.DownloadingStarted();
-                        await MediaNetworkStream.StreamFromClient(new() { DataPath = track.Path, Size = track.Size, Id = track.Id }, trackPath, AndroidClient!);
+                        await MediaNetworkStream.StreamFromClient(new() { DataPath = track.Path, Size = track.FileSize, Id = track.DatabaseId }, trackPath, AndroidClient!);
                     }
                     catch (Exception e)
                     {
@@ -353,12 +351,12 @@ namespace was.droidtransfer.features.music.audio
                             // Album art is fetched only when someone listens for it. The bitmap is
                             // created on the dispatcher because BitmapImage belongs to the UI
                             // thread.
-                            var id = await MusicReader!.GetAlbumArt(track.AlbumId);
+                            var id = await MusicReader.GetArtworkPath(MusicLibrary.AllEntries?.FirstOrDefault(e => e.Id == track.DatabaseId));
                             if (id != null)
                             {
                                 DispatcherQueue?.TryEnqueue(() =>
                                 {
-                                    BitmapImage thumbnail = new(new(id, UriKind.Absolute));
+                                    BitmapImage thumbnail = new(new Uri(id, UriKind.Absolute));
                                     TrackThumbnailLoaded?.Invoke(this, thumbnail);
                                 });
                             }

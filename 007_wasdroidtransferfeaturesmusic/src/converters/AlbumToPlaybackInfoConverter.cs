@@ -32,29 +32,29 @@ public class AlbumToPlaybackInfoConverter : Microsoft.UI.Xaml.Data.IValueConvert
 			switch (name.ToLower())
 			{
 				case "{artistname}":
-					sb.Replace(name, album.ArtistName ?? DroidTransfer_Resources.UnknownArtist);
+					sb.Replace(name, album.AlbumArtist ?? DroidTransfer_Resources.UnknownArtist);
 					break;
 				case "{albumname}":
-					sb.Replace(name, album.ArtistName ?? DroidTransfer_Resources.UnknownArtist);
+					sb.Replace(name, album.AlbumArtist ?? DroidTransfer_Resources.UnknownArtist);
 					break;
 				case "{genre}":
 					sb.Replace(name, album.Genre ?? DroidTransfer_Resources.UnknownGenre);
 					break;
 				case "{index}":
-					sb.Replace(name, album.Index > 0 ? album.Index.ToString() : DroidTransfer_Resources.DefaultIndex);
+					sb.Replace(name, DroidTransfer_Resources.DefaultIndex);
 					break;
 				case "{year}":
-					sb.Replace(name, album.Year ?? DroidTransfer_Resources.DefaultYear);
+					sb.Replace(name, album.Year > 0 ? album.Year.ToString() : DroidTransfer_Resources.DefaultYear);
 					break;
 				case "{totalduration}":
 					// The millisecond total is turned into seconds for the duration converter, for
 					// example 185000 gives 185.0.
-					sb.Replace(name, string.Format(DroidTransfer_Resources.DurationX, new DurationToStringConverter().Convert(album.TotalDurationMilliseconds / 1000.0, typeof(string), 0, language)));
+					sb.Replace(name, string.Format(DroidTransfer_Resources.DurationX, new DurationToStringConverter().Convert(album.RunTime / 1000.0, typeof(string), 0, language)));
 					break;
 				case "{entrycount}":
 					// Exactly 1 uses the singular text; any other count, 0 included, goes through
 					// the plural format.
-					sb.Replace(name, album.EntryCount == 1 ? DroidTransfer_Resources.EntryCountSingular : String.Format(DroidTransfer_Resources.EntryCountX, album.EntryCount));
+					sb.Replace(name, album.TrackCount == 1 ? DroidTransfer_Resources.EntryCountSingular : String.Format(DroidTransfer_Resources.EntryCountX, album.TrackCount));
 					break;
 				default:
 					sb.Replace(name, DroidTransfer_Resources.UnknownVariable);

@@ -33,13 +33,13 @@ public class ArtistToPlaybackInfoConverter : Microsoft.UI.Xaml.Data.IValueConver
 					break;
 				case "{albumcount}":
 					// A null count is not 1, so it takes the plural format and is shown as 0.
-					sb.Replace(name, artist.AlbumCount == 1 ? DroidTransfer_Resources.AlbumCountSingular : String.Format(DroidTransfer_Resources.AlbumCountX, artist.AlbumCount.GetValueOrDefault()));
+					sb.Replace(name, artist.NumberOfAlbums == 1 ? DroidTransfer_Resources.AlbumCountSingular : String.Format(DroidTransfer_Resources.AlbumCountX, artist.NumberOfAlbums.GetValueOrDefault()));
 					break;
 				case "{entrycount}":
-					sb.Replace(name, artist.EntryCount == 1 ? DroidTransfer_Resources.EntryCountSingular : String.Format(DroidTransfer_Resources.EntryCountX, artist.EntryCount.GetValueOrDefault()));
+					sb.Replace(name, artist.NumberOfTracks == 1 ? DroidTransfer_Resources.EntryCountSingular : String.Format(DroidTransfer_Resources.EntryCountX, artist.NumberOfTracks.GetValueOrDefault()));
 					break;
 				case "{year}":
-					sb.Replace(name, artist.Year ?? DroidTransfer_Resources.DefaultYear);
+					sb.Replace(name, DroidTransfer_Resources.DefaultYear);
 					break;
 				default:
 					sb.Replace(name, DroidTransfer_Resources.UnknownVariable);

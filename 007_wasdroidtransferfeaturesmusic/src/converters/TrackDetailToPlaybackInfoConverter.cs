@@ -30,9 +30,9 @@ public class TrackDetailToPlaybackInfoConverter : IValueConverter
             // becomes the playback position label.
             params1.Replace(@group, (@group.ToLower() switch
             {
-                "<track>" => track.GetTitle() ?? Properties.Resources.UnknownTitle,
-                "<album>" => track.GetAlbum() ?? Properties.Resources.UnknownAlbum,
-                "<artist>" => track.GetArtist() ?? Properties.Resources.UnknownArtist,
+                "<track>" => track.TrackName ?? Properties.Resources.UnknownTitle,
+                "<album>" => track.Album ?? Properties.Resources.UnknownAlbum,
+                "<artist>" => track.Artist ?? Properties.Resources.UnknownArtist,
                 _ => Properties.Resources.PlaybackPosition,
             }));
         }

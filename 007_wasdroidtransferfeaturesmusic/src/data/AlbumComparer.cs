@@ -121,7 +121,7 @@ public class AlbumComparer : IComparer<Album>
 
     private static int CompareArtist(Album x, Album y)
     {
-        return string.Compare((x == null) ? null : x.Artist, (y == null) ? null : y.Artist, ignoreCase: true);
+        return string.Compare((x == null) ? null : x.AlbumArtist, (y == null) ? null : y.AlbumArtist, ignoreCase: true);
     }
 
     private static int CompareGenre(Album x, Album y)

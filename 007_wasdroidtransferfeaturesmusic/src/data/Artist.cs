@@ -57,6 +57,11 @@ public class Artist
         set => spotifyArtistId = value;
     }
 
+    /// <summary>
+    /// The artist's page in the Music app; the phone's library gives none, so it stays null and the page hides its link.
+    /// </summary>
+    public string? ItunesArtistViewUrl { get; set; }
+
     public Artist(IGrouping<string, AudioMediaEntry> artistGroup)
     {
         if (artistGroup == null)

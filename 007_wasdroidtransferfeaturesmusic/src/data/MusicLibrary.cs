@@ -23,7 +23,7 @@ internal static class MusicLibrary
 	/// <summary>
 	/// Builds new view model wrappers on every read, so two reads never return the same instances.
 	/// </summary>
-	internal static IList<AudioEntryViewModel> TrackItems { get { return AudioEntryProvider.Audios != null ? AudioEntryProvider.Audios.Select(e => new AudioEntryViewModel(e)).ToList() : new List<AudioEntryViewModel>(); } }
+	internal static IList<AudioEntryViewModel> TrackItems { get { return FilteredEntries != null ? FilteredEntries.Select(e => new AudioEntryViewModel(e)).ToList() : new List<AudioEntryViewModel>(); } }
 	
 	internal static IList<AudioMediaEntry> FilteredEntries
 	{
@@ -69,18 +69,18 @@ internal static class MusicLibrary
 		get => allEntries;
 		set
 		{
-			// Null is stored as an empty list. Setting this does not recompute filteredEntries;
-			// ApplyFilter must run again for the new entries to show.
+			// Null is stored as an empty list. The last filter is applied again, so the new entries
+			// show through filteredEntries.
 			allEntries = value ?? new List<AudioMediaEntry>();
 
-			LibraryQueryLog.UpdateMediaEntryFilterControl(lastQueryTitle, lastQueryAlbum);
+			ApplyFilter(lastQueryTitle, lastQueryAlbum);
 		}
 	}
 
 	internal static void ApplyFilter(string nameQuery, string genreQuery = null)
 	{
 		var genre = genreQuery;
-		if (genre == Wpf.Ui.Common.Constants.NoGenreQueryOrFilter)
+		if (genre == Strings.Resources.ALL_PLAYLISTS_AND_GENRES)
 			genre = null;
 
 		if (string.IsNullOrEmpty(nameQuery) && string.IsNullOrEmpty(genre))
@@ -130,20 +130,20 @@ internal static class MusicLibrary
 		{
 			var tracks = new List<TrackDetail>();
 
-			if (AudioEntryProvider.Audios == null)
+			if (allEntries == null)
 			{
 				return tracks;
 			}
 			
-			if (AudioEntryProvider.Audios != null && AudioEntryProvider.Audios.Count > 0)
+			if (allEntries != null && allEntries.Count > 0)
 			{
-				LibraryQueryLog.UpdateMediaEntryFilterControl(album, title);
-				foreach (var tmpAudio in AudioEntryProvider.Audios)
+				ApplyFilter(album, title);
+				foreach (var tmpAudio in FilteredEntries)
 				{
-					var track = tmpAudio.TrackDetail();
-					// IsLoved is a snapshot taken at load time; later changes to favoriteTrackIds
+					var track = new TrackDetail(tmpAudio);
+					// The mark is a snapshot taken at load time; later changes to favoriteTrackIds
 					// do not reach tracks already loaded.
-					track.MediaEntry.IsLoved = MusicLibrary.favoriteTrackIds.Contains(tmpAudio.Id);
+					track.IsMarkedForRemoval = MusicLibrary.favoriteTrackIds.Contains(tmpAudio.Id);
 					tracks.Add(track);
 				}
 			}
@@ -156,16 +156,16 @@ internal static class MusicLibrary
 		return Task.Run(() =>
 		{
 			var albums = new List<Album>();
-			LibraryQueryLog.UpdateMediaEntryFilterControl(album, title);
+			ApplyFilter(album, title);
 
-			var audios = AudioEntryProvider.Audios;
-			// Entries with a null Album share one group under UnknownLabels.Unknown.
-			var albumQuery = audios?.GroupBy(x => x.Album ?? UnknownLabels.Unknown);
+			var audios = FilteredEntries;
+			// Entries with a null Album share one group under the unknown label.
+			var albumQuery = audios?.GroupBy(x => x.Album ?? Properties.Resources.Unknown);
 			if (albumQuery != null)
 			{
 				foreach (var albumAudio in albumQuery)
 				{
-					var finalAlbum = albumAudio.AlbumConvertPoint();
+					var finalAlbum = new Album(albumAudio);
 					albums.Add(finalAlbum);
 				}
 			}
@@ -183,13 +183,13 @@ internal static class MusicLibrary
 			// string or another boxed type throws inside the task and faults it.
 			long albumId = oAlbumId is string ? long.Parse(oAlbumId as string) : (long)oAlbumId;
 			// OrderBy is stable, so tracks with equal TrackNumber keep the provider's order.
-			var audios = AudioEntryProvider.Audios?.Where(e => e.AlbumId == albumId)?.OrderBy(e => e.TrackNumber);
+			var audios = FilteredEntries?.Where(e => e.AlbumId == albumId)?.OrderBy(e => e.TrackNumber);
 			if (audios != null)
 			{
 				foreach (var audio in audios)
 				{
-					var track = audio.TrackDetail();
-					track.MediaEntry.IsLoved = MusicLibrary.favoriteTrackIds.Contains(audio.Id);
+					var track = new TrackDetail(audio);
+					track.IsMarkedForRemoval = MusicLibrary.favoriteTrackIds.Contains(audio.Id);
 					tracks.Add(track);
 				}
 			}
@@ -202,16 +202,16 @@ internal static class MusicLibrary
 		return Task.Run(() => 
 		{
 			var artists = new List<Artist>();
-			LibraryQueryLog.UpdateMediaEntryFilterControl(album, title);
+			ApplyFilter(album, title);
 
-			var audios = AudioEntryProvider.Audios;
-			// Entries with a null Artist share one group under UnknownLabels.Unknown.
-			var artistQuery = audios?.GroupBy(x => x.Artist ?? UnknownLabels.Unknown);
+			var audios = FilteredEntries;
+			// Entries with a null Artist share one group under the unknown label.
+			var artistQuery = audios?.GroupBy(x => x.Artist ?? Properties.Resources.Unknown);
 			if (artistQuery != null)
 			{
 				foreach (var artistAudio in artistQuery)
 				{
-					var tmp = artistAudio.ArtistConvertPoint();
+					var tmp = new Artist(artistAudio);
 					artists.Add(tmp);
 				}
 			}
@@ -224,13 +224,13 @@ internal static class MusicLibrary
 		return Task.Run(() =>
 		{
 			var albums = new List<Album>();
-			var artistAudio = AudioEntryProvider.Audios?.Where(e => e.ArtistId == artist.Id);
-			var albumQuery = artistAudio?.GroupBy(x => x.Album ?? UnknownLabels.Unknown);
+			var artistAudio = FilteredEntries?.Where(e => e.ArtistId == artist.Id);
+			var albumQuery = artistAudio?.GroupBy(x => x.Album ?? Properties.Resources.Unknown);
 			if (albumQuery != null)
 			{
 				foreach (var audioAlbum in albumQuery)
 				{
-					var album = audioAlbum.AlbumConvertPoint();
+					var album = new Album(audioAlbum);
 					albums.Add(album);
 				}
 			}
@@ -240,24 +240,33 @@ internal static class MusicLibrary
 
 	public static Task<BitmapImage> LoadTrackArtworkAsync(TrackDetail track)
 	{
-		return ImageLoader.ArtFromOriginAsync(TrackUriResolver.MediaItemToMediaOrigin(track));
+		return LoadArtworkAsync(track.DatabaseId);
+	}
+
+	/// <summary>
+	/// The phone gives no artist images; an artist shows the artwork of its first track.
+	/// </summary>
+	public static Task<BitmapImage> LoadArtistArtworkAsync(Artist artist)
+	{
+		var entry = allEntries?.FirstOrDefault(e => e.ArtistId == artist.Id);
+		return entry == null ? Task.FromResult<BitmapImage>(null) : LoadArtworkAsync(entry.Id);
 	}
 
 	public static Task<BitmapImage> LoadArtworkAsync(long songMediaId)
 	{
-		var entry = AudioEntryProvider.Audios?.Where(e => e.Id == songMediaId).FirstOrDefault();
-		// With no provider list or no matching id, this completes at once with null instead of
+		var entry = allEntries?.Where(e => e.Id == songMediaId).FirstOrDefault();
+		// With no list or no matching id, this completes at once with null instead of
 		// throwing.
 		if (entry == null) return Task.FromResult<BitmapImage>(null);
-		return ImageLoader.ArtFromOriginAsync(entry);
+		return readers.MusicReader.GetArtwork(entry);
 	}
 
 	public static Task<string> GetTrackPathAsync(long songMediaId)
 	{
-		var entry = AudioEntryProvider.Audios?.Where(e => e.Id == songMediaId).FirstOrDefault();
+		var entry = allEntries?.Where(e => e.Id == songMediaId).FirstOrDefault();
 		// A missing entry completes with a null path.
 		if (entry == null) return Task.FromResult<string>(null);
 
-		return ImageLoader.GenreFromOriginAsync(entry);
+		return Task.FromResult(entry.DataPath);
 	}
 }

@@ -141,7 +141,7 @@ namespace was.droidtransfer.features.music.export
 
             // The media type may come with or without a leading dot. Both "mp3" and ".mp3" become
             // ".mp3", and null gives no extension.
-            var mediaType = track.MediaType == null ? string.Empty : ("." + track.MediaType.TrimStart('.'));
+            var mediaType = track.FileExtension == null ? string.Empty : ("." + track.FileExtension.TrimStart('.'));
 
             // These types are not usable as file extensions, so they are mapped to the common
             // ones.
@@ -156,7 +156,7 @@ namespace was.droidtransfer.features.music.export
 
             // With no usable tags the song name or its fallback is used. For example, tags Artist
             // and SongName give "Artist - Song".
-            var fileName = fileNameComponents.Count > 0 ? string.Join(" - ", fileNameComponents) : (track.Name ?? Holder122.hyg());
+            var fileName = fileNameComponents.Count > 0 ? string.Join(" - ", fileNameComponents) : (track.TrackName ?? Holder122.hyg());
 
             // The extension is added after the join so it is never separated by " - ".
             fileName += mediaType;
@@ -186,11 +186,11 @@ namespace was.droidtransfer.features.music.export
                 case EMusicFilePathComponent.None:
                     return String.Empty;
                 case EMusicFilePathComponent.Artist:
-                    return track.Artist ?? ArtistFallbacks.glu();
+                    return track.Artist ?? ArtistFallbacks.GetUnknownArtist();
                 case EMusicFilePathComponent.Album:
                     return track.Album ?? Holder348.ipr();
                 case EMusicFilePathComponent.SongName:
-                    return track.Name ?? Holder122.hyg();
+                    return track.TrackName ?? Holder122.hyg();
                 case EMusicFilePathComponent.Genre:
                     return track.Genre ?? UnknownGenreProvider.fyr();
                 case EMusicFilePathComponent.TrackNumber:

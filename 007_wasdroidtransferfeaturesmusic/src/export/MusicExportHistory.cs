@@ -11,7 +11,7 @@ public static class MusicExportHistory
     public static event EventHandler<(long Id, EMusicExportStatus Status)>? StatusUpdated;
 
     public static void SetExportStatus(data.TrackDetail trackDetail, EMusicExportStatus exportStatus)
-        => SetExportStatus(trackDetail.FileId, exportStatus);
+        => SetExportStatus(trackDetail.DatabaseId, exportStatus);
 
     public static void SetExportStatus(long trackId, EMusicExportStatus exportStatus)
     {
@@ -19,7 +19,7 @@ public static class MusicExportHistory
         {
             // Unknown is never stored, since a missing entry already reads as Unknown; setting it
             // removes the entry.
-            if (exportStatus == EMusicExportStatus.Unknown)
+            if (exportStatus == EMusicExportStatus.NotExported)
             {
                 if (!_history.Remove(trackId))
                     return;
@@ -40,14 +40,14 @@ public static class MusicExportHistory
     }
 
     public static EMusicExportStatus GetExportStatus(data.TrackDetail trackDetail)
-        => GetExportStatus(trackDetail.FileId);
+        => GetExportStatus(trackDetail.DatabaseId);
 
     public static EMusicExportStatus GetExportStatus(long trackId)
     {
         lock (_lock)
         {
             return _history.TryGetValue(trackId, out var exportStatus)
-                ? exportStatus : EMusicExportStatus.Unknown;
+                ? exportStatus : EMusicExportStatus.NotExported;
         }
     }
 

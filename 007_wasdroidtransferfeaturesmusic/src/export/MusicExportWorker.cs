@@ -34,7 +34,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         _client = e;
         ItemQueue = new Queue(x);
         // Total counts tracks, not containers: containers with 3 and 4 tracks give 7.
-        TotalItemCount = x.Sum(container => container.mediaEntryItems.Count);
+        TotalItemCount = x.Sum(container => container.Count);
         NumberOfItemsCopied = 0;
     }
 
@@ -47,7 +47,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         // A blank destination marks the run cancelled up front, so the final event reports
         // Cancelled whatever happens below.
         RequestCancelOperation = string.IsNullOrWhiteSpace(e);
-        var copyStatus = ECopyStatus.Unknown;
+        var copyStatus = ECopyStatus.Ongoing;
 
         try
         {
@@ -63,7 +63,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
             catch (Exception exception2)
             {
                 ApplicationInsights.TrackException(exception2);
-                copyStatus = ECopyStatus.Failed;
+                copyStatus = ECopyStatus.Fail;
             }
         }
         finally
@@ -73,9 +73,9 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         }
 
         // Set status
-        if (copyStatus == ECopyStatus.Unknown)
+        if (copyStatus == ECopyStatus.Ongoing)
         {
-            copyStatus = ECopyStatus.Complete;
+            copyStatus = ECopyStatus.OK;
         }
 
         // Forces progress to full, even after a cancel or failures.
@@ -102,7 +102,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
 
     private async Task<ECopyStatus> export(string e, MusicExportOptions x)
     {
-        var copyStatus = ECopyStatus.Complete;
+        var copyStatus = ECopyStatus.OK;
 
         // Cancellation is checked per container and per track. Containers not yet dequeued stay in
         // the queue.
@@ -111,10 +111,10 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
             try
             {
                 // Folder name for this container
-                var safeFolderName = FileSystemUtilities.GetSafeFileName(container.Name) ?? UnknownId;
+                var safeFolderName = FileSystemUtilities.GetSafeFileName(container.Name) ?? string.Empty;
 
                 // Export
-                foreach (var trackDetail in container.GetTrackDetailCollection())
+                foreach (var trackDetail in container)
                 {
                     // A false result ends this container only. The while condition stops the run
                     // when a cancel was requested.
@@ -124,10 +124,10 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                     }
 
                     // Export track
-                    if (await export(_client, e, safeFolderName, trackDetail, x) == ECopyStatus.Failed)
+                    if (await export(_client, e, safeFolderName, trackDetail, x) == ECopyStatus.Fail)
                     {
                         FailureCount++;
-                        copyStatus = ECopyStatus.Failed;
+                        copyStatus = ECopyStatus.Fail;
                     }
                     else
                     {
@@ -139,7 +139,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
             {
                 // An exception here ends the whole run, not just this container.
                 ApplicationInsights.TrackException(exception2);
-                return ECopyStatus.Failed;
+                return ECopyStatus.Fail;
             }
         }
 
@@ -154,7 +154,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
             NumberOfItemsCopied++;
             CopyEventArgs copyEventArgs = new(x)
             {
-                Title = e.getName() ?? "Unknown",
+                Title = e.TrackName ?? "Unknown",
                 ItemIndex = NumberOfItemsCopied,
                 MaximumItemIndex = TotalItemCount
             };
@@ -182,17 +182,17 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                                                   MusicExportOptions exportOptions)
     {
         // Verify destination folder exists or can be created
-        (string? safeFolderPath1, string name) = exportOptions.ExportFileStructure.GetNameWithPath(destinationPath, trackDetail, safeFolderPath);
+        (string? safeFolderPath1, string name) = exportOptions.ExportFileStructure.DeterminePathComponents(destinationPath, trackDetail, safeFolderPath);
 
         if (!Directory.Exists(safeFolderPath1) &&
             !Directory.CreateDirectory(safeFolderPath1).Exists)
         {
-            ReportMusicExportProgress(trackDetail.GetUniqueId(), EMusicExportStatus.ExportFailed);
-            return ECopyStatus.Failed;
+            MusicExportHistory.SetExportStatus(trackDetail.DatabaseId, EMusicExportStatus.ExportFailed);
+            return ECopyStatus.Fail;
         }
 
         // Ensure file extension
-        var extension = Path.GetExtension(trackDetail.getFileName()) ?? string.Empty;
+        var extension = Path.GetExtension(trackDetail.Path) ?? string.Empty;
         // Appends the source extension only when it is missing, ignoring case: "Song" becomes
         // "Song.mp3", while "Song.MP3" stays as it is.
         if (extension.Length > 0 && !name.EndsWith(extension, StringComparison.OrdinalIgnoreCase))
@@ -206,15 +206,15 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         // Retrieve Media
         AudioMediaEntry audioMediaEntry = new()
         {
-            Id = trackDetail.GetUniqueId(),
-            Title = trackDetail.getName() ?? string.Empty,
-            Track = trackDetail.GetTrackInfo(),
+            Id = trackDetail.DatabaseId,
+            Title = trackDetail.TrackName ?? string.Empty,
+            Track = (int)trackDetail.TrackNumber,
             IsMusic = true,
-            Artist = trackDetail.GetArtistName() ?? string.Empty,
-            Album = trackDetail.getAlbumTitle() ?? string.Empty,
-            AlbumId = long.TryParse(trackDetail.getAlbumId(), out var parsedResult) && parsedResult != -1 ? parsedResult : 0,
-            Duration = trackDetail.GetDurationMilliseconds(),
-            Size = trackDetail.GetFileSizeBytes()
+            Artist = trackDetail.Artist ?? string.Empty,
+            Album = trackDetail.Album ?? string.Empty,
+            AlbumId = long.TryParse(trackDetail.AlbumId, out var parsedResult) && parsedResult != -1 ? parsedResult : 0,
+            Duration = trackDetail.Duration,
+            Size = trackDetail.FileSize
         };
 
         // Retrieve music
@@ -222,7 +222,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         {
             if (!await MediaNetworkStream.StreamFromClient(audioMediaEntry, destinationPath1, client))
             {
-                return ECopyStatus.Failed;
+                return ECopyStatus.Fail;
             }
 
             // Retrieve Artwork
@@ -233,17 +233,17 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                 await RetrieveMusicArtwork(client, audioMediaEntry, safeFolderPath1);
             }
 
-            return ECopyStatus.Complete;
+            return ECopyStatus.OK;
         }
         catch (IOException exception)
         {
             ApplicationInsights.TrackException(exception);
-            return ECopyStatus.Failed;
+            return ECopyStatus.Fail;
         }
         catch (Exception exception)
         {
             ApplicationInsights.TrackException(exception);
-            return ECopyStatus.Failed;
+            return ECopyStatus.Fail;
         }
     }
 

@@ -43,22 +43,22 @@ internal class TrackRemover : ICancellableOperation
 				// Progress advances before the request and also for skipped tracks, so it counts
 				// tracks visited, not tracks removed.
 				++eventArgs.Progress;
-				eventArgs.Status = SongNameReader.gkw(song) ?? Holder122.hyg();
+				eventArgs.Status = song.TrackName ?? Holder122.hyg();
 				ItemProgressChanged?.Invoke(this, eventArgs);
 
 				// Checked again after the progress event, so a cancel raised by a handler stops
 				// the run before the request is sent.
 				if(_cancelRequested) { break; }
 
-				if(String.IsNullOrWhiteSpace(acg.gxg(song))) { continue; }
+				if(String.IsNullOrWhiteSpace(song.Path)) { continue; }
 
-				AndroidRequest request = new AndroidRequest(StringTable.flb(20950), new object[] { acg.gxg(song) });
+				AndroidRequest request = new AndroidRequest(StringTable.Lookup(20950), new object[] { song.Path });
 				AndroidResponse response = await client.SendAsync(request, RequestMode.User);
 
 				// A track is collected only when the response is missing or not a string.
 				if(response == null || !(response.responseObject is string))
 				{
-					tracksToDelete.Add(acg.gxg(song));
+					tracksToDelete.Add(song.Path);
 				}
 			}
 
@@ -72,7 +72,7 @@ internal class TrackRemover : ICancellableOperation
 			OperationChangedHandler handler = RemovalFinished;
 			if(handler != null)
 			{
-				Holder113.hxo(handler, this, Holder112.hxm(tracksToDelete));
+				handler(this, new StringSequenceHolder(tracksToDelete));
 			}
 		}
 	}

@@ -102,18 +102,18 @@ namespace was.droidtransfer.features.music.sync
         /// Gets tracks to sync from Android
         /// </summary>
         public IEnumerable<MusicTrack> AndroidTracksToSync =>
-            tracksToSync.Where(t => t.IsAndroidTrack);
+            tracksToSync.Where(t => t.IsFromAndroidDevice);
 
         /// <summary>
         /// Gets tracks to sync to Android
         /// </summary>
         public IEnumerable<MusicTrack> SourceTracksToSync =>
-            tracksToSync.Where(t => !t.IsAndroidTrack);
+            tracksToSync.Where(t => !t.IsFromAndroidDevice);
 
         /// <summary>
         /// Gets the total file size of tracks to sync to Android
         /// </summary>
-        public long SizeOfSourceTracksToSync => SourceTracksToSync.Sum(t => t.FileSize64);
+        public long SizeOfSourceTracksToSync => SourceTracksToSync.Sum(t => t.Size);
 
         /// <summary>
         /// Event that fires when a track is synced
@@ -170,7 +170,7 @@ namespace was.droidtransfer.features.music.sync
         {
             // Null fields are replaced with fallback text, so the summary never holds an empty
             // slot.
-            return $"{track.Artist ?? ArtistFallbacks.glu()} - {track.Album ?? Holder012.hpu()} - " +
+            return $"{track.Artist ?? ArtistFallbacks.GetUnknownArtist()} - {track.Album ?? Holder012.hpu()} - " +
                    $"{track.TrackNumber} - {track.Title ?? Holder122.hyg()}";
         }
 
@@ -196,11 +196,11 @@ namespace was.droidtransfer.features.music.sync
                 }
                 catch (OperationCanceledException)
                 {
-                    return MusicSyncOperationResult.UserCancelled;
+                    return MusicSyncOperationResult.Cancelled;
                 }
                 catch (Exception)
                 {
-                    return MusicSyncOperationResult.Failed;
+                    return MusicSyncOperationResult.UnknownFailure;
                 }
                 finally
                 {

@@ -144,6 +144,17 @@ internal sealed class MusicTrack
 		}
 	}
 
+	public string AlbumArtist { get; set; }
+	public string Year { get; set; }
+	public int TrackId { get; set; }
+	public string SourceId { get; set; }
+	public string Bitrate { get; set; }
+	public string Extension { get; set; }
+	/// <summary>
+	/// Set for a phone track whose copy failed before, so the sync reports it instead of copying
+	/// it again.
+	/// </summary>
+	public bool? IsProblematicTrack { get; set; }
 	public bool IsIncluded
 	{
 		get

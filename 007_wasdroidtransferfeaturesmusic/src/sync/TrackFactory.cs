@@ -18,8 +18,8 @@ namespace was.droidtransfer.features.music.sync
         {
             // Title is copied as given, but a null artist or album becomes an empty string.
             MusicTrack syncTrack = new MusicTrack(TrackSource.AndroidDevice);
-            syncTrack.AndroidEntry = track;
-            syncTrack.FileSize64 = track.Size;
+            syncTrack.Tag = track;
+            syncTrack.Size = track.Size;
             syncTrack.Title = track.Title;
             syncTrack.Artist = track.Artist ?? "";
             syncTrack.Album = track.Album ?? "";
@@ -44,7 +44,7 @@ namespace was.droidtransfer.features.music.sync
         public static string BuildKey(string extensionlessFilename, string albumId_Album, string id)
         {
             // Lower-cased, so keys match whatever the case of the parts.
-            return $"{Holder174.icg(id)}_{Holder175.ici(albumId_Album)}_{extensionlessFilename}".ToLowerInvariant();
+            return $"{id}_{albumId_Album}_{extensionlessFilename}".ToLowerInvariant();
         }
     }
 }

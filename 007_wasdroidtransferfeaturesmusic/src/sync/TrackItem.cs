@@ -17,37 +17,33 @@ namespace was.droidtransfer.features.music.sync
 
         public MusicTrack Track => _track;
 
-        public TrackSource Source => _source;
+        public TrackSource TrackType => _source;
 
         /// <summary>
         /// A track number of zero or below is left out of the text.
         /// </summary>
         public string TitleWithNumber =>
-            TrackNumber <= 0 ? ArtistName : $"{TrackNumber}{StringTable.flb(26799)}{ArtistName}";
+            TrackNumber <= 0 ? Title : $"{TrackNumber}{StringTable.Lookup(26799)}{Title}";
 
-        /// <summary>
-        /// ArtistName reads Title, AlbumName reads Artist and TrackTitle reads Album; binding code
-        /// relies on these names as they stand.
-        /// </summary>
-        public string ArtistName => Track.Title ?? StringTable.flb(26789) + Holder122.hyg() + StringTable.flb(26701);
+        public string Title => Track.Title ?? StringTable.Lookup(26789) + Holder122.hyg() + StringTable.Lookup(26701);
 
-        public string AlbumName => Track.Artist ?? StringTable.flb(26703) + ArtistFallbacks.glu() + StringTable.flb(26697);
+        public string Artist => Track.Artist ?? StringTable.Lookup(26703) + ArtistFallbacks.GetUnknownArtist() + StringTable.Lookup(26697);
 
-        public string TrackTitle => Track.Album ?? StringTable.flb(26699) + Holder012.hpu() + StringTable.flb(26693);
+        public string Album => Track.Album ?? StringTable.Lookup(26699) + Holder012.hpu() + StringTable.Lookup(26693);
 
         public int TrackNumber => Track.TrackNumber;
 
-        public long FileSize => Track.FileSize64;
+        public long FileSize => Track.Size;
 
-        public bool IsSelectedForSync
+        public bool IsSelected
         {
-            get { return _isSelectedForSync; }
+            get { return _isSelected; }
             set
             {
                 // Both events fire only on a real change.
-                if (value == _isSelectedForSync) return;
-                _isSelectedForSync = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelectedForSync)));
+                if (value == _isSelected) return;
+                _isSelected = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelected)));
                 // Raised after PropertyChanged, with the item as sender.
                 SelectionChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -56,7 +52,7 @@ namespace was.droidtransfer.features.music.sync
         private readonly MusicTrack _track;
         private readonly TrackSource _source;
 
-        private bool _isSelectedForSync;
+        private bool _isSelected;
 
         public TrackItem(MusicTrack track, TrackSource source)
         {
@@ -68,7 +64,7 @@ namespace was.droidtransfer.features.music.sync
         /// Matching ignores case, so the text need not be lower-cased first; null fields count as
         /// no match.
         /// </summary>
-        public bool MatchesSearch(string lowerFilterText)
+        public bool Contains(string lowerFilterText)
         {
             // Only title, artist and album are searched.
             if (Track.Title?.Contains(lowerFilterText, StringComparison.OrdinalIgnoreCase) ?? false) return true;
@@ -82,7 +78,7 @@ namespace was.droidtransfer.features.music.sync
         /// Local and ITunes share one colour; any other source is shown in black.
         /// </summary>
         public Windows.UI.Color SourceColor =>
-            Source switch
+            TrackType switch
             {
                 TrackSource.AndroidDevice => Colors.Green,
                 TrackSource.Local => Colors.Blue,
@@ -93,6 +89,6 @@ namespace was.droidtransfer.features.music.sync
         /// <summary>
         /// A new brush is made on every read.
         /// </summary>
-        public Microsoft.UI.Xaml.Media.Brush SourceBrush => new Microsoft.UI.Xaml.Media.SolidColorBrush(SourceColor);
+        public Microsoft.UI.Xaml.Media.Brush IconBrush => new Microsoft.UI.Xaml.Media.SolidColorBrush(SourceColor);
     }
 }

@@ -8,7 +8,7 @@ namespace was.droidtransfer.features.music.sync
         /// <summary>
         /// Source of the track (defaults to Local)
         /// </summary>
-        public TrackSource Source
+        public TrackSource SourceTrackType
         {
             // Defaults to Local.
             get => _source;

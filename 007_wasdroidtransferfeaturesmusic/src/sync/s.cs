@@ -57,6 +57,11 @@ namespace was.droidtransfer.features.music.sync
 		SyncingToAndroid = 3,
 		SyncingToSource = 4,
 		Cancelled = 5,
-		Completed = 6
+		Completed = 6,
+		DeviceDisconnected = 7,
+		LibraryUnavailable = 8,
+		UnknownFailure = 9,
+		NotEnoughSpace = 10,
+		UnexpectedError = 11
 	}
 }

@@ -121,7 +121,7 @@ internal class MusicUploader : ICancellableOperation {
                         // end up in one folder.
                         if      (!string.IsNullOrWhiteSpace(musicProp.AlbumArtist))  { savePath = Path.Combine(savePath, ToPathSegment(musicProp.AlbumArtist)); }
                         else if (!string.IsNullOrWhiteSpace(musicProp.Artist))       { savePath = Path.Combine(savePath, ToPathSegment(musicProp.Artist)); }
-                        else                                                         { savePath = Path.Combine(savePath, ArtistFallbacks.glu()); }
+                        else                                                         { savePath = Path.Combine(savePath, ArtistFallbacks.GetUnknownArtist()); }
 
                         if (!string.IsNullOrWhiteSpace(musicProp.Album))             { savePath = Path.Combine(savePath, ToPathSegment(musicProp.Album)); }
                         else                                                         { savePath = Path.Combine(savePath, Holder012.hpu()); }
@@ -144,7 +144,7 @@ internal class MusicUploader : ICancellableOperation {
                 cancelSrc?.Dispose();
                 cancelSrc    = null;
             }
-            UploadFinished?.Invoke(this, Holder112.hxm(failedPaths));
+            UploadFinished?.Invoke(this, new StringSequenceHolder(failedPaths));
         }
     }
 

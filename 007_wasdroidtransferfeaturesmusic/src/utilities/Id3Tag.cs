@@ -187,8 +187,8 @@ namespace was.droidtransfer.features.music.utilities
                     // values are never overwritten.
                     if (string.IsNullOrEmpty(tagFile.Tag.Album) && !string.IsNullOrEmpty(track.Album))
                         tagFile.Tag.Album = track.Album;
-                    if (string.IsNullOrEmpty(tagFile.Tag.Title) && !string.IsNullOrEmpty(track.Title))
-                        tagFile.Tag.Title = track.Title;
+                    if (string.IsNullOrEmpty(tagFile.Tag.Title) && !string.IsNullOrEmpty(track.TrackName))
+                        tagFile.Tag.Title = track.TrackName;
                     // Track and Year are unsigned in TagLib, so the less-or-equal-zero test only
                     // matches zero.
                     if (tagFile.Tag.Track <= 0 && track.TrackNumber > 0)

@@ -9,12 +9,10 @@ using was.android.connect.common;
 using was.android.connect.common.media;
 using was.azure.applicationinsights;
 using was.droidtransfer.features.dialogs;
-using was.droidtransfer.features.music.dialogs;
-using was.winui.microsoft.store;
 
 namespace was.droidtransfer.features.music.data.readers;
 /// <summary>
-/// Loads the phone's music list into MusicDataCache and fetches album artwork; all members are
+/// Loads the phone's music list into MusicLibrary and fetches album artwork; all members are
 /// static and share the client set by the last constructed instance.
 /// </summary>
 public class MusicReader
@@ -80,13 +78,13 @@ public class MusicReader
 			if (response is not null && response.responseObject is List<string>)
 			{
 				var genres = response.responseObject as List<string>;
-				genres.SortTitles();
-				// Runs only when genres arrived, and does nothing while the artist list is null.
-				MusicDataCache.Artists?.Insert(0, new Artist { Name = " " });
+				genres.Sort(StringComparer.CurrentCultureIgnoreCase);
+				// Runs only when genres arrived.
+				MusicLibrary.Genres = genres;
 			}
 
 			// Stored as a new list, so later changes to musicList do not reach the cache.
-			MusicDataCache.MusicList = new List<AudioMediaEntry>(musicList);
+			MusicLibrary.AllEntries = new List<AudioMediaEntry>(musicList);
 			return true;
 		}
 		catch (Exception ex)
@@ -102,7 +100,7 @@ public class MusicReader
 			return null;
 
 		// A null path means no artwork, and the caller gets null instead of an image.
-		string path = await AlbumArtworkImageRetreiver.GetAlbumArtworkImagePath(_artworkImageRetreiver, audioMediaEntry, _androidClient);
+		string path = await _artworkImageRetreiver.FetchArtworkAsync(audioMediaEntry, _androidClient);
 		return path == null ? null : new BitmapImage(new Uri(path, UriKind.Absolute));
 	}
 
@@ -111,7 +109,7 @@ public class MusicReader
 		if (_androidClient == null)
 			return Task.FromResult<string>(null);
 
-		return AlbumArtworkImageRetreiver.GetAlbumArtworkImagePath(_artworkImageRetreiver, audioMediaEntry, _androidClient);
+		return _artworkImageRetreiver.FetchArtworkAsync(audioMediaEntry, _androidClient);
 	}
 
 	public static async Task<List<string>> GetAllGenresAsync()

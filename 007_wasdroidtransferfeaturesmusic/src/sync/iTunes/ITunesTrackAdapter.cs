@@ -1,5 +1,6 @@
 using was.droidtransfer.features.music.sync.iTunes.itlreader;
 using was.android.connect.common.media;
+using was.droidtransfer.features.music.sync.iTunes.itlreader.Helpers;
 
 namespace was.droidtransfer.features.music.sync.iTunes;
 
@@ -23,20 +24,24 @@ internal sealed class ITunesTrackAdapter : TrackPair<ITLTrack, AudioMediaEntry>
     protected override MusicTrack CreateTrack(ITLTrack t)
     {
         var track = new MusicTrack(TrackSource.ITunes);
-        t.CopyData(track);
-        track.TrackId = t.GetTrackId();
-        track.Year = t.GetYearString() ?? "";
-        // The stored DatabaseId is preferred; the getter is the fallback, and null becomes an
-        // empty string.
-        track.SourceId = (!string.IsNullOrWhiteSpace(t.DatabaseId) ? t.DatabaseId : t.GetDatabaseId()) ?? "";
-        track.Bitrate = t.GetBitRateString() ?? "";
-        track.Location = t.GetLocation();
-        track.Album = t.GetAlbum();
-        if (!string.IsNullOrWhiteSpace(t.GetLocation()))
+        track.Title = t.Title;
+        track.Artist = t.Artist;
+        track.AlbumArtist = t.AlbumArtist;
+        track.Genre = t.Genre;
+        track.TrackNumber = t.TrackNumber;
+        track.Size = t.Size;
+        track.TrackId = t.SongId;
+        track.Year = t.Year > 0 ? t.Year.ToString() : "";
+        // The persistent id identifies the track in the library; null becomes an empty string.
+        track.SourceId = t.PersistentId ?? "";
+        track.Bitrate = "";
+        track.FilePath = ITLTrackHelper.getLocation(t);
+        track.Album = t.Album;
+        if (!string.IsNullOrWhiteSpace(track.FilePath))
         {
             // Invalid file-name characters are replaced with underscores before taking the
             // extension, so Path.GetExtension is not given characters it rejects.
-            var name = string.Join("_", t.GetLocation().Split(Path.GetInvalidFileNameChars()));
+            var name = string.Join("_", track.FilePath.Split(Path.GetInvalidFileNameChars()));
             track.Extension = Path.GetExtension(name);
         }
 
@@ -45,6 +50,6 @@ internal sealed class ITunesTrackAdapter : TrackPair<ITLTrack, AudioMediaEntry>
 
     protected override MusicTrack CreateTrack(AudioMediaEntry t)
     {
-        return t.CreateTrack();
+        return TrackFactory.FromAndroidEntry(t);
     }
 }

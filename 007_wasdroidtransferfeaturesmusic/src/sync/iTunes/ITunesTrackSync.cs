@@ -11,7 +11,6 @@ using was.droidtransfer.features.music.sync.iTunes.itlreader;
 using was.droidtransfer.features.music.sync.local;
 using was.droidtransfer.features.utilities;
 using was.droidtransfer.features.copying;
-using was.winui.trace;
 
 namespace was.droidtransfer.features.music.sync.iTunes
 {
@@ -28,8 +27,8 @@ namespace was.droidtransfer.features.music.sync.iTunes
         /// be lower case to match.
         /// </summary>
         private readonly string[] _supportedExtensions = {
-            StringTable.flb(28148), StringTable.flb(20496), StringTable.flb(20953), StringTable.flb(20913),
-            StringTable.flb(21650), StringTable.flb(21550), StringTable.flb(21547), StringTable.flb(21536)
+            StringTable.Lookup(28148), StringTable.Lookup(20496), StringTable.Lookup(20953), StringTable.Lookup(20913),
+            StringTable.Lookup(21650), StringTable.Lookup(21550), StringTable.Lookup(21547), StringTable.Lookup(21536)
         };
 
         #endregion
@@ -39,10 +38,8 @@ namespace was.droidtransfer.features.music.sync.iTunes
         public ITunesTrackSync(AndroidClient androidClient, ProgressNotifier progressNotifier, Microsoft.UI.Dispatching.DispatcherQueue uiDispatcher = null)
             : base(androidClient, progressNotifier, uiDispatcher)
         {
-            // One wrapper is created per instance and shared by every library update made by this
-            // object.
-            _iTunesWrapper = new ITunesWrapper();
-            Holder264.ije(_iTunesWrapper);
+            // The program's one wrapper is shared by every library update made by this object.
+            _iTunesWrapper = ITunesWrapper.Instance;
         }
 
         #endregion
@@ -55,16 +52,16 @@ namespace was.droidtransfer.features.music.sync.iTunes
         public override async Task<MusicSyncOperationResult> DetermineTracksToSyncAsync(
             IList<AudioMediaEntry> androidTracks)
         {
-            return await ExecuteWithLoggingAsync(async (cancelToken) =>
+            return await RunOperationAsync(async (cancelToken) =>
             {
-                OnOperationStarted(MusicSyncOperationType.DeterminingTracksToSync);
+                CurrentOperation = MusicSyncOperationType.DeterminingTracksToSync;
                 // The list is cleared before any early return, so an unavailable source leaves it
                 // empty rather than holding a previous result.
                 tracksToSync.Clear();
 
-                if (!StorageAvailability.gmi())
+                if (!ITunesWrapper.IsInstalled)
                 {
-                    return MusicSyncOperationResult.SyncSourceNotAvailable;
+                    return MusicSyncOperationResult.LibraryUnavailable;
                 }
 
                 cancelToken.ThrowIfCancellationRequested();
@@ -90,19 +87,19 @@ namespace was.droidtransfer.features.music.sync.iTunes
                             // first one wins and later ones are dropped.
                             if (!androidTracksLookup.ContainsKey(key))
                             {
-                                androidTracksLookup[key] = ITunesTrackAdapter.FromAndroidTrack(androidTrack);
+                                androidTracksLookup[key] = new ITunesTrackAdapter(androidTrack);
                             }
                         }
                     }
                 }
 
-                _progressNotifier?.OnProgress(this, 0, 0, Holder020.hqk(), Holder274.ijy(), 0, 0);
+                ShowProgress(Holder020.hqk(), Holder274.ijy(), 0, 0);
 
                 // Get iTunes library path and parse ITL file
                 var iTunesLibraryPath = GetITunesLibraryPath();
                 if (iTunesLibraryPath == null)
                 {
-                    return MusicSyncOperationResult.SyncSourceNotAvailable;
+                    return MusicSyncOperationResult.LibraryUnavailable;
                 }
 
                 // The reader is disposed when the lambda exits, including on the early return and
@@ -110,22 +107,22 @@ namespace was.droidtransfer.features.music.sync.iTunes
                 using var itlReader = new ITLReader(iTunesLibraryPath);
                 if (!await itlReader.InitializeAsync(cancelToken) || itlReader.Library == null)
                 {
-                    return MusicSyncOperationResult.SyncSourceNotAvailable;
+                    return MusicSyncOperationResult.LibraryUnavailable;
                 }
 
                 foreach (var itlTrack in FilterSupportedTracks(itlReader.Library))
                 {
-                    if (string.IsNullOrWhiteSpace(itlTrack.Name))
+                    if (string.IsNullOrWhiteSpace(itlTrack.Title))
                         continue;
 
-                    var normalizedKey = StringNormalization.CreateLibraryKey(itlTrack.Name, itlTrack.Album, itlTrack.Artist);
+                    var normalizedKey = StringNormalization.CreateLibraryKey(itlTrack.Title, itlTrack.Album, itlTrack.Artist);
 
                     // Primary: Check if normalized key exists in Android library
                     if (androidTracksLookup.ContainsKey(normalizedKey))
                     {
                         // A later iTunes track whose key matches an earlier iTunes-only entry is
                         // attached to that entry rather than added as a second one.
-                        androidTracksLookup[normalizedKey].SetITunesTrack(itlTrack);
+                        androidTracksLookup[normalizedKey].SetFirstSource(itlTrack);
                     }
                     else
                     {
@@ -135,26 +132,26 @@ namespace was.droidtransfer.features.music.sync.iTunes
                             // The second key puts AlbumArtist in the middle position. On a hit the
                             // iTunes track joins that Android entry and is not added as
                             // iTunes-only.
-                            var altKey = StringNormalization.CreateLibraryKey(itlTrack.Name, itlTrack.AlbumArtist, itlTrack.Artist);
+                            var altKey = StringNormalization.CreateLibraryKey(itlTrack.Title, itlTrack.AlbumArtist, itlTrack.Artist);
                             if (androidTracksLookup.ContainsKey(altKey))
                             {
-                                androidTracksLookup[altKey].SetITunesTrack(itlTrack);
+                                androidTracksLookup[altKey].SetFirstSource(itlTrack);
                                 continue;
                             }
                         }
 
                         // Track is only on iTunes
-                        androidTracksLookup[normalizedKey] = ITunesTrackAdapter.FromITunesTrack(itlTrack);
+                        androidTracksLookup[normalizedKey] = new ITunesTrackAdapter(itlTrack);
                     }
                 }
 
                 // Convert the collected tracks back to sync entries
                 tracksToSync.AddRange(androidTracksLookup.Values
-                    .Where(track => !track.IsExcluded)
-                    .Select(track => track.ToMediaEntry())
+                    .Where(track => !track.HasBothSources)
+                    .Select(track => track.PrimaryTrack)
                     .OfType<MusicTrack>());
 
-                return MusicSyncOperationResult.Success;
+                return MusicSyncOperationResult.Completed;
             });
         }
 
@@ -163,15 +160,15 @@ namespace was.droidtransfer.features.music.sync.iTunes
         /// </summary>
         public override async Task<MusicSyncOperationResult> SyncTracksAsync(IEnumerable<MusicTrack> tracksToSync = null)
         {
-            return await ExecuteWithLoggingAsync(async (cancelToken) =>
+            return await RunOperationAsync(async (cancelToken) =>
             {
-                OnOperationStarted(MusicSyncOperationType.SyncingTracks);
+                CurrentOperation = MusicSyncOperationType.SyncingTracks;
 
-                var _androidClient = GetOrCreateAndroidClient();
+                var _androidClient = AndroidClient;
 
-                await _androidClient.SendAsync(new AndroidRequest(StringTable.flb(28112), new object[]
+                await _androidClient.SendAsync(new AndroidRequest(StringTable.Lookup(28112), new object[]
                 {
-                    StringTable.flb(28015), true
+                    StringTable.Lookup(28015), true
                 }));
 
                 // The try starts after the opening request. If that request throws, the closing
@@ -192,7 +189,7 @@ namespace was.droidtransfer.features.music.sync.iTunes
                         processedTracks++;
                         // The counter is incremented before reporting, so the first track reads 1
                         // of N and the last reads N of N.
-                        _progressNotifier?.OnProgress(this, 0, 0, string.Format(Holder204.ieo(), processedTracks, tracksList.Count), media.ToString(), processedTracks, tracksList.Count);
+                        ShowProgress(string.Format(Holder204.ieo(), processedTracks, tracksList.Count), media.ToString(), processedTracks, tracksList.Count);
 
                         // A nullable flag counts as problematic only when it is true. For a null
                         // or false flag the track is uploaded to the phone.
@@ -210,13 +207,13 @@ namespace was.droidtransfer.features.music.sync.iTunes
                 }
                 finally
                 {
-                    await _androidClient.SendAsync(new AndroidRequest(StringTable.flb(28112), new object[]
+                    await _androidClient.SendAsync(new AndroidRequest(StringTable.Lookup(28112), new object[]
                     {
-                        StringTable.flb(28015), false
+                        StringTable.Lookup(28015), false
                     }));
                 }
 
-                return MusicSyncOperationResult.Success;
+                return MusicSyncOperationResult.Completed;
             });
         }
 
@@ -225,40 +222,40 @@ namespace was.droidtransfer.features.music.sync.iTunes
         /// </summary>
         public override async Task<MusicSyncOperationResult> SyncAndroidTracksToSourceAsync(IEnumerable<MusicTrack> tracksToSync = null)
         {
-            return await ExecuteWithLoggingAsync(async (cancelToken) =>
+            return await RunOperationAsync(async (cancelToken) =>
             {
-                OnOperationStarted(MusicSyncOperationType.SyncingToSource);
+                CurrentOperation = MusicSyncOperationType.SyncingToSource;
 
-                var _androidClient = GetOrCreateAndroidClient();
+                var _androidClient = AndroidClient;
 
-                await _androidClient.SendAsync(new AndroidRequest(StringTable.flb(28089), new object[]
+                await _androidClient.SendAsync(new AndroidRequest(StringTable.Lookup(28089), new object[]
                 {
-                    StringTable.flb(28059), true
+                    StringTable.Lookup(28059), true
                 }));
 
                 try
                 {
-                    var tracksList = (tracksToSync ?? Holder208.iew(this)).ToList();
+                    var tracksList = (tracksToSync ?? AndroidTracksToSync).ToList();
                     var processedTracks = 0;
                     foreach (var track in tracksList)
                     {
                         cancelToken.ThrowIfCancellationRequested();
 
                         processedTracks++;
-                        _progressNotifier?.OnProgress(this, 0, 0, string.Format(Holder283.ikq(), processedTracks, tracksList.Count), track.ToString(), processedTracks, tracksList.Count);
+                        ShowProgress(string.Format(Holder283.ikq(), processedTracks, tracksList.Count), track.ToString(), processedTracks, tracksList.Count);
 
                         await DownloadAndroidCloudToSource(track, _androidClient, cancelToken);
                     }
                 }
                 finally
                 {
-                    await _androidClient.SendAsync(new AndroidRequest(StringTable.flb(28089), new object[]
+                    await _androidClient.SendAsync(new AndroidRequest(StringTable.Lookup(28089), new object[]
                     {
-                        StringTable.flb(28059), false
+                        StringTable.Lookup(28059), false
                     }));
                 }
 
-                return MusicSyncOperationResult.Success;
+                return MusicSyncOperationResult.Completed;
             });
         }
 
@@ -267,20 +264,20 @@ namespace was.droidtransfer.features.music.sync.iTunes
         /// </summary>
         public override async Task<MusicSyncOperationResult> SyncSourceTracksToAndroidAsync(IEnumerable<MusicTrack> tracksToSync = null)
         {
-            return await ExecuteWithLoggingAsync(async (cancelToken) =>
+            return await RunOperationAsync(async (cancelToken) =>
             {
-                OnOperationStarted(MusicSyncOperationType.SyncingToDevice);
+                CurrentOperation = MusicSyncOperationType.SyncingToDevice;
 
-                var _androidClient = GetOrCreateAndroidClient();
+                var _androidClient = AndroidClient;
 
-                await _androidClient.SendAsync(new AndroidRequest(StringTable.flb(28145), new object[]
+                await _androidClient.SendAsync(new AndroidRequest(StringTable.Lookup(28145), new object[]
                 {
-                    StringTable.flb(20584), true
+                    StringTable.Lookup(20584), true
                 }));
 
                 try
                 {
-                    var tracksList = (tracksToSync ?? Holder119.hya(this)).ToList();
+                    var tracksList = (tracksToSync ?? SourceTracksToSync).ToList();
                     var processedTracks = 0;
                     foreach (var track in tracksList)
                     {
@@ -288,20 +285,20 @@ namespace was.droidtransfer.features.music.sync.iTunes
                         
                         // Track detailed iTunes source sync progress  
                         processedTracks++;
-                        _progressNotifier?.OnProgress(this, 0, 0, string.Format(Holder210.ifa(), processedTracks, tracksList.Count), track.ToString(), processedTracks, tracksList.Count);
+                        ShowProgress(string.Format(Holder210.ifa(), processedTracks, tracksList.Count), track.ToString(), processedTracks, tracksList.Count);
 
                         await SyncSourceTrackToAndroid(track, _androidClient);
                     }
                 }
                 finally
                 {
-                    await _androidClient.SendAsync(new AndroidRequest(StringTable.flb(28145), new object[]
+                    await _androidClient.SendAsync(new AndroidRequest(StringTable.Lookup(28145), new object[]
                     {
-                        StringTable.flb(20584), false
+                        StringTable.Lookup(20584), false
                     }));
                 }
 
-                return MusicSyncOperationResult.Success;
+                return MusicSyncOperationResult.Completed;
             });
         }
 
@@ -317,15 +314,15 @@ namespace was.droidtransfer.features.music.sync.iTunes
             // Any exception here returns null, which the caller reports as SyncSourceNotAvailable.
             try
             {
-                var dbPath = AppConfig.ITunesDatabasePath;
+                var dbPath = ITunesWrapper.ITLFilePath;
                 if (!string.IsNullOrWhiteSpace(dbPath) && File.Exists(dbPath))
                     return dbPath;
 
-                var musicFolderPath = Holder266.iji();
+                var musicFolderPath = ITunesWrapper.LibraryPath;
                 if (musicFolderPath == null)
                     return dbPath;
 
-                var iTunesPath = Path.Combine(musicFolderPath, StringTable.flb(21565));
+                var iTunesPath = Path.Combine(musicFolderPath, StringTable.Lookup(21565));
                 if (File.Exists(iTunesPath))
                     return iTunesPath;
 
@@ -359,7 +356,7 @@ namespace was.droidtransfer.features.music.sync.iTunes
         private async Task DownloadAndroidCloudToSource(MusicTrack track, AndroidClient androidClient, CancellationToken cancelToken)
         {
             // Entries that are not audio are skipped silently and stay in the pending list.
-            var audioEntry = Holder216.ifm(track) as AudioMediaEntry;
+            var audioEntry = track.Tag as AudioMediaEntry;
             if (audioEntry == null) return;
 
             // Blank tags become null here, so the fallbacks in GenerateFilePath apply. The folder
@@ -379,13 +376,13 @@ namespace was.droidtransfer.features.music.sync.iTunes
             if (!streamSuccess) return;
 
             // Update iTunes library
-            var updateSuccess = await _iTunesWrapper.UpdateiTunesLibrary(filePath, safeTitle, safeArtistName, safeAlbumName, cancelToken);
+            var updateSuccess = await _iTunesWrapper.AddTrackAsync(filePath, safeTitle, safeArtistName, safeAlbumName, cancelToken);
             if (!updateSuccess) return;
 
             // The track leaves the pending list only after both the stream and the iTunes library
             // update succeed. Any earlier return keeps it for a later run.
             tracksToSync.Remove(track);
-            Holder218.ifq(this);
+            RaiseDidSyncTrack();
         }
 
         /// <summary>
@@ -397,7 +394,7 @@ namespace was.droidtransfer.features.music.sync.iTunes
             {
                 // The value later used as the file extension must be non-blank, otherwise no path
                 // is produced and the track is skipped.
-                if (string.IsNullOrWhiteSpace(Holder190.idm(track)))
+                if (string.IsNullOrWhiteSpace(track.Extension))
                     return null;
 
                 if (string.IsNullOrWhiteSpace(title))
@@ -406,20 +403,20 @@ namespace was.droidtransfer.features.music.sync.iTunes
                 // This checks IsNullOrEmpty rather than IsNullOrWhiteSpace. The caller already
                 // turns whitespace-only tags into null, so both behave the same for that caller.
                 if (string.IsNullOrEmpty(artist))
-                    artist = ArtistFallbacks.glu();
+                    artist = ArtistFallbacks.GetUnknownArtist();
 
                 if (string.IsNullOrWhiteSpace(album))
                     album = Holder012.hpu();
 
-                var musicFolderPath = Holder266.iji();
+                var musicFolderPath = ITunesWrapper.LibraryPath;
                 // When the music folder is missing, the user's My Music folder is used as the base
                 // instead.
                 var folderPath = musicFolderPath != null && Directory.Exists(musicFolderPath)
-                    ? Path.Combine(musicFolderPath, StringTable.flb(21510))
+                    ? Path.Combine(musicFolderPath, StringTable.Lookup(21510))
                     : Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
                 // The folder order is base, fixed subfolder, album, then artist. This is the
                 // reverse of the artist/album order used on the phone.
-                folderPath = Path.Combine(folderPath, StringTable.flb(21521),
+                folderPath = Path.Combine(folderPath, StringTable.Lookup(21521),
                     FileSystemUtilities.RemoveIllegalChars(album),
                     FileSystemUtilities.RemoveIllegalChars(artist));
 
@@ -427,11 +424,11 @@ namespace was.droidtransfer.features.music.sync.iTunes
                 // exists.
                 new DirectoryInfo(folderPath).Create();
 
-                var extension = Holder190.idm(track);
-                var trackNumber = Holder121.hye(track);
+                var extension = track.Extension;
+                var trackNumber = track.TrackNumber;
                 // For track 3 the name is "3", then the separator, then the title and the
                 // extension. For track 0 it is just the title and the extension.
-                var prefix = trackNumber != 0 ? $"{trackNumber}{StringTable.flb(21984)}" : "";
+                var prefix = trackNumber != 0 ? $"{trackNumber}{StringTable.Lookup(21984)}" : "";
 
                 // The file name is resolved against the destination folder, so any existing files
                 // there are taken into account.
@@ -449,7 +446,7 @@ namespace was.droidtransfer.features.music.sync.iTunes
         private async Task SyncSourceTrackToAndroid(MusicTrack track, AndroidClient androidClient)
         {
             // Tracks with no readable local file are skipped and remain in the pending list.
-            if (string.IsNullOrWhiteSpace(track.DataPath) || !File.Exists(track.DataPath))
+            if (string.IsNullOrWhiteSpace(track.FilePath) || !File.Exists(track.FilePath))
                 return;
 
             var album = FileSystemUtilities.GetSafeFileName(!string.IsNullOrWhiteSpace(track.Album) ? track.Album : Holder012.hpu());
@@ -457,20 +454,20 @@ namespace was.droidtransfer.features.music.sync.iTunes
             // Both names pass through GetSafeFileName.
             var artist = FileSystemUtilities.GetSafeFileName(!string.IsNullOrWhiteSpace(track.AlbumArtist)
                 ? track.AlbumArtist
-                : !string.IsNullOrWhiteSpace(track.Artist) ? track.Artist : ArtistFallbacks.glu());
+                : !string.IsNullOrWhiteSpace(track.Artist) ? track.Artist : ArtistFallbacks.GetUnknownArtist());
             // The local file name is kept unchanged on the phone.
-            var fileName = Path.GetFileName(track.DataPath);
-            var androidPath = Path.Combine(StringTable.flb(28049), StringTable.flb(28005), artist, album, fileName);
+            var fileName = Path.GetFileName(track.FilePath);
+            var androidPath = Path.Combine(StringTable.Lookup(28049), StringTable.Lookup(28005), artist, album, fileName);
 
             var uploadSuccess = await was.android.communication.client.Streaming.FileNetworkStream.UploadToClient(
-                track.DataPath, androidPath, androidClient);
+                track.FilePath, androidPath, androidClient);
             if (!uploadSuccess)
                 return;
 
             // Removal happens only after the upload succeeds, so skipped or failed tracks stay
             // pending.
             tracksToSync.Remove(track);
-            Holder218.ifq(this);
+            RaiseDidSyncTrack();
         }
 
         #endregion

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using was.apple.plist;
+using was.interop.windows.native;
 
 namespace was.droidtransfer.features.music.sync.iTunes;
 
@@ -48,11 +49,16 @@ public partial class ITunesWrapper
     {
         try
         {
-            Process[] allProcesses = Process.GetProcesses("iTunes");
+            Process[] allProcesses = Process.GetProcessesByName("iTunes");
             IsCOMAvailable = allProcesses.Any(proc => proc.ProcessName.ToLower().Contains("itunes") && !proc.ProcessName.ToLower().StartsWith("itunes helper"));
         }
         catch (Exception) { }
         this.ITunesApp = LoadITunesComAutomation();
+        if (this.ITunesApp != null)
+        {
+            this.ITunesApp.OnCOMCallsDisabledEvent += OnCOMCallsDisabled;
+            this.ITunesApp.OnCOMCallsEnabledEvent += OnCOMCallsEnabled;
+        }
 
     }
 
@@ -213,7 +219,7 @@ public partial class ITunesWrapper
 
         try
         {
-            string path = ReadFromRegistry();
+            string path = GetiTunesLibFolderFromRegistryV2();
             if (!string.IsNullOrWhiteSpace(path))
             {
                 // This copies the install path before it is assigned, so on the first call it
@@ -391,7 +397,6 @@ public partial class ITunesWrapper
         }
 
         _hasLaunchedITunes = true;
-        SetWasOpenedByDroidTransferFlag(app);
         return app;
     }
 

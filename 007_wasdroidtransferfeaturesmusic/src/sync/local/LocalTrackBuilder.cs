@@ -4,7 +4,7 @@ namespace was.droidtransfer.features.music.sync.local;
 
 internal sealed class LocalTrackBuilder : TrackPair<WindowsMusicItem, was.android.connect.common.media.AudioMediaEntry>
 {
-	public bool HasSourceItem => Holder179.icq(firstSource, null);
+	public bool HasSourceItem => firstSource != null;
 
 	public bool HasMediaEntry => secondSource != null;
 
@@ -20,30 +20,30 @@ internal sealed class LocalTrackBuilder : TrackPair<WindowsMusicItem, was.androi
 
 	protected override MusicTrack CreateTrack(WindowsMusicItem item)
 	{
-		// Missing tags become empty strings, so later comparisons never see null for artist,
-		// album, genre or comment.
-		MusicTrack track = Holder166.ibq(TrackSource.Local);
-		Holder181.icu(track, Holder180.ics(item));
-		Holder168.ibu(track, Holder182.icw(item));
-		Holder169.ibw(track, Holder183.icy(item) ?? "");
-		Holder170.iby(track, Holder184.ida(item) ?? "");
-		Holder171.ica(track, Holder185.idc(item) ?? "");
-		Holder187.idg(track, Holder186.ide(item) ?? "");
-		Holder172.icc(track, Holder188.idi(item));
+		// Missing tags become empty strings, so later comparisons never see null for title,
+		// artist, album or album artist.
+		MusicTrack track = new MusicTrack(TrackSource.Local);
+		track.FilePath = item.Path;
+		track.Size = item.Size;
+		track.Title = item.Title ?? "";
+		track.Artist = item.Artist ?? "";
+		track.Album = item.Album ?? "";
+		track.AlbumArtist = item.AlbumArtist ?? "";
+		track.TrackNumber = item.TrackNumber;
 		MusicTrack result = track;
 		// Blank paths skip this step and the track gets no extension set.
-		if (!string.IsNullOrWhiteSpace(Holder180.ics(item)))
+		if (!string.IsNullOrWhiteSpace(item.Path))
 		{
 			// Invalid file-name characters are joined out before taking the extension, so
 			// Path.GetExtension works on a cleaned name.
-			string arg = string.Join(StringTable.flb(26705), Holder180.ics(item).Split(Path.GetInvalidFileNameChars()));
-			Holder173.ice(result, Path.GetExtension(arg));
+			string arg = string.Join(StringTable.Lookup(26705), item.Path.Split(Path.GetInvalidFileNameChars()));
+			result.Extension = Path.GetExtension(arg);
 		}
 		return result;
 	}
 
 	protected override MusicTrack CreateTrack(was.android.connect.common.media.AudioMediaEntry entry)
 	{
-		return Holder189.idk(entry);
+		return TrackFactory.FromAndroidEntry(entry);
 	}
 }

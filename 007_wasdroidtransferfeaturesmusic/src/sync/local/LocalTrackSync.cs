@@ -33,36 +33,36 @@ internal sealed class LocalTrackSync : MusicSyncBase
     /// <summary>
     ///     Determines which tracks from the Android library and the source library are to be synced
     /// </summary>
-    public override async Task<SyncOutcome> DetermineTracksToSyncAsync(
+    public override async Task<MusicSyncOperationResult> DetermineTracksToSyncAsync(
         IList<AudioMediaEntry> androidAudioLibrary)
     {
-        return await ExecuteAsync(cancellationToken =>
+        return await RunOperationAsync(cancellationToken =>
             DetermineTracksToSyncAsync(androidAudioLibrary, cancellationToken));
     }
 
     /// <summary>
     ///     Synchronizes tracks to sync between source and Android
     /// </summary>
-    public override async Task<SyncOutcome> SyncTracksAsync(IEnumerable<SyncTrack> tracksToSync = null)
+    public override async Task<MusicSyncOperationResult> SyncTracksAsync(IEnumerable<MusicTrack> tracksToSync = null)
     {
-        return await ExecuteAsync(cancellationToken =>
+        return await RunOperationAsync(cancellationToken =>
             SyncTracksAsync(tracksToSync, cancellationToken));
     }
 
     /// <summary>
     ///     Copies the selected Android tracks to the source library
     /// </summary>
-    public override async Task<SyncOutcome> SyncAndroidTracksToSourceAsync(
-        IEnumerable<SyncTrack> selectedTracks = null)
+    public override async Task<MusicSyncOperationResult> SyncAndroidTracksToSourceAsync(
+        IEnumerable<MusicTrack> selectedTracks = null)
     {
-        return await ExecuteAsync(cancellationToken =>
+        return await RunOperationAsync(cancellationToken =>
             SyncAndroidTracksToSourceAsync(selectedTracks, cancellationToken));
     }
 
     /// <summary>
     ///     Gets a destination path for a track to sync from Android to the source computer
     /// </summary>
-    private string GetDestinationPath(SyncTrack track)
+    private string GetDestinationPath(MusicTrack track)
     {
         // Any exception while building the path, including failure to create the folder, gives
         // null instead of propagating.
@@ -72,7 +72,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 return null;
 
             // Base sync directory
-            string baseSyncDir = AudioLibraryHelper.GetMusicSyncDirectory(this);
+            string baseSyncDir = RootPath;
             if (string.IsNullOrWhiteSpace(baseSyncDir))
                 return null;
 
@@ -83,11 +83,11 @@ internal sealed class LocalTrackSync : MusicSyncBase
 
             string albumFolder = !string.IsNullOrWhiteSpace(track.Album)
                 ? FileSystemUtilities.RemoveIllegalChars(track.Album)
-                : AudioLibraryHelper.GetUnknownAlbum();
+                : Properties.Resources.UnknownAlbum;
 
             string titleFolder = !string.IsNullOrWhiteSpace(track.Title)
                 ? FileSystemUtilities.RemoveIllegalChars(track.Title)
-                : AudioLibraryHelper.GetUnknownTitle();
+                : Properties.Resources.UnknownTitle;
 
             // Create directory structure
             string targetDir = Path.Combine(baseSyncDir, artistFolder, albumFolder);
@@ -101,7 +101,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
             string extension = track.Extension;
 
             // Add track number to beginning if available
-            string prefix = track.Track != 0 ? $"{track.Track} - " : "";
+            string prefix = track.TrackNumber != 0 ? $"{track.TrackNumber} - " : "";
             // The extension is appended directly, so it is expected to include its dot. For
             // example, Track 3, Title "Intro" and Extension ".mp3" give "3 - Intro.mp3", while
             // Track 0 gives "Intro.mp3".
@@ -120,21 +120,21 @@ internal sealed class LocalTrackSync : MusicSyncBase
     /// <summary>
     ///     Sends the source music tracks to Android
     /// </summary>
-    public override async Task<SyncOutcome> SyncSourceTracksToAndroidAsync(
-        IEnumerable<SyncTrack> sourceTracks = null)
+    public override async Task<MusicSyncOperationResult> SyncSourceTracksToAndroidAsync(
+        IEnumerable<MusicTrack> sourceTracks = null)
     {
-        return await ExecuteAsync(cancellationToken =>
+        return await RunOperationAsync(cancellationToken =>
             SyncSourceTracksToAndroidAsync(sourceTracks, cancellationToken));
     }
 
     /// <summary>
     ///     Determines which tracks from the Android library and the source library are to be synced with cancellation support
     /// </summary>
-    private async Task<SyncOutcome> DetermineTracksToSyncAsync(
+    private async Task<MusicSyncOperationResult> DetermineTracksToSyncAsync(
         IList<AudioMediaEntry> androidAudioLibrary,
         CancellationToken cancellationToken)
     {
-        StartSyncOperation(MusicSyncOperationType.DeterminingTracksToSync);
+        CurrentOperation = MusicSyncOperationType.DeterminingTracksToSync;
 
         // First, clear existing tracks to sync
         tracksToSync.Clear();
@@ -154,7 +154,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 // with the same tags then becomes its own entry.
                 if (extension != null && WindowsMusicSearch.SupportedExtensions.Contains(extension))
                 {
-                    string hash = CreateTrackHash(track.Title, track.Album, track.Artist);
+                    string hash = StringNormalization.CreateLibraryKey(track.Title, track.Album, track.Artist);
                     // The first Android entry for each hash is kept, and later duplicates are
                     // dropped.
                     if (!androidTracksByHash.ContainsKey(hash))
@@ -166,16 +166,16 @@ internal sealed class LocalTrackSync : MusicSyncBase
         }
 
         // Get the music library from source
-        string musicLibraryPath = AudioLibraryHelper.GetMusicSyncDirectory(this);
+        string musicLibraryPath = RootPath;
         // On this early return tracksToSync has already been cleared, so a failed lookup leaves
         // the sync list empty.
         if (string.IsNullOrWhiteSpace(musicLibraryPath) || !Directory.Exists(musicLibraryPath))
         {
-            return SyncOutcome.Failed;
+            return MusicSyncOperationResult.UnknownFailure;
         }
         
         // Progress is reported as 0 of 0 while the local library is being searched.
-        OnProgressChanged(AudioLibraryHelper.GetLoadingLibraryTitle(), AudioLibraryHelper.GetLoadingLibraryMessage(), 0, 0);
+        ShowProgress(Strings.Resources.ProgressSearchingThisMac, Strings.Resources.ProgressConnecting, 0, 0);
         
         // Add source files to sync list, retrying once after a failure
         bool retryNeeded = false;
@@ -187,7 +187,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
         {
             try
             {
-                await WindowsMusicSearch.StartSearchAsync(
+                await WindowsMusicSearch.GetMusicTracksAsync(
                     musicLibraryPath,
                     (WindowsMusicItem matchedFile) => 
                     {
@@ -200,7 +200,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
                             return;
                         }
                         
-                        string hash = CreateTrackHash(matchedFile.Title, matchedFile.Album, matchedFile.Artist);
+                        string hash = StringNormalization.CreateLibraryKey(matchedFile.Title, matchedFile.Album, matchedFile.Artist);
                         
                         // A local file whose title, album and artist match an Android track does
                         // not add a second entry. The Android entry is kept and only its artwork
@@ -208,12 +208,12 @@ internal sealed class LocalTrackSync : MusicSyncBase
                         if (androidTracksByHash.ContainsKey(hash))
                         {
                             // We already have this track, just update album art from the file tags if available
-                            UpdateTrackArtworkInfo(androidTracksByHash[hash], matchedFile);
+                            androidTracksByHash[hash].SetFirstSource(matchedFile);
                         }
                         else
                         {
                             // Add track with album art from file tags if available
-                            androidTracksByHash[hash] = ConvertWindowsItemToAudioMediaEntryWithArtwork(matchedFile);
+                            androidTracksByHash[hash] = new LocalTrackBuilder(matchedFile);
                         }
                     },
                     cancellationToken);
@@ -230,7 +230,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 if (retryNeeded)
                 {
                     ApplicationInsights.TrackException(ex);
-                    return SyncOutcome.Failed;
+                    return MusicSyncOperationResult.UnknownFailure;
                 }
 
                 retryNeeded = true;
@@ -243,23 +243,23 @@ internal sealed class LocalTrackSync : MusicSyncBase
         
         // Add all tracks that are not excluded to the sync list
         tracksToSync.AddRange(androidTracksByHash.Values
-            .Where(track => !track.IsExcluded).Select(track => track.Build()).OfType<SyncTrack>());
+            .Where(track => !track.HasBothSources).Select(track => track.PrimaryTrack).OfType<MusicTrack>());
 
         // Excluded tracks are left out, and OfType also drops builder results that are null or not
-        // a SyncTrack.
-        return SyncOutcome.Completed;
+        // a MusicTrack.
+        return MusicSyncOperationResult.Completed;
     }
     
     /// <summary>
     ///     Syncs the tracks to sync between Android and source with cancellation support
     /// </summary>
-    private async Task<SyncOutcome> SyncTracksAsync(
-        IEnumerable<SyncTrack> selectedTracks,
+    private async Task<MusicSyncOperationResult> SyncTracksAsync(
+        IEnumerable<MusicTrack> selectedTracks,
         CancellationToken cancellationToken)
     {
-        StartSyncOperation(MusicSyncOperationType.SyncingTracks);
+        CurrentOperation = MusicSyncOperationType.SyncingTracks;
 
-        var androidClient = GetClient();
+        var androidClient = AndroidClient;
 
         // Enable sync mode for better performance
         await androidClient.SendAsync(new AndroidRequest("_set_mediastorematerialsync_",
@@ -286,14 +286,14 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 currentTrack++;
 
                 // Update progress
-                OnProgressChanged(
-                    string.Format(AudioLibraryHelper.GetSyncingTrackFormat(), currentTrack, totalTracks),
-                    GetTrackDisplayName(track), currentTrack, totalTracks);
+                ShowProgress(
+                    string.Format(Strings.Resources.ProgressTrackXOfY, currentTrack, totalTracks),
+                    BuildTrackSummary(track), currentTrack, totalTracks);
 
                 // The direction is chosen per track. Tracks that MediaNetworkStream reports as
                 // holding a file for sync are pulled from Android, and all others are pushed from
                 // the computer.
-                if (MediaNetworkStream.ContainsFileForSync(track))
+                if (track.IsFromAndroidDevice)
                 {
                     // Copy from Android to source
                     await CopyTrackToSourceAsync(track, androidClient);
@@ -305,7 +305,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 }
             }
 
-            return SyncOutcome.Completed;
+            return MusicSyncOperationResult.Completed;
         }
         finally
         {
@@ -319,13 +319,13 @@ internal sealed class LocalTrackSync : MusicSyncBase
     /// <summary>
     ///     Sends the source music tracks to Android with cancellation support
     /// </summary>
-    private async Task<SyncOutcome> SyncSourceTracksToAndroidAsync(
-        IEnumerable<SyncTrack> sourceTracks,
+    private async Task<MusicSyncOperationResult> SyncSourceTracksToAndroidAsync(
+        IEnumerable<MusicTrack> sourceTracks,
         CancellationToken cancellationToken)
     {
-        StartSyncOperation(MusicSyncOperationType.SyncingToDevice);
+        CurrentOperation = MusicSyncOperationType.SyncingToDevice;
 
-        var androidClient = GetClient();
+        var androidClient = AndroidClient;
 
         // Enable sync mode for better performance
         await androidClient.SendAsync(new AndroidRequest("_set_mediastorematerialsync_",
@@ -337,7 +337,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
             int currentTrack = 0;
 
             // Get all music tracks from source (or use provided ones)
-            var tracks = (sourceTracks ?? GetSourceMusicTracks()).ToList();
+            var tracks = (sourceTracks ?? SourceTracksToSync).ToList();
             int totalTracks = tracks.Count;
 
             foreach (var track in tracks)
@@ -346,15 +346,15 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 currentTrack++;
 
                 // Update progress
-                OnProgressChanged(
-                    string.Format(AudioLibraryHelper.GetSendingToDeviceFormat(), currentTrack, totalTracks),
-                    GetTrackDisplayName(track), currentTrack, totalTracks);
+                ShowProgress(
+                    string.Format(Strings.Resources.ProgressTrackXOfY, currentTrack, totalTracks),
+                    BuildTrackSummary(track), currentTrack, totalTracks);
 
                 // Send the file directly from source to Android
                 await SendFileToAndroidAsync(track, androidClient);
             }
 
-            return SyncOutcome.Completed;
+            return MusicSyncOperationResult.Completed;
         }
         finally
         {
@@ -367,13 +367,13 @@ internal sealed class LocalTrackSync : MusicSyncBase
     /// <summary>
     ///     Copies the selected Android tracks to source with cancellation support
     /// </summary>
-    private async Task<SyncOutcome> SyncAndroidTracksToSourceAsync(
-        IEnumerable<SyncTrack> selectedTracks,
+    private async Task<MusicSyncOperationResult> SyncAndroidTracksToSourceAsync(
+        IEnumerable<MusicTrack> selectedTracks,
         CancellationToken cancellationToken)
     {
-        StartSyncOperation(MusicSyncOperationType.SyncingToSource);
+        CurrentOperation = MusicSyncOperationType.SyncingToSource;
 
-        var androidClient = GetClient();
+        var androidClient = AndroidClient;
 
         // Enable sync mode for better performance
         await androidClient.SendAsync(new AndroidRequest("_set_mediastorematerialsync_",
@@ -385,7 +385,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
             int currentTrack = 0;
 
             // If tracks were explicitly passed, use them, otherwise use all Android tracks from source
-            var tracks = (selectedTracks ?? GetAndroidTracksInSource()).ToList();
+            var tracks = (selectedTracks ?? AndroidTracksToSync).ToList();
             int totalTracks = tracks.Count;
 
             foreach (var track in tracks)
@@ -394,15 +394,15 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 currentTrack++;
 
                 // Update progress
-                OnProgressChanged(
-                    string.Format(AudioLibraryHelper.GetCopyingToSourceFormat(), currentTrack, totalTracks),
-                    GetTrackDisplayName(track), currentTrack, totalTracks);
+                ShowProgress(
+                    string.Format(Strings.Resources.ProgressTrackXOfY, currentTrack, totalTracks),
+                    BuildTrackSummary(track), currentTrack, totalTracks);
 
                 // Copy this track from Android to source
                 await CopyTrackToSourceAsync(track, androidClient);
             }
 
-            return SyncOutcome.Completed;
+            return MusicSyncOperationResult.Completed;
         }
         finally
         {
@@ -415,10 +415,10 @@ internal sealed class LocalTrackSync : MusicSyncBase
     /// <summary>
     ///     Copies a track from Android to the source
     /// </summary>
-    private async Task CopyTrackToSourceAsync(SyncTrack track, AndroidClient androidClient)
+    private async Task CopyTrackToSourceAsync(MusicTrack track, AndroidClient androidClient)
     {
         // Check if this is an AudioMediaEntry that needs streaming
-        var audioTrack = track.MediaEntry as AudioMediaEntry;
+        var audioTrack = track.Tag as AudioMediaEntry;
         // Entries that are not AudioMediaEntry are skipped and stay in the sync list.
         if (audioTrack != null)
         {
@@ -443,7 +443,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
                 // cancelled or partly failed run therefore keeps the remaining tracks for the next
                 // attempt.
                 tracksToSync.Remove(track);
-                SaveSyncList();
+                RaiseDidSyncTrack();
             }
         }
     }
@@ -451,33 +451,33 @@ internal sealed class LocalTrackSync : MusicSyncBase
     /// <summary>
     ///     Sends a file from source to Android
     /// </summary>
-    private async Task SendFileToAndroidAsync(SyncTrack track, AndroidClient androidClient)
+    private async Task SendFileToAndroidAsync(MusicTrack track, AndroidClient androidClient)
     {
         // Tracks without a path, or whose file no longer exists, are skipped without error and
         // stay in the sync list.
-        if (string.IsNullOrWhiteSpace(track.DataPath))
+        if (string.IsNullOrWhiteSpace(track.FilePath))
             return;
 
-        if (!File.Exists(track.DataPath))
+        if (!File.Exists(track.FilePath))
             return;
 
         // Get the relative path from the track's data path
-        string syncDir = AudioLibraryHelper.GetMusicSyncDirectory(this);
+        string syncDir = RootPath;
         if (string.IsNullOrWhiteSpace(syncDir))
             return;
 
         // The sync directory is removed from the path and the leading separator is trimmed. For
         // example, sync directory C:\Music and data path C:\Music\Artist\Album\01.mp3 give
         // Artist\Album\01.mp3.
-        string relativePath = track.DataPath.Replace(syncDir, "").Trim(Path.DirectorySeparatorChar);
+        string relativePath = track.FilePath.Replace(syncDir, "").Trim(Path.DirectorySeparatorChar);
 
         // Verify connection is valid before proceeding
         if (!androidClient.IsConnected || androidClient.IsAppClosing)
             return;
 
         bool success = await FileNetworkStream.UploadToClient(
-            track.DataPath,
-            Path.Combine(PhoneFeature.SENDATOANDROIDTEXT, WindowsFeature.SAVEFROMSOURCETEXT, relativePath),
+            track.FilePath,
+            Path.Combine(StringTable.Lookup(28049), StringTable.Lookup(28005), relativePath),
             androidClient);
 
         // As with copies, only successful uploads are removed from the list, and the list is saved
@@ -486,7 +486,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
         {
             // Remove from tracks to sync list and save the sync list
             tracksToSync.Remove(track);
-            SaveSyncList();
+            RaiseDidSyncTrack();
         }
     }
 }

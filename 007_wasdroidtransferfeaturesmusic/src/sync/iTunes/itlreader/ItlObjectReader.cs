@@ -15,22 +15,22 @@ internal static class ItlObjectReader
     /// <returns>The string, or null if the object holds no string.</returns>
     public static object ReadStringObject(ref BinaryReaderHelper reader, uint objectLen)
     {
-        Holder326.inz(reader);
+        reader.StartCounting();
         // A nonzero first integer means no string is held; the object is skipped to its end and
         // null is returned.
         if (reader.ReadInt32() != 0)
         {
-            Holder304.img(reader, objectLen - reader.ByteCount);
+            reader.Skip(objectLen - reader.ByteCount);
             return null;
         }
 
-        Holder304.img(reader, 4u);
+        reader.Skip(4u);
         // The length is a single byte, so at most 255 characters are read.
         byte length = reader.ReadByte();
         string value = new string(reader.ReadChars(length));
 
         // Skips any padding after the characters so the next object starts aligned.
-        Holder304.img(reader, objectLen - reader.ByteCount);
+        reader.Skip(objectLen - reader.ByteCount);
 
         return value;
     }

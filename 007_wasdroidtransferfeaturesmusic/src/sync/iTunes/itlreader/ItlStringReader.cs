@@ -16,36 +16,36 @@ internal static class ItlStringReader
     {
         // Reading starts from the field's start, so every later skip is measured against this
         // point.
-        Holder326.inz(reader);
-        Holder304.img(reader, 11u);
+        reader.StartCounting();
+        reader.Skip(11u);
 
         byte encryptionType = (byte)reader.ReadByte();
         int encodedLen = reader.ReadInt32();
 
-        Holder304.img(reader, 8u);
+        reader.Skip(8u);
 
         byte[] encodedBytes = reader.ReadBytes(encodedLen);
 
         if (encodedBytes != null && encodedBytes.Length > 0 && encodedBytes.Last() == 0)
         {
-            encodedBytes = Holder327.iob(encodedBytes);
+            encodedBytes = RemoveZeroBytes(encodedBytes);
         }
 
         // Skips to the end of the field using the bytes consumed so far, so the next field starts
         // aligned even when the text is shorter than the field.
-        Holder304.img(reader, fieldLen - (uint)reader.ByteCount);
+        reader.Skip(fieldLen - (uint)reader.ByteCount);
 
         if (encodedBytes == null)
             return null;
 
         try
         {
-            System.Text.Encoding.GetEncoding(StringTable.flb(21173));
+            System.Text.Encoding.GetEncoding(StringTable.Lookup(21173));
             // An even length above one with a leading zero byte selects the first encoding;
             // anything else uses the second.
-            return (encodedLen > 1 && encodedLen % 2 == 0 && encodedBytes[0] == 0) ? System.Text.Encoding.GetEncoding(StringTable.flb(21101)).GetString(encodedBytes) : System.Text.Encoding.GetEncoding(StringTable.flb(21146)).GetString(encodedBytes);
+            return (encodedLen > 1 && encodedLen % 2 == 0 && encodedBytes[0] == 0) ? System.Text.Encoding.GetEncoding(StringTable.Lookup(21101)).GetString(encodedBytes) : System.Text.Encoding.GetEncoding(StringTable.Lookup(21146)).GetString(encodedBytes);
         }
-        catch (Exception) { return encodedBytes != null ? System.Text.Encoding.GetEncoding(StringTable.flb(21173)).GetString(encodedBytes) : null; }
+        catch (Exception) { return encodedBytes != null ? System.Text.Encoding.GetEncoding(StringTable.Lookup(21173)).GetString(encodedBytes) : null; }
     }
 
     /// <summary>
@@ -53,35 +53,35 @@ internal static class ItlStringReader
     /// </summary>
     public static string ReadStringChunkLong(ref BinaryReaderHelper reader, uint fieldLen)
     {
-        Holder326.inz(reader);
-        Holder304.img(reader, 11u);
+        reader.StartCounting();
+        reader.Skip(11u);
 
         byte encryptionType = (byte)reader.ReadByte();
         // Here the length is read in encoded form rather than as a fixed 4-byte integer, so the
         // bytes consumed vary with the value.
-        uint encodedLen = Holder303.ime(reader, true);
+        uint encodedLen = reader.ReadEncodedInt(true);
 
-        Holder304.img(reader, 8u);
+        reader.Skip(8u);
 
         byte[] encodedBytes = reader.ReadBytes((int)encodedLen);
 
         if (encodedBytes != null && encodedBytes.Length > 0 && encodedBytes.Last() == 0)
         {
-            encodedBytes = Holder327.iob(encodedBytes);
+            encodedBytes = RemoveZeroBytes(encodedBytes);
         }
 
         // Aligns to the end of the field, as in the fixed-length reader.
-        Holder304.img(reader, fieldLen - (uint)reader.ByteCount);
+        reader.Skip(fieldLen - (uint)reader.ByteCount);
 
         if (encodedBytes == null)
             return null;
 
         try
         {
-            var d = System.Text.Encoding.GetEncoding(StringTable.flb(21094));
-            return (encodedLen > 1 && encodedLen % 2 == 0 && encodedBytes[0] == 0) ? System.Text.Encoding.GetEncoding(StringTable.flb(22265)).GetString(encodedBytes) : System.Text.Encoding.GetEncoding(StringTable.flb(21472)).GetString(encodedBytes);
+            var d = System.Text.Encoding.GetEncoding(StringTable.Lookup(21094));
+            return (encodedLen > 1 && encodedLen % 2 == 0 && encodedBytes[0] == 0) ? System.Text.Encoding.GetEncoding(StringTable.Lookup(22265)).GetString(encodedBytes) : System.Text.Encoding.GetEncoding(StringTable.Lookup(21472)).GetString(encodedBytes);
         }
-        catch (Exception) { return System.Text.Encoding.GetEncoding(StringTable.flb(21094)).GetString(encodedBytes); }
+        catch (Exception) { return System.Text.Encoding.GetEncoding(StringTable.Lookup(21094)).GetString(encodedBytes); }
     }
 
     /// <summary>

@@ -16,66 +16,66 @@ internal static class ItlTrackReader
     /// <returns>The parsed track.</returns>
     public static ITLTrack ReadTrackLegacy(ref BinaryReaderHelper reader, uint trackLen)
     {
-        ITLTrack track = Holder328.iod();
+        ITLTrack track = new ITLTrack();
         // Offsets below count from here, and the final skip uses the bytes consumed to reach
         // exactly trackLen.
-        Holder326.inz(reader);
+        reader.StartCounting();
         reader.ReadInt32();
         reader.ReadInt32();
 
         // Track ID
-        Holder329.iof(track, reader.ReadInt32());
+        track.SongId = reader.ReadInt32();
 
         reader.ReadInt32();
 
         // Next 12 bytes are ignored
-        Holder304.img(reader, 12u);
+        reader.Skip(12u);
 
-        Holder330.ioh(track, reader.ReadInt32());
+        track.Size = reader.ReadInt32();
         reader.ReadInt32();
-        Holder331.ioj(track, reader.ReadInt32());
-        Holder332.iol(track, reader.ReadInt32());
-        Holder333.ion(track, reader.ReadUInt16());
+        track.TrackNumber = reader.ReadInt32();
+        track.TrackCount = reader.ReadInt32();
+        track.Year = reader.ReadUInt16();
 
         // Next 22 bytes are ignored
-        Holder304.img(reader, 22u);
+        reader.Skip(22u);
 
         // Play count
-        Holder334.iop(track, reader.ReadInt32());
+        track.PlayCount = reader.ReadInt32();
 
         // Next 28 bytes are ignored
-        Holder304.img(reader, 28u);
+        reader.Skip(28u);
 
         // Track rating
-        Holder335.ior(track, reader.ReadByte());
+        track.Rating = reader.ReadByte();
 
         // Next 19 bytes are ignored
-        Holder304.img(reader, 19u);
+        reader.Skip(19u);
 
         // Track persistent ID
         byte[] persistentIdBytes = reader.ReadBytes(8);
         // In this layout the persistent ID is stored in reverse byte order, so it is flipped
         // before conversion; the encoded layout does not flip it.
         Array.Reverse(persistentIdBytes);
-        Holder337.iov(track, Holder336.iot(persistentIdBytes));
+        track.PersistentId = ConvertByteArrayToHexString(persistentIdBytes);
 
         // The flag bytes are read only when more than 564 bytes remain; shorter records keep the
         // defaults of false.
         if (trackLen - reader.ByteCount > 564)
         {
-            Holder304.img(reader, 564u);
+            reader.Skip(564u);
 
-            Holder338.iox(track, reader.ReadByte() == 0x01);
+            track.IsLoved = reader.ReadByte() == 0x01;
 
-            Holder304.img(reader, 1u);
+            reader.Skip(1u);
 
-            Holder339.ioz(track, reader.ReadByte() == 0x01);
-            Holder340.ipb(track, reader.ReadByte() == 0x01);
+            track.IsSourcedFromICloud = reader.ReadByte() == 0x01;
+            track.IsAppleMusic = reader.ReadByte() == 0x01;
         }
 
         // Skips whatever remains so the reader ends exactly at the record boundary, whichever
         // branch ran.
-        Holder304.img(reader, trackLen - reader.ByteCount);
+        reader.Skip(trackLen - reader.ByteCount);
 
         return track;
     }
@@ -88,61 +88,61 @@ internal static class ItlTrackReader
     /// <returns>The parsed track.</returns>
     public static ITLTrack ReadTrack(ref BinaryReaderHelper reader, uint trackLen)
     {
-        ITLTrack track = Holder328.iod();
-        Holder326.inz(reader);
+        ITLTrack track = new ITLTrack();
+        reader.StartCounting();
         // Each value here is read in encoded form, so how many bytes it uses depends on its value;
         // the fixed skips only line up if every read happens in this order.
-        Holder303.ime(reader, true);
-        Holder303.ime(reader, true);
+        reader.ReadEncodedInt(true);
+        reader.ReadEncodedInt(true);
 
         // Track ID
-        Holder329.iof(track, (int)Holder303.ime(reader, true));
+        track.SongId = (int)reader.ReadEncodedInt(true);
 
-        Holder303.ime(reader, true);
+        reader.ReadEncodedInt(true);
 
         // Next 12 bytes are ignored
-        Holder304.img(reader, 12u);
+        reader.Skip(12u);
 
-        Holder330.ioh(track, (int)Holder303.ime(reader, true));
+        track.Size = (int)reader.ReadEncodedInt(true);
         // This one field stays a fixed 4-byte integer even in the encoded layout.
         reader.ReadInt32();
-        Holder331.ioj(track, (int)Holder303.ime(reader, true));
-        Holder332.iol(track, (int)Holder303.ime(reader, true));
-        Holder333.ion(track, (ushort)Holder303.ime(reader, true));
+        track.TrackNumber = (int)reader.ReadEncodedInt(true);
+        track.TrackCount = (int)reader.ReadEncodedInt(true);
+        track.Year = (ushort)reader.ReadEncodedInt(true);
 
         // Next 20 bytes are ignored
-        Holder304.img(reader, 20u);
+        reader.Skip(20u);
 
         // Play count
-        Holder334.iop(track, (int)Holder303.ime(reader, true));
+        track.PlayCount = (int)reader.ReadEncodedInt(true);
 
         // Next 28 bytes are ignored
-        Holder304.img(reader, 28u);
+        reader.Skip(28u);
 
         // Track rating
-        Holder335.ior(track, reader.ReadByte());
+        track.Rating = reader.ReadByte();
 
         // Next 19 bytes are ignored
-        Holder304.img(reader, 19u);
+        reader.Skip(19u);
 
         // Track persistent ID
         byte[] persistentIdBytes = reader.ReadBytes(8);
-        Holder337.iov(track, Holder336.iot(persistentIdBytes));
+        track.PersistentId = ConvertByteArrayToHexString(persistentIdBytes);
 
         if (trackLen - reader.ByteCount > 564)
         {
-            Holder304.img(reader, 564u);
+            reader.Skip(564u);
 
-            Holder338.iox(track, reader.ReadByte() == 0x01);
+            track.IsLoved = reader.ReadByte() == 0x01;
 
-            Holder304.img(reader, 1u);
+            reader.Skip(1u);
 
-            Holder339.ioz(track, reader.ReadByte() == 0x01);
+            track.IsSourcedFromICloud = reader.ReadByte() == 0x01;
             // Unlike the older layout, any nonzero byte counts as true here, not only 0x01.
-            Holder340.ipb(track, reader.ReadByte() != 0x00);
+            track.IsAppleMusic = reader.ReadByte() != 0x00;
         }
 
-        Holder304.img(reader, trackLen - reader.ByteCount);
+        reader.Skip(trackLen - reader.ByteCount);
 
         return track;
     }
@@ -155,7 +155,7 @@ internal static class ItlTrackReader
         StringBuilder hex = new StringBuilder(bytes.Length * 2);
         foreach (byte b in bytes)
         {
-            hex.AppendFormat(StringTable.flb(20505), b);
+            hex.AppendFormat(StringTable.Lookup(20505), b);
         }
         // The whole string is uppercased, so the result does not depend on the case the format
         // string produces.

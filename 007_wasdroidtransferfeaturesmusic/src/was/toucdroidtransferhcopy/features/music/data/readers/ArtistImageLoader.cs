@@ -169,7 +169,7 @@ namespace was.toucdroidtransferhcopy.features.music.data.readers
                 // again.
                 if (token == null)
                     return;
-                ArtistImageLoader.client = new SpotifyClient(config.WithToken(token.AccessToken, StringTable.flb(29647)));
+                ArtistImageLoader.client = new SpotifyClient(config.WithToken(token.AccessToken, StringTable.Lookup(29647)));
                 // The cache directory is set only after a client exists, so a non-null
                 // cacheDirectory implies a working client.
                 ArtistImageLoader.cacheDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ThumbnailCache");

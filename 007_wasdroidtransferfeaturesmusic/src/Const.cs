@@ -1,0 +1,24 @@
+namespace was.droidtransfer.features.music;
+
+/// <summary>
+/// Request names the feature page sends around a copy to the PC, telling the phone's file service
+/// that single files are being transferred.
+/// </summary>
+internal static class Const
+{
+    public const string DroidTransferFsRemoteFeaturesTopic = "DroidTransferFsRemoteFeatures";
+    public const string DroidTransferFsRemoteFeaturesIsSingleFileTransferParam = "IsSingleFileTransfer";
+
+    /// <summary>
+    /// The connected animation that carries an album cover between the album list and its detail page.
+    /// </summary>
+    public const string CONNECTED_ANIMATION_KEY_ALBUM = "AlbumCoverAnimation";
+}
+
+/// <summary>
+/// The trial allowance key music spends: the "media" key the app initialises TokenAllowance with.
+/// </summary>
+internal static class TokenAllowanceManager
+{
+    public const string MusicCopyToPhoneLicenseKey = "media";
+}

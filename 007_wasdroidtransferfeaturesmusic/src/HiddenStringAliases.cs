@@ -1,0 +1,30 @@
+/// <summary>
+/// The artist pages read hidden strings through two more accessors keyed by 64-bit ids:
+/// <c>Localisation.Root.t(id).t</c> and <c>StringTable.ct.h(id, check)</c>. They stay calls into the table the first
+/// commit has (003's <c>StringTable</c>, linked in by the project file), whose keys are 32 bits: the id is handed on
+/// cut to 32 bits. Its embedded resource is absent, so a lookup throws (DESIGN.md section 5).
+/// </summary>
+internal sealed class Localisation
+{
+    internal static Localisation Root { get; } = new();
+
+    internal Entry t(long id) => new(id);
+
+    internal readonly record struct Entry(long Id)
+    {
+        internal string t => StringTable.Lookup(unchecked((int)Id));
+    }
+}
+
+internal static class StringTableAliases
+{
+    extension(StringTable)
+    {
+        internal static Accessor ct => default;
+    }
+
+    internal readonly struct Accessor
+    {
+        internal string h(long id, long check) => StringTable.Lookup(unchecked((int)id));
+    }
+}
