@@ -4,6 +4,11 @@ using Xunit;
 
 namespace Tests;
 
+/// <summary>Telemetry's client and consent are process-wide and every worker reports through them: run alone.</summary>
+[CollectionDefinition(nameof(ApplicationInsights), DisableParallelization = true)]
+public class TelemetryCollection;
+
+[Collection(nameof(ApplicationInsights))]
 public class ApplicationInsightsTests
 {
     private const string LocalConnection = "InstrumentationKey=00000000-0000-0000-0000-000000000000;IngestionEndpoint=https://127.0.0.1/;";

@@ -185,7 +185,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                 await StoreRatings.RequestUserRatingAsync();
             }
         }
-        // Every status except FinishedWithError, including cancellation, is recorded as Finished.
+        // Every status except FinishedWithError, including cancellation, is recorded as OK.
         ApplicationInsights.TrackTrace(StringResources.GetString(17918), SeverityLevel.Information, new Dictionary<string, string>
         {
             [StringResources.GetString(17433)] = Enum.GetName(typeof(ECopyStatus), (e.Status == FilesOperationStatus.FinishedWithError) ? ECopyStatus.ErrorsDetected : ECopyStatus.OK) ?? StringResources.GetString(17455)

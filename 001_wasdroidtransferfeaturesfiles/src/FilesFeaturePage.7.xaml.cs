@@ -47,7 +47,7 @@ namespace was.droidtransfer.features.files
 
                     if (await ContentDialogManager.TryShowAsync(permissionsDialog, ContentDialogPlacement.Popup, false, default) == ContentDialogResult.Primary)
                     {
-                        ApplicationInsights.TrackTrace($"{nameof(FilesFeaturePage)} … {nameof(permissionsDialog)}", SeverityLevel.Information);
+                        ApplicationInsights.TrackTrace("TellMeMoreClicked", SeverityLevel.Information);
 
                         await RequestFullFilesPermissionsContentDialog.RequestFullFilesPermissionsAsync(androidClient);
 

@@ -25,7 +25,7 @@ namespace was.droidtransfer.features.files
         /// The support how-to page. The code doesn't spell its address out, so it stays empty
         /// (DESIGN.md section 6) and nothing is launched.
         /// </summary>
-        public static string SupportSEMHowToUrl { get; set; } = string.Empty;
+        public static string SupportSEMHowToUrl { get; } = string.Empty;
 
         public static async Task<bool> LaunchSupportSEMHowTo(FrameworkElement page)
         {

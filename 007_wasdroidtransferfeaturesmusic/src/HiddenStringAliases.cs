@@ -1,8 +1,9 @@
 /// <summary>
 /// The artist pages read hidden strings through two more accessors keyed by 64-bit ids:
 /// <c>Localisation.Root.t(id).t</c> and <c>StringTable.ct.h(id, check)</c>. They stay calls into the table the first
-/// commit has (003's <c>StringTable</c>, linked in by the project file), whose keys are 32 bits: the id is handed on
-/// cut to 32 bits. Its embedded resource is absent, so a lookup throws (DESIGN.md section 5).
+/// commit has (003's <c>StringTable</c>, linked in by the project file). These ids belong to another table whose keys
+/// are not in this tree, so like the call proxies they ask for <see cref="HiddenStringProxy.KeyNotInTree"/>. The
+/// table's embedded resource is absent, so a lookup throws (DESIGN.md section 5).
 /// </summary>
 internal sealed class Localisation
 {
@@ -12,7 +13,7 @@ internal sealed class Localisation
 
     internal readonly record struct Entry(long Id)
     {
-        internal string t => StringTable.Lookup(unchecked((int)Id));
+        internal string t => StringTable.Lookup(HiddenStringProxy.KeyNotInTree);
     }
 }
 
@@ -25,6 +26,6 @@ internal static class StringTableAliases
 
     internal readonly struct Accessor
     {
-        internal string h(long id, long check) => StringTable.Lookup(unchecked((int)id));
+        internal string h(long id, long check) => StringTable.Lookup(HiddenStringProxy.KeyNotInTree);
     }
 }

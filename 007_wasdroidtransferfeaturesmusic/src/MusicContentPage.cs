@@ -7,6 +7,7 @@ using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.data.readers;
 using was.droidtransfer.features.music.export;
 using was.droidtransfer.features.music.audio;
+using was.android.communication.client;
 
 namespace was.droidtransfer.features.music;
 
@@ -31,10 +32,10 @@ public abstract class MusicContentPage : Page {
     public static event EventHandler RequestedDeleteSelection;
 
     /// <summary>
-    /// The phone's names for the empty-library texts; they stay null until assigned from outside this class.
+    /// The connected phone's names for the empty-library texts, as the main window stores them on connecting.
     /// </summary>
-    public static string PhoneFriendlyName { get; set; }
-    public static string PhoneModelName { get; set; }
+    public static string PhoneFriendlyName => DeviceInformationStore.DeviceInformation?.Manufacturer;
+    public static string PhoneModelName => DeviceInformationStore.DeviceInformation?.Model;
 
     /// <summary>
     /// Indicates whether music can be copied to the PC.

@@ -96,8 +96,7 @@ namespace was.droidtransfer.features.photos
             FailureGrid.Visibility = Visibility.Collapsed;
             CloudVideoIcon.Visibility = item.IsVideo ? Visibility.Visible : Visibility.Collapsed;
             CloudPhotoIcon.Visibility = !item.IsVideo ? Visibility.Visible : Visibility.Collapsed;
-            // Each badge border follows its icon, so an item that is neither video nor image shows
-            // no badge.
+            // Each badge border follows its icon.
             VideoIconBorder.Visibility = CloudVideoIcon.Visibility;
             PhotoIconBorder.Visibility = CloudPhotoIcon.Visibility;
         }

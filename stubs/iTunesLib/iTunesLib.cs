@@ -6,9 +6,7 @@ namespace iTunesLib
 {
     public enum ITCOMDisabledReason
     {
-        ITCOMDisabledReasonOther = 0,
-        ITCOMDisabledReasonDialog = 1,
-        ITCOMDisabledReasonQuitting = 2
+        ITCOMDisabledReasonDialog = 1
     }
 
     public delegate void _IiTunesEvents_OnCOMCallsDisabledEventEventHandler(ITCOMDisabledReason reason);

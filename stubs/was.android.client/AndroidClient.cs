@@ -27,7 +27,6 @@ namespace was.android.communication.client
 
         public RequestMode(RequestLevel level = default, TimeSpan timeout = default)
         {
-            Level = level;
             Timeout = timeout > TimeSpan.Zero ? timeout : DefaultTimeout;
         }
 
@@ -37,7 +36,6 @@ namespace was.android.communication.client
         public static RequestMode Optional { get; } = new(RequestLevel.NoRetries);
         public static RequestMode System { get; } = new(RequestLevel.Default);
 
-        internal RequestLevel Level { get; }
         internal TimeSpan Timeout { get; }
     }
 
@@ -185,8 +183,9 @@ namespace was.android.communication.client
 
         /// <summary>
         /// Listens on the local network until a phone connects, or until another listener or a
-        /// USB connection takes over. The stand-in phone, when STANDIN_PHONE_DIR is set, connects
-        /// at once: the Wi-Fi connection is reported, then the device's address.
+        /// USB connection takes over. The stand-in phone, when STANDIN_PHONE_DIR is set and the PC
+        /// has a network adapter, connects at once: the Wi-Fi connection is reported, then the
+        /// device's address (the stand-in runs on this PC: the adapter's own address).
         /// </summary>
         public async Task ListenOnLocalNetworkAsync()
         {
@@ -204,7 +203,7 @@ namespace was.android.communication.client
             if (IsConnected)
                 return;
 
-            var phone = StandInPhone.Open();
+            var phone = adapter == null ? null : StandInPhone.Open();
             if (phone == null)
             {
                 try { await Task.Delay(Timeout.Infinite, listening.Token).ConfigureAwait(false); }
@@ -215,7 +214,7 @@ namespace was.android.communication.client
             if (!Connect(phone))
                 return;
             OnWifiConnectionInitiatedEvent?.Invoke(this, EventArgs.Empty);
-            OnAndroidDeviceDetectedEvent?.Invoke(this, phone.Address);
+            OnAndroidDeviceDetectedEvent?.Invoke(this, adapter.AdapterIPAddress);
         }
 
         /// <summary>Connects over the ports ADB forwards from the phone (USB); true once connected.</summary>

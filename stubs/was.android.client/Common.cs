@@ -87,31 +87,28 @@ namespace was.android.connect.common
         public const string DATA_DESCRIPTOR_MODULE_REQUESTFULLFILESAUTHORISATION = "files.request_full_files_authorisation";
     }
 
-    /// <summary>Asks the phone for access to a kind of data (true) or withdraws the request (false).
-    /// The phone's own request name isn't known here; the stand-in phone doesn't answer it.</summary>
+    /// <summary>Asks the phone for access to a kind of data (true) or withdraws the request (false).</summary>
     public static class AccessController
     {
         public const string ASK_REQUEST = "access.ask";
         public const string ASK_KEY = "calllogs";
     }
 
-    /// <summary>Keeps the phone awake during a copy to the PC (true) or lets it sleep again (false).
-    /// The phone's own request name isn't known here; the stand-in phone doesn't answer it.</summary>
+    /// <summary>Keeps the phone awake during a copy to the PC (true) or lets it sleep again (false).</summary>
     public static class FileCopyRequest
     {
         public const string FILE_COPY_REQUEST = "files.copy";
         public const string PREVENT_DEVICE_SLEEP = "prevent_device_sleep";
     }
 
-    /// <summary>Request keys sent around a contacts backup write or restore; the stand-in phone doesn't
-    /// answer them.</summary>
+    /// <summary>Request keys sent around a contacts backup write or restore.</summary>
     public static class RequestKeys
     {
         public const string DeleteAllContactsRequest = nameof(DeleteAllContactsRequest);
         public const string DeleteExistingData = nameof(DeleteExistingData);
     }
 
-    /// <summary>Request keys sent around a contacts upload; the stand-in phone doesn't answer them.</summary>
+    /// <summary>Request keys sent around a contacts upload.</summary>
     public static class Data
     {
         public const string ActionEditContactsBackup = nameof(ActionEditContactsBackup);

@@ -2,7 +2,8 @@
 // method names the program spells out, computing each reply from the folder named by the
 // environment variable STANDIN_PHONE_DIR:
 //   storage/         the phone's storage; music, photos and videos are the media files found in it
-//   device.json      optional: DeviceInformation's fields plus HelperVersion, BatteryLevel, PluggedIn
+//   device.json      DeviceInformation's fields plus HelperVersion, BatteryLevel, PluggedIn; without it
+//                    the device requests fail
 //   contacts.json    List<ContactDetail>;  contactphotos/<id>  a contact's picture
 //   messages.json    conversations: Conversation's fields plus "Messages": List<Message>;
 //                    messageparts/<PartId>  a part's content
@@ -11,7 +12,6 @@
 // Writes (uploads, deletes, new folders, the clipboard, new contacts) change the folder.
 // Any other request gets a failed response.
 
-using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -43,7 +43,9 @@ namespace was.android.communication.client
             RequestMethods.ChangeSubscription, AndroidRequestMethods.ChangeHelperSubscription,
             AndroidCommons.AndroidRequests_PcUsesAfcCommands, AndroidJsonRequests.BackgroundMode,
             "IgnoreBackpressure", "/music", "_set_mediastorematerialsync_", "reset_albums",
-            "async_album_saving", "FunctionalityActiveState"
+            "async_album_saving", "FunctionalityActiveState", AccessController.ASK_REQUEST, FileCopyRequest.FILE_COPY_REQUEST,
+            RequestKeys.DeleteAllContactsRequest, Data.ActionEditContactsBackup, "DroidTransferFsRemoteFeatures",
+            "IPC_ACTION_SET_REQUEST_TIMEOUTS_DISABLED_STATE"
         ];
 
         private static readonly HashSet<string> AudioExtensions = [".mp3", ".m4a", ".aac", ".flac", ".ogg", ".opus", ".wav", ".wma", ".amr"];
@@ -70,7 +72,6 @@ namespace was.android.communication.client
 
         public string Root { get; }
         public string Storage { get; }
-        public IPAddress Address => IPAddress.Loopback;
 
         /// <summary>The phone in the folder STANDIN_PHONE_DIR names, or null when it names none.</summary>
         public static StandInPhone Open()
@@ -105,10 +106,10 @@ namespace was.android.communication.client
                 }
                 return method switch
                 {
-                    "device.helperversion" => Ok(Device().HelperVersion),
-                    "device.androidversion" => int.TryParse(Device().AndroidSdk, out var sdk) ? Ok(sdk) : Fail(),
-                    "device.information" => Ok(Device().Information()),
-                    "device.batterycharge" => Ok(new BatteryInformation { BatteryLevel = Device().BatteryLevel, PluggedIn = Device().PluggedIn }),
+                    "device.helperversion" => Device()?.HelperVersion is { } version ? Ok(version) : Fail(),
+                    "device.androidversion" => int.TryParse(Device()?.AndroidSdk, out var sdk) ? Ok(sdk) : Fail(),
+                    "device.information" => Device() is { } device ? Ok(device.Information()) : Fail(),
+                    "device.batterycharge" => Device() is { } battery ? Ok(new BatteryInformation { BatteryLevel = battery.BatteryLevel, PluggedIn = battery.PluggedIn }) : Fail(),
                     "device.wantsdisconnect" => Ok(false),
                     "client.featureselect" => Ok(true),
                     "logs.retreive" => Ok(TakeLog()),
@@ -371,9 +372,9 @@ namespace was.android.communication.client
 
         private sealed class StandInDevice : DeviceInformation
         {
-            public string HelperVersion { get; set; } = "5.11";
-            public int BatteryLevel { get; set; } = 100;
-            public bool PluggedIn { get; set; } = true;
+            public string HelperVersion { get; set; }
+            public int BatteryLevel { get; set; }
+            public bool PluggedIn { get; set; }
 
             public DeviceInformation Information() => new()
             {
@@ -382,11 +383,7 @@ namespace was.android.communication.client
             };
         }
 
-        private StandInDevice Device() => Read<StandInDevice>("device.json") ?? new StandInDevice
-        {
-            Manufacturer = "Stand-in", Model = "Stand-in phone", SerialNumber = "STANDIN0001",
-            Resolution = "1080x2400", AndroidVersion = "14", AndroidSdk = "34"
-        };
+        private StandInDevice Device() => Read<StandInDevice>("device.json");
 
         /// <summary>The phone's log: the requests it answered since the log was last retrieved.</summary>
         private string TakeLog()

@@ -27,9 +27,5 @@ namespace was.android.communication.client.Streaming
         public static Task<bool> StreamFromClient(MediaEntry entry, string localFilePath, AndroidClient client) =>
             Task.Run(() => client?.Phone is { } phone && entry != null
                 && phone.CopyFromPhone(entry.DataPath ?? phone.MediaPath(entry.Id), localFilePath));
-
-        /// <summary>True when the track holds a phone media file (it is, or carries, a MediaEntry).</summary>
-        public static bool ContainsFileForSync(object track) =>
-            track is MediaEntry || track?.GetType().GetProperty(nameof(MediaEntry))?.GetValue(track) is MediaEntry;
     }
 }

@@ -1,6 +1,6 @@
 // Replaces the maker's Microsoft Store library (was.winui.microsoft.store), called by 009
-// StoreRatings. This stand-in is no Store: the app runs in no Store product context (nothing bought,
-// no Store licence), so there is nothing to rate through it. Nothing sets it otherwise.
+// StoreRatings. This stand-in answers unpaid: the app holds no Store product licence, so no rating
+// is asked for. Nothing sets it otherwise.
 using Microsoft.UI.Xaml;
 
 namespace was.winui.microsoft.store;

@@ -1,17 +1,15 @@
 using System.Text.Json;
 using Ical.Net.DataTypes;
-using was.android.communication.client;
 using was.droidtransfer.features.calendars.data;
-using was.droidtransfer.features.calendars.export;
-using was.droidtransfer.features.copying;
 using Xunit;
 using PhoneEvent = was.android.connect.common.calendars.CalendarEvent;
 
 namespace Tests.Calendars;
 
 /// <summary>
-/// Calendars read from the stand-in phone (CalendarFetcher), grouped by day (CalendarHelper) and
-/// exported as .ics files (CalendarExporter → CalendarIcsExporter), read back with Ical.Net.
+/// Calendars read from the stand-in phone (CalendarFetcher) and grouped by day (CalendarHelper). The
+/// .ics export (CalendarIcsExporter) reads the copy-to-PC overwrite setting from WinRT's
+/// ApplicationData, so it doesn't run here.
 /// </summary>
 [Collection("StandInPhone")]
 public class CalendarsTests
@@ -50,18 +48,7 @@ public class CalendarsTests
     private static async Task<List<Ical.Net.Calendar>> FetchAsync(string folder)
     {
         File.WriteAllText(Path.Combine(folder, "calendars.json"), JsonSerializer.Serialize(PhoneCalendars()));
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
-        Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder);
-        try
-        {
-            var client = new AndroidClient();
-            Assert.True(await client.AttemptLoopbackConnect());
-            return await CalendarFetcher.GetCalendarsAsync(client);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
-        }
+        return await CalendarFetcher.GetCalendarsAsync(await StandInPhone.ConnectAsync(folder));
     }
 
     [Fact]
@@ -94,5 +81,4 @@ public class CalendarsTests
         // All-day events come first in a day.
         Assert.Equal([["Standup"], ["Offsite", "Standup"], ["Review"]], groups.Select(g => g.Select(e => e.Summary).ToArray()));
     }
-
 }

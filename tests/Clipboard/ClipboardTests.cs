@@ -25,15 +25,12 @@ public class ClipboardTests
 
     private static async Task WithPhoneAsync(Func<AndroidClient, string, Task> test, string? helperVersion = null)
     {
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
         var folder = Directory.CreateTempSubdirectory("phone005-").FullName;
         if (helperVersion != null)
             File.WriteAllText(Path.Combine(folder, "device.json"), JsonSerializer.Serialize(new { HelperVersion = helperVersion }));
-        Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder);
-        var client = new AndroidClient();
+        var client = await StandInPhone.ConnectAsync(folder);
         try
         {
-            Assert.True(await client.AttemptLoopbackConnect());
             // As the main window does once connected.
             AndroidClient.SetHelperVersion((await client.SendAsync(new AndroidRequest("device.helperversion"))).responseObject as string);
             await test(client, folder);
@@ -41,7 +38,6 @@ public class ClipboardTests
         finally
         {
             client.Disconnect(true);
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
             Directory.Delete(folder, true);
         }
     }

@@ -39,17 +39,14 @@ public class ContactsFeatureTests
     /// <summary>A temporary stand-in phone holding the given contacts, connected to a new client.</summary>
     private sealed class Phone : IDisposable
     {
-        private readonly string _previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
-
         public Phone(List<ContactDetail> contacts)
         {
             File.WriteAllText(Path.Combine(Folder, "contacts.json"), JsonSerializer.Serialize(contacts));
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", Folder);
             VCardContent.DisplayNameOrder = VCardContent.SortOrder = VCardNameOrder.FirstThenLast;
         }
 
         public string Folder { get; } = Directory.CreateTempSubdirectory("phone004-").FullName;
-        public AndroidClient Client { get; } = new();
+        public AndroidClient Client { get; private set; }
 
         public List<ContactDetail> Contacts() =>
             JsonSerializer.Deserialize<List<ContactDetail>>(File.ReadAllText(Path.Combine(Folder, "contacts.json")), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
@@ -57,16 +54,12 @@ public class ContactsFeatureTests
         /// <summary>The phone's contacts as the feature page lists them.</summary>
         public async Task<List<VCardContent>> ListAsync()
         {
-            Assert.True(await Client.AttemptLoopbackConnect());
+            Client = await StandInPhone.ConnectAsync(Folder);
             Assert.True(await ContactsService.LoadContactsFromDeviceAsync(Client));
             return ContactsService.Contacts;
         }
 
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", _previous);
-            Directory.Delete(Folder, true);
-        }
+        public void Dispose() => Directory.Delete(Folder, true);
     }
 
     [Fact]
@@ -89,7 +82,9 @@ public class ContactsFeatureTests
             var anna = Assert.Single(await VCardReader.ReadFileAsync(Path.Combine(folder, "Anna Maria Berg.vcf")));
             Assert.Equal(("Anna", "Berg"), (anna.N.GivenName, anna.N.FamilyName));
             Assert.Equal(["Annie"], anna.Nickname);
-            Assert.Equal(["555 0101", "555 0102"], anna.Tel.Select(t => t.TelephoneNumber));
+            Assert.Equal([("555 0101", Location.Home), ("555 0102", Location.Work)], anna.Tel.Select(t => (t.TelephoneNumber, t.LocationType)));
+            Assert.Equal(["anna@example.org", "annie@example.org"], anna.Email.Select(e => e.EmailAddress));
+            Assert.Equal(("Acme", "Engineer"), (Assert.Single(anna.Org), anna.Role));
             var address = Assert.Single(anna.Adr);
             Assert.Equal(("1 Main St", "Springfield", "IL", "62701", "USA"), (address.StreetAddress, address.Locality, address.Region, address.PostCode, address.Country));
         }
@@ -141,23 +136,34 @@ public class ContactsFeatureTests
         Assert.Equal("555 0199", Cell(rows, 3, "Mobile Phone - Value"));
     }
 
-    /// <summary>Lists the top-level blocks of a contacts backup: type and the id each starts with.</summary>
+    /// <summary>
+    /// Lists the top-level blocks of a contacts backup: type, the id each starts with and, for a
+    /// contact, its first box (the name) read as ContactsReaderV1 reads a box: tag, length, text.
+    /// </summary>
     private sealed class BlockLister(string path) : BackupReader(path, ContactBackupWriter.FormatIdentifier, new CryptoKey("be679b1f5408f14c", 0, 0, 0, 0))
     {
         public override int VersionMajor => 1;
-        public List<(string Type, int Id)> Blocks { get; } = [];
+        public List<(string Type, int Id, string Box)> Blocks { get; } = [];
 
         protected override async Task ParseBlockAsync(string type, long position, int size, CancellationToken cancellationToken)
         {
             using var data = await _stream.ReadDataAsync(size, cancellationToken);
-            Blocks.Add((type, type == ContactBackupWriter.ContactTag || type == ContactBackupWriter.ImageTag ? await data.ReadInt32Async(cancellationToken) : 0));
+            var id = type is ContactBackupWriter.ContactTag or ContactBackupWriter.ImageTag ? await data.ReadInt32Async(cancellationToken) : 0;
+            string box = null;
+            if (type == ContactBackupWriter.ContactTag)
+            {
+                box = await ParseStringAsync(data, 4, (int)(position + data.Position), cancellationToken);
+                var length = await data.ReadInt32Async(cancellationToken);
+                box += " " + await ParseStringAsync(data, length, (int)(position + data.Position), cancellationToken);
+            }
+            Blocks.Add((type, id, box));
         }
     }
 
     /// <summary>
-    /// The backup the backup/restore page writes. Reading it back for a restore goes through
-    /// ContactsReaderV1, whose tags and key are hidden strings (they throw here), so the file is
-    /// checked block by block instead.
+    /// The backup the backup/restore page writes, in the block format of 009's BackupWriter. Reading
+    /// it back for a restore goes through ContactsReaderV1, whose tags and key are hidden strings
+    /// (they throw here), so the file is read back block by block through 009's BackupReader instead.
     /// </summary>
     [Fact]
     public async Task BackupHoldsEveryContactAndPhotoInFourCharacterBlocks()
@@ -183,7 +189,7 @@ public class ContactsFeatureTests
         using var lister = new BlockLister(path);
         await lister.OpenAsync();
         Assert.Equal(34, lister.DeviceVersion);
-        Assert.Equal([("CONT", 1), ("IMAG", 11), ("PIXL", 0), ("CONT", 5), ("CONT", 7), ("GROU", 0)], lister.Blocks);
+        Assert.Equal([("CONT", 1, "NAME Anna Maria Berg"), ("IMAG", 11, null), ("PIXL", 0, null), ("CONT", 5, "NAME Bob Adams"), ("CONT", 7, "NAME Zoe Quinn"), ("GROU", 0, null)], lister.Blocks);
     }
 
     [Fact]
@@ -194,7 +200,8 @@ public class ContactsFeatureTests
         var file = Path.Combine(phone.Folder, "upload.vcf");
         File.WriteAllText(file,
             "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Berg;Anna;Maria;;\r\nFN:Anna Maria Berg\r\nTEL;TYPE=home:555 0101\r\nEND:VCARD\r\n" +
-            "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Young;Carl;;;\r\nFN:Carl Young\r\nTEL;TYPE=CELL:555 0300\r\nEMAIL;TYPE=internet:carl@example.org\r\nEND:VCARD\r\n" +
+            "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Young;Carl;;Dr.;\r\nFN:Dr. Carl Young\r\nTEL;TYPE=CELL,WORK:555 0300\r\nTEL;TYPE=FAX,HOME:555 0301\r\n" +
+            "EMAIL;TYPE=INTERNET,WORK:carl@example.org\r\nADR;TYPE=home:;;2 High St;London;;N1 9GU;UK\r\nORG:Example Ltd\r\nTITLE:Surgeon\r\nEND:VCARD\r\n" +
             "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Lee;Dora;;;\r\nFN:Dora Lee\r\nNOTE:From the club\r\nEND:VCARD\r\n");
         var fromFile = (await VCardReader.ReadFileAsync(file)).ToList();
         var reported = new List<string>();
@@ -202,11 +209,16 @@ public class ContactsFeatureTests
         var added = await ContactsDeviceUploader.AddContactsAsync(phone.Client, fromFile, onPhone, c => reported.Add(c.DisplayName), CancellationToken.None);
 
         Assert.True(added);
-        Assert.Equal(["Anna Maria Berg", "Carl Young", "Dora Lee"], reported);
+        Assert.Equal(["Anna Maria Berg", "Dr. Carl Young", "Dora Lee"], reported);
         var now = phone.Contacts();
-        Assert.Equal(["Anna Maria Berg", "Bob Adams", "Zoe Quinn", "Carl Young", "Dora Lee"], now.Select(c => c.DisplayName));
+        Assert.Equal(["Anna Maria Berg", "Bob Adams", "Zoe Quinn", "Dr. Carl Young", "Dora Lee"], now.Select(c => c.DisplayName));
+        // Each vCard type is mapped onto the phone's own kinds.
         var carl = now[3];
-        Assert.Equal(("555 0300", "carl@example.org"), (Assert.Single(carl.PhoneNumbers).Number, Assert.Single(carl.EMails).Address));
+        Assert.Equal([("555 0300", (int)ContactPhoneType.WorkMobile), ("555 0301", (int)ContactPhoneType.OtherFax)], carl.PhoneNumbers.Select(p => (p.Number, p.Type)));
+        Assert.Equal("carl@example.org", Assert.Single(carl.EMails).Address);
+        var address = Assert.Single(carl.Addresses);
+        Assert.Equal(("2 High St", "London", "N1 9GU", "UK", (int)ContactAddressType.Home), (address.Street, address.City, address.PostCode, address.Country, address.Type));
+        Assert.Equal(("Example Ltd", "Surgeon"), (carl.Organization.Company, carl.Organization.Title));
         Assert.Equal("From the club", now[4].Note);
     }
 

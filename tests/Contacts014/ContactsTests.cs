@@ -1,15 +1,14 @@
 using System.Text.Json;
-using was.android.communication.client;
 using was.android.connect.common.contact;
 using was.std.android.contacts.data;
-using was.std.android.contacts.extensions;
 using was.std.android.contacts.services;
 using Xunit;
 
 namespace Tests.Contacts014;
 
 /// <summary>
-/// The contacts library: the address book read from the stand-in phone, and vCard files.
+/// The contacts library: the address book read from the stand-in phone. Its vCard writer and
+/// reader are tested through the contacts feature's export and upload (Tests.Contacts).
 /// No contact here has a website: setting VCardContent.UrlString reads the hidden string table,
 /// which throws on this machine.
 /// </summary>
@@ -40,7 +39,6 @@ public class ContactsTests
     public async Task ContactsAreListedAndDetailedFromThePhone()
     {
         var folder = Directory.CreateTempSubdirectory("phone014-");
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
         try
         {
             List<ContactDetail> phoneContacts =
@@ -53,9 +51,7 @@ public class ContactsTests
                 new() { Id = 6, DisplayName = "Anna Maria Berg", PhoneNumbers = [new ContactPhone { Number = "030 1234", Type = (int)ContactPhoneType.Work }] },
             ];
             File.WriteAllText(Path.Combine(folder.FullName, "contacts.json"), JsonSerializer.Serialize(phoneContacts));
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder.FullName);
-            var client = new AndroidClient();
-            Assert.True(await client.AttemptLoopbackConnect());
+            var client = await StandInPhone.ConnectAsync(folder.FullName);
             VCardContent.DisplayNameOrder = VCardContent.SortOrder = VCardNameOrder.FirstThenLast;
 
             Assert.True(await ContactsService.LoadContactsFromDeviceAsync(client));
@@ -85,59 +81,7 @@ public class ContactsTests
         finally
         {
             await ContactsService.ClearContactsAsync();
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
             folder.Delete(true);
         }
-    }
-
-    [Fact]
-    public async Task AVCardWrittenFromAContactReadsBack()
-    {
-        var path = Path.Combine(Path.GetTempPath(), $"contacts014-{Guid.NewGuid():N}.vcf");
-        try
-        {
-            var anna = Anna().AsVCardContent();
-            var zed = new ContactDetail { Id = 3, DisplayName = "Zed" }.AsVCardContent();
-            await VCardWriter.WriteAsync(path, [anna, zed]);
-
-            var cards = (await VCardReader.ReadFileAsync(path)).ToList();
-
-            Assert.Equal(["Anna Maria Berg", "Zed"], cards.Select(c => c.Fn));
-            var read = cards[0];
-            Assert.Equal((anna.N.GivenName, "Maria", anna.N.FamilyName), (read.N.GivenName, read.N.AdditionalNames, read.N.FamilyName));
-            Assert.Equal(anna.Tel, read.Tel);
-            Assert.Equal(anna.Tel.Select(t => (t.LocationType, t.IsCell)), read.Tel.Select(t => (t.LocationType, t.IsCell)));
-            Assert.Equal(anna.Email, read.Email);
-            // Every address part comes back in its own place.
-            Assert.Equal(anna.Adr, read.Adr);
-            Assert.Equal(("IL", "62701", "USA"), (read.Adr[0].Region, read.Adr[0].PostCode, read.Adr[0].Country));
-            Assert.Equal(anna.Nickname, read.Nickname);
-            Assert.Equal(anna.Org, read.Org);
-            Assert.Equal((anna.Role, anna.Note), (read.Role, read.Note));
-            Assert.Null(read.Categories);
-        }
-        finally
-        {
-            File.Delete(path);
-        }
-    }
-
-    [Fact]
-    public async Task AVCardFromAnotherProgramBecomesAPhoneRecord()
-    {
-        const string vCard = "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Lee;Ann;;Dr.;\r\nFN:Dr. Ann Lee\r\n" +
-            "TEL;TYPE=CELL,WORK:+44 20 7946 0000\r\nTEL;TYPE=FAX,HOME:020 7946 0001\r\n" +
-            "EMAIL;TYPE=INTERNET,WORK:ann@example.org\r\nADR;TYPE=home:;;2 High St;London;;N1 9GU;UK\r\n" +
-            "ORG:Example Ltd\r\nTITLE:Surgeon\r\nEND:VCARD\r\n";
-
-        var record = (await VCardReader.ReadAsync(vCard)).Single().AsContactDetail()!;
-
-        Assert.Equal("Dr. Ann Lee", record.DisplayName);
-        Assert.Equal("ann@example.org", record.EMails.Single().Address);
-        Assert.Equal([(int)ContactPhoneType.WorkMobile, (int)ContactPhoneType.OtherFax], record.PhoneNumbers.Select(p => p.Type));
-        var address = record.Addresses.Single();
-        Assert.Equal(("2 High St", "London", "N1 9GU", "UK", (int)ContactAddressType.Home),
-            (address.Street, address.City, address.PostCode, address.Country, address.Type));
-        Assert.Equal(("Example Ltd", "Surgeon"), (record.Organization.Company, record.Organization.Title));
     }
 }

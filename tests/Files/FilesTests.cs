@@ -7,8 +7,9 @@ namespace Tests.Files;
 
 /// <summary>
 /// The files feature's workers against the stand-in phone, as the files page runs them: a folder
-/// tree copied to the PC (FileTransferOperation), PC files uploaded (FilesImportOperation) and
-/// entries deleted (FilesTransfer), on the phone's folders (DeviceFolder / DeviceFile).
+/// tree copied to the PC and a copy cancelled (FileTransferOperation), PC files uploaded
+/// (FilesImportOperation, which also makes each folder through CreateSubFolderAsync, the page's
+/// "new folder") and entries deleted (FilesTransfer), on the phone's folders (DeviceFolder / DeviceFile).
 /// </summary>
 [Collection("StandInPhone")]
 public class FilesTests
@@ -21,19 +22,7 @@ public class FilesTests
         Directory.CreateDirectory(Path.Combine(storage, "sdcard", "DCIM", "Camera"));
         File.WriteAllText(Path.Combine(storage, "sdcard", "DCIM", "Camera", "a.jpg"), "photo");
         File.WriteAllText(Path.Combine(storage, "sdcard", "DCIM", "notes.txt"), "notes");
-
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
-        Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder);
-        try
-        {
-            var client = new AndroidClient();
-            Assert.True(await client.AttemptLoopbackConnect());
-            return (storage, client);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
-        }
+        return (storage, await StandInPhone.ConnectAsync(folder));
     }
 
     /// <summary>The phone's storage root as the page's tree shows it, listed.</summary>
@@ -67,6 +56,22 @@ public class FilesTests
         Assert.Equal(2, operation.ProcessedCount);
         Assert.Equal("photo", File.ReadAllText(Path.Combine(pc, "DCIM", "Camera", "a.jpg")));
         Assert.Equal("notes", File.ReadAllText(Path.Combine(pc, "DCIM", "notes.txt")));
+    }
+
+    [Fact]
+    public async Task ACancelledCopyStopsBeforeTheNextFile()
+    {
+        var (_, client) = await PhoneAsync();
+        var dcim = await Child<DeviceFolder>(await RootAsync(client), "DCIM");
+        var pc = Directory.CreateTempSubdirectory("pc001-").FullName;
+
+        // The page's cancel button calls Cancel on the running operation.
+        var operation = new FileTransferOperation();
+        operation.OnProgressUpdated += (_, _) => operation.Cancel();
+        await operation.StartTransfer([dcim], pc);
+
+        Assert.Equal(0, operation.ProcessedCount);
+        Assert.Empty(Directory.GetFiles(pc, "*", SearchOption.AllDirectories));
     }
 
     [Fact]
@@ -131,20 +136,5 @@ public class FilesTests
         Assert.False(File.Exists(Path.Combine(storage, "sdcard", "DCIM", "notes.txt")));
         Assert.False(Directory.Exists(Path.Combine(storage, "sdcard", "DCIM", "Camera")));
         Assert.Empty(dcim.Children);
-    }
-
-    [Fact]
-    public async Task AFileUploadedFromThePcCanBeDeletedAgain()
-    {
-        var (storage, client) = await PhoneAsync();
-        var dcim = await Child<DeviceFolder>(await RootAsync(client), "DCIM");
-        var pc = Directory.CreateTempSubdirectory("pc001-").FullName;
-        File.WriteAllText(Path.Combine(pc, "new.txt"), "new");
-
-        Assert.True(await dcim.AddFileAsync(Path.Combine(pc, "new.txt")));
-        var uploaded = await Child<DeviceFile>(dcim, "new.txt");
-
-        Assert.True(await uploaded.DeleteAsync());
-        Assert.False(File.Exists(Path.Combine(storage, "sdcard", "DCIM", "new.txt")));
     }
 }

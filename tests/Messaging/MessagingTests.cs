@@ -63,9 +63,7 @@ public class MessagingTests
         File.WriteAllText(Path.Combine(parts, "32"), "Look at this view");
         File.WriteAllBytes(Path.Combine(parts, "33"), Picture);
 
-        Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder);
-        var client = new AndroidClient();
-        Assert.True(await client.AttemptLoopbackConnect());
+        var client = await StandInPhone.ConnectAsync(folder);
         // As the main window does once connected.
         AndroidClient.SetHelperVersion((await client.SendAsync(new AndroidRequest("device.helperversion"))).responseObject as string);
         // The address book is read once per run; start from the phone's.
@@ -75,7 +73,6 @@ public class MessagingTests
 
     private static async Task<T> WithPhoneAsync<T>(Func<AndroidClient, string, Task<T>> test)
     {
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
         var (client, folder) = await StandInPhoneAsync();
         try
         {
@@ -84,7 +81,6 @@ public class MessagingTests
         finally
         {
             client.Disconnect(true);
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
             await ContactsService.ClearContactsAsync();
             Directory.Delete(folder, true);
         }

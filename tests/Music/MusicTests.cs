@@ -1,4 +1,3 @@
-using was.android.communication.client;
 using was.android.connect.common.media;
 using was.droidtransfer.features.copying;
 using was.droidtransfer.features.music.data;
@@ -14,8 +13,8 @@ namespace Tests.Music;
 /// <summary>
 /// The music feature: the phone's library read (MusicReader → MusicLibrary) and its tracks copied to a
 /// PC folder (MusicExportWorker), as the feature page joins them, against the stand-in phone; and the
-/// iTunes sync's matcher over a phone list and a library list (ITunesTrackAdapter pairs keyed by
-/// StringNormalization). ITunesTrackSync itself needs a hidden string to be built, LocalTrackSync reads
+/// iTunes sync matcher's parts (StringNormalization keys, ITunesTrackAdapter pairs).
+/// ITunesTrackSync itself needs a hidden string to be built, LocalTrackSync reads
 /// the PC through Windows Search and its local tracks need a hidden string; upload (MusicUploader)
 /// reads tags through WinRT's StorageFile and removal (TrackRemover) names its request by a hidden
 /// string: none of these runs here.
@@ -23,22 +22,6 @@ namespace Tests.Music;
 [Collection("StandInPhone")]
 public class MusicTests
 {
-    private static async Task<AndroidClient> PhoneAsync(string folder)
-    {
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
-        Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder);
-        try
-        {
-            var client = new AndroidClient();
-            Assert.True(await client.AttemptLoopbackConnect());
-            return client;
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
-        }
-    }
-
     [Fact]
     public async Task TracksAreCopiedIntoTheExportStructure()
     {
@@ -49,7 +32,7 @@ public class MusicTests
             Directory.CreateDirectory(Path.GetDirectoryName(file)!);
             File.WriteAllBytes(file, Enumerable.Repeat((byte)size, size).ToArray());
         }
-        var client = await PhoneAsync(phone);
+        var client = await StandInPhone.ConnectAsync(phone);
 
         _ = new MusicReader(client);
         Assert.True(await MusicReader.LoadMusicAsync());
@@ -70,33 +53,34 @@ public class MusicTests
         Assert.Equal(Enumerable.Repeat((byte)33, 33), File.ReadAllBytes(Path.Combine(pc, "Red", "three.m4a")));
     }
 
+    /// <summary>
+    /// The sync matcher's own parts, called as ITunesTrackSync.DetermineTracksToSyncAsync calls them
+    /// (the class can't be built here): a phone track and a library track keyed alike by
+    /// StringNormalization form one pair and are not synced; a track on one side only is synced as
+    /// that side's track.
+    /// </summary>
     [Fact]
-    public void SyncKeepsTracksFoundOnOneSideOnly()
+    public void SyncPairsTracksOfTheSameTagsAndKeepsTracksFoundOnOneSideOnly()
     {
-        AudioMediaEntry Entry(string path, string title) => new() { DataPath = path, Title = title, Album = "Blue", Artist = "Ann", TrackNumber = 2, Size = 5 };
-        var phone = new[] { Entry("/Music/one.mp3", "One"), Entry("/Music/two.mp3", "Two") };
-        var library = new[]
-        {
-            new ITLTrack { Title = " one ", Album = "BLUE", Artist = "ann" },
-            new ITLTrack { Title = "Three", Album = "Red", Artist = "Ann", TrackNumber = 3, Size = 7, Location = "/pc/three.m4a" }
-        };
+        var onPhone = new AudioMediaEntry { DataPath = "/Music/one.mp3", Title = "One", Album = "Blue", Artist = "Ann", TrackNumber = 2, Size = 5 };
+        var inLibrary = new ITLTrack { Title = " one ", Album = "BLUE", Artist = "ann" };
+        var libraryOnly = new ITLTrack { Title = "Three", Album = "Red", Artist = "Ann", TrackNumber = 3, Size = 7, Location = "/pc/three.m4a" };
 
-        // As ITunesTrackSync.DetermineTracksToSyncAsync pairs the phone's tracks with the library's.
-        var byKey = phone.ToDictionary(e => StringNormalization.CreateLibraryKey(e.Title, e.Album, e.Artist), e => new ITunesTrackAdapter(e));
-        foreach (var track in library)
-        {
-            var key = StringNormalization.CreateLibraryKey(track.Title, track.Album, track.Artist);
-            if (byKey.TryGetValue(key, out var pair))
-                pair.SetFirstSource(track);
-            else
-                byKey[key] = new ITunesTrackAdapter(track);
-        }
-        var toSync = byKey.Values.Where(t => !t.HasBothSources).Select(t => t.PrimaryTrack).OrderBy(t => t.Title).ToList();
+        Assert.Equal(StringNormalization.CreateLibraryKey(onPhone.Title, onPhone.Album, onPhone.Artist),
+            StringNormalization.CreateLibraryKey(inLibrary.Title, inLibrary.Album, inLibrary.Artist));
+        Assert.NotEqual(StringNormalization.CreateLibraryKey(onPhone.Title, onPhone.Album, onPhone.Artist),
+            StringNormalization.CreateLibraryKey(libraryOnly.Title, libraryOnly.Album, libraryOnly.Artist));
 
-        Assert.Equal(["Three", "Two"], toSync.Select(t => t.Title));
-        Assert.True(toSync[0].IsFromITunes);
-        Assert.Equal(("/pc/three.m4a", ".m4a", "Red", 3, 7L), (toSync[0].FilePath, toSync[0].Extension, toSync[0].Album, toSync[0].TrackNumber, toSync[0].Size));
-        Assert.True(toSync[1].IsFromAndroidDevice);
-        Assert.Equal((".mp3", "Blue", 2), (toSync[1].Extension, toSync[1].Album, toSync[1].TrackNumber));
+        var phoneTrack = new ITunesTrackAdapter(onPhone);
+        var fromPhone = phoneTrack.PrimaryTrack;
+        Assert.True(fromPhone.IsFromAndroidDevice);
+        Assert.Equal((".mp3", "Blue", 2), (fromPhone.Extension, fromPhone.Album, fromPhone.TrackNumber));
+        phoneTrack.SetFirstSource(inLibrary);
+        Assert.True(phoneTrack.HasBothSources);
+        Assert.Null(phoneTrack.PrimaryTrack);
+
+        var fromLibrary = new ITunesTrackAdapter(libraryOnly).PrimaryTrack;
+        Assert.True(fromLibrary.IsFromITunes);
+        Assert.Equal(("/pc/three.m4a", ".m4a", "Red", 3, 7L), (fromLibrary.FilePath, fromLibrary.Extension, fromLibrary.Album, fromLibrary.TrackNumber, fromLibrary.Size));
     }
 }

@@ -33,19 +33,7 @@ public class PhotosTests
         Media("DCIM/Camera/b.jpg", 20, new DateTime(2021, 3, 20, 12, 0, 0, DateTimeKind.Utc));
         Media("Pictures/Screenshots/s.png", 30, new DateTime(2022, 7, 1, 12, 0, 0, DateTimeKind.Utc));
         Media("Movies/v.mp4", 40, March5);
-
-        var previous = Environment.GetEnvironmentVariable("STANDIN_PHONE_DIR");
-        Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", folder);
-        try
-        {
-            var client = new AndroidClient();
-            Assert.True(await client.AttemptLoopbackConnect());
-            return (folder, client);
-        }
-        finally
-        {
-            Environment.SetEnvironmentVariable("STANDIN_PHONE_DIR", previous);
-        }
+        return (folder, await StandInPhone.ConnectAsync(folder));
     }
 
     private static async Task<PhotosReader> LoadAsync(AndroidClient client)

@@ -1,4 +1,3 @@
-using was.android.connect.common;
 using was.droidtransfer.features.files.data;
 
 namespace was.droidtransfer.features.files.transfer {

@@ -1,5 +1,4 @@
 using WinRT;
-using was.android.communication.client;
 using was.droidtransfer.features.files.data;
 
 

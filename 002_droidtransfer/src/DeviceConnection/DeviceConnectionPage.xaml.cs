@@ -7,6 +7,7 @@ using was.android.communication.client;
 using was.azure.applicationinsights;
 using was.droidtransfer.features;
 using was.winui.dna;
+using was.winui.microsoft.store;
 using was.std.adbwrapper;
 using Windows.System;
 using Microsoft.UI.Dispatching;

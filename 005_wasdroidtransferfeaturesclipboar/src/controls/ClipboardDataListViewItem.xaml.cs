@@ -139,8 +139,7 @@ namespace was.droidtransfer.features.clipboard.controls
         public ClipboardDataListViewItem() => InitializeComponent();
 
         /// <summary>
-        /// Sets what the markup binds to the item's state: the XAML compiler's stand-in writes no
-        /// x:Bind code, so the selection marker and the backgrounds are set here.
+        /// Shows the item's state: the selection marker and the backgrounds.
         /// </summary>
         private void UpdateBoundValues()
         {

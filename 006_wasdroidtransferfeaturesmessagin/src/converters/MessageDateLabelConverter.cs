@@ -74,15 +74,14 @@ namespace was.droidtransfer.features.messaging.converters
     }
 
     /// <summary>
-    /// The label formats and separators the date label is built from.
+    /// The label formats and separators the date label is built from. The first commit gives the values of
+    /// Label_0094 and Template_0113 beside their uses; the other three are not in it, so their values here are
+    /// placeholders.
     /// </summary>
     internal static class Wz
     {
         internal const string Label_0094 = "{0} at {1}";
         internal const string Template_0113 = "{0} at {1} from {2}";
-        /// <summary>
-        /// The owner-side label has the same date-and-time shape.
-        /// </summary>
         internal const string Label_0091 = "{0} at {1}";
         internal const string Literal_0070 = " (";
         internal const string Literal_0039 = ")";

@@ -85,8 +85,8 @@ public class MessagingExportWorker : CollectionOperationWorker<IMessageConversat
             // cancel request to false before the loop starts.
             RequestCancelOperation = string.IsNullOrWhiteSpace(destination);
 
-            // Any format not listed, PDF included, uses the HTML formatter, which matches the
-            // ExportHtml flag set for PDF.
+            // Any format not listed, PDF included, uses the HTML formatter: a PDF is rendered from
+            // the HTML it writes.
             IMessageExporter conversationFormatter = options.Format switch
             {
                 MessagingExportFormat.Text => new TextConversationFormatter(),

@@ -71,8 +71,8 @@ namespace was.droidtransfer.features.calendars.export
                         List<CalendarEvent>? eventsToSave = null;
                         if (saveDestination == ExportFormat.Partial)
                         {
-                            // Only the multi-file format expands recurrences from the start date;
-                            // the single-file format keeps each event as stored.
+                            // Only a partial export expands recurrences from the start date; a
+                            // full export keeps each event as stored.
                             eventsToSave = CalendarHelper.GroupEventsByDate(
                                     new[] { calendar },
                                     initialSinceDate,

@@ -1,4 +1,6 @@
+using Microsoft.UI.Xaml.Media;
 using was.android.communication.client;
+using was.android.connect.common;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -119,7 +119,8 @@ public sealed partial class ContactsFeaturePage : FeaturePage, IFeaturePage
 
         var worker = new VCardExportWorker(contacts);
         await worker.ExportAsync(destination, kind);
-        await this.ShowCopyCompleteAsync(() => CreateCopyCompleteMessage(worker, "contact", "contacts"));
+        await this.ShowCopyCompleteAsync(kind == ContactExportKind.MultipleFiles ? destination : Path.GetDirectoryName(destination), false,
+            () => CreateCopyCompleteMessage(worker, "contact".ResourceString(), "contacts".ResourceString()));
     }
 
     /// <summary>
@@ -140,12 +141,12 @@ public sealed partial class ContactsFeaturePage : FeaturePage, IFeaturePage
                 await ContactCsvExporter.WriteContactsCsvAsync(destination, contacts);
             else
                 await DetailedCsvExporter.WriteDetailedCsvAsync(destination, contacts);
-            await this.ShowCopyCompleteAsync(() => CreateCopyCompleteMessage(contacts.Count, 0, "contact", "contacts"));
+            await this.ShowCopyCompleteAsync(Path.GetDirectoryName(destination), false, () => CreateCopyCompleteMessage(contacts.Count, 0, "contact".ResourceString(), "contacts".ResourceString()));
         }
         catch (Exception ex)
         {
             ApplicationInsights.TrackException(ex);
-            await this.ShowCopyCompleteAsync(() => CreateCopyCompleteMessage(0, contacts.Count, "contact", "contacts"));
+            await this.ShowCopyCompleteAsync(Path.GetDirectoryName(destination), true, () => CreateCopyCompleteMessage(0, contacts.Count, "contact".ResourceString(), "contacts".ResourceString()));
         }
     }
 
@@ -216,13 +217,14 @@ public sealed partial class ContactsFeaturePage : FeaturePage, IFeaturePage
     /// Tells the user how the export went, when the settings ask for it. The export is done by then,
     /// so a failure to build or show the message is only logged.
     /// </summary>
-    private async Task ShowCopyCompleteAsync(Func<string> createMessage)
+    private async Task ShowCopyCompleteAsync(string? destinationFolder, bool finishedWithErrors, Func<string> createMessage)
     {
         try
         {
-            if (!SettingsCopyToPCPage.DisplayCopyCompleteMessage || createMessage() is not { } message) return;
+            if (!SettingsCopyToPCPage.DisplayCopyCompleteMessage) return;
 
-            var dialog = new ContentDialog { Title = this.PageTitle, Content = message, CloseButtonText = "OK", XamlRoot = this.XamlRoot };
+            var dialog = new CopyCompleteContentDialog(this.XamlRoot, finishedWithErrors) { DestinationSaveLocation = destinationFolder };
+            if (createMessage() is { } message) dialog.CopyCompleteMessage = message;
             await ContentDialogManager.TryShowAsync(dialog);
         }
         catch (Exception ex)

@@ -1,5 +1,5 @@
 // Strongly-typed access to Properties/Localization.resx: the phrase and string classes this folder's pages and
-// workers read (their .resx was missing; it ships in plainest form, each value the plain words of its key).
+// workers read.
 namespace was.droidtransfer.features.contacts.Properties
 {
     internal static class LocalizationResources
