@@ -216,9 +216,9 @@ public sealed partial class MusicContentAlbumDetailPage : MusicContentPage, INot
     {
         if (album != null)
         {
-            // The hover play button is shown only for albums with more than one track. Leaving the
+            // The hover play button is shown only for albums that are not singles. Leaving the
             // cover hides it again whatever the album type.
-            if (album.TrackCount > 1)
+            if (!album.issingles)
             {
                 playButton.Visibility = Visibility.Visible;
             }

@@ -47,6 +47,11 @@ namespace was.droidtransfer.features.music.data
             set { trackCount = value; }
         }
 
+        /// <summary>
+        /// A single: an album of one track.
+        /// </summary>
+        public bool issingles => TrackCount <= 1;
+
         public long RunTime
         {
             get { return runTime; }
