@@ -15,8 +15,7 @@ class BoolToOpacityConverter : IValueConverter
 		if (value is bool)
 		{
 			bool x = (bool)value;
-			// The false branch returns a boxed int, not a double, unlike the non-bool branch.
-			return x ? 0.4 : 1;
+			return x ? 0.4 : 1.0;
 		}
 		else
 			return 1.0;
