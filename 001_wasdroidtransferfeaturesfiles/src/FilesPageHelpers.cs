@@ -37,14 +37,7 @@ namespace was.droidtransfer.features.files
 
     internal static class NativeAotStaticProperties
     {
-        /// <summary>True when the app runs with package identity, so Package.Current answers.</summary>
-        public static bool IsPackaged
-        {
-            get
-            {
-                try { return Windows.ApplicationModel.Package.Current is not null; }
-                catch (Exception) { return false; }
-            }
-        }
+        /// <summary>True when the app runs with package identity (009's check).</summary>
+        public static bool IsPackaged => was.droidtransfer.features.utilities.PackageUtilities.IsPackaged;
     }
 }

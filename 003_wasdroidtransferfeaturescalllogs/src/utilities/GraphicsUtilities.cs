@@ -1,20 +1,9 @@
 namespace was.droidtransfer.features.utilities;
 
 /// <summary>
-/// Whether the program runs as a packaged (MSIX) app, which has a package identity.
+/// The call-log page's name for 009's packaged-app check.
 /// </summary>
 internal static class GraphicsUtilities
 {
-    internal static bool is_run_in_msix()
-    {
-        try
-        {
-            // Package.Current throws when the process has no package identity.
-            return global::Windows.ApplicationModel.Package.Current != null;
-        }
-        catch (Exception)
-        {
-            return false;
-        }
-    }
+    internal static bool is_run_in_msix() => PackageUtilities.IsPackaged;
 }
