@@ -42,7 +42,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
 
         // A licensed user always proceeds. Otherwise the trial allowance for this key is checked
         // with an amount of 1, and the picker only opens if it allows that.
-        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey, 1);
+        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(nameof(Properties.ApplicationInsightsKeys.AllowMusicImport), 1);
 
         if (!valid)
         {
@@ -63,7 +63,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
             return;
         }
 
-        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey, 1);
+        var valid = DetermineLicenseValid() || TokenAllowance.IsAllowedForKey(nameof(Properties.ApplicationInsightsKeys.AllowMusicImport), 1);
 
         if (!valid)
         {
@@ -172,7 +172,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                 if (contentFrame.Content is MusicContentPage musicContentPage)
                 {
                     musicContentPage.SearchQuery = sender.Text;
-                    OnListCompleted();
+                    RefreshContent();
                 }
             }
         }

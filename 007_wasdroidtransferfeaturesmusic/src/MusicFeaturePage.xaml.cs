@@ -17,6 +17,7 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
 {
    private void OnSliderManipulationCompleted(object sender, Microsoft.UI.Xaml.Input.ManipulationCompletedRoutedEventArgs args)
     {
+        MusicPlayback.Position = seekSlider.Value;
         MusicPlayback.Resume();
     }
 
@@ -166,7 +167,7 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
         if (this.contentFrame.Content is MusicContentPage page)
         {
             page.GenreFilter = value;
-            OnListCompleted();
+            RefreshContent();
         }
     }
     /// <summary>
@@ -189,7 +190,7 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
         }
 
         page.SearchQuery = x.QueryText;
-        OnListCompleted();
+        RefreshContent();
     }
     private void OnTrackSortSelectionChanged(object sender, SelectionChangedEventArgs args)
     {
