@@ -24,3 +24,16 @@ internal static class TokenAllowanceManager
 {
     public const string MusicCopyToPhoneLicenseKey = "media";
 }
+
+/// <summary>
+/// The phone's folder that music synced from a PC folder is sent to, and its subfolder for the source's files.
+/// </summary>
+internal static class PhoneFeature
+{
+    public const string SENDATOANDROIDTEXT = "Send to Android";
+}
+
+internal static class WindowsFeature
+{
+    public const string SAVEFROMSOURCETEXT = "Save from source";
+}

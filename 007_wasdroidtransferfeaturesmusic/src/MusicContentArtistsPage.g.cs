@@ -418,7 +418,7 @@ namespace was.droidtransfer.features.music
 
         private void PlayerAddToPlaylistButton_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            this.RequestPlayback();
+            MusicPlayback.Append(this.GetTracksForPlayback().Tracks);
         }
 
         private void PlayingContentPlayButton_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)

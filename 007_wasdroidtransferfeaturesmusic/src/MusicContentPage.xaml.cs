@@ -478,12 +478,12 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
 
     void FlyoutMenuItem_ClickPlayNext(object sender, RoutedEventArgs e)
     {
-        RequestPlayback();
+        MusicPlayback.PlayNext(GetTracksForPlayback().Tracks);
     }
 
     void FlyoutMenuItem_ClickAppendQueue(object sender, RoutedEventArgs e)
     {
-        RequestPlayback();
+        MusicPlayback.Append(GetTracksForPlayback().Tracks);
     }
     #endregion Flyout Event Handling
 }

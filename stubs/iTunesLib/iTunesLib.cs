@@ -64,7 +64,16 @@ namespace iTunesLib
         public void Quit() => window.Minimized = true;
 
         public event _IiTunesEvents_OnCOMCallsDisabledEventEventHandler OnCOMCallsDisabledEvent;
-        public event _IiTunesEvents_OnCOMCallsEnabledEventEventHandler OnCOMCallsEnabledEvent;
+
+        /// <summary>
+        /// Its library is loaded once this object exists, so it accepts calls: as iTunes announces
+        /// that, each handler is told as soon as it attaches.
+        /// </summary>
+        public event _IiTunesEvents_OnCOMCallsEnabledEventEventHandler OnCOMCallsEnabledEvent
+        {
+            add => value?.Invoke();
+            remove { }
+        }
 
         private sealed class Window : IITBrowserWindow
         {

@@ -1,20 +1,24 @@
 using was.android.connect.common.media;
 using was.droidtransfer.features.copying;
+using was.droidtransfer.features.music;
+using was.droidtransfer.features.music.audio;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.data.readers;
 using was.droidtransfer.features.music.export;
 using was.droidtransfer.features.music.sync;
 using was.droidtransfer.features.music.sync.iTunes;
 using was.droidtransfer.features.music.sync.iTunes.itlreader;
+using was.droidtransfer.features.music.sync.local;
 using Xunit;
 
 namespace Tests.Music;
 
 /// <summary>
 /// The music feature: the phone's library read (MusicReader → MusicLibrary) and its tracks copied to a
-/// PC folder (MusicExportWorker), as the feature page joins them, against the stand-in phone; and the
-/// iTunes sync matcher's parts (StringNormalization keys, ITunesTrackAdapter pairs).
-/// ITunesTrackSync itself needs a hidden string to be built, LocalTrackSync reads
+/// PC folder (MusicExportWorker), as the feature page joins them, against the stand-in phone; the
+/// iTunes sync matcher's parts (StringNormalization keys, ITunesTrackAdapter pairs); the player's
+/// queue; a PC track sent to the phone by LocalTrackSync; adding a track to iTunes (ITunesWrapper).
+/// ITunesTrackSync itself needs a hidden string to be built, LocalTrackSync's scan reads
 /// the PC through Windows Search and its local tracks need a hidden string; upload (MusicUploader)
 /// reads tags through WinRT's StorageFile and removal (TrackRemover) names its request by a hidden
 /// string: none of these runs here.
@@ -82,5 +86,93 @@ public class MusicTests
         var fromLibrary = new ITunesTrackAdapter(libraryOnly).PrimaryTrack;
         Assert.True(fromLibrary.IsFromITunes);
         Assert.Equal(("/pc/three.m4a", ".m4a", "Red", 3, 7L), (fromLibrary.FilePath, fromLibrary.Extension, fromLibrary.Album, fromLibrary.TrackNumber, fromLibrary.Size));
+    }
+
+    /// <summary>
+    /// Play next puts tracks right after the loaded one, Add to queue puts them at the end. Here no
+    /// track can be cached (no app data folder), so each load fails on to the next track: the order
+    /// of loads is the queue's order.
+    /// </summary>
+    [Fact]
+    public void PlayNextQueuesAfterTheLoadedTrackAndAddToQueueAtTheEnd()
+    {
+        static TrackDetail Track(long id) => new($"/Music/{id}.mp3") { DatabaseId = id };
+        var playback = MusicPlayback.Instance;
+        playback.MusicReader = new MusicReader(null);
+        var loaded = new List<long>();
+        EventHandler<TrackDetail> onLoaded = (_, track) =>
+        {
+            loaded.Add(track.DatabaseId);
+            if (track.DatabaseId == 1)
+            {
+                playback.Append([Track(4)]);
+                playback.PlayNext([Track(3)]);
+            }
+        };
+        playback.TrackLoaded += onLoaded;
+        try
+        {
+            playback.Play([Track(1), Track(2)]);
+        }
+        finally
+        {
+            playback.TrackLoaded -= onLoaded;
+        }
+
+        Assert.Equal([1L, 3L, 2L, 4L], loaded);
+    }
+
+    /// <summary>
+    /// Syncing a PC folder's track to the phone puts it under the phone's sync folders, keeping its
+    /// path below the PC folder.
+    /// </summary>
+    [Fact]
+    public async Task LocalSyncSendsAPcTrackIntoThePhonesSyncFolder()
+    {
+        var phone = Directory.CreateTempSubdirectory("phone007-").FullName;
+        Directory.CreateDirectory(Path.Combine(phone, "storage"));
+        var client = await StandInPhone.ConnectAsync(phone);
+        var pc = Directory.CreateTempSubdirectory("pc007-").FullName;
+        var file = Path.Combine(pc, "Ann", "Blue", "one.mp3");
+        Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+        File.WriteAllBytes(file, [1, 2, 3]);
+
+        var sync = new LocalTrackSync(client, pc, new ProgressNotifier());
+        var track = new MusicTrack(TrackSource.Local) { FilePath = file, Title = "One", Artist = "Ann", Album = "Blue" };
+
+        Assert.Equal(MusicSyncOperationResult.Completed, await sync.SyncSourceTracksToAndroidAsync([track]));
+        Assert.Equal([1, 2, 3], File.ReadAllBytes(Path.Combine(phone, "storage",
+            PhoneFeature.SENDATOANDROIDTEXT, WindowsFeature.SAVEFROMSOURCETEXT, "Ann", "Blue", "one.mp3")));
+    }
+
+    /// <summary>
+    /// The iTunes (stand-in) library takes a track once iTunes says it accepts calls.
+    /// </summary>
+    [Fact]
+    public async Task ITunesTakesATrack()
+    {
+        var file = Path.Combine(Directory.CreateTempSubdirectory("pc007-").FullName, "one.mp3");
+        File.WriteAllBytes(file, [1, 2, 3]);
+        using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
+
+        Assert.True(await ITunesWrapper.Instance.AddTrackAsync(file, "One", "Ann", "Blue", timeout.Token));
+    }
+
+    /// <summary>
+    /// The settings page's example track has no file extension: its example path ends with the name.
+    /// </summary>
+    [Fact]
+    public void ExportPathOfATrackWithoutExtensionEndsWithItsName()
+    {
+        var example = new TrackDetail("Music/Example") { Artist = "Artist", Album = "Album", TrackNumber = 2, TrackName = "SongName" };
+        var structure = new MusicExportFileStructure
+        {
+            FolderComponentA = EMusicFilePathComponent.Artist,
+            FolderComponentB = EMusicFilePathComponent.Album,
+            FileNameComponentA = EMusicFilePathComponent.TrackNumber,
+            FileNameComponentB = EMusicFilePathComponent.SongName
+        };
+
+        Assert.Equal(Path.Combine("Artist", "Album", "2 - SongName"), structure.CreatePath(string.Empty, example));
     }
 }

@@ -191,6 +191,19 @@ namespace was.droidtransfer.features.music.audio
 			LoadTracks(tracks, index, true);
         }
 
+        /// <summary>
+        /// Queues the tracks right after the loaded one: trackListNextTo points one past it.
+        /// </summary>
+        public void PlayNext(IEnumerable<TrackDetail> tracks)
+        {
+            lock (locker) tracklist.InsertRange(trackListNextTo, tracks);
+        }
+
+        public void Append(IEnumerable<TrackDetail> tracks)
+        {
+            lock (locker) tracklist.AddRange(tracks);
+        }
+
         public void LoadTrack(TrackDetail track, bool playOnLoad = false) => LoadTracks([track], 0, playOnLoad);
 
         public void LoadTracks(IEnumerable<TrackDetail> tracks, int index = 0, bool playOnLoad = false)

@@ -140,8 +140,8 @@ namespace was.droidtransfer.features.music.export
             }
 
             // The media type may come with or without a leading dot. Both "mp3" and ".mp3" become
-            // ".mp3", and null gives no extension.
-            var mediaType = track.FileExtension == null ? string.Empty : ("." + track.FileExtension.TrimStart('.'));
+            // ".mp3", and null or empty gives no extension.
+            var mediaType = string.IsNullOrEmpty(track.FileExtension) ? string.Empty : ("." + track.FileExtension.TrimStart('.'));
 
             // These types are not usable as file extensions, so they are mapped to the common
             // ones.

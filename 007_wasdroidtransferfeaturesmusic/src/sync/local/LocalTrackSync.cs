@@ -477,7 +477,7 @@ internal sealed class LocalTrackSync : MusicSyncBase
 
         bool success = await FileNetworkStream.UploadToClient(
             track.FilePath,
-            Path.Combine(StringTable.Lookup(28049), StringTable.Lookup(28005), relativePath),
+            Path.Combine(PhoneFeature.SENDATOANDROIDTEXT, WindowsFeature.SAVEFROMSOURCETEXT, relativePath),
             androidClient);
 
         // As with copies, only successful uploads are removed from the list, and the list is saved
