@@ -137,7 +137,7 @@ namespace was.droidtransfer.features.music
         private void OnCopyCompleted(object sender, global::was.droidtransfer.features.copying.CopyEventArgs e)
         {
             // Each started track uses one unit of the trial copy allowance.
-            TokenAllowance.DecrementCountForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
+            TokenAllowance.DecrementCountForKey(Instrumentation.Keys.MediaCopyLimitTrial);
             DispatcherQueue.TryEnqueue(async () =>
             {
                 // The fade-in runs only on the transition from collapsed to visible; later

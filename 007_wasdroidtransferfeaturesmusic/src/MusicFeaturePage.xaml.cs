@@ -105,9 +105,9 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     {
         if (!DetermineLicenseValid())
         {
-            if (!TokenAllowance.IsAllowedForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey, args.TrackCount))
+            if (!TokenAllowance.IsAllowedForKey(Instrumentation.Keys.MediaCopyLimitTrial, args.TrackCount))
             {
-                var allowance = TokenAllowance.GetAllowanceForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
+                var allowance = TokenAllowance.GetAllowanceForKey(Instrumentation.Keys.MediaCopyLimitTrial);
                 // With nothing left, null is passed, so the dialog gets no count message.
                 // Otherwise it shows how many copies remain.
                 _ = ShowTrialModeDialogAsync(allowance > 0
@@ -125,7 +125,7 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     /// </summary>
     private void OnSyncRequestTracked(object? sender, EventArgs args)
     {
-        TokenAllowance.DecrementCountForKey(TokenAllowanceManager.MusicCopyToPhoneLicenseKey);
+        TokenAllowance.DecrementCountForKey(Instrumentation.Keys.MediaCopyLimitTrial);
     }
 
     /// <summary>
