@@ -10,6 +10,7 @@ using was.droidtransfer.features.dialogs;
 using was.droidtransfer.features.messaging.data;
 using was.droidtransfer.features.messaging.export;
 using was.droidtransfer.features.messaging.messages.data;
+using was.droidtransfer.features.messaging.ux;
 
 namespace was.droidtransfer.features.messaging.messages;
 
@@ -35,6 +36,10 @@ public sealed partial class MessagesFeaturePage : MessagingFeaturePage, IFeature
         ProgressAppBarControl = MessagingAppBar.CopyProgressControl;
 
         MessageThreadPage.OnRequestSaveMessageContent += MessagingThreadPage_OnRequestSaveMessageContent;
+        // A shown conversation with attachments offers to save and view them.
+        MessageThreadPage.PropertyChanged += (_, _) => MessagingAppBar.ViewMode = MessageThreadPage.SelectedThread?.HasAttachments == true
+            ? MessagingAppBarControlViewMode.VisualAttachments
+            : MessagingAppBarControlViewMode.Conversation;
     }
 
     /// <summary>
