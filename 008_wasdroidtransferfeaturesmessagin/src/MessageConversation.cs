@@ -62,17 +62,15 @@ internal class MessageConversation : IMessageConversation
 		=> _participants;
 
 	/// <summary>
-	/// Orders conversations by their last change; the thread id stands for it, as later threads
-	/// get higher ids.
+	/// Orders conversations by their last change: the time of the latest message, in Unix
+	/// milliseconds (0 with none), as the reader found it.
 	/// </summary>
-	public long LastUpdatedToken
-		=> ThreadId;
+	public long LastUpdatedToken { get; internal set; }
 
 	/// <summary>
-	/// A thread without an id can't be read from the device.
+	/// Whether the thread has messages in the date range the reader was last asked about, else at all.
 	/// </summary>
-	public bool HasContent
-		=> ThreadId > 0;
+	public bool HasContent { get; internal set; }
 
 	/// <summary>
 	/// True when a participant was matched to a contact on the device.

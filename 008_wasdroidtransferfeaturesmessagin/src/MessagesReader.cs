@@ -261,6 +261,17 @@ internal class MessagesReader : IMessagesRetriever
         conversations.Add(new(deviceConversation, messageParticipants, androidClient));
       }
     }
+    // The phone sends a thread's messages newest first, so one of each kind gives the latest.
+    foreach (var conversation in conversations)
+    {
+      foreach (var command in (string[])["messages.get_conversations_sms", "messages.get_conversations_mms"])
+      {
+        var latestResponse = await androidClient.SendAsync(new AndroidRequest(command, conversation.ThreadId, 0d, 0d, 1, 0), new(RequestLevel.None, TimeSpan.FromSeconds(30)));
+        if (latestResponse?.responseObject is List<Message> { Count: > 0 } latest)
+          conversation.LastUpdatedToken = Math.Max(conversation.LastUpdatedToken, latest.Max(message => message.Date));
+      }
+      conversation.HasContent = conversation.LastUpdatedToken > 0;
+    }
     return conversations.ToList<IMessageConversation>();
   }
 
@@ -348,13 +359,13 @@ internal class MessagesReader : IMessagesRetriever
       var smsResponse = await _androidClient.SendAsync(androidRequest, new(RequestLevel.None, TimeSpan.FromSeconds(30)));
       
       if (smsResponse?.responseObject is List<Message> smsMessages && smsMessages.Count > 0)
-        return true;
+        return conversation.HasContent = true;
       
       androidRequest = new("messages.get_conversations_mms", conversation.ThreadId, start, end, 1, 0);
       var mmsResponse = await _androidClient.SendAsync(androidRequest, new(RequestLevel.None, TimeSpan.FromSeconds(30)));
       
-      if (mmsResponse?.responseObject is List<Message> mmsMessages && mmsMessages.Count > 0)
-        return true;
+      // The conversation keeps the finding for the range, so hiding empty conversations follows it.
+      return conversation.HasContent = mmsResponse?.responseObject is List<Message> mmsMessages && mmsMessages.Count > 0;
     }
     // With no search term and no date range, this always reports false without asking the phone.
     return false;

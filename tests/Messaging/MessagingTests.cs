@@ -100,7 +100,10 @@ public class MessagingTests
         var participant = Assert.Single(bob.Participants);
         Assert.Equal(("Bob Stone", "555-010-0199"), (participant.Name, participant.Address));
         // A lettered address is a shortcode sender, never looked up.
-        Assert.Equal("ALERTS", conversations.Single(c => Equals(c.Id, 9L)).Participants.Single().Name);
+        var alerts = conversations.Single(c => Equals(c.Id, 9L));
+        Assert.Equal("ALERTS", alerts.Participants.Single().Name);
+        // Conversations are ordered by their latest message, Bob's being his picture message.
+        Assert.Equal([Ms(Day1.AddDays(3)), Ms(Day1.AddDays(1))], new[] { alerts, bob }.Select(c => c.LastUpdatedToken));
 
         var thread = await reader.GetMessageThreadAsync(new MessageConversationQuery(bob), CancellationToken.None);
         thread.SortMessages();
@@ -200,6 +203,8 @@ public class MessagingTests
         var secondDay = new DateFilterOptions(Day1.AddDays(2), Day1.AddHours(12));
         Assert.True(await reader.ConversationHasMessagesAsync(new MessageConversationQuery(bob, secondDay)));
         Assert.False(await reader.ConversationHasMessagesAsync(new MessageConversationQuery(alerts, secondDay)));
+        // Each keeps what was found, so a conversation empty in the range can be hidden.
+        Assert.Equal((true, false), (bob.HasContent, alerts.HasContent));
         var inRange = await reader.GetMessageThreadAsync(new MessageConversationQuery(bob, secondDay), CancellationToken.None);
         Assert.Equal([3L], inRange.Messages.Select(m => m.Id));
         return true;
