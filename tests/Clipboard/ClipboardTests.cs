@@ -71,7 +71,8 @@ public class ClipboardTests
         {
             var text = new ClipboardData { DataType = ClipboardDataType.Text, Text = "Buy milk", Value = "Buy milk" };
             var url = new ClipboardData { DataType = ClipboardDataType.Url, Text = "Example", Value = "https://example.org/" };
-            foreach (var item in new[] { text, url })
+            var html = new ClipboardData { DataType = ClipboardDataType.Html, Text = "Bold", Value = "<b>Bold</b>" };
+            foreach (var item in new[] { text, url, html })
             {
                 // One entry is saved to the file the page's save picker names, with the worker's extension.
                 var worker = new ClipboardExportWorker([item]);
@@ -81,6 +82,7 @@ public class ClipboardTests
 
             Assert.Equal("Buy milk", File.ReadAllText(Path.Combine(folder, "entry.txt")));
             Assert.Equal("[InternetShortcut]\nhttps://example.org/\n", File.ReadAllText(Path.Combine(folder, "entry.URL")));
+            Assert.Equal("<b>Bold</b>", File.ReadAllText(Path.Combine(folder, "entry.html")));
         }
         finally
         {

@@ -114,6 +114,7 @@ namespace was.droidtransfer.features.clipboard.export {
             switch (itemToCopy.DataType) {
                 case ClipboardDataType.Text: return ".txt";
                 case ClipboardDataType.Url: return ".URL";
+                case ClipboardDataType.Html: return ".html";
                 // Unknown types get no extension, and GetClipboardText writes them as empty files.
                 default: return "";
             }
@@ -127,6 +128,8 @@ namespace was.droidtransfer.features.clipboard.export {
                     // Value is preferred over Text when it is a string; otherwise Text is used,
                     // and an empty line is written when both are missing.
                     return "[InternetShortcut]\n" + (itemToCopy.Value as string ?? itemToCopy.Text ?? string.Empty) + "\n";
+                case ClipboardDataType.Html:
+                    return itemToCopy.Value as string ?? itemToCopy.Text ?? string.Empty;
                 default:
                     return string.Empty;
             }
