@@ -348,28 +348,29 @@ namespace was.droidtransfer.features.clipboard
         }
 
         /// <summary>
-        /// Wraps the HTML in a CF_HTML header. The header is 97 characters long, so StartHTML is 97,
-        /// StartFragment follows the 20-character start marker and EndHTML the 18-character end
-        /// marker; with a 14-character fragment, StartFragment is 117, EndFragment 131 and EndHTML 149.
+        /// Wraps the HTML in a CF_HTML header, whose offsets count UTF-8 bytes. The header is 97 bytes
+        /// long, so StartHTML is 97, StartFragment follows the 20-byte start marker and EndHTML the
+        /// 18-byte end marker; with a 14-byte fragment, StartFragment is 117, EndFragment 131 and EndHTML 149.
         /// </summary>
         internal static string GetCFHTMLData(string html)
         {
             const int size = 97;
-            var length = size + 20 + html.Length;
+            var length = size + 20 + System.Text.Encoding.UTF8.GetByteCount(html);
             return $"Version:0.9\r\nStartHTML:{size:00000000}\r\nEndHTML:{length + 18:00000000}\r\nStartFragment:{size + 20:00000000}\r\nEndFragment:{length:00000000}\r\n<!--StartFragment-->{html}<!--EndFragment-->";
         }
 
         /// <summary>
         /// Reads the offsets from the fourth and fifth non-empty header lines and cuts the fragment
-        /// between them. The end is clamped to the string length; a missing line or non-numeric
-        /// value throws.
+        /// between them, counting UTF-8 bytes. The end is clamped to the data's length; a missing
+        /// line or non-numeric value throws.
         /// </summary>
         internal static string GetHtmlFragment(string cfHtml)
         {
             var lines = cfHtml.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             var startFragment = int.Parse(lines[3].Split(':')[1]);
             var endFragment = int.Parse(lines[4].Split(':')[1]);
-            return cfHtml.Substring(startFragment, Math.Min(endFragment, cfHtml.Length) - startFragment);
+            var bytes = System.Text.Encoding.UTF8.GetBytes(cfHtml);
+            return System.Text.Encoding.UTF8.GetString(bytes, startFragment, Math.Min(endFragment, bytes.Length) - startFragment);
         }
 
         #endregion Synchronize PC clipboard with Android

@@ -93,13 +93,14 @@ public class ClipboardTests
     [Fact]
     public void CfHtmlOffsetsFrameTheHtmlEntry()
     {
-        const string html = "<p>Tom &amp; <b>Jerry</b></p>";
+        const string html = "<p>Café <b>déjà vu</b> ✓</p>";
 
         var cfHtml = ClipboardFeaturePage.GetCFHTMLData(html);
 
+        // The offsets count UTF-8 bytes.
         int Offset(string name) => int.Parse(cfHtml.Split("\r\n").Single(l => l.StartsWith(name + ":"))[(name.Length + 1)..]);
         Assert.StartsWith("<!--StartFragment-->", cfHtml[Offset("StartHTML")..]);
-        Assert.Equal(cfHtml.Length, Offset("EndHTML"));
+        Assert.Equal(System.Text.Encoding.UTF8.GetByteCount(cfHtml), Offset("EndHTML"));
         // The page reads the fragment back the way it reads the PC clipboard's CF_HTML.
         Assert.Equal(html, ClipboardFeaturePage.GetHtmlFragment(cfHtml));
     }
