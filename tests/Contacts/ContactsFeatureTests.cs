@@ -6,7 +6,7 @@ using was.droidtransfer.features.contacts.export;
 using was.droidtransfer.features.contacts.io;
 using was.droidtransfer.features.contacts.io.csv;
 using was.droidtransfer.features.contacts.io.v1;
-using was.droidtransfer.features.copying;
+using was.droidtransfer.features.utilities;
 using was.std.android.contacts.data;
 using was.std.android.contacts.extensions;
 using was.std.android.contacts.services;
@@ -62,23 +62,25 @@ public class ContactsFeatureTests
         public void Dispose() => Directory.Delete(Folder, true);
     }
 
+    /// <summary>
+    /// Several contacts exported one vCard file each, named as VCardExportWorker names them with the
+    /// overwrite setting off, its default (the worker reads the setting from WinRT's ApplicationData,
+    /// which doesn't run here): a file already in the folder is kept.
+    /// </summary>
     [Fact]
-    public async Task SeveralContactsAreExportedAsOneVCardFileEach()
+    public async Task SeveralContactsAreExportedAsOneVCardFileEachBesideExistingFiles()
     {
         using var phone = new Phone(PhoneContacts);
         var contacts = await phone.ListAsync();
         var folder = Directory.CreateTempSubdirectory("vcards-").FullName;
         try
         {
-            var worker = new VCardExportWorker(contacts);
-            CopyEventArgs completed = null;
-            worker.OnAllItemsCopied += (_, e) => completed = e;
+            File.WriteAllText(Path.Combine(folder, "Bob Adams.vcf"), "exported before");
 
-            await worker.ExportAsync(folder, ContactExportKind.MultipleFiles);
+            await VCardWriter.WriteMultipleAsync(folder, contacts, (directory, name) => FileSystemUtilities.GetSafeSavePath(directory, name, false));
 
-            Assert.Equal(ECopyStatus.OK, completed?.CopyStatus);
-            Assert.Equal((3, 0), (worker.SuccessCount, worker.FailureCount));
-            Assert.Equal(["Anna Maria Berg.vcf", "Bob Adams.vcf", "Zoe Quinn.vcf"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+            Assert.Equal(["Anna Maria Berg.vcf", "Bob Adams-1.vcf", "Bob Adams.vcf", "Zoe Quinn.vcf"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+            Assert.Equal("exported before", File.ReadAllText(Path.Combine(folder, "Bob Adams.vcf")));
             var anna = Assert.Single(await VCardReader.ReadFileAsync(Path.Combine(folder, "Anna Maria Berg.vcf")));
             Assert.Equal(("Anna", "Berg"), (anna.N.GivenName, anna.N.FamilyName));
             Assert.Equal(["Annie"], anna.Nickname);

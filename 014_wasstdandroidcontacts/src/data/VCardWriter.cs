@@ -58,10 +58,11 @@ public static class VCardWriter
     }
 
     /// <summary>
-    /// Writes each card to its own file in the folder, named after its display name; characters a
-    /// file name can't hold become '_', and a repeated name gets " (2)", " (3)"… appended.
+    /// Writes each card to its own file, at the path savePath gives for the folder and a file name
+    /// made from its display name; characters a file name can't hold become '_', and a name
+    /// repeated in the batch gets " (2)", " (3)"… appended.
     /// </summary>
-    public static async Task WriteMultipleAsync(string folder, IEnumerable<VCardContent> vCards)
+    public static async Task WriteMultipleAsync(string folder, IEnumerable<VCardContent> vCards, Func<string, string, string> savePath)
     {
         var usedNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         foreach (var vCard in vCards)
@@ -69,7 +70,7 @@ public static class VCardWriter
             var baseName = string.Concat(vCard.DisplayName.Select(c => Path.GetInvalidFileNameChars().Contains(c) ? '_' : c));
             var name = baseName;
             for (var i = 2; !usedNames.Add(name); i++) name = $"{baseName} ({i})";
-            await WriteAsync(Path.Combine(folder, name + ".vcf"), vCard);
+            await WriteAsync(savePath(folder, name + ".vcf"), vCard);
         }
     }
 

@@ -275,7 +275,9 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
         ECopyStatus validateResult;
         try
         {
-            await VCardWriter.WriteMultipleAsync(safePath, this.ItemQueue);
+            // Each file is named as a single contact's is: an existing file stays unless the settings allow overwriting.
+            await VCardWriter.WriteMultipleAsync(safePath, this.ItemQueue,
+                (folder, fileName) => FileSystemUtilities.GetSafeSavePath(folder, fileName, SettingsCopyToPCPage.OverwriteExistingFiles));
 
             // safePath is the folder the files were written to; ValidateCopySuccess checks one file.
             validateResult = Directory.Exists(safePath) ? ECopyStatus.OK : ECopyStatus.Fail;
