@@ -43,6 +43,9 @@ public sealed partial class ContactsFeaturePage : FeaturePage, IFeaturePage
 
         try
         {
+            // The stored name order, which the settings page otherwise applies only when changed.
+            VCardContent.DisplayNameOrder = ContactsSettingsPage.ContactsDisplayNameOrder;
+            VCardContent.SortOrder = ContactsSettingsPage.ContactsSortOrder;
             if (!await ContactsService.LoadContactsFromDeviceAsync(client))
             {
                 this.FeatureLoadStatus = EFeatureLoadStatus.Error;
@@ -80,9 +83,11 @@ public sealed partial class ContactsFeaturePage : FeaturePage, IFeaturePage
         if (contacts.Count > 0) this.ContactsListView.SelectedIndex = 0;
     }
 
-    private void OnContactSelectionChanged(object sender, SelectionChangedEventArgs e)
+    private async void OnContactSelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         this.ContactDetails.Contact = this.ContactsListView.SelectedItem as VCardContent;
+        // The details pane shows the picture once it is fetched from the phone.
+        if (this.ContactDetails.Contact is { } contact && this.AndroidClient is { } client) await contact.RetrievePictureAsync(client);
     }
 
     /// <summary>
