@@ -72,9 +72,9 @@ public class CalendarsTests
     {
         var calendars = await FetchAsync(Directory.CreateTempSubdirectory("phone013-").FullName);
 
-        // A week from 8 January: the standup began on the 7th and recurs on the 8th and 9th.
-        var groups = CalendarHelper.GroupEventsByDate(calendars.Where(c => c.Properties["NAME"].Value is "Work"),
-            new DateTime(2030, 1, 8), CalendarEventViewMode.Week, true);
+        // A week from 8 January: the standup began on the 7th and recurs on the 8th and 9th; the
+        // family's events in February and March lie beyond it.
+        var groups = CalendarHelper.GroupEventsByDate(calendars, new DateTime(2030, 1, 8), CalendarEventViewMode.Week, true);
 
         Assert.Equal([new DateOnly(2030, 1, 8), new DateOnly(2030, 1, 9), new DateOnly(2030, 1, 10)],
             groups.Select(g => (DateOnly)g.Key));

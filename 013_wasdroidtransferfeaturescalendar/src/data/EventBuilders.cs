@@ -124,7 +124,7 @@ internal static class CalendarHelper
                         {
                         }
                     }
-                    else
+                    else if (evt.Start.Value < calMaxDateTime)
                     {
                         calendarEvents.Add(evt);
                     }
