@@ -80,5 +80,9 @@ public class CalendarsTests
             groups.Select(g => (DateOnly)g.Key));
         // All-day events come first in a day.
         Assert.Equal([["Standup"], ["Offsite", "Standup"], ["Review"]], groups.Select(g => g.Select(e => e.Summary).ToArray()));
+        // Each occurrence stands alone, as "export selected" writes it: no repeat rule, its start as its RECURRENCE-ID.
+        var standups = groups.SelectMany(g => g).Where(e => e.Summary == "Standup").ToList();
+        Assert.All(standups, standup => Assert.Empty(standup.RecurrenceRules));
+        Assert.Equal(standups.Select(standup => standup.Start), standups.Select(standup => standup.RecurrenceId));
     }
 }

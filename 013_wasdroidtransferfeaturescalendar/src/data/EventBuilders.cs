@@ -175,7 +175,10 @@ internal static class CalendarHelper
         // When the period has no explicit end, the end computed from the duration is used.
         newEvent.End = occurrence.Period.EndTime != null ? occurrence.Period.EndTime : occurrence.Period.EffectiveEndTime;
 
-        // Marks the copy as one expanded occurrence of a recurring event.
+        // Marks the copy as one expanded occurrence of a recurring event. It repeats no more, and
+        // its start (RECURRENCE-ID) tells it from the series' other occurrences.
+        newEvent.RecurrenceRules.Clear();
+        newEvent.RecurrenceId = occurrence.Period.StartTime;
         newEvent.Properties.Add(new CalendarProperty("X-RECURRING", 1));
 
         return newEvent;
