@@ -1,15 +1,17 @@
 using System.Text.Json;
 using Ical.Net.DataTypes;
 using was.droidtransfer.features.calendars.data;
+using was.droidtransfer.features.calendars.export;
 using Xunit;
 using PhoneEvent = was.android.connect.common.calendars.CalendarEvent;
 
 namespace Tests.Calendars;
 
 /// <summary>
-/// Calendars read from the stand-in phone (CalendarFetcher) and grouped by day (CalendarHelper). The
-/// .ics export (CalendarIcsExporter) reads the copy-to-PC overwrite setting from WinRT's
-/// ApplicationData, so it doesn't run here.
+/// Calendars read from the stand-in phone (CalendarFetcher), grouped by day (CalendarHelper) and
+/// chosen for export (CalendarExporter). The .ics writer (CalendarIcsExporter) reads the copy-to-PC
+/// overwrite setting from WinRT's ApplicationData, so it doesn't run here: each calendar it is handed
+/// counts as a success or a failure, and a calendar skipped before it as neither.
 /// </summary>
 [Collection("StandInPhone")]
 public class CalendarsTests
@@ -84,5 +86,26 @@ public class CalendarsTests
         var standups = groups.SelectMany(g => g).Where(e => e.Summary == "Standup").ToList();
         Assert.All(standups, standup => Assert.Empty(standup.RecurrenceRules));
         Assert.Equal(standups.Select(standup => standup.Start), standups.Select(standup => standup.RecurrenceId));
+    }
+
+    [Fact]
+    public async Task AnEmptyExportAsksThePageAndFollowsItsAnswer()
+    {
+        var folder = Directory.CreateTempSubdirectory("phone013-").FullName;
+        var calendars = await FetchAsync(folder);
+        var asked = 0;
+        async Task<int> ExportAsync((DateTime, CalendarEventViewMode)? answer)
+        {
+            var exporter = new CalendarExporter { DestinationPath = folder };
+            // Neither calendar has an event on 20 January.
+            await exporter.ExportAsync(calendars, ExportFormat.Partial, new DateTime(2030, 1, 20), CalendarEventViewMode.Day,
+                () => { asked++; return Task.FromResult(answer); });
+            return exporter.SuccessCount + exporter.FailureCount;
+        }
+
+        // No answer skips each calendar; a range exports it.
+        Assert.Equal(0, await ExportAsync(null));
+        Assert.Equal(2, await ExportAsync((new DateTime(2030, 1, 1), CalendarEventViewMode.Year)));
+        Assert.Equal(4, asked);
     }
 }

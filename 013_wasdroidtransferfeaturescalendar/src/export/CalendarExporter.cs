@@ -68,26 +68,40 @@ namespace was.droidtransfer.features.calendars.export
                             MaximumItemIndex = TotalItemCount
                         });
 
-                        List<CalendarEvent>? eventsToSave = null;
-                        if (saveDestination == ExportFormat.Partial)
+                        List<CalendarEvent> EventsToSave(DateTime sinceDate, CalendarEventViewMode viewMode)
                         {
-                            // Only a partial export expands recurrences from the start date; a
-                            // full export keeps each event as stored.
-                            eventsToSave = CalendarHelper.GroupEventsByDate(
-                                    new[] { calendar },
-                                    initialSinceDate,
-                                    calendarEventViewMode,
-                                    saveDestination == ExportFormat.Partial)
-                                .SelectMany(x => x)
-                                .ToList();
+                            if (saveDestination == ExportFormat.Partial)
+                            {
+                                // Only a partial export expands recurrences from the start date; a
+                                // full export keeps each event as stored.
+                                return CalendarHelper.GroupEventsByDate(
+                                        new[] { calendar },
+                                        sinceDate,
+                                        viewMode,
+                                        saveDestination == ExportFormat.Partial)
+                                    .SelectMany(x => x)
+                                    .ToList();
+                            }
+                            else
+                            {
+                                // An event with no start gives a null comparison, which is false, so
+                                // it is dropped.
+                                return calendar.Events
+                                    .Where(x => x.Start?.Value >= sinceDate)
+                                    .ToList();
+                            }
                         }
-                        else
+
+                        List<CalendarEvent> eventsToSave = EventsToSave(initialSinceDate, calendarEventViewMode);
+                        if (eventsToSave.Count == 0)
                         {
-                            // An event with no start gives a null comparison, which is false, so
-                            // it is dropped.
-                            eventsToSave = calendar.Events
-                                .Where(x => x.Start?.Value >= initialSinceDate)
-                                .ToList();
+                            // Nothing to export: the page answers with the range to export instead,
+                            // or null to skip this calendar.
+                            if (await viewModeChanged() is not (DateTime sinceDate, CalendarEventViewMode viewMode))
+                            {
+                                continue;
+                            }
+                            eventsToSave = EventsToSave(sinceDate, viewMode);
                         }
 
                         // Saving a fresh calendar keeps the caller's calendar unchanged while it
