@@ -108,4 +108,20 @@ public class CalendarsTests
         Assert.Equal(2, await ExportAsync((new DateTime(2030, 1, 1), CalendarEventViewMode.Year)));
         Assert.Equal(4, asked);
     }
+
+    [Fact]
+    public async Task ExportAllKeepsASeriesBegunBeforeTheDate()
+    {
+        var folder = Directory.CreateTempSubdirectory("phone013-").FullName;
+        var work = (await FetchAsync(folder))[1];
+        var exporter = new CalendarExporter { DestinationPath = folder };
+        var asked = false;
+
+        // From 11 January the work calendar holds only the standup series begun on the 7th: kept, so
+        // the calendar is not empty and the page is not asked.
+        await exporter.ExportAsync([work], ExportFormat.Full, new DateTime(2030, 1, 11), CalendarEventViewMode.Day,
+            () => { asked = true; return Task.FromResult<(DateTime, CalendarEventViewMode)?>(null); });
+
+        Assert.False(asked);
+    }
 }

@@ -84,10 +84,10 @@ namespace was.droidtransfer.features.calendars.export
                             }
                             else
                             {
-                                // An event with no start gives a null comparison, which is false, so
-                                // it is dropped.
+                                // As the page lists them: a series stays, as later occurrences may
+                                // fall after the start date; a single event only from that date on.
                                 return calendar.Events
-                                    .Where(x => x.Start?.Value >= sinceDate)
+                                    .Where(x => x.RecurrenceRules.Count > 0 || x.Start?.Value >= sinceDate)
                                     .ToList();
                             }
                         }
