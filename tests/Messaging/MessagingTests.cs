@@ -153,6 +153,10 @@ public class MessagingTests
         // Each message: the sender's name, then its text or its parts.
         var body = lines.SkipWhile(l => l != "Bob Stone").ToList();
         Assert.Equal(["Bob Stone", "Hello there", ""], body.Take(3));
+        // Each day opens with its date between two separator lines.
+        var firstMessage = Array.IndexOf(lines, "Bob Stone");
+        Assert.Equal(lines[firstMessage - 4], lines[firstMessage - 2]);
+        Assert.DoesNotMatch("[A-Za-z]", lines[firstMessage - 2]);
         Assert.Contains("Hi Bob", body);
         Assert.True(body.IndexOf("Hi Bob") < body.IndexOf("Look at this view"));
         Assert.Contains("Messaging export image content", body);
@@ -165,13 +169,15 @@ public class MessagingTests
         var (worker, files) = await ExportAsync(client, folder, MessagingExportFormat.StandardCSV);
 
         var file = Assert.Single(files);
-        Assert.StartsWith("Bob Stone", Path.GetFileName(file));
+        Assert.Equal("Bob Stone.csv", Path.GetFileName(file));
         Assert.Equal(0, worker.FailureCount);
         var rows = File.ReadAllLines(file).Select(l => l.Split('\t')).ToList();
         Assert.Equal(8, rows[0].Length);
-        // One tab-separated row per message, oldest first: id, type, date, direction, name, address, text, media.
-        var messageRows = rows.Skip(1).TakeWhile(r => r.Length == 8).ToList();
+        // One tab-separated row per message, oldest first: id, type, date, direction, name, address, text, media;
+        // then the trial notice, in rows as wide.
+        var messageRows = rows.Skip(1).TakeWhile(r => r[0] != "").ToList();
         Assert.Equal(["1", "2", "3"], messageRows.Select(r => r[0]));
+        Assert.All(rows, r => Assert.Equal(8, r.Length));
         Assert.Equal(["\"Bob Stone\"", "\"+1 555 010 0199\"", "\"Hello there\"", ""], messageRows[0][4..]);
         // A sent message carries no participant; its name and address come from the sender details.
         Assert.Equal(["", "", "\"Hi Bob\""], messageRows[1][4..7]);
