@@ -143,6 +143,12 @@ namespace droid_transfer
             // Resources are set after the window is activated; pages that read them at
             // construction time see them only if built after this point.
             base.Resources[@"storetype"] = @"dna";
+            // This build: its own licence (not "actual", so the licence check runs), not sold in the Store.
+            base.Resources[@"AppPackaging"] = @"dna";
+            base.Resources[@"MarketSegment"] = @"dna";
+            // The trial dialog's upgrade button: this build's platform opens its purchase page.
+            base.Resources[@"Platform"] = @"dna";
+            base.Resources[@"UpgradeUrl"] = Properties.Strings.PurchaseUrl;
             base.Resources[@"purchaseurl"] = Properties.Strings.PurchaseUrl;
 
             base.Resources[@"versionurl"] = @"https://www.software-vendor.example/versioning/droidtransfer24/currentversion.txt";

@@ -55,7 +55,7 @@ public sealed partial class SettingsUpdatePage : Page
     {
         get
         {
-            var appResourceUrl = Microsoft.UI.Xaml.Application.Current.Resources["UpdateUrl"] as string;
+            var appResourceUrl = Microsoft.UI.Xaml.Application.Current.Resources["updateurl"] as string;
             return appResourceUrl is not null ? new Uri(appResourceUrl) : new Uri("https://updates.example/droidtransfer/releases");
         }
     }
@@ -120,8 +120,8 @@ public sealed partial class SettingsUpdatePage : Page
             CheckingForUpdatesText.Visibility = Visibility.Collapsed;
             UpdateAvailableGrid.Visibility = Visibility.Visible;
 
-            if (Microsoft.UI.Xaml.Application.Current.Resources.ContainsKey("UpdateChangelogUrl") 
-                && Microsoft.UI.Xaml.Application.Current.Resources["UpdateChangelogUrl"] is string appResourceUrl)
+            if (Microsoft.UI.Xaml.Application.Current.Resources.ContainsKey("releasenotesurl") 
+                && Microsoft.UI.Xaml.Application.Current.Resources["releasenotesurl"] is string appResourceUrl)
             {
                 // An explicit language override wins; otherwise the page's own Language is used.
                 var language = Windows.Globalization.ApplicationLanguages.PrimaryLanguageOverride;
