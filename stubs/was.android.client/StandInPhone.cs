@@ -3,7 +3,9 @@
 // environment variable STANDIN_PHONE_DIR:
 //   storage/         the phone's storage; music, photos and videos are the media files found in it
 //   device.json      DeviceInformation's fields plus HelperVersion, BatteryLevel, PluggedIn; without it
-//                    the device requests fail
+//                    the device requests fail. RefusedFeatures: the features (EDeviceFunctionality names)
+//                    whose permission the phone refuses when one is selected
+//   disconnect       a file whose presence is the phone asking to disconnect; the answer consumes it
 //   contacts.json    List<ContactDetail>;  contactphotos/<id>  a contact's picture
 //   messages.json    conversations: Conversation's fields plus "Messages": List<Message>;
 //                    messageparts/<PartId>  a part's content
@@ -110,8 +112,8 @@ namespace was.android.communication.client
                     "device.androidversion" => int.TryParse(Device()?.AndroidSdk, out var sdk) ? Ok(sdk) : Fail(),
                     "device.information" => Device() is { } device ? Ok(device.Information()) : Fail(),
                     "device.batterycharge" => Device() is { } battery ? Ok(new BatteryInformation { BatteryLevel = battery.BatteryLevel, PluggedIn = battery.PluggedIn }) : Fail(),
-                    "device.wantsdisconnect" => Ok(false),
-                    "client.featureselect" => Ok(true),
+                    "device.wantsdisconnect" => Ok(TakeDisconnectRequest()),
+                    "client.featureselect" => Ok(!(Device()?.RefusedFeatures ?? []).Contains(Arg(p, 0), StringComparer.OrdinalIgnoreCase)),
                     "logs.retreive" => Ok(TakeLog()),
                     "logs.record" => Ok(null),
                     AndroidRequests.FreeSpace => Ok(new DriveInfo(Root).AvailableFreeSpace),
@@ -375,6 +377,7 @@ namespace was.android.communication.client
             public string HelperVersion { get; set; }
             public int BatteryLevel { get; set; }
             public bool PluggedIn { get; set; }
+            public List<string> RefusedFeatures { get; set; }
 
             public DeviceInformation Information() => new()
             {
@@ -384,6 +387,16 @@ namespace was.android.communication.client
         }
 
         private StandInDevice Device() => Read<StandInDevice>("device.json");
+
+        /// <summary>True once for each disconnect the phone asks for: the "disconnect" file, removed here.</summary>
+        private bool TakeDisconnectRequest()
+        {
+            var request = Path.Combine(Root, "disconnect");
+            if (!File.Exists(request))
+                return false;
+            File.Delete(request);
+            return true;
+        }
 
         /// <summary>The phone's log: the requests it answered since the log was last retrieved.</summary>
         private string TakeLog()
