@@ -978,7 +978,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                 }
                 else
                 {
-                    var messageContentAsByteArray = await messageContent.GetContentAsync(2) switch { byte[] bytes => bytes, string text => System.Text.Encoding.UTF8.GetBytes(text), _ => null };
+                    var messageContentAsByteArray = await messageContent.GetContentBytesAsync();
 
                     // Empty or missing bytes end the save without a dialog. The finally block
                     // still clears the running flag.
@@ -1277,7 +1277,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                         }
                         else
                         {
-                            var messageContentAsByteArray = await messageContent.GetContentAsync(2) switch { byte[] bytes => bytes, string text => System.Text.Encoding.UTF8.GetBytes(text), _ => null };
+                            var messageContentAsByteArray = await messageContent.GetContentBytesAsync();
 
                             // Missing bytes count as a failure and no file is created for them.
                             if (messageContentAsByteArray is null || messageContentAsByteArray.Length == 0)

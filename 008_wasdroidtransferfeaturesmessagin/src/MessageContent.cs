@@ -125,12 +125,7 @@ internal class MessageContent : IMessageContent
 
 	public async Task<bool> DownloadToFileAsync(string path, CancellationToken cancellationToken = default)
 	{
-		var bytes = await GetContentAsync(2, cancellationToken) switch
-		{
-			byte[] data => data,
-			string text => Encoding.UTF8.GetBytes(text),
-			_ => null
-		};
+		var bytes = await this.GetContentBytesAsync(cancellationToken);
 		if (bytes == null || bytes.Length == 0)
 			return false;
 

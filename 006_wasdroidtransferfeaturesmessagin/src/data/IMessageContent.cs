@@ -32,4 +32,17 @@ namespace was.droidtransfer.features.messaging.data {
     Task<byte[]?> DownloadThumbnailAsync(int maxSize, CancellationToken cancellationToken = default);
     Task<bool> DownloadToFileAsync(string path, CancellationToken cancellationToken = default);
   }
+
+  public static class MessageContentExtensions {
+    /// <summary>
+    /// The part's data as it is written to a file: bytes as they are, text as UTF-8; null when the
+    /// device has none.
+    /// </summary>
+    public static async Task<byte[]?> GetContentBytesAsync(this IMessageContent content, CancellationToken cancellationToken = default)
+      => await content.GetContentAsync(2, cancellationToken) switch {
+        byte[] data => data,
+        string text => System.Text.Encoding.UTF8.GetBytes(text),
+        _ => null
+      };
+  }
 }
