@@ -5,6 +5,6 @@ namespace was.droidtransfer.features.music.Instrumentation;
 /// </summary>
 internal static class Keys
 {
-    /// <summary>The trial's media copy allowance, the "media" key the app initialises TokenAllowance with.</summary>
-    internal const string MediaCopyLimitTrial = "media";
+    /// <summary>The trial's media copy allowance: the same "media" allowance as music's other checks.</summary>
+    internal const string MediaCopyLimitTrial = TokenAllowanceManager.MusicCopyToPhoneLicenseKey;
 }
