@@ -187,8 +187,15 @@ namespace was.droidtransfer.features.files
 
         ~FilesFeaturePage()
         {
-            folderTree.UnregisterPropertyChangedCallback(TreeView.SelectedItemProperty, treeSelectionToken);
-            entriesGrid.UnregisterPropertyChangedCallback(ItemsControl.ItemsSourceProperty, gridItemsSourceToken);
+            TreeView tree = folderTree;
+            GridView grid = entriesGrid;
+            long treeToken = treeSelectionToken;
+            long gridToken = gridItemsSourceToken;
+            tree?.DispatcherQueue?.TryEnqueue(() =>
+            {
+                tree.UnregisterPropertyChangedCallback(TreeView.SelectedItemProperty, treeToken);
+                grid?.UnregisterPropertyChangedCallback(ItemsControl.ItemsSourceProperty, gridToken);
+            });
         }
 
         protected override void OnNavigatingFrom(NavigatingCancelEventArgs e)
