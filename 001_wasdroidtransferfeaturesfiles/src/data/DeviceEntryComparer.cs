@@ -24,6 +24,9 @@ namespace was.droidtransfer.features.files.data {
                     // For file operations, when one full name is a prefix of the other, the longer
                     // name sorts first. For example, "/a/b" comes before "/a", so nested entries
                     // come ahead of their parents.
+                    if (string.Equals(x.FullName, y.FullName)) {
+                        return 0;
+                    }
                     if (x.FullName.StartsWith(y.FullName)) {
                         return -1;
                     }
