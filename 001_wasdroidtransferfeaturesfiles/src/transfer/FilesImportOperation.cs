@@ -37,6 +37,7 @@ namespace was.droidtransfer.features.files.transfer {
 
             try {
 
+                _cancelled = false;
                 Status = FilesOperationStatus.Preparing;
 
                 FilesOperationEventArgs eventArgs = new(Strings.LocalizedText13, FilesOperationStatus.Preparing);
