@@ -100,10 +100,9 @@ class FilesTransfer : IFilesOperation
                     continue;
 
                 var parent_entry = entry1.Parent;
-                // If a file has no parent, the loop ends without setting an error, and the run
-                // still reports Finished.
+                // A file without a parent is deleted all the same and has no folder to update.
                 if (parent_entry == null)
-                    break;
+                    continue;
 
                 await parent_entry.RemoveChildAsync(entry1);
             }
