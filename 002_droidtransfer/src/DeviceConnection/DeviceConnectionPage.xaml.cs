@@ -315,7 +315,7 @@ namespace droid_transfer.DeviceConnection
                             {
                                 monitoringTransferCompanionLog = await androidClient.AttemptLoopbackConnect();
                                 // Required for the delay below gives the server the chance to bind it's socket. 
-                                Thread.Sleep(2000);
+                                await Task.Delay(2000);
                             }
                             
                         }
