@@ -27,6 +27,7 @@ namespace droid_transfer.DeviceConnection
 
         private DeviceWatcher _deviceWatcher { get; }
         private DeviceWatcher _adbInterfaceWatcher;
+        private int _resetting;
 
         public EventHandler<bool> OnDeviceRequiresDebugModeSetting;
         public EventHandler OnUSBDeviceConnected;
@@ -42,6 +43,7 @@ namespace droid_transfer.DeviceConnection
             // missed.
             _deviceWatcher.Added += DeviceWatcher_Added;
             _deviceWatcher.Updated += DeviceWatcher_Updated;
+            _deviceWatcher.Removed += DeviceWatcher_Removed;
             _deviceWatcher.Start();
         }
 
@@ -79,6 +81,11 @@ namespace droid_transfer.DeviceConnection
             }
         }
 
+
+        // Subscribed so the watcher keeps delivering events after its initial enumeration.
+        private void DeviceWatcher_Removed(DeviceWatcher sender, DeviceInformationUpdate args)
+        {
+        }
 
         private void AdbInterfaceWatcher_Added(DeviceWatcher sender, DeviceInformation args)
         {
@@ -140,9 +147,10 @@ namespace droid_transfer.DeviceConnection
                 this._adbInterfaceWatcher = DeviceInformation.CreateWatcher($"System.Devices.INterfaceClassGuid:=\"{AdbInterfaceClassGuid}\"", new[] { "System.Devices.InterfaceClassGuid" }, DeviceInformationKind.DeviceInterface);
                 this._adbInterfaceWatcher.Added += AdbInterfaceWatcher_Added;
                 this._adbInterfaceWatcher.Updated += AdbInterfaceWatcher_Updated;
+                this._adbInterfaceWatcher.Removed += DeviceWatcher_Removed;
                 this._adbInterfaceWatcher.Start();
-                // Polls every 100 ms. The task completes only once the watcher reports Started.
-                await Task.Run(() => { while (_adbInterfaceWatcher?.Status != DeviceWatcherStatus.Started) { System.Threading.Thread.Sleep(100); } });
+                // Polls every 100 ms. The task completes once the watcher has left the Created state.
+                await Task.Run(() => { while (_adbInterfaceWatcher?.Status == DeviceWatcherStatus.Created) { System.Threading.Thread.Sleep(100); } });
             }
         }
 
@@ -152,6 +160,7 @@ namespace droid_transfer.DeviceConnection
             {
                 this._adbInterfaceWatcher.Added -= AdbInterfaceWatcher_Added;
                 this._adbInterfaceWatcher.Updated -= AdbInterfaceWatcher_Updated;
+                this._adbInterfaceWatcher.Removed -= DeviceWatcher_Removed;
                 this._adbInterfaceWatcher.Stop();
                 // Cleared so the next connect creates a fresh watcher.
                 this._adbInterfaceWatcher = null;
@@ -159,13 +168,21 @@ namespace droid_transfer.DeviceConnection
         }
         private async Task _reset()
         {
-            _stopAdbWatcher();
-            _deviceWatcher.Stop();
-            // Start is only valid from Created, Stopped or Aborted, so wait until Stopping has
-            // ended.
-            await Task.Run(() => { while (_deviceWatcher.Status == DeviceWatcherStatus.Stopping) { System.Threading.Thread.Sleep(100); } });
-            _deviceWatcher.Start();
-            await Task.Run(() => { while (_deviceWatcher.Status != DeviceWatcherStatus.Started) { System.Threading.Thread.Sleep(100); } });
+            if (System.Threading.Interlocked.Exchange(ref _resetting, 1) == 1) return;
+            try
+            {
+                _stopAdbWatcher();
+                _deviceWatcher.Stop();
+                // Start is only valid from Created, Stopped or Aborted, so wait until Stopping has
+                // ended.
+                await Task.Run(() => { while (_deviceWatcher.Status == DeviceWatcherStatus.Stopping) { System.Threading.Thread.Sleep(100); } });
+                _deviceWatcher.Start();
+                await Task.Run(() => { while (_deviceWatcher.Status == DeviceWatcherStatus.Stopped) { System.Threading.Thread.Sleep(100); } });
+            }
+            finally
+            {
+                _resetting = 0;
+            }
         }
 
     }
