@@ -621,7 +621,12 @@ namespace droid_transfer.DeviceContent
             // Only the selected feature's bar is shown, and only until its data has loaded.
             if (contentPage.FeatureType == SelectedFeature && contentPage.FeatureLoadStatus != EFeatureLoadStatus.Loaded)
             {
-                gridFeatureContent.Children.Add(featureLoadInfoBar);
+                var existingInfoBar = _featureLoadInfoBar;
+                if (existingInfoBar != featureLoadInfoBar)
+                {
+                    if (existingInfoBar != null) gridFeatureContent.Children.Remove(existingInfoBar);
+                    gridFeatureContent.Children.Add(featureLoadInfoBar);
+                }
 
                 featureLoadInfoBar.HorizontalAlignment = HorizontalAlignment.Center;
                 featureLoadInfoBar.VerticalAlignment = VerticalAlignment.Bottom;
