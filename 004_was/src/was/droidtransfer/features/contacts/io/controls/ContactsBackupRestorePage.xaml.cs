@@ -408,11 +408,10 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                             foreach (var content in contacts)
                             {
-                                // Cancelling breaks the loop instead of throwing, so the success
-                                // dialog, Finished and navigation below still run with a partial
-                                // file.
+                                // Cancelling throws so the catch below removes the partial file
+                                // instead of reporting success.
                                 if (cancellationSource.IsCancellationRequested)
-                                    break;
+                                    throw new OperationCanceledException(cancellationSource.Token);
 
                                 var contact = content.AsContactDetail();
 
@@ -444,7 +443,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                             foreach (var group in groups)
                             {
                                 if (cancellationSource.IsCancellationRequested)
-                                    break;
+                                    throw new OperationCanceledException(cancellationSource.Token);
 
                                 progressNotifier.Message = group.Title ?? string.Empty;
                                 progressNotifier.Progress += 1;
@@ -461,8 +460,7 @@ namespace was.droidtransfer.features.contacts.io.controls
                     }
                     catch (OperationCanceledException)
                     {
-                        // Only a thrown cancellation removes the partly written file; a cancel
-                        // seen by the loop checks keeps it.
+                        // A cancellation removes the partly written file.
                         if (System.IO.File.Exists(destinationFile))
                             System.IO.File.Delete(destinationFile);
                         this.SetUiStateToIntro();
