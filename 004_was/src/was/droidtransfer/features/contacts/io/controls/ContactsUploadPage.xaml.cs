@@ -399,10 +399,10 @@ namespace was.droidtransfer.features.contacts.io.controls
             // extension; only an all-vCard set is read as one batch below.
             if (paths.Any(p => Path.GetExtension(p) is not string extension || !ContactFileExtensions.IsSupportedVCardExtension(extension)))
             {
-                // Groups are ordered by ascending count, so the smallest extension group is the
-                // one picked; with a tie, OrderBy keeps the first-seen group first because it is a
-                // stable sort.
-                var ordered = paths.GroupBy(Path.GetExtension).OrderBy(i => i.Count());
+                // Groups are ordered by descending count, so the largest extension group is the
+                // one picked; with a tie, OrderByDescending keeps the first-seen group first because
+                // it is a stable sort.
+                var ordered = paths.GroupBy(Path.GetExtension).OrderByDescending(i => i.Count());
 
                 if (ordered.Any() is false)
                 {
@@ -416,7 +416,7 @@ namespace was.droidtransfer.features.contacts.io.controls
 
                 if (ContactFileExtensions.IsSupportedVCardExtension(ordered.First().Key ?? string.Empty))
                 {
-                    // Only the vCard files of the smallest group are kept, so files with other
+                    // Only the vCard files of the largest group are kept, so files with other
                     // extensions in the selection are dropped from this batch.
                     paths = ordered.First();
                 }
