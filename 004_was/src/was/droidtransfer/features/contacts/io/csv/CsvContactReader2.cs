@@ -354,9 +354,9 @@ namespace was.droidtransfer.features.contacts.io.csv {
 			internal class ValueColumn : ColumnBase {
 
 				/// <summary>
-				/// A value column at position 0 counts as absent under this test.
+				/// A value column at any position from 0 counts as present under this test.
 				/// </summary>
-				internal bool HasValue => ValueIndex > 0;
+				internal bool HasValue => ValueIndex >= 0;
 
 				internal int ValueIndex = -1;
 				public ValueColumn(int index) : base(index) {
@@ -369,9 +369,9 @@ namespace was.droidtransfer.features.contacts.io.csv {
 			internal class AddressColumn : ColumnBase {
 
 				/// <summary>
-				/// As with HasValue, only positions above 0 count as present.
+				/// As with HasValue, any position from 0 counts as present.
 				/// </summary>
-				internal bool HasAnyAddressPart => StreetIndex > 0 || LocalityIndex > 0 || RegionIndex > 0 || PostCodeIndex > 0 || CountryIndex > 0 || PoBoxIndex > 0 || ExtendedAddressIndex > 0;
+				internal bool HasAnyAddressPart => StreetIndex >= 0 || LocalityIndex >= 0 || RegionIndex >= 0 || PostCodeIndex >= 0 || CountryIndex >= 0 || PoBoxIndex >= 0 || ExtendedAddressIndex >= 0;
 
 				internal int StreetIndex = -1;
 				internal int LocalityIndex = -1;
