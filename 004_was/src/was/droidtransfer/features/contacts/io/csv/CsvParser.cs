@@ -20,7 +20,7 @@ namespace was.droidtransfer.features.contacts.io.csv {
             for (Int32 i = 0; i < data.Length; i++) {
                 Char value = data[i];
                 if (value == '\"') {
-                    if (column.Length == 0) {
+                    if (column.Length == 0 && quoted == false) {
                         quoted = true;
                     } else if (quoted) {
                         if (escaped == false) {
