@@ -67,6 +67,10 @@ namespace was.droidtransfer.features.contacts.io.csv
                     // blank-line check below then skips.
                     line = await reader.ReadLineAsync() ?? string.Empty;
 
+                    // A quoted field may span several physical lines; keep reading until quotes balance.
+                    while (HasOpenQuote(line) && !reader.EndOfStream)
+                        line += "\n" + await reader.ReadLineAsync();
+
                     // Blank rows are skipped but do not end the loop; only EndOfStream does.
                     if (!string.IsNullOrWhiteSpace(line))
                     {
@@ -232,6 +236,21 @@ namespace was.droidtransfer.features.contacts.io.csv
                 contact.Adr = new List<AdrDefinition>();
 
             contact.Adr.Add(adrDefinition);
+        }
+
+        /// <summary>
+        /// Returns true when the text holds an odd number of quote characters, meaning a quoted
+        /// field is still open at the end of the text.
+        /// </summary>
+        private static bool HasOpenQuote(string text)
+        {
+            int count = 0;
+            foreach (char c in text)
+            {
+                if (c == '"')
+                    count++;
+            }
+            return count % 2 != 0;
         }
     }
 }
