@@ -81,10 +81,11 @@ public class ClipboardDataCollection : IEnumerable<IGrouping<ClipboardDataGroupT
 
     public void ClearHistory()
     {
-        // Keeps the current item; no CollectionChanged is raised here.
+        // Keeps the current item; a Reset is raised when history items are removed.
         if (_collection.Count > 1)
         {
             _collection.RemoveRange(1, _collection.Count - 1);
+            CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
     }
 
