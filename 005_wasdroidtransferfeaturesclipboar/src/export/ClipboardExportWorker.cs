@@ -54,6 +54,7 @@ namespace was.droidtransfer.features.clipboard.export {
                             // A handler can stop the run here; the remaining items stay queued and
                             // the completion event still fires below.
                             if (e.ShouldCancel) {
+                                RequestCancelOperation = true;
                                 break;
                             }
 
