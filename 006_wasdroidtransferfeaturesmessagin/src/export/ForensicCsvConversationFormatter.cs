@@ -342,7 +342,7 @@ internal class ForensicCsvConversationFormatter : IMessageExporter {
     /// </summary>
     private static async Task PrintsMessageRow(StreamWriter w, Int64 rowNumber, String messageType, Int32 threadIndex, String timestamp,
         String correspondences, String contact, Int32 contactColumn, Int32 contactColumns, String? body, String? contentType) {
-        await w.WriteAsync($"{rowNumber},{messageType},{threadIndex},{timestamp},{correspondences},{contact},");
+        await w.WriteAsync($"{rowNumber},{messageType},{threadIndex},{timestamp},{correspondences},{CSVUtilities.EscapeValue(contact)},");
         Int32 column = 0;
         if (contactColumn == 0) {
             await w.WriteAsync(body + ",");
