@@ -20,6 +20,10 @@ public partial class MessageContentImageDataTemplate : ResourceDictionary
 
     private async void Image_Loaded(object sender, RoutedEventArgs e)
     {
+        if (sender is Image loadedImage && loadedImage.Tag == null && loadedImage.DataContext is IMessageContent loadedContent)
+        {
+            loadedImage.Tag = new MessageContentLoader(loadedContent);
+        }
         if (sender is Image image && image.Tag is MessageContentLoader imageRef)
         {
             // GIF files skip thumbnail extraction and always load the full data, so a GIF is never
@@ -98,6 +102,7 @@ public partial class MessageContentImageDataTemplate : ResourceDictionary
         if (sender is Image image && image.Tag is MessageContentLoader imageRef && imageRef.IsDisposed == false)
         {
             imageRef.Dispose();
+            image.Tag = null;
         }
     }
 
