@@ -28,7 +28,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
         MessageContentLoader loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
         if (loader == null) return;
         string text = (await loader.LoadContentAsync()) as string;
-        if (text != null)
+        if (text != null && (object)((FrameworkElement)textBlock).Tag == (object)loader)
         {
             textBlock.Text = text;
         }
