@@ -104,10 +104,11 @@ public abstract class MusicContentPage : Page {
 
     /// <summary>
     /// The three request events are static, so handlers stay attached across every page instance
-    /// until removed; this drops all playback and copy-to-PC subscribers at once.
+    /// until removed; this drops all playback, copy-to-PC and delete-selection subscribers at once.
     /// </summary>
     public static void ResetEvents() {
         RequestedPlayback = null;
         RequestedCopyToPC = null;
+        RequestedDeleteSelection = null;
     }
 }
