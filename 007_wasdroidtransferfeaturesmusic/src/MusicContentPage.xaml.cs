@@ -424,7 +424,7 @@ internal sealed partial class AlbumsPage : MusicContentPage, INotifyPropertyChan
         if(sender is not Border border)
             return;
 
-        if(border.FindName("PlayHotspot") is Border overlay)
+        if(border.FindName("PlayOverlay") is Border overlay)
             overlay.Visibility = Visibility.Collapsed;
     }
 
