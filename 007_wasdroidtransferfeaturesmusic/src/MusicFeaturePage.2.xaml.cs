@@ -444,11 +444,9 @@ namespace was.droidtransfer.features.music
                 {
                     ElementSetters.SetGlyph(this.stateIcon, (global::System.String)this.GetResource("PlaybackStateToVolumeGlyphConverter").Convert(value, typeof(global::System.String), null, null), null);
                 }
-                // The seek slider's enabled state is refreshed only on a full update
-                // (UpdateAllFlag) or phase 1, never on UpdateFlag. A later playback-state change
-                // alone updates the glyph but leaves IsEnabled as it was set at the last full
-                // update.
-                if ((phase & (UpdateAllFlag | 1)) != 0)
+                // The seek slider's enabled state is refreshed together with the glyph on every
+                // full or single-property update.
+                if ((phase & (UpdateAllFlag | UpdateFlag | 1)) != 0)
                 {
                     ElementSetters.SetEnabled(this.seekSlider, (global::System.Boolean)this.GetResource("PlayerPlayingToInverseBoolConverter").Convert(value, typeof(global::System.Boolean), null, null));
                 }
