@@ -88,7 +88,12 @@ namespace was.droidtransfer.features.music
             m_progressNotifier.Progress = 0;
             m_progressNotifier.IsIndeterminate = true;
 
-            TrackItem.SelectionChanged += HandleTrackSelectionChanged;
+            Loaded += (s, e) =>
+            {
+                TrackItem.SelectionChanged -= HandleTrackSelectionChanged;
+                TrackItem.SelectionChanged += HandleTrackSelectionChanged;
+            };
+            Unloaded += (s, e) => TrackItem.SelectionChanged -= HandleTrackSelectionChanged;
         }
 
         /// <summary>
