@@ -42,16 +42,32 @@ namespace was.droidtransfer.features.music.audio
         public string CachePath => this.cachePath;
 
         /// <summary>
-        /// These views enumerate the map without taking a lock.
+        /// These views read a snapshot of the map taken under cacheLock.
         /// </summary>
-        public IEnumerable<TrackDetail> PendingItems => this.cache.Where((e) => e.Value == EMediaCacheStatus.Pending).Select((e) => e.Key);
-        public int PendingItemCount => this.cache.Count((e) => e.Value == EMediaCacheStatus.Pending);
+        public IEnumerable<TrackDetail> PendingItems => this.ItemsWithStatus(EMediaCacheStatus.Pending);
+        public int PendingItemCount => this.CountWithStatus(EMediaCacheStatus.Pending);
 
-        public IEnumerable<TrackDetail> CachedItems => this.cache.Where((e) => e.Value == EMediaCacheStatus.Cached).Select((e) => e.Key);
-        public int CachedItemCount => this.cache.Count((e) => e.Value == EMediaCacheStatus.Cached);
+        public IEnumerable<TrackDetail> CachedItems => this.ItemsWithStatus(EMediaCacheStatus.Cached);
+        public int CachedItemCount => this.CountWithStatus(EMediaCacheStatus.Cached);
 
-        public IEnumerable<TrackDetail> FailedItems => this.cache.Where((e) => e.Value == EMediaCacheStatus.Failed).Select((e) => e.Key);
-        public int FailedItemCount => this.cache.Count((e) => e.Value == EMediaCacheStatus.Failed);
+        public IEnumerable<TrackDetail> FailedItems => this.ItemsWithStatus(EMediaCacheStatus.Failed);
+        public int FailedItemCount => this.CountWithStatus(EMediaCacheStatus.Failed);
+
+        private List<TrackDetail> ItemsWithStatus(EMediaCacheStatus status)
+        {
+            lock (this.cacheLock)
+            {
+                return this.cache.Where((e) => e.Value == status).Select((e) => e.Key).ToList();
+            }
+        }
+
+        private int CountWithStatus(EMediaCacheStatus status)
+        {
+            lock (this.cacheLock)
+            {
+                return this.cache.Count((e) => e.Value == status);
+            }
+        }
 
         public bool IsCaching
         {
@@ -148,9 +164,8 @@ namespace was.droidtransfer.features.music.audio
                 this.queue.Clear();
             }
 
-            // Map changes here lock the queue object, while EnqueueItem and RemoveItem lock
-            // cacheLock.
-            lock (this.queue)
+            // Map changes here lock cacheLock, like EnqueueItem and RemoveItem.
+            lock (this.cacheLock)
             {
                 foreach (var item in this.cache.Keys.ToArray())
                 {
@@ -228,7 +243,7 @@ namespace was.droidtransfer.features.music.audio
                     // downloading it.
                     if (eventArgs.SkipItem)
                     {
-                        lock (this.queue)
+                        lock (this.cacheLock)
                         {
                             this.cache.Remove(element);
                         }
@@ -260,21 +275,32 @@ namespace was.droidtransfer.features.music.audio
                             }
                         }
                     }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine(ex.ToString());
+                    }
                     finally
                     {
-                        await this.client.SendAsync(new AndroidRequest("IgnoreBackpressure", "ignore", false));
+                        try
+                        {
+                            await this.client.SendAsync(new AndroidRequest("IgnoreBackpressure", "ignore", false));
+                        }
+                        catch (Exception ex)
+                        {
+                            Console.WriteLine(ex.ToString());
+                        }
                     }
 
-                    lock (this.queue)
+                    lock (this.cacheLock)
                     {
-                        this.cache[element] = eventStatus;
                         // A null cachingItem means RemoveItem or the outer finally ran during the
                         // transfer; the finished file is deleted and no DidCacheItem is raised.
-                        // The status written just above stays in the map.
+                        // No status is written back to the map in that case.
                         if (this.cachingItem == null && this.DeleteCachedItem(element))
                         {
                             continue;
                         }
+                        this.cache[element] = eventStatus;
                     }
 
                     this.DidCacheItem?.Invoke(this, new MediaCacheItemEventArgs(element, eventStatus));
@@ -282,10 +308,14 @@ namespace was.droidtransfer.features.music.audio
             }
             finally
             {
-                lock (this.queue)
+                lock (this.queueLock)
                 {
                     this.IsCaching = false;
                     this.cachingItem = null;
+                    if (this.queue.Count > 0)
+                    {
+                        this.CacheIfNeeded();
+                    }
                 }
             }
         }
