@@ -35,6 +35,7 @@ namespace was.droidtransfer.features.music.audio
 		private DateTime lastPositionSent = DateTime.UtcNow;
         private int trackListNextTo;
         private bool playAfterLoad;
+        private int loadGeneration;
         
 		/// <summary>
 		/// Returns null and raises MusicPlaybackNotAvailable on every access when the player could
@@ -327,6 +328,7 @@ namespace was.droidtransfer.features.music.audio
 		
 		private async void LoadTrackRemote(TrackDetail track)
 		{
+            var generation = Interlocked.Increment(ref loadGeneration);
             try
 			{
                 var trackPath = GetTrackPath(track);
@@ -350,6 +352,9 @@ namespace was.droidtransfer.features.music.audio
                     {
                         await AndroidClient!.SendAsync(new AndroidRequest("/music", new object[] { "nextTrack", false }));
                     }
+
+                    // A newer load has started since this download began.
+                    if (generation != Volatile.Read(ref loadGeneration)) return;
 
                     if (File.Exists(trackPath) && playerAvailable != null)
                     {
