@@ -8,7 +8,7 @@ namespace was.droidtransfer.features.music.converters;
 
 public class TrackDetailToPlaybackInfoConverter : IValueConverter
 {
-    private static readonly Regex rx = new Regex("(?<track>)(?<artist>)(?<album>)(?<progress>)");
+    private static readonly Regex rx = new Regex("(?<track><track>)|(?<artist><artist>)|(?<album><album>)|(?<progress><progress>)", RegexOptions.IgnoreCase);
 
     public object Convert(object value, Type targetType, object parameter, string language)
     {
