@@ -73,9 +73,9 @@ internal class AudioEntryViewModel : INotifyPropertyChanged
         set
         {
             artImageSource = value;
-            // The name raised here differs from the property name, so bindings to "Artwork" are
-            // not refreshed by it.
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("AlbumArtImageSource"));
+            // The name raised here matches the property name, so bindings to "Artwork" are
+            // refreshed by it.
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Artwork)));
         }
     }
 
