@@ -45,10 +45,10 @@ internal static class MusicLibrary
 		switch (sortGroupTrackOption)
 		{
 			case MusicGroupMode.SongDateAddedAscending:
-				FilteredEntries = filteredEntries.OrderByDescending(e => e.DateAdded).ToList();
+				FilteredEntries = filteredEntries.OrderBy(e => e.DateAdded).ToList();
 				return;
 			case MusicGroupMode.SongDateAddedDescending:
-				FilteredEntries = filteredEntries.OrderBy(e => e.Title).ToList();
+				FilteredEntries = filteredEntries.OrderByDescending(e => e.DateAdded).ToList();
 				return;
 			case MusicGroupMode.SongAlbumAsc:
 				FilteredEntries = filteredEntries.OrderBy(e => e.Artist).ThenBy(e => e.Album).ThenBy(e => e.DiscNumber).ThenBy(e => e.TrackNumber).ToList();
@@ -57,7 +57,7 @@ internal static class MusicLibrary
 				FilteredEntries = filteredEntries.OrderBy(e => e.Album).ThenBy(e => e.DiscNumber).ThenBy(e => e.TrackNumber).ToList();
 				return;
 			case MusicGroupMode.SongYearAsc:
-				FilteredEntries = filteredEntries.OrderByDescending(e => e.Year).ThenBy(e => e.Artist).ThenBy(e => e.Album).ThenBy(e => e.DiscNumber).ThenBy(e => e.TrackNumber).ToList();
+				FilteredEntries = filteredEntries.OrderBy(e => e.Year).ThenBy(e => e.Artist).ThenBy(e => e.Album).ThenBy(e => e.DiscNumber).ThenBy(e => e.TrackNumber).ToList();
 				return;
 			default:
 				return;
