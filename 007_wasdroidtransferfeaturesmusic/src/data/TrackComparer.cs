@@ -322,17 +322,17 @@ namespace was.droidtransfer.features.music.data
         }
 
         /// <summary>
-        /// The arguments are swapped here, y compared to x, so higher track numbers sort first; a
+        /// Track number is compared x against y, so lower track numbers sort first; a
         /// null track counts as number 0.
         /// </summary>
         private static int CompareTrackNumber(TrackDetail x, TrackDetail y)
         {
-            uint value = y != null ? y.TrackNumber : 0;
-            return value.CompareTo(x != null ? x.TrackNumber : 0);
+            uint value = x != null ? x.TrackNumber : 0;
+            return value.CompareTo(y != null ? y.TrackNumber : 0);
         }
 
         /// <summary>
-        /// Like track number, disc number is compared y against x, so higher disc numbers sort
+        /// Disc number is compared y against x, so higher disc numbers sort
         /// first.
         /// </summary>
         private static int CompareDiscNumber(TrackDetail x, TrackDetail y)
@@ -342,7 +342,7 @@ namespace was.droidtransfer.features.music.data
         }
 
         /// <summary>
-        /// Year is compared x against y, so older years sort first, unlike track and disc numbers.
+        /// Year is compared x against y, so older years sort first, unlike disc numbers.
         /// </summary>
         private static int CompareYear(TrackDetail x, TrackDetail y)
         {
