@@ -65,11 +65,11 @@ public class MusicReader
 			if (musicList.Count - notificationCount - uiCount < notificationCount + uiCount)
 			{
 				if (notificationCount == 0)
-					musicList = musicList.Where(e => e.DataPath.StartsWith("/system/media/audio/ringtones", StringComparison.OrdinalIgnoreCase)).ToList();
+					musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
 				else if (uiCount == 0)
-					musicList = musicList.Where(e => e.DataPath.StartsWith("/system/media/audio/alarms", StringComparison.OrdinalIgnoreCase)).ToList();
+					musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
 				else
-					musicList = musicList.Where(e => e.DataPath.StartsWith("/system/media/audio/ui", StringComparison.OrdinalIgnoreCase) || e.DataPath.StartsWith("/system/media/audio/ringtones", StringComparison.OrdinalIgnoreCase)).ToList();
+					musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
 			}
 
 			// Load all genres
