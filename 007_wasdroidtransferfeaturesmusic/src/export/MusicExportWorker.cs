@@ -58,7 +58,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                 await _client.SendAsync(new AndroidRequest(BackgroundMode, new object[] { "enabled", true }));
 
                 // Process each container
-                await export(ensureDirectoryExists(e), x);
+                copyStatus = await export(ensureDirectoryExists(e), x) == ECopyStatus.Fail ? ECopyStatus.Fail : ECopyStatus.Ongoing;
             }
             catch (Exception exception2)
             {
