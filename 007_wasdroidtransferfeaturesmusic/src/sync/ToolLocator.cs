@@ -52,6 +52,7 @@ namespace was.droidtransfer.features.music.sync
                 {
                     StartInfo =
                     {
+                        UseShellExecute = true,
                         Verb = "runAs",
                         FileName = exePath,
                         Arguments = "location",
