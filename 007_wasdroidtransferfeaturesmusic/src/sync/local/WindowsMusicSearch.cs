@@ -69,14 +69,15 @@ public static class WindowsMusicSearch
 
     private static string GenerateQuery(string path)
     {
-        // Each extension produces its own "SYSTEMINDEX" source, joined with commas. Single quotes
+        // Each extension produces its own System.FileExtension condition, joined with OR. Single quotes
         // in the path are doubled so a folder name with an apostrophe stays inside the SCOPE
         // literal.
         return $"""
-        SELECT System.ItemPathDisplay, System.Music.Artist, System.Music.AlbumTitle, System.Title,
-               System.FileName, System.Music.TrackNumber, System.Size
-        FROM {string.Join(",", SupportedExtensions.Select(e => $"\"SYSTEMINDEX\"{e}"))}
+        SELECT System.ItemPathDisplay, System.Music.Artist, System.Music.AlbumArtist, System.Music.AlbumTitle,
+               System.Title, System.Music.TrackNumber, System.Size
+        FROM SYSTEMINDEX
         WHERE SCOPE = '{path.Replace("'", "''")}'
+          AND ({string.Join(" OR ", SupportedExtensions.Select(e => $"System.FileExtension = '{e}'"))})
         """;
     }
 
@@ -192,6 +193,10 @@ public static class WindowsMusicSearch
                     if (reader[5] is int tn) 
                     {
                         trackNumber = tn;
+                    }
+                    else if (reader[5] is uint or long or ulong)
+                    {
+                        trackNumber = (int)Math.Clamp(Convert.ToDecimal(reader[5]), 0, int.MaxValue);
                     }
                 }
 
