@@ -139,6 +139,7 @@ internal class MusicUploader : ICancellableOperation {
             // with a new token source.
             lock (QLock)
             {
+                if (ct.IsCancellationRequested) { CopyQ.Clear(); }
                 copyProgress = null;
                 uploading    = false;
                 cancelSrc?.Dispose();
