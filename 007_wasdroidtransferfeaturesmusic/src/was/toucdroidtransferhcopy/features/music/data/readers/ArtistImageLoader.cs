@@ -113,7 +113,16 @@ namespace was.toucdroidtransferhcopy.features.music.data.readers
                                         // CreateNew throws if the file already exists rather than
                                         // overwriting a cached image.
                                         FileStream stream = new(cachePath, FileMode.CreateNew);
-                                        await httpResponse.Content.CopyToAsync(stream);
+                                        try
+                                        {
+                                            await httpResponse.Content.CopyToAsync(stream);
+                                        }
+                                        catch
+                                        {
+                                            stream.Close();
+                                            File.Delete(cachePath);
+                                            throw;
+                                        }
                                         stream.Close();
                                     }
                                     imagePath = cachePath;
