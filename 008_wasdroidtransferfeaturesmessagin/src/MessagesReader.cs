@@ -455,10 +455,12 @@ internal class MessagesReader : IMessagesRetriever
 
     foreach (var message in messages)
     {
-      // A message can be added here and then again from its MMS parts, so the filtered list may
-      // hold the same message twice.
+      // A message whose main text matches is added here and its MMS parts are not checked.
       if (message.Text is not null && message.Text.Contains(searchTerm, StringComparison.OrdinalIgnoreCase))
+      {
         filtered.Add(message);
+        continue;
+      }
 
       if (message is { IsMMS: true, Parts.Count: > 0 })
       {
