@@ -79,9 +79,10 @@ namespace was.droidtransfer.features
 
                     ProgressBar.Value = pv;
 
-                    // Only "ProgressValue" is raised here, so the bound ProgressString text
-                    // refreshes only when ProgressString is set.
+                    // "ProgressValue" and "ProgressString" are raised here, so the bound
+                    // ProgressString text refreshes with each new count.
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ProgressValue"));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("ProgressString"));
                 }
             }
         }        
