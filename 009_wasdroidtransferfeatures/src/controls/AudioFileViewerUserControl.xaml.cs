@@ -58,6 +58,8 @@ public sealed partial class AudioFileViewerUserControl
 
     bool _isDisposing = false;
 
+    int _loadVersion;
+
     public AudioFileViewerUserControl()
     {
         InitializeComponent();
@@ -70,10 +72,10 @@ public sealed partial class AudioFileViewerUserControl
             return;
         }
 
-        // The flag is set before FilePath is cleared so the FilePath change callback, which calls
-        // the other overload, returns at once instead of starting a second load. Any call that
-        // arrives while a load is in progress is dropped, not queued.
-        _isDisposing = true;
+        // The flag is set while FilePath is changed so the FilePath change callback, which calls
+        // the other overload, returns at once instead of starting a second load. A call that
+        // arrives while a load is in progress supersedes that load.
+        var loadVersion = ++_loadVersion;
 
         try
         {
@@ -83,7 +85,14 @@ public sealed partial class AudioFileViewerUserControl
                 // under the temporary folder.
                 await DisposeWebViewAsync(); // release previous file handle
 
+                if (loadVersion != _loadVersion)
+                {
+                    return;
+                }
+
+                _isDisposing = true;
                 FilePath = null;
+                _isDisposing = false;
 
                 if (clientFile is null || androidClient is null)
                 {
@@ -129,14 +138,24 @@ public sealed partial class AudioFileViewerUserControl
                     }
                 }
 
+                if (loadVersion != _loadVersion)
+                {
+                    return;
+                }
+
+                _isDisposing = true;
                 FilePath = existingFile!.Path;
+                _isDisposing = false;
                 await DisplayAudioForPath(existingFile.Path);
             }
             catch (Exception)
             {
                 // Any failure during download or display is swallowed, and the view is reset to
                 // blank.
-                await DisposeWebViewAsync();
+                if (loadVersion == _loadVersion)
+                {
+                    await DisposeWebViewAsync();
+                }
             }
         }
         finally
@@ -152,9 +171,9 @@ public sealed partial class AudioFileViewerUserControl
             return;
         }
 
-        // The flag is set before ClientFile is cleared so the ClientFile change callback returns
+        // The flag is set while ClientFile is cleared so the ClientFile change callback returns
         // at once instead of starting a cached download.
-        _isDisposing = true;
+        var loadVersion = ++_loadVersion;
 
         try
         {
@@ -162,7 +181,14 @@ public sealed partial class AudioFileViewerUserControl
             // case when the FilePath setter triggered this call.
             await DisposeWebViewAsync(filePath); // release previous file handle
 
+            if (loadVersion != _loadVersion)
+            {
+                return;
+            }
+
+            _isDisposing = true;
             ClientFile = null;
+            _isDisposing = false;
 
             if (filePath is not null)
             {
