@@ -36,6 +36,7 @@ namespace was.droidtransfer.features.controls
         /// </summary>
         static AndroidClient androidClient;
         bool isCurrentlyDisplayingVideo = false;
+        int displayVideoRequest = 0;
 
         public static AndroidClient AndroidClient
         {
@@ -94,11 +95,12 @@ namespace was.droidtransfer.features.controls
         /// </summary>
         public async void DisplayVideo(IClientFile clientFile, AndroidClient androidClient)
         {
-            // The flag drops any request that arrives while another is loading, so an overlapping
-            // change is ignored, not queued.
+            // The flag drops only a request that re-enters while properties are being set; a newer
+            // request supersedes one that is still loading.
             if (isCurrentlyDisplayingVideo)
                 return;
 
+            int request = ++displayVideoRequest;
             isCurrentlyDisplayingVideo = true;
 
             try
@@ -107,6 +109,7 @@ namespace was.droidtransfer.features.controls
                 // Setting FilePath re-enters OnFilePathChanged, which returns at once because the
                 // flag is still set.
                 this.FilePath = null;
+                isCurrentlyDisplayingVideo = false;
 
                 if (clientFile == null || androidClient == null)
                 {
@@ -130,6 +133,9 @@ namespace was.droidtransfer.features.controls
                 //If the file is length 0 because this is the first time, then keep going.
                 if (isNameAStorageFile && (await ((StorageFile)tempFile).GetBasicPropertiesAsync()).Size > 0)
                 {
+                    if (request != displayVideoRequest)
+                        return;
+                    isCurrentlyDisplayingVideo = true;
                     this.FilePath = ((StorageFile)tempFile).Path;
                     SetVideo(((StorageFile)tempFile).Path);
                     return;
@@ -159,6 +165,10 @@ namespace was.droidtransfer.features.controls
                 if ((await theFile.GetBasicPropertiesAsync()).Size == 0)
                     return;
 
+                if (request != displayVideoRequest)
+                    return;
+                isCurrentlyDisplayingVideo = true;
+
 
                 this.FilePath = ((StorageFile)tempFile).Path;
                 SetVideo(((StorageFile)tempFile).Path);
@@ -168,7 +178,8 @@ namespace was.droidtransfer.features.controls
             {
                 // The exception is swallowed; unloading only clears the player and removes the old
                 // cached file.
-                UnloadVideo();
+                if (request == displayVideoRequest)
+                    UnloadVideo();
             }
             finally
             {
@@ -182,6 +193,7 @@ namespace was.droidtransfer.features.controls
                 return;
 
             isCurrentlyDisplayingVideo = true;
+            displayVideoRequest++;
 
             try
             {
