@@ -156,9 +156,9 @@ public sealed partial class WebViewPrintUserControl : UserControl
                         return false;
                     }
 
-                    // Has no timeout and ignores the token. It returns only when the DOM handler
-                    // sets the event, so a page whose DOM load never fires keeps the gate held.
-                    _ManualResetEvent.WaitOne();
+                    // Has no timeout. It returns when the DOM handler sets the event or the token
+                    // is cancelled, so a page whose DOM load never fires holds the gate until cancel.
+                    WaitHandle.WaitAny(new WaitHandle[] { _ManualResetEvent, cancellationToken.WaitHandle });
 
                     // The file is deleted once the print dialog has been requested, whether or not
                     // the call is cancelled afterwards.
