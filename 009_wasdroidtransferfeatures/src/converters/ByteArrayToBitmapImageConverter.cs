@@ -41,19 +41,18 @@ namespace was.droidtransfer.features.converters
             using (var writer = new Windows.Storage.Streams.DataWriter(stream))
             {
                 writer.WriteBytes(imageBytes);
-                // GetResults is called straight after StoreAsync and FlushAsync without awaiting;
-                // this relies on those operations having completed by then.
-                writer.StoreAsync().GetResults();
-                writer.FlushAsync().GetResults();
+                // StoreAsync and FlushAsync are waited on so the bytes are in the stream before
+                // it is read.
+                writer.StoreAsync().AsTask().GetAwaiter().GetResult();
+                writer.FlushAsync().AsTask().GetAwaiter().GetResult();
                 // Detaching the stream stops the writer from closing it when the writer is
                 // disposed.
                 writer.DetachStream();
 
                 // Rewinds the stream to the start so the image is read from its first byte.
                 stream.Seek(0);
-                // The decode task is not awaited, so the returned bitmap may be populated after
-                // Convert returns.
-                bitmap.SetSourceAsync(stream);
+                // The source is set synchronously, so the stream is read before it is disposed.
+                bitmap.SetSource(stream);
                 return bitmap;
             }
         }
