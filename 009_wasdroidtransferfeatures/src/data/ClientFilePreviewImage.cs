@@ -95,12 +95,16 @@ namespace was.droidtransfer.features.data
 					timer.Elapsed += OnTimerElapsed;
 					timer.Start();
 
+					bool streamed = false;
+
 					try
 					{
 						if (!await FileNetworkStream.StreamFromClient(fileSummary, targetFilePath, connectionClient))
 						{
 							return null;
 						}
+
+						streamed = true;
 					}
 					finally
 					{
@@ -110,6 +114,15 @@ namespace was.droidtransfer.features.data
 						timer.Elapsed -= OnTimerElapsed;
 
 						_streamingFileData = null;
+
+						if (!streamed)
+						{
+							try
+							{
+								File.Delete(targetFilePath);
+							}
+							catch (Exception) { }
+						}
 					}
 
 					// Cancellation is only checked after the download finishes, so a cancelled
