@@ -81,6 +81,13 @@ namespace was.droidtransfer.features.dialogs
             }
             catch (Exception)
             {
+                if (_currentDialog == dialog)
+                {
+                    _currentDialog = null;
+                    _currentShowTask = null;
+                }
+
+                dialog.Closing -= CloseSafely;
                 return ContentDialogResult.None;
             }
             finally
