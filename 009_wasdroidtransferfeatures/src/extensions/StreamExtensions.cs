@@ -31,10 +31,9 @@ public static class StreamExtensions
                 performanceCounter.Close();
             }
 
-            // Stream length is in bytes but the counter is in megabytes, so this only skips
-            // streams whose byte count exceeds half the megabyte figure; with 8000 MB free,
-            // anything over 4000 bytes returns null.
-            if (stream.Length > lAvailableMemory * 0.5)
+            // Stream length is in bytes and the counter is in megabytes, so the counter is
+            // converted to bytes; streams larger than half the available memory are skipped.
+            if (stream.Length > lAvailableMemory * 1024d * 1024d * 0.5)
             {
                 //Insufficient memory available
                 return null;
