@@ -16,9 +16,9 @@ namespace was.droidtransfer.features.utilities
                 string encodedValue = value;
     
 
-                // Quote the field if it contains quotes or commas
+                // Quote the field if it contains quotes, commas or line breaks
                 encodedValue = encodedValue.Contains('"') ? "\"" + encodedValue.Replace("\"", "\"\"") + "\"" :
-                       encodedValue.Contains(',') ? "\"" + encodedValue + "\"" :
+                       (encodedValue.Contains(',') || encodedValue.Contains('\n') || encodedValue.Contains('\r')) ? "\"" + encodedValue + "\"" :
                        encodedValue;
 
                 // Cleanup control characters after everything else
