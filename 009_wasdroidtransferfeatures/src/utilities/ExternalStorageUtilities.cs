@@ -66,9 +66,9 @@ namespace was.droidtransfer.features.utilities
         }
 
         /// <summary>
-        /// Returns true when no access is needed or access is granted, and false only when the user
-        /// declines a dialog. Access counts as needed only if some path starts with the card's
-        /// volume path.
+        /// Returns true when no access is needed or access is granted, and false when the user
+        /// declines a dialog or access stays missing with no request dialog to show. Access counts
+        /// as needed only if some path starts with the card's volume path.
         /// </summary>
         public static async Task<bool> RequestPermission(AndroidClient androidClient, IEnumerable<string> paths, ContentDialog notifcationDialog = null, ContentDialog requestDialog = null)
         {
@@ -99,6 +99,9 @@ namespace was.droidtransfer.features.utilities
 
             // return if the permission is now granted
             if (status.IsPermissionGranted) return true;
+
+            // without a request dialog there is nothing to wait on
+            if (requestDialog == null) return false;
 
             // keep showing the request permission dialog until the permission is granted or the user declines
             while (!status.IsPermissionGranted)
