@@ -519,8 +519,8 @@ public static class SQLiteUtilities
     {
         foreach (var columnName in columnNames)
         {
-            // Exceptions from GetOrdinal are not caught here and reach the caller.
-            int ordinal = reader.GetOrdinal(columnName);
+            // A column that cannot be resolved gives -1 and is skipped.
+            int ordinal = GetColumnOrdinal(columnName, reader);
             if (ordinal != -1)
             {
                 if (await reader.IsDBNullAsync(ordinal))
