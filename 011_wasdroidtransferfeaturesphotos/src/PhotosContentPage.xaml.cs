@@ -258,7 +258,7 @@ namespace was.droidtransfer.features.photos
             IsLoading = true;
 
             // Only exceptions thrown while starting the task are caught here; exceptions from the
-            // reader inside the task are not observed because the task is discarded.
+            // reader are handled inside the task.
             try
             {
                 _ =
@@ -280,13 +280,53 @@ namespace was.droidtransfer.features.photos
                                 IEnumerable
                                     <
                                         PhotosItem
-                                    > items =
+                                    > items;
+                                try
+                                {
+                                    items =
                                         await
                                             reader
                                                 .ReadItemsAsync (
                                                     albums,
                                                     cancellation.Token
                                                 );
+                                }
+                                catch (Exception ex)
+                                {
+                                    if (cancellation.IsCancellationRequested)
+                                    {
+                                        return;
+                                    }
+
+                                    ApplicationInsights
+                                        .TrackException (ex);
+
+                                    // A failed read hides the spinner and clears its key so the
+                                    // same albums can be loaded again.
+                                    _ =
+                                        this
+                                            .DispatcherQueue
+                                            .TryEnqueue (
+                                                () =>
+                                                {
+                                                    if (cancellation.IsCancellationRequested)
+                                                    {
+                                                        return;
+                                                    }
+
+                                                    IsLoading = false;
+
+                                                    lock (this.loadLock)
+                                                    {
+                                                        if (this.loadingKey == albumKey)
+                                                        {
+                                                            this.loadingKey = null;
+                                                        }
+                                                    }
+                                                }
+                                            );
+                                    return;
+                                }
 
                                 // A load cancelled while reading is dropped here, before it
                                 // touches the UI thread.
