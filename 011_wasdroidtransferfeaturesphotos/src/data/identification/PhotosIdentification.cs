@@ -224,7 +224,14 @@ namespace was.droidtransfer.features.photos.data.identification
 
             // Only files whose lower-cased extension is in the list are kept; the final order
             // comes from the sort in LoadFilesAsync.
-            results.AddRange(directoryInfo.EnumerateFiles().Where(f => validFileTypes.Contains(f.Extension.ToLower())).OrderBy(f => f.Name).ThenBy(f => f.Length));
+            try
+            {
+                results.AddRange(directoryInfo.EnumerateFiles().Where(f => validFileTypes.Contains(f.Extension.ToLower())).OrderBy(f => f.Name).ThenBy(f => f.Length));
+            }
+            catch (Exception e)
+            {
+                ApplicationInsights.TrackException(e);
+            }
         }
 
         public void Cancel()
