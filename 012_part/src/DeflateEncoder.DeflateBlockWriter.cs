@@ -146,7 +146,7 @@ internal sealed partial class DeflateEncoder
       {
         this.bitWriter.WriteBits(StoredBlockHeader, HeaderBitLength);
         this.bitWriter.AlignToByte();
-        this.bitWriter.WriteBits(0, 16);
+        this.bitWriter.WriteBits((ushort)(0 ^ StoredLengthMask), 16);
       }
       else
       {
@@ -189,7 +189,7 @@ internal sealed partial class DeflateEncoder
       else
         storedBits += 5 + this.bitWriter.BitOffset;
       int dynamicBits = ar.qp(literalLengths, literalFrequencies) + ar.qp(distanceLengths, distanceFrequencies) + extraBitCount;
-      int staticBits = ar.qq(literalLengths, distanceLengths) + extraBitCount;
+      int staticBits = ar.qq(literalFrequencies, distanceFrequencies) + extraBitCount;
       // Dynamic codes are first ruled out cheaply without their header. The header size is
       // computed only when dynamic still looks smaller.
       bool avoidDynamic = staticBits <= dynamicBits || storedBits <= dynamicBits;
