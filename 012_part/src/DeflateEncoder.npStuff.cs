@@ -88,7 +88,7 @@ internal sealed partial class DeflateEncoder
     {
       TokenBlock block = new TokenBlock();
       for (int i = 0; i < count; i++)
-        block.AddLiteral(data[i]);
+        block.AddLiteral(data[start + i]);
       return block;
     }
 
