@@ -679,9 +679,11 @@ namespace was.droidtransfer.features.calendars
                 }
                 catch (OperationCanceledException)
                 {
+                    FeatureLoadStatus = EFeatureLoadStatus.Error;
                 }
                 catch (Exception x)
                 {
+                    FeatureLoadStatus = EFeatureLoadStatus.Error;
                     ApplicationInsights.TrackException(x, null);
                 }
             }
