@@ -128,11 +128,11 @@ internal class ColorBrushConverter : IValueConverter
 
         // Only six-digit hex is accepted; eight-digit values with alpha and short forms fall
         // through to white.
-        if (inputStr.Length == 6)// RGB
+        if (inputStr.Length == 6// RGB
+            && byte.TryParse(inputStr[0..2], System.Globalization.NumberStyles.HexNumber, null, out var red)
+            && byte.TryParse(inputStr[2..4], System.Globalization.NumberStyles.HexNumber, null, out var green)
+            && byte.TryParse(inputStr[4..6], System.Globalization.NumberStyles.HexNumber, null, out var blue))
         {
-            var red = byte.Parse(inputStr[0..2], System.Globalization.NumberStyles.HexNumber);
-            var green = byte.Parse(inputStr[2..4], System.Globalization.NumberStyles.HexNumber);
-            var blue = byte.Parse(inputStr[4..6], System.Globalization.NumberStyles.HexNumber);
             return new Microsoft.UI.Xaml.Media.SolidColorBrush(Microsoft.UI.ColorHelper.FromArgb(255, red, green, blue));
         }
         // error - return white
