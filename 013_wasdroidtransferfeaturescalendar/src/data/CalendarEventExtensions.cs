@@ -69,11 +69,15 @@ namespace was.droidtransfer.features.calendars.data
             }
 
             // Clone any additional properties.
+            var namesSetAbove = newEvent.Properties.Select(p => p.Name).ToHashSet();
             foreach (var property in originalEvent.Properties)
             {
-                // Properties are added again after the initializer has already set many of them,
-                // so the copy may hold some properties twice.
-                newEvent.AddProperty(property);
+                // Properties already set by the initializer or the loops above are skipped, so
+                // the copy does not hold them twice; a repeated other one keeps all its copies.
+                if (!namesSetAbove.Contains(property.Name))
+                {
+                    newEvent.AddProperty(property);
+                }
             }
 
             // Clone any comments.
