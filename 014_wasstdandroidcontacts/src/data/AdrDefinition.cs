@@ -238,17 +238,31 @@ namespace was.std.android.contacts.data
 
 
         /// <summary>
-        /// Equality compares hash codes only, so two addresses whose field hashes collide are
-        /// treated as equal even when their text differs.
+        /// Equality compares every field; null and empty strings are treated alike.
         /// </summary>
         public bool Equals(AdrDefinition? other)
         {
             if (other is null) return false;
             
-            // Because GetHashCode strips whitespace, "12 Main St" and "12MainSt" in the same field
-            // give the same hash and compare equal.
+            // Fields are compared by their text, so "12 Main St" and "12MainSt" differ even
+            // though GetHashCode strips whitespace.
             return ReferenceEquals(this, other) || 
-                   GetHashCode().Equals(other.GetHashCode());
+                   (SameText(CountryCode, other.CountryCode) &&
+                    SameText(Country, other.Country) &&
+                    DeliveryTypeGeo == other.DeliveryTypeGeo &&
+                    DeliveryTypePhysical == other.DeliveryTypePhysical &&
+                    SameText(ExtendedAddress, other.ExtendedAddress) &&
+                    SameText(Locality, other.Locality) &&
+                    LocationType == other.LocationType &&
+                    SameText(PoBox, other.PoBox) &&
+                    SameText(PostCode, other.PostCode) &&
+                    SameText(Region, other.Region) &&
+                    SameText(StreetAddress, other.StreetAddress));
+        }
+
+        private static bool SameText(string? a, string? b)
+        {
+            return string.Equals(a ?? string.Empty, b ?? string.Empty, StringComparison.Ordinal);
         }
 
         #endregion
