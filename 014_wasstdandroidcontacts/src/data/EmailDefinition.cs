@@ -97,10 +97,9 @@ namespace was.std.android.contacts.data
         }
 
         /// <summary>
-        /// Reference-based hash, so two entries that Equals calls equal usually hash differently
-        /// and will not match as keys in a hash set or dictionary.
+        /// Hash of EmailAddress only, consistent with Equals; a null address hashes to zero.
         /// </summary>
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() => EmailAddress?.GetHashCode() ?? 0;
 
         #endregion
 
