@@ -99,10 +99,10 @@ namespace was.std.android.contacts.data
         }
 
         /// <summary>
-        /// Reference-based hash that ignores the normalized number, so equal entries usually hash
-        /// differently in hashed collections.
+        /// Hash of the normalized number, so equal entries hash alike in hashed collections.
         /// </summary>
-        public override int GetHashCode() => base.GetHashCode();
+        public override int GetHashCode() =>
+            string.Concat(TelephoneNumber?.Where(c => !char.IsWhiteSpace(c)) ?? "").Trim('+').GetHashCode();
 
         #endregion
     }
