@@ -551,7 +551,9 @@ namespace was.std.android.contacts.data
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Built only from list counts, which Equals requires to match, so equal contacts always
+            // share a hash code.
+            return HashCode.Combine(Email?.Count ?? -1, Adr?.Count ?? -1, Tel?.Count ?? -1);
         }
         #endregion
     }
