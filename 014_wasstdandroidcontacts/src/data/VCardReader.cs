@@ -72,7 +72,7 @@ public static class VCardReader
                 // are restored, so an encoded semicolon stays inside its component instead of
                 // splitting it.
                 var names = line[..foo].Split(';');
-                var values = line[(foo + 1)..].Split(';');
+                var values = SplitComponents(line[(foo + 1)..]);
 
                 try
                 {
@@ -478,5 +478,31 @@ public static class VCardReader
         // Matching is a case-insensitive ordinal substring test, so a parameter such as
         // "TYPE=HOME,WORK" matches both HOME and WORK.
         return line.Contains(part, StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// Splits a value on ';' while keeping encoded semicolons inside their component.
+    /// </summary>
+    private static string[] SplitComponents(string value)
+    {
+        var parts = new List<string>();
+        var start = 0;
+        var i = 0;
+        while (i < value.Length)
+        {
+            if (string.CompareOrdinal(value, i, VCFConstants.ENCODED_ESCAPE_CHAR, 0, VCFConstants.ENCODED_ESCAPE_CHAR.Length) == 0)
+                i += VCFConstants.ENCODED_ESCAPE_CHAR.Length;
+            else if (string.CompareOrdinal(value, i, VCFConstants.ENCODED_SEMICOLON, 0, VCFConstants.ENCODED_SEMICOLON.Length) == 0)
+                i += VCFConstants.ENCODED_SEMICOLON.Length;
+            else if (value[i] == ';')
+            {
+                parts.Add(value[start..i]);
+                start = ++i;
+            }
+            else
+                i++;
+        }
+        parts.Add(value[start..]);
+        return parts.ToArray();
     }
 }
