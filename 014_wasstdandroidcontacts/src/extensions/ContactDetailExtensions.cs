@@ -12,8 +12,8 @@ namespace was.std.android.contacts.extensions
         #region Private Readonly Fields
 
         /// <summary>
-        /// Despite the field name, a match here is stored as an honorific prefix, and it is only
-        /// checked against the first component of a name of three or more parts.
+        /// Checked against the first and last components of a name of three or more parts; a match
+        /// on the first is stored as an honorific prefix and on the last as an honorific suffix.
         /// </summary>
         private static readonly string[] Suffixes = [
                 // Roman numerals
@@ -115,12 +115,22 @@ namespace was.std.android.contacts.extensions
                     }
                 }
                 int idxEnd = displayComponents.Count - 1;
-                // The last component is always taken as the family name and the component after
-                // any prefix as the given name.
+                bool HasSuffixIndicator = idxEnd - 1 > idxStart
+                    && Array.Exists(Suffixes, s => displayComponents[idxEnd].Equals(s, StringComparison.OrdinalIgnoreCase));
+                if (HasSuffixIndicator)
+                {
+                    idxEnd--;
+                }
+                // The last component, or the one before a trailing suffix, is taken as the family
+                // name and the component after any prefix as the given name.
                 nameDef = new NDefinition(displayComponents[idxEnd], displayComponents[idxStart]);
                 if (HasPrefixIndicator)
                 {
                     nameDef.HonorificPrefixes = displayComponents[0];
+                }
+                if (HasSuffixIndicator)
+                {
+                    nameDef.HonorificSuffixes = displayComponents[displayComponents.Count - 1];
                 }
                 // Anything between the given and family names becomes the additional names, e.g.
                 // "Anna Maria Berg" gives additional name "Maria".
@@ -206,9 +216,8 @@ namespace was.std.android.contacts.extensions
                 }
 
                 TelDefinition telephone = new TelDefinition { TelephoneNumber = cp.Number! };
-                // The unchecked cast means a null Type throws here instead of falling through to
-                // the default case.
-                switch ((ContactPhoneType)cp.Type!)
+                // A null Type falls through to the default case.
+                switch ((ContactPhoneType?)cp.Type)
                 {
                     case ContactPhoneType.Work:
                     case ContactPhoneType.CarWork:
