@@ -244,8 +244,8 @@ namespace was.std.android.contacts.extensions
                         telephone.IsCell = true;
                         break;
 
-                    // MainNumber is written as a home fax, which the reverse mapping only turns
-                    // back into MainNumber when the location is neither Home, Work nor Car.
+                    // MainNumber is written as a home fax, which the reverse mapping turns into
+                    // OtherFax.
                     case ContactPhoneType.MainNumber:
                         telephone.LocationType = Location.Home;
                         telephone.IsFax = true;

@@ -96,9 +96,9 @@ namespace was.std.android.contacts.extensions
                 return true;
             }
 
-            // Two null notes compare equal here, so cards with equal names and no notes match at
-            // this step even if other fields differ.
-            if (string.Equals(
+            // Notes only take part when present, so cards without notes do not match at this step.
+            if (!string.IsNullOrWhiteSpace(vCardContent.Note) &&
+                string.Equals(
                 vCardContent.Note,
                 other.Note,
                 StringComparison.OrdinalIgnoreCase))
@@ -137,8 +137,9 @@ namespace was.std.android.contacts.extensions
                 return true;
             }
 
-            // As with the note, two missing URLs compare equal and make the cards similar.
-            if (string.Equals(
+            // As with the note, a URL only takes part when present.
+            if (!string.IsNullOrWhiteSpace(vCardContent.UrlString) &&
+                string.Equals(
                 vCardContent.UrlString,
                 other.UrlString,
                 StringComparison.OrdinalIgnoreCase))
@@ -388,8 +389,8 @@ namespace was.std.android.contacts.extensions
                         }
                         else if (tel.IsFax)
                         {
-                            android.Type = (int)ContactPhoneType.MainNumber;
-                            android.Label = CommonResources.Label_Other;
+                            android.Type = (int)ContactPhoneType.OtherFax;
+                            android.Label = CommonResources.Label_Fax;
                         }
                         else if (tel.IsPager)
                         {
