@@ -431,12 +431,12 @@ namespace was.azure.applicationinsights
             integrationStart += 26;
             connectionString = connectionString[integrationStart..];
 
-            // A ';' must follow the endpoint. If the endpoint is the last pair with no trailing
-            // ';', null is returned and Initializer creates nothing.
+            // The endpoint ends at the next ';', or at the end of the string when it is the
+            // last pair.
             var endOfUrlIndex = connectionString.IndexOf(';');
             if (endOfUrlIndex == -1)
             {
-                return null;
+                endOfUrlIndex = connectionString.Length;
             }
 
             // The trailing '/' is trimmed so that the bare host name can be passed to Ping. An
@@ -489,6 +489,8 @@ namespace was.azure.applicationinsights
         private static bool _shouldTrackInsight(string key, ApplicationInsightsLimit limit, Dictionary<string, ApplicationInsightsOccurrence> occurrences)
         {
             if (limit.IsLimitless) return true;
+            lock (occurrences)
+            {
             // A key with no record, or whose first occurrence is older than DurationLimit, starts
             // a fresh record with Count 1 and is always sent. The time window is measured from the
             // first occurrence, not the latest one.
@@ -504,6 +506,7 @@ namespace was.azure.applicationinsights
             if (limit.IsWithinCountLimit(recordedOccurrence.Count))
                 return true;
             return false;
+            }
         }
     }
 
