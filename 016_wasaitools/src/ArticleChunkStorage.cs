@@ -251,7 +251,7 @@ public static class ArticleChunkStorage
             Title = await reader.IsDBNullAsync(0) ? string.Empty : reader.GetString(0),
             Text = reader.GetString(1),
             SourceUrl = await reader.IsDBNullAsync(2) ? string.Empty : reader.GetString(2),
-            UpdatedAt = DateTime.Parse(reader.GetString(3)),
+            UpdatedAt = await reader.IsDBNullAsync(3) ? DateTime.MinValue : DateTime.Parse(reader.GetString(3)),
             Embedding = embedding
         };
     }
