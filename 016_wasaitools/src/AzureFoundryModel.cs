@@ -98,13 +98,14 @@ namespace was.ai.tools
 			catch ( Exception ex )
 			{
 				// A content-filter rejection raises OnContentFilterTriggered and leaves the
-				// history without an assistant turn; any other failure is swallowed and whatever
-				// text arrived is stored.
+				// history without an assistant turn; any other failure is passed on to the caller
+				// without storing an assistant turn.
 				if ( ex is RequestFailedException requestFailedException && requestFailedException.ErrorCode == "content_filter" )
 				{
 					OnContentFilterTriggered?.Invoke( this, EventArgs.Empty );
 					return;
 				}
+				throw;
 			}
 			_chatRequestsMessages.Add( new ChatRequestAssistantMessage( fullResponse ) );
 			await Task.CompletedTask;
