@@ -197,7 +197,7 @@ namespace was.ai.tools
 		private (int[] input_ids, int[] attention_mask, int valid) EncodeForMiniLm( string text, int maxSeqLen )
 		{
 			// 1) Encode WITHOUT adding specials (we'll add exactly one CLS and one SEP)
-			var idsList = _tokenizer?.EncodeToIds( text, considerPreTokenization: true, considerNormalization: true ) ?? Array.Empty<int>();
+			var idsList = _tokenizer?.EncodeToIds( text, addSpecialTokens: false, considerPreTokenization: true, considerNormalization: true ) ?? Array.Empty<int>();
 
 			// 2) Extract special IDs from the tokenizer (mirrors BertTokenizer)
 			int cls = _tokenizer?.ClassificationTokenId ?? 0;
