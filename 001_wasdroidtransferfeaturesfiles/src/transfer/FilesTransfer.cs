@@ -52,6 +52,7 @@ class FilesTransfer : IFilesOperation
 
         try
         {
+            this.cancel = false;
             // Status leaves Idle before any handler runs, so a second TransferAsync call made from
             // OnOperationStarted returns at the guard instead of starting a nested run.
             this.Status = FilesOperationStatus.Preparing;
