@@ -74,6 +74,7 @@ internal class FileTransferOperation : IFilesOperation
 
         try
         {
+            _cancel = false;
             Status = FilesOperationStatus.Preparing;
             args = new FilesOperationEventArgs(Strings.LocalizedText13, FilesOperationStatus.Preparing);
             _onOperationStarted?.Invoke(this, args);
