@@ -48,7 +48,7 @@ public class AiToolsTests
                 using var command = connection.CreateCommand();
                 command.CommandText = @"CREATE TABLE ArticleChunks (Id INTEGER PRIMARY KEY AUTOINCREMENT, Title TEXT, SourceUrl TEXT, UpdatedAt TEXT, Text TEXT, Embedding TEXT);
                     INSERT INTO ArticleChunks (Title, SourceUrl, Text, Embedding) VALUES
-                    ('Files', 'https://help/files', 'a', '[1]'), ('Files', 'https://help/files', 'b', '[1]'), ('Calls', 'https://help/calls', 'c', '[1]');";
+                    ('Files', 'https://help/files', 'a', '[1]'), ('Files', 'https://help/files', 'b', '[1]'), ('Calls', 'https://help/calls', 'c', '[1]'), (NULL, NULL, 'd', '[1]');";
                 command.ExecuteNonQuery();
             }
             SqliteConnection.ClearAllPools();
@@ -59,6 +59,8 @@ public class AiToolsTests
             var files = await ArticleChunkStorage.GetSourceByUrlAsync("https://help/files");
             Assert.Equal("Files", files!.Title);
             Assert.Equal(new[] { "a", "b" }, (await ArticleChunkStorage.GetChunksBySourceIdAsync(files.Id)).Select(c => c.Text));
+            // A chunk the move left without a source is still found.
+            Assert.Equal(4, (await ArticleIndex.Search([1f], topK: 4)).Length);
         });
     }
 
