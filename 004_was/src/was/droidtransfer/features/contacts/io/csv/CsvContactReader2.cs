@@ -32,6 +32,8 @@ namespace was.droidtransfer.features.contacts.io.csv {
 				// A null from ReadLineAsync becomes an empty string, so the blank-line check below
 				// skips it.
 				string? line = await reader.ReadLineAsync() ?? string.Empty;
+				// A quoted field may span several physical lines; keep reading until quotes balance.
+				while (line.Count(c => c == '"') % 2 != 0 && !reader.EndOfStream) line += "\n" + await reader.ReadLineAsync();
 				if (!string.IsNullOrWhiteSpace(line)) {
 					string[] values = CsvParser.SplitFields(line);
 					// Every lookup passes the column index from the map. An index of -1 means the
