@@ -244,4 +244,24 @@ public class ContactsFeatureTests
             File.Delete(file);
         }
     }
+
+    /// <summary>Rows as exports that quote every cell write them: empty cells, and a note over two lines.</summary>
+    [Fact]
+    public async Task CsvQuotedCellsStayInTheirColumns()
+    {
+        var file = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllText(file, "fn,nickname,note,adr 1 - locality\n\"Ann Lee\",\"\",\"Met at the fair\nplays chess\",\"Leeds\"\n\"Bo Kim\",\"\",\"\",\"York\"\n");
+
+            var contacts = await CsvContactReader2.ReadContactsAsync(file);
+
+            Assert.Equal([("Ann Lee", "Met at the fair\nplays chess", "Leeds"), ("Bo Kim", null, "York")],
+                contacts.Select(c => (c.Fn, c.Note, Assert.Single(c.Adr).Locality)));
+        }
+        finally
+        {
+            File.Delete(file);
+        }
+    }
 }
