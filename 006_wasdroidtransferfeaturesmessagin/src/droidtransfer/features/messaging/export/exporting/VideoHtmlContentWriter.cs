@@ -184,13 +184,13 @@ internal static class VideoHtmlContentWriter
 
                         cancellationToken.ThrowIfCancellationRequested();
 
-                        await html.WriteAsync("<img src=\"data:image/");
+                        await html.WriteAsync("<video controls src=\"data:");
                         await html.WriteAsync(WebUtility.HtmlEncode(content.MimeType));
                         await html.WriteAsync(";base64,");
 
                         await html.WriteBase64StreamInChunksAsync(storageFile, cancellationToken: cancellationToken);
 
-                        await html.WriteAsync("\" style=\"width: 40%;\"/>");
+                        await html.WriteAsync("\" style=\"width: 40%;\"></video>");
                     }
                 }
                 finally
