@@ -25,6 +25,8 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
     {
         TextBlock textBlock = sender as TextBlock;
         if (textBlock == null) return;
+        if (((FrameworkElement)textBlock).Tag == null && ((FrameworkElement)textBlock).DataContext is IMessageContent content)
+            ((FrameworkElement)textBlock).Tag = new MessageContentLoader(content);
         MessageContentLoader loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
         if (loader == null) return;
         string text = (await loader.LoadContentAsync()) as string;
@@ -74,6 +76,7 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
         MessageContentLoader loader;
         if ((textBlock == null) || ((loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader) == null) || loader.IsDisposed) return;
         loader.Dispose();
+        ((FrameworkElement)textBlock).Tag = null;
     }
 
     private void OnBorderLoaded(object sender, RoutedEventArgs args)
