@@ -44,7 +44,7 @@ public partial class MessageContentImageDataTemplate : ResourceDictionary
                 }
             }
             
-            if (new ByteArrayToBitmapImageConverter().Convert(thumbnailData, typeof(ImageSource), null, null) is ImageSource source && source != null)
+            if (new ByteArrayToBitmapImageConverter().Convert(thumbnailData, typeof(ImageSource), null, null) is ImageSource source && source != null && image.Tag == imageRef)
             {
                 image.Source = source;
             }
