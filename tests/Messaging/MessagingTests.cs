@@ -1,4 +1,5 @@
 using System.Text.Json;
+using System.Text.Json.Nodes;
 using was.android.communication.client;
 using was.android.connect.common;
 using was.android.connect.common.contact;
@@ -191,7 +192,7 @@ public class MessagingTests
     });
 
     [Fact]
-    public Task ConversationsAreSearchedAndDateFiltered() => WithPhoneAsync<bool>(async (client, _) =>
+    public Task ConversationsAreSearchedAndDateFiltered() => WithPhoneAsync<bool>(async (client, folder) =>
     {
         var reader = new MessagesReader(client);
         var conversations = await reader.GetConversationsAsync();
@@ -204,6 +205,12 @@ public class MessagingTests
         var matching = await reader.GetMessageThreadAsync(new MessageConversationQuery(bob, searchTerm: "view"), CancellationToken.None);
         Assert.Equal([3L], matching.Messages.Select(m => m.Id));
         Assert.Equal("view", matching.SearchTerm);
+        // A picture message whose own text matches too is listed once.
+        var stored = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, "messages.json")))!;
+        stored[0]!["Messages"]![2]!["Text"] = "A view";
+        File.WriteAllText(Path.Combine(folder, "messages.json"), stored.ToJsonString());
+        matching = await reader.GetMessageThreadAsync(new MessageConversationQuery(bob, searchTerm: "view"), CancellationToken.None);
+        Assert.Equal([3L], matching.Messages.Select(m => m.Id));
 
         // A date range alone: only conversations with a message inside it; a reversed range is swapped.
         var secondDay = new DateFilterOptions(Day1.AddDays(2), Day1.AddHours(12));
