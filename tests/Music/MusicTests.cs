@@ -58,6 +58,50 @@ public class MusicTests
     }
 
     /// <summary>
+    /// A phone whose media list is mostly notification sounds: the sounds are left out, its music stays.
+    /// </summary>
+    [Fact]
+    public async Task SystemSoundsAreLeftOutOfTheLibraryAndTheMusicStays()
+    {
+        var phone = Directory.CreateTempSubdirectory("phone007-").FullName;
+        foreach (var path in new[] { "Music/Blue/one.mp3", "system/media/audio/notifications/a.mp3", "system/media/audio/notifications/b.mp3" })
+        {
+            var file = Path.Combine(phone, "storage", path);
+            Directory.CreateDirectory(Path.GetDirectoryName(file)!);
+            File.WriteAllBytes(file, [1]);
+        }
+        _ = new MusicReader(await StandInPhone.ConnectAsync(phone));
+
+        Assert.True(await MusicReader.LoadMusicAsync());
+        Assert.Equal(["/Music/Blue/one.mp3"], (await MusicLibrary.LoadTracksAsync()).Select(t => t.Path));
+    }
+
+    /// <summary>
+    /// A track the phone no longer has can't be copied: the export ends as failed, not as done.
+    /// </summary>
+    [Fact]
+    public async Task AnExportWithATrackThatCannotBeCopiedEndsFailed()
+    {
+        var phone = Directory.CreateTempSubdirectory("phone007-").FullName;
+        var gone = Path.Combine(phone, "storage", "Music", "Blue", "two.mp3");
+        Directory.CreateDirectory(Path.GetDirectoryName(gone)!);
+        File.WriteAllBytes(Path.Combine(phone, "storage", "Music", "Blue", "one.mp3"), [1]);
+        File.WriteAllBytes(gone, [2]);
+        var client = await StandInPhone.ConnectAsync(phone);
+        _ = new MusicReader(client);
+        Assert.True(await MusicReader.LoadMusicAsync());
+        var tracks = await MusicLibrary.LoadTracksAsync();
+        File.Delete(gone);
+
+        var worker = new MusicExportWorker(client, [new MusicExportContainer(tracks)]);
+        var status = ECopyStatus.Ongoing;
+        worker.OnAllItemsCopied += (_, e) => status = e.CopyStatus;
+        await worker.ExportAllAsync(Directory.CreateTempSubdirectory("pc007-").FullName, new MusicExportOptions(new MusicExportFileStructure { FileNameComponentA = EMusicFilePathComponent.SongName }));
+
+        Assert.Equal((ECopyStatus.Fail, 1, 1), (status, worker.SuccessCount, worker.FailureCount));
+    }
+
+    /// <summary>
     /// The sync matcher's own parts, called as ITunesTrackSync.DetermineTracksToSyncAsync calls them
     /// (the class can't be built here): a phone track and a library track keyed alike by
     /// StringNormalization form one pair and are not synced; a track on one side only is synced as
