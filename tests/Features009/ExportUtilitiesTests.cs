@@ -13,6 +13,8 @@ public class ExportUtilitiesTests
         Assert.Equal("\"a, b\"", CSVUtilities.FormatValue("a, b"));
         Assert.Equal("\"say \"\"hi\"\", ok\"", CSVUtilities.FormatValue("say \"hi\", ok"));
         Assert.Equal(string.Empty, CSVUtilities.FormatValue("  "));
+        // A line break stays inside the quoted field, so the row is not split in two.
+        Assert.Equal($"\"line 1{Environment.NewLine}line 2\"", CSVUtilities.FormatValue("line 1\r\nline 2"));
     }
 
     [Fact]
