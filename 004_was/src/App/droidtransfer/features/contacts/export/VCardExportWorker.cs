@@ -141,6 +141,7 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
             this.OnCopyItemStart(this, startEventArgs);
             if(startEventArgs.ShouldCancel)
             {
+                this.RequestCancelOperation = true;
                 break;
             }
 
@@ -206,6 +207,7 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
 
         if(startEventArgs.ShouldCancel)
         {
+            this.RequestCancelOperation = true;
             return;
         }
 
@@ -269,6 +271,7 @@ internal class VCardExportWorker : CollectionOperationWorker<VCardContent>
 
         if(startEventArgs.ShouldCancel)
         {
+            this.RequestCancelOperation = true;
             return;
         }
 
