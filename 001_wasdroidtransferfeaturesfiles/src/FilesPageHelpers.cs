@@ -23,7 +23,7 @@ namespace was.droidtransfer.features.files
     {
         /// <summary>
         /// The support how-to page. The code doesn't spell its address out, so it stays empty
-        /// (DESIGN.md section 6) and nothing is launched.
+        /// and nothing is launched.
         /// </summary>
         public static string SupportSEMHowToUrl { get; } = string.Empty;
 

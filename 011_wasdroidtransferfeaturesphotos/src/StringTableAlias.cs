@@ -1,7 +1,7 @@
 /// <summary>
 /// This assembly's hidden-string calls name the obfuscator's table <c>StringTable.GetString</c>. The table is
 /// 003's <c>StringTable</c> (its lookup is <c>Lookup</c>), linked into this assembly by the project file; this
-/// names its lookup GetString. Its embedded resource is absent, so a lookup throws (DESIGN.md section 5).
+/// names its lookup GetString. Its embedded resource is absent, so a lookup throws.
 /// </summary>
 internal static class StringTableAlias
 {

@@ -1,6 +1,5 @@
 // The resource class the photos code reads as Resources (album titles, labels, progress and dialog texts);
-// its .resx beside it holds only the keys the code reads, each value the plain words of its key
-// (DESIGN.md section 6).
+// its .resx beside it holds only the keys the code reads, each value the plain words of its key.
 namespace was.droidtransfer.features.photos.Properties
 {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "18.0.0.0")]
