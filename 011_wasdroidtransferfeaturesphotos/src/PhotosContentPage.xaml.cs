@@ -51,19 +51,19 @@ namespace was.droidtransfer.features.photos
         /// </summary>
         private static void OnPhotosAlbumsChanged (
             DependencyObject
-                e,
+                d,
             DependencyPropertyChangedEventArgs
-                @as)
+                args)
         {
             PhotosContentPage
-                by =
-                    e
+                page =
+                    d
                         as
                         PhotosContentPage;
 
-            if (by != null)
+            if (page != null)
             {
-                by.LoadItems ();
+                page.LoadItems ();
             }
         }
 
@@ -496,7 +496,7 @@ namespace was.droidtransfer.features.photos
             // Unlike RefreshPreview, previews only selected items and never falls back to the
             // whole grid.
             PhotosItem[]
-                array =
+                items =
                     (
                      from
                             PhotosItem
@@ -509,11 +509,11 @@ namespace was.droidtransfer.features.photos
                             !item.IsMarkedForDeletion
                      select
                             item).ToArray ();
-            if (array.Any ())
+            if (items.Any ())
             {
                 await
                     PreviewPopup.SetPreviewImageSourcesAsync (
-                        array
+                        items
                         .Select (
                             file =>
                                 new ClientFilePreviewImage (file)
@@ -522,18 +522,15 @@ namespace was.droidtransfer.features.photos
             }
         }
 
-        private async void PreviewMenuItem_Click (Object e, RoutedEventArgs @as)
+        private async void PreviewMenuItem_Click (Object sender, RoutedEventArgs args)
         {
             ApplicationInsights
                 .TrackEvent ("PreviewButton:Click");
             await ShowSelectedPreviewAsync ();
         }
 
-        private void PhotosGridView_ContainerContentChanging (ListViewBase e, ContainerContentChangingEventArgs @as)
+        private void PhotosGridView_ContainerContentChanging (ListViewBase sender, ContainerContentChangingEventArgs args)
         {
-            ContainerContentChangingEventArgs
-                args =
-                    @as;
             // Phase 0 binds the item without its image so scrolling stays fast; the image is
             // loaded in phase 1 via the registered callback.
             if (args.Phase != 0u)
@@ -558,16 +555,16 @@ namespace was.droidtransfer.features.photos
 
         private async void OnContainerContentPhase (
             ListViewBase
-                e,
+                sender,
             ContainerContentChangingEventArgs
-                @as
+                args
         )
         {
             // The image is set only in phase 1; other phases of this callback are ignored.
-            if (@as.Phase == 1u)
+            if (args.Phase == 1u)
             {
                 await
-                    ((@as.ItemContainer.ContentTemplateRoot as
+                    ((args.ItemContainer.ContentTemplateRoot as
                         Grid).FindName ("thumbnail")
                             as PhotosThumbnailControl)
 
@@ -575,15 +572,15 @@ namespace was.droidtransfer.features.photos
                         (
                             PhotosItem
                         )
-                        @as.Item
+                        args.Item
                     );
-                @as.Handled = true;
+                args.Handled = true;
             }
         }
 
-        private async void PhotosGridView_PreviewKeyDown (Object e, KeyRoutedEventArgs @as)
+        private async void PhotosGridView_PreviewKeyDown (Object sender, KeyRoutedEventArgs args)
         {
-            if (@as.Key == VirtualKey.Enter)
+            if (args.Key == VirtualKey.Enter)
             {
                 ApplicationInsights
                     .TrackEvent (
@@ -595,7 +592,7 @@ namespace was.droidtransfer.features.photos
                     );
                 await ShowSelectedPreviewAsync ();
             }
-            else if (@as.Key == VirtualKey.Delete)
+            else if (args.Key == VirtualKey.Delete)
             {
                 // The dictionary key is "Enter" for the Delete key too, so Delete events are
                 // logged under that key with the value "Delete".
@@ -611,18 +608,18 @@ namespace was.droidtransfer.features.photos
             }
         }
 
-        private async void PhotosGridView_DoubleTapped (Object e, DoubleTappedRoutedEventArgs @as)
+        private async void PhotosGridView_DoubleTapped (Object sender, DoubleTappedRoutedEventArgs args)
         {
             ApplicationInsights
                 .TrackEvent ("PhotosGridView:DoubleTapped");
             await ShowSelectedPreviewAsync ();
         }
 
-        private void ItemFlyout_Opening (Object e, Object args)
+        private void ItemFlyout_Opening (Object sender, Object args)
         {
             // Acts only when the flyout opens on an item template Grid whose DataContext is a
             // PhotosItem.
-            if (e is not MenuFlyout { Target: Grid grid } ||
+            if (sender is not MenuFlyout { Target: Grid grid } ||
                 grid.DataContext is not PhotosItem
                     photos_item)
             {
@@ -641,14 +638,14 @@ namespace was.droidtransfer.features.photos
             }
         }
 
-        private void CopyMenuItem_Click (Object e, RoutedEventArgs @as)
+        private void CopyMenuItem_Click (Object sender, RoutedEventArgs args)
         {
             ApplicationInsights
                 .TrackEvent ("CopyButton:Click");
             // Copies the selection, or every item when nothing is selected; unlike preview,
             // items marked for deletion are included.
             PhotosItem[]
-                array =
+                items =
                     PhotosGridView.SelectedItems.Count > 0
                     ? PhotosGridView
                         .SelectedItems
@@ -660,16 +657,16 @@ namespace was.droidtransfer.features.photos
                             .OfType<PhotosItem> ()
                             .ToArray ()
                         : [];
-            if (array.Length != 0)
+            if (items.Length != 0)
             {
                 this.CopyRequested?.Invoke (
                     this,
-                    array
+                    items
                 );
             }
         }
 
-        private void DeleteMenuItem_Click (Object e, RoutedEventArgs @as)
+        private void DeleteMenuItem_Click (Object sender, RoutedEventArgs args)
         {
             ApplicationInsights
                 .TrackEvent ("DeleteButton:Click");
@@ -681,7 +678,7 @@ namespace was.droidtransfer.features.photos
             // Delete acts only on the selected items, with no fallback to all items, so nothing is
             // deleted when the selection is empty.
             PhotosItem[]
-                array =
+                items =
                     (
                      from
                             PhotosItem
@@ -692,11 +689,11 @@ namespace was.droidtransfer.features.photos
                                 .OfType<PhotosItem> ()
                      select
                             item).ToArray ();
-            if (array.Length != 0)
+            if (items.Length != 0)
             {
                 this.DeleteRequested?.Invoke (
                     this,
-                    array
+                    items
                 );
             }
         }
