@@ -58,7 +58,7 @@ namespace was.droidtransfer.features.files
                 activeOperation.OnProgressUpdated += OnFileOperationChanged;
                 activeOperation.OnOperationFinished += OnFilesOperationCompleted;
                 activeOperation.OnOperationStarted += OnOperationStarted;
-                ((FilesImportOperation)activeOperation).RequiresOverwritePermission += MoveToAsync;
+                ((FilesImportOperation)activeOperation).RequiresOverwritePermission += OnOverwritePermissionRequired;
                 await ((FilesImportOperation)activeOperation).ImportAsync(paths, folder);
 
                 // The folder is invalidated whether or not it is shown, but only a folder that is

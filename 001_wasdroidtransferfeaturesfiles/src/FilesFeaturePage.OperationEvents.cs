@@ -134,7 +134,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             FilesImportOperation filesImportOperation = operation as FilesImportOperation;
             if (filesImportOperation != null)
             {
-                filesImportOperation.RequiresOverwritePermission -= new FilesOperationEventHandler(MoveToAsync);
+                filesImportOperation.RequiresOverwritePermission -= new FilesOperationEventHandler(OnOverwritePermissionRequired);
             }
         }
         copyProgressController.Reset();
@@ -197,40 +197,40 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         isOperationCompleted = false;
         // Checks whether the progress area was collapsed before it is made visible. That prior
         // state decides how the command bar is relaid out.
-        bool flag = copyProgressController.Visibility == Visibility.Collapsed;
+        bool wasCollapsed = copyProgressController.Visibility == Visibility.Collapsed;
         copyProgressController.ProgressString = e.Title;
         copyProgressController.Visibility = Visibility.Visible;
-        await FeaturePage.ForceRelayoutAsync(commandBar, -1, flag);
+        await FeaturePage.ForceRelayoutAsync(commandBar, -1, wasCollapsed);
     }
 
     private async void OnFileOperationChanged(object sender, FilesOperationEventArgs e)
     {
         if (e.Status == FilesOperationStatus.Running)
         {
-            bool flag = copyProgressController.Visibility == Visibility.Collapsed;
+            bool wasCollapsed = copyProgressController.Visibility == Visibility.Collapsed;
             copyProgressController.Visibility = Visibility.Visible;
             copyProgressController.ProgressMaximumValue = e.ProgressTarget;
             copyProgressController.ProgressValue = e.Progress;
             copyProgressController.ProgressString = e.Title;
-            await FeaturePage.ForceRelayoutAsync(commandBar, -1, flag);
+            await FeaturePage.ForceRelayoutAsync(commandBar, -1, wasCollapsed);
             // The file extension in the progress text marks the Photos or Music feature as
             // modified, so that feature refreshes on its next visit. Images and videos both set
             // the Photos flag.
             if ((sender is FilesTransfer || sender is FilesImportOperation) && !string.IsNullOrWhiteSpace(e.Title))
             {
-                string text = Path.GetExtension(e.Title)?.ToLower();
+                string extension = Path.GetExtension(e.Title)?.ToLower();
                 // A Length of 1 is a bare ".", which carries no real extension.
-                if (text != null && text.Length > 1)
+                if (extension != null && extension.Length > 1)
                 {
-                    if (MediaFileExtensions.IsSupportedImageExtension(text))
+                    if (MediaFileExtensions.IsSupportedImageExtension(extension))
                     {
                         FeatureFlags.PhotosModified = true;
                     }
-                    else if (MediaFileExtensions.IsSupportedVideoExtension(text))
+                    else if (MediaFileExtensions.IsSupportedVideoExtension(extension))
                     {
                         FeatureFlags.PhotosModified = true;
                     }
-                    else if (MediaFileExtensions.IsSupportedAudioExtension(text))
+                    else if (MediaFileExtensions.IsSupportedAudioExtension(extension))
                     {
                         FeatureFlags.MusicModified = true;
                     }
@@ -253,8 +253,8 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
                     return;
                 }
             }
-            DeviceFolder deviceFolder2 = e.Entry as DeviceFolder;
-            if (deviceFolder2 == null)
+            DeviceFolder entryFolder = e.Entry as DeviceFolder;
+            if (entryFolder == null)
             {
                 return;
             }
@@ -262,28 +262,28 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
             // folder's own path again when that folder is open.
             if (sender is FilesTransfer)
             {
-                if (GetCurrentFolder() == deviceFolder2)
+                if (GetCurrentFolder() == entryFolder)
                 {
-                    NavigateToFolder(deviceFolder2);
+                    NavigateToFolder(entryFolder);
                 }
                 return;
             }
-            deviceFolder2.Invalidate();
-            if (GetCurrentFolder() == deviceFolder2)
+            entryFolder.Invalidate();
+            if (GetCurrentFolder() == entryFolder)
             {
                 OnDisplayedFolderUpdated(false);
             }
         }
         else
         {
-            bool flag = copyProgressController.Visibility == Visibility.Collapsed;
+            bool wasCollapsed = copyProgressController.Visibility == Visibility.Collapsed;
             copyProgressController.ProgressString = e.Title;
             copyProgressController.Visibility = Visibility.Visible;
-            await FeaturePage.ForceRelayoutAsync(commandBar, -1, flag);
+            await FeaturePage.ForceRelayoutAsync(commandBar, -1, wasCollapsed);
         }
     }
 
-    private async void OnFileDownload(object P_0, RoutedEventArgs P_1)
+    private async void OnFileDownload(object sender, RoutedEventArgs e)
     {
         ApplicationInsights.TrackEvent(StringResources.GetString(17531), null);
         DeviceFolder selectedDeviceFolder = GetActionableFolder();
@@ -296,7 +296,7 @@ public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, INotif
         await DownloadToPC_TransferPaths_Core(new List<IDeviceEntry> { selectedDeviceFolder }, false);
     }
 
-    private async void OnFileSaveAs(object P_0, RoutedEventArgs P_1)
+    private async void OnFileSaveAs(object sender, RoutedEventArgs e)
     {
         ApplicationInsights.TrackEvent(StringResources.GetString(17589), null);
         DeviceFolder selectedDeviceFolder = GetActionableFolder();

@@ -48,7 +48,7 @@ namespace was.droidtransfer.features.files
         /// DeviceEntryComparer. It exits early if the parent node is not realized or the folder is
         /// already listed, so calling it twice adds no duplicate.
         /// </summary>
-        private async void PrepareDeviceFilesAsync(
+        private async void InsertFolderIntoTreeAsync(
             global::was.droidtransfer.features.files.data.DeviceFolder? deviceFolder)
         {
             // Hidden folders are never added to the tree. This return also skips the finally
@@ -154,13 +154,13 @@ namespace was.droidtransfer.features.files
                 if (DisplayedFolder == deviceFolder)
                     RefreshEntries(false);
                 else
-                    ExpandTreeNodeAsync(deviceFolder);
+                    ExpandTreeNode(deviceFolder);
 
                 RaiseAllPropertiesChanged();
             }
         }
 
-        private async void PrepareMusicFilesAsync()
+        private async void InitializeWhenReadyAsync()
         {
             // Does nothing until the page is active, loaded and connected, and does nothing again
             // once initialization has happened.
@@ -171,7 +171,7 @@ namespace was.droidtransfer.features.files
                 AndroidClient);
         }
 
-        private async void MoveToAsync(object sender,
+        private async void OnOverwritePermissionRequired(object sender,
             global::was.droidtransfer.features.files.transfer.FilesOperationEventArgs args)
         {
             var dialogResult = await was.droidtransfer.features.dialogs.ContentDialogManager.TryShowAsync(

@@ -22,13 +22,13 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         {
             // Roots without a realized container, or roots that are already expanded, are skipped.
             // This handler therefore never collapses a user's expanded root.
-            if (folderTree.ContainerFromNode(item) is not TreeViewItem item_ || item_.IsExpanded) continue;
-            item_.IsExpanded = true;
+            if (folderTree.ContainerFromNode(item) is not TreeViewItem treeViewItem || treeViewItem.IsExpanded) continue;
+            treeViewItem.IsExpanded = true;
             // Only the first root to be expanded while no folder is current gets navigated to.
             // After that navigation, GetCurrentFolder is expected to be non-null for the remaining
             // roots.
             if (GetCurrentFolder() is not null) continue;
-            DeviceFolder folder = folderTree.ItemFromContainer(item_) as DeviceFolder;
+            DeviceFolder folder = folderTree.ItemFromContainer(treeViewItem) as DeviceFolder;
             if (folder is null) continue;
             NavigateToFolder(folder);
         }
@@ -57,14 +57,14 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         NavigateToFolder(folder);
         // only expand if item has subfolders
         if (!folder.Children.OfType<DeviceFolder>().Any()) return;
-        if (folderTree.ContainerFromItem(folder) is not TreeViewItem item_) return;
-        if (item_.IsExpanded) return;
-        TreeViewNode node = folderTree.NodeFromContainer(item_);
+        if (folderTree.ContainerFromItem(folder) is not TreeViewItem treeViewItem) return;
+        if (treeViewItem.IsExpanded) return;
+        TreeViewNode node = folderTree.NodeFromContainer(treeViewItem);
         if (node is null) return;
         // Only expands when the tap lands to the right of the glyph area. Each depth level indents
         // by 16, so at depth 2 the threshold is 72 + 32 = 104 px from the item's left edge. Taps
         // nearer the left are left to the TreeView's own chevron handling.
-        if (e.GetPosition(item_).X > 72 + node.Depth * 16) item_.IsExpanded = true;
+        if (e.GetPosition(treeViewItem).X > 72 + node.Depth * 16) treeViewItem.IsExpanded = true;
     }
 
     private void OnFolderRightTapped(object sender, RightTappedRoutedEventArgs e)
@@ -81,8 +81,8 @@ public sealed partial class FilesFeaturePage : FeaturePage, INotifyPropertyChang
         if (item is null) return;
         DeviceFolder folder = item.DataContext as DeviceFolder;
         if (folder is null) return;
-        TreeViewItem item_ = folderTree.ContainerFromItem(folder) as TreeViewItem;
-        if (item_ is not null) item_.IsExpanded = !item_.IsExpanded;
+        TreeViewItem treeViewItem = folderTree.ContainerFromItem(folder) as TreeViewItem;
+        if (treeViewItem is not null) treeViewItem.IsExpanded = !treeViewItem.IsExpanded;
     }
 
     private void OnTreeDragOver(object sender, DragEventArgs e)

@@ -318,19 +318,19 @@ public sealed partial class FilesFeaturePage
             return (resourceDictionary.ContainsKey(key) ? resourceDictionary[key] : Application.Current.Resources[key]) as IValueConverter;
         }
 
-        private void UpdatePageBindings(FilesFeaturePage obj, int phase)
+        private void UpdatePageBindings(FilesFeaturePage page, int phase)
         {
             // Re-pointing the tracker comes first, so a later change on the new page reaches
             // OnPageBindingChanged even if every phase check below fails.
-            this.bindingTracker.SetPage(obj);
-            if (obj != null)
+            this.bindingTracker.SetPage(page);
+            if (page != null)
             {
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    UpdateFolderTree(obj.Folders, phase);
-                    UpdateFileItems(obj.DisplayedEntries, phase);
-                    UpdateFileGrid(obj.entriesGrid, phase);
-                    UpdateCurrentFolder(obj.DisplayedFolder, phase);
+                    UpdateFolderTree(page.Folders, phase);
+                    UpdateFileItems(page.DisplayedEntries, phase);
+                    UpdateFileGrid(page.entriesGrid, phase);
+                    UpdateCurrentFolder(page.DisplayedFolder, phase);
                 }
                 // The subtitle check leaves out PropertyChangedFlag, so PageTitle is read only on
                 // a full refresh. OnPageBindingChanged never reaches UpdateSubtitleText, so a
@@ -338,15 +338,15 @@ public sealed partial class FilesFeaturePage
                 // Update.
                 if ((phase & (UpdateAllFlag | 1)) != 0)
                 {
-                    UpdateSubtitleText(obj.PageTitle, phase);
+                    UpdateSubtitleText(page.PageTitle, phase);
                 }
                 if ((phase & (UpdateAllFlag | PropertyChangedFlag | 1)) != 0)
                 {
-                    SetToolbarButtonOneEnabled(obj.IsImportAvailable, phase);
-                    SetToolbarButtonTwoEnabled(obj.IsCreateAvailable, phase);
-                    SetToolbarButtonThreeEnabled(obj.IsDeleteAvailable, phase);
-                    SetToolbarButtonFourEnabled(obj.IsExportAvailable, phase);
-                    UpdateViewModeItems(obj.ViewMode, phase);
+                    SetToolbarButtonOneEnabled(page.IsImportAvailable, phase);
+                    SetToolbarButtonTwoEnabled(page.IsCreateAvailable, phase);
+                    SetToolbarButtonThreeEnabled(page.IsDeleteAvailable, phase);
+                    SetToolbarButtonFourEnabled(page.IsExportAvailable, phase);
+                    UpdateViewModeItems(page.ViewMode, phase);
                 }
             }
             else

@@ -365,7 +365,7 @@ namespace was.droidtransfer.features.files
             RefreshEntries(folderChanged);
         }
 
-        private void ExpandTreeNodeAsync(DeviceFolder folder)
+        private void ExpandTreeNode(DeviceFolder folder)
         {
             if (folderTree.ContainerFromItem(folder) is TreeViewItem item)
                 item.IsExpanded = true;

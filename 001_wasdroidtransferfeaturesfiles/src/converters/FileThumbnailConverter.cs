@@ -23,9 +23,9 @@ namespace was.droidtransfer.features.files.converters {
             // Thumbnail edge in pixels; a missing or non-numeric parameter keeps 48.
             UInt32 size   = 48;
 
-            if( parameter is String  s2
-                &&  UInt32.TryParse( s2 , out UInt32  s )  )
-                size   = s;
+            if( parameter is String  sizeText
+                &&  UInt32.TryParse( sizeText , out UInt32  parsedSize )  )
+                size   = parsedSize;
 
             // Files get a thumbnail by MIME type; any other value, null included, gets the folder
             // thumbnail further down.
@@ -117,11 +117,11 @@ namespace was.droidtransfer.features.files.converters {
                         }
                 }
 
-                var  r  =   new BitmapImage();
+                var  fileImage  =   new BitmapImage();
                 // Each image gets its own clone of the stream, so the cached thumbnail can be read
                 // again on later calls.
-                r.SetSource( thumbnail.CloneStream() );
-                return  r;
+                fileImage.SetSource( thumbnail.CloneStream() );
+                return  fileImage;
             }
 
             if(     !cachedItemThumbnails.TryGetValue(
@@ -129,13 +129,13 @@ namespace was.droidtransfer.features.files.converters {
                             size +
                             StringResources.GetString( 23205 )
                             ,
-                        out   var  thumbnail2
+                        out   var  folderThumbnail
                     )
                 )
             {
                 // A placeholder folder per size is created so the shell supplies the folder icon
                 // at that size.
-                thumbnail2   =   ApplicationData.Current.TemporaryFolder
+                folderThumbnail   =   ApplicationData.Current.TemporaryFolder
                             .CreateFolderAsync(
                                 StringResources.GetString( 23222 ) +
                                 size
@@ -157,12 +157,12 @@ namespace was.droidtransfer.features.files.converters {
                         size
                         + StringResources.GetString( 23205 )
                     ]
-                    =   thumbnail2;
+                    =   folderThumbnail;
             }
             
-            var  r2  =   new BitmapImage();
-            r2.SetSource( thumbnail2.CloneStream() );
-            return  r2;
+            var  folderImage  =   new BitmapImage();
+            folderImage.SetSource( folderThumbnail.CloneStream() );
+            return  folderImage;
         }
 
 		public Object ConvertBack(

@@ -20,7 +20,7 @@ namespace was.droidtransfer.features.files.data
         private readonly DeviceFolder _parent;
 
         private Int64 _size;
-        private DateTime? _xftimepreview;
+        private DateTime? _date;
         private readonly AndroidClient _androidClient;
 
         public DeviceFile(string name, string path, AndroidClient androidClient) 
@@ -75,8 +75,8 @@ namespace was.droidtransfer.features.files.data
 
         public DateTime? Date
         {
-            get => _xftimepreview;
-            set => _xftimepreview = value;
+            get => _date;
+            set => _date = value;
         }
 
         /// <summary>
@@ -92,11 +92,11 @@ namespace was.droidtransfer.features.files.data
                 return false; // we cannot delete read only or system files
             }
             
-            var task = await _androidClient.SendAsync(new AndroidRequest("delete_file_or_directory", new object[] { DevicePath }), RequestMode.User);
+            var response = await _androidClient.SendAsync(new AndroidRequest("delete_file_or_directory", new object[] { DevicePath }), RequestMode.User);
             // Success needs both a true status and the device echoing back exactly this
             // DevicePath; a null response, a false status or a different path all count as
             // failure, so nothing is refreshed.
-            if (task?.Status != true || task?.responseObject as string != DevicePath)
+            if (response?.Status != true || response?.responseObject as string != DevicePath)
             {
                 ApplicationInsights.TrackTrace("delete failed", SeverityLevel.Information, null);
                 return false;
@@ -122,8 +122,8 @@ namespace was.droidtransfer.features.files.data
 
             // The stream source is VirtualPath, not DevicePath, so a file without a parent is
             // addressed as "\" followed by its name.
-            var                     s        = await FileNetworkStream.StreamFromClient(VirtualPath, filename, _androidClient);
-            String?                 exported = s ? filename : null;
+            var                     streamed        = await FileNetworkStream.StreamFromClient(VirtualPath, filename, _androidClient);
+            String?                 exported = streamed ? filename : null;
             // True only when the stream call reported success and the target file then exists on
             // the PC; a blank filename always gives false.
             return String.IsNullOrWhiteSpace(value: exported) ? false : File.Exists(exported);
