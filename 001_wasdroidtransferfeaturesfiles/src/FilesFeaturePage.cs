@@ -89,22 +89,22 @@ public sealed partial class FilesFeaturePage
                     {
                         if (folder != null)
                         {
-                            owner.SetTreeItemsSource(folder.Children, 1 << 30);
-                            owner.SetTreeItemOffset(folder.Opacity, 1 << 30);
+                            owner.SetTreeItemsSource(folder.Children, FolderSecondaryUpdateFlag);
+                            owner.SetTreeItemOffset(folder.Opacity, FolderSecondaryUpdateFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(16446))
                     {
                         if (folder != null)
                         {
-                            owner.SetTreeItemsSource(folder.Children, 1 << 30);
+                            owner.SetTreeItemsSource(folder.Children, FolderSecondaryUpdateFlag);
                         }
                     }
                     else if (propName == StringResources.GetString(23240))
                     {
                         if (folder != null)
                         {
-                            owner.SetTreeItemOffset(folder.Opacity, 1 << 30);
+                            owner.SetTreeItemOffset(folder.Opacity, FolderSecondaryUpdateFlag);
                         }
                     }
                 }

@@ -35,12 +35,10 @@ namespace was.droidtransfer.features.files.converters {
 
             // SortedSet drops entries the comparer ranks as equal, so two such entries show as
             // one.
-            SortedSet<IDeviceEntry> zz  =   new SortedSet<IDeviceEntry>(
+            return  new SortedSet<IDeviceEntry>(
                                                 e
                                                 , DeviceEntryComparer.ForUIDisplay
                                                 );
-
-            return  zz;
         }
 
         public object ConvertBack( object value , Type targetType , object parameter , string language )
