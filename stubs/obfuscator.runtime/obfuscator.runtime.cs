@@ -1,6 +1,6 @@
 // Replaces the obfuscator's runtime stream helpers that the hidden-string tables call
 // (001 StringResources: StreamDecorator.Decorate; 003 StringTable: du.bcd).
-// They decode nothing: each hands the stream on unchanged (DESIGN.md section 5).
+// They decode nothing: each hands the stream on unchanged.
 using System.IO;
 
 public static class StreamDecorator
