@@ -104,12 +104,12 @@ namespace was.std.adbwrapper
                 await CloseForwardingPorts();
                 // Every process whose name contains the looked-up text is killed, including ones
                 // this instance did not start.
-                var res = Process.GetProcesses(StringTable.Lookup(6518))
+                var matchingProcesses = Process.GetProcesses(StringTable.Lookup(6518))
                     .Where(p => p.ProcessName.ToLower().Contains(StringTable.Lookup(6205)));
-                if (res != null)
+                if (matchingProcesses != null)
                 {
-                    if (res.Any(f => f.GetType() == typeof(System.Diagnostics.Process)))
-                        foreach (var process in res)
+                    if (matchingProcesses.Any(f => f.GetType() == typeof(System.Diagnostics.Process)))
+                        foreach (var process in matchingProcesses)
                             try
                             {
                                 // Processes that exit or refuse between the listing and Kill are
@@ -127,13 +127,13 @@ namespace was.std.adbwrapper
         {
             return Task.Run(() =>
             {
-                var res = ExcutedAndProcessADB(StringTable.Lookup(6322) + serialNumber + StringTable.Lookup(7025), out var output)
+                var reachable = ExcutedAndProcessADB(StringTable.Lookup(6322) + serialNumber + StringTable.Lookup(7025), out var output)
                     && output!.Any(o => o.Contains(StringTable.Lookup(6423)));
                 // A reachable device gets a one-second pause before returning, giving it time to
                 // settle before ports are set up.
-                if (res)
+                if (reachable)
                     Task.Delay(1000).Wait();
-                return res;
+                return reachable;
             });
         }
 
@@ -188,10 +188,10 @@ namespace was.std.adbwrapper
 
             try
             {
-                string[]? _r;
-                if (ExcutedAndProcessADB(StringTable.Lookup(6707) + arguments, out _r))
+                string[]? lines;
+                if (ExcutedAndProcessADB(StringTable.Lookup(6707) + arguments, out lines))
                 { 
-                    var resLine = new List<string>(_r!).FirstOrDefault(te => te.Contains("Permission denied"));
+                    var resLine = new List<string>(lines!).FirstOrDefault(te => te.Contains("Permission denied"));
                     if (resLine != null)
                     {
                         resLine = resLine.Trim();
@@ -269,11 +269,11 @@ namespace was.std.adbwrapper
                         return;
                     }
 
-                    foreach (var theitem in output!)
+                    foreach (var line in output!)
                     {
                         // The permission event fires once per session; _launch_done is cleared
                         // again on disconnect and on each new listen start.
-                        if (theitem.Contains("no permissions") && !_launch_done)
+                        if (line.Contains("no permissions") && !_launch_done)
                         {
                             _onAndroidDeviceDebugWrappperEvent?.Invoke(this,
                                 new AndroidDebugWrapperEventArgs(
@@ -284,14 +284,14 @@ namespace was.std.adbwrapper
                         }
                         // A line needs both "device" and a tab to count; this filters out the
                         // header line and blank lines.
-                        if (!theitem.Contains("device") ||
-                            !theitem.Contains('\t')) // this is to check is there 'connect or not'.
+                        if (!line.Contains("device") ||
+                            !line.Contains('\t')) // this is to check is there 'connect or not'.
                             continue;
 
-                        var comp = theitem.Trim('\n').Split('\t');
+                        var columns = line.Trim('\n').Split('\t');
                         // For the device already known, the port links are torn down and set up
                         // again on every tick that sees it.
-                        if (comp[0] == ConnectedDeviceSerialNumber)
+                        if (columns[0] == ConnectedDeviceSerialNumber)
                         {
                             await CloseForwardingPorts();
                             await ReversePortAsync(PortNumbers.HelloPort);
@@ -305,7 +305,7 @@ namespace was.std.adbwrapper
 
                         // Only the first new device line is handled per tick; later lines wait for
                         // the next tick.
-                        ConnectedDeviceSerialNumber = comp[0];
+                        ConnectedDeviceSerialNumber = columns[0];
                         _onAndroidDeviceDebugWrappperEvent?.Invoke(this,
                             new AndroidDebugWrapperEventArgs(
                                 EAndroidDebugWrapperStatus.DeviceConnected,
@@ -339,7 +339,7 @@ namespace was.std.adbwrapper
             _ADBRunningMutex.WaitOne();
             try
             {
-                var res = new ProcessStartInfo(_ADBFilePath)
+                var startInfo = new ProcessStartInfo(_ADBFilePath)
                 {
                     Arguments = arguments,
                     CreateNoWindow = true,
@@ -349,13 +349,13 @@ namespace was.std.adbwrapper
                     WorkingDirectory = Path.GetDirectoryName(_ADBFilePath) // Set the workingdirectory
                 };
                 if (workingdir != null)
-                    res.WorkingDirectory = workingdir;
-                var resMSGRaw = Process.Start(res);
+                    startInfo.WorkingDirectory = workingdir;
+                var process = Process.Start(startInfo);
                 // Stdout is read to the end before stderr; both streams are redirected, so a child
                 // that fills its stderr buffer while stdout is still open can stall this read.
-                output = resMSGRaw?.StandardOutput?.ReadToEnd();
-                error = resMSGRaw?.StandardError?.ReadToEnd();
-                resMSGRaw?.WaitForExit();
+                output = process?.StandardOutput?.ReadToEnd();
+                error = process?.StandardError?.ReadToEnd();
+                process?.WaitForExit();
                 // An empty or missing output still yields a one-element array holding an empty
                 // string, so callers can run Any or a foreach without a null check.
                 contents = string.IsNullOrEmpty(output)
@@ -408,10 +408,10 @@ namespace was.std.adbwrapper
         {
             return Task.Run(async () =>
             {
-                var timen = CheckADBConnectionAsync(StringTable.Lookup(6175));
+                var pingTime = CheckADBConnectionAsync(StringTable.Lookup(6175));
                 // A returned value of 999 or 998 means the check itself failed, not a measured
                 // time.
-                if (timen > 990)
+                if (pingTime > 990)
                 {
                     _onAndroidDeviceDebugWrappperEvent?.Invoke(this, new AndroidDebugWrapperEventArgs(
                         EAndroidDebugWrapperStatus.DeviceConnectFailed, ConnectedDeviceSerialNumber ?? "",
@@ -420,13 +420,13 @@ namespace was.std.adbwrapper
                 }
                 // A parsed value below 5 is rejected as a connect failure and passed on in
                 // AndroidDevicePingTime.
-                if (timen < 5)
+                if (pingTime < 5)
                 {
                     _onAndroidDeviceDebugWrappperEvent?.Invoke(this, new AndroidDebugWrapperEventArgs(
                         EAndroidDebugWrapperStatus.DeviceConnectFailed, ConnectedDeviceSerialNumber ?? "",
                         "ADB response is too short")
                     {
-                        AndroidDevicePingTime = timen
+                        AndroidDevicePingTime = pingTime
                     });
                     return;
                 }
