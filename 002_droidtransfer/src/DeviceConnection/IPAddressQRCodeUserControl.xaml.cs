@@ -131,22 +131,22 @@ namespace droid_transfer.DeviceConnection
                     // Otherwise the code is green.
                     if (this.Resources.ContainsKey("SystemAccentColor"))
                     {
-                        var accentColorHex = (Windows.UI.Color)this.Resources["SystemAccentColor"];
-                        qrCodeColour = System.Drawing.Color.FromArgb(accentColorHex.A, accentColorHex.R, accentColorHex.G, accentColorHex.B);
+                        var accentColor = (Windows.UI.Color)this.Resources["SystemAccentColor"];
+                        qrCodeColour = System.Drawing.Color.FromArgb(accentColor.A, accentColor.R, accentColor.G, accentColor.B);
                     }
                     // 10 pixels per module. Light modules are transparent so the page background
                     // shows through.
                     qrCodeImage = qrCode.GetGraphic(10, qrCodeColour ?? System.Drawing.Color.Green, System.Drawing.Color.Transparent, drawQuietZones: true);
-                    BitmapImage res = new BitmapImage();
+                    BitmapImage qrCodeBitmap = new BitmapImage();
                     using (MemoryStream memory = new MemoryStream())
                     {
                         qrCodeImage.Save(memory, System.Drawing.Imaging.ImageFormat.Png);
                         // Save leaves the position at the end, and SetSource reads from the
                         // current position.
                         memory.Position = 0;
-                        res.SetSource(memory.AsRandomAccessStream());
+                        qrCodeBitmap.SetSource(memory.AsRandomAccessStream());
                     }
-                    QrCodeImage.Source = res;
+                    QrCodeImage.Source = qrCodeBitmap;
                     IPAddress = _networkAdapter.AdapterIPAddress.ToString();
                     AdapterName = _networkAdapter.Name;
                     // With more than one adapter, a menu of all of them replaces any earlier one.

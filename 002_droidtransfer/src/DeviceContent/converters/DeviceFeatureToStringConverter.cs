@@ -31,24 +31,24 @@ namespace droid_transfer.DeviceContent.converters
                 return defaultValue;
             }
 
-            var resultAsString = parameter as string;
+            var formatKey = parameter as string;
 
-            if (resultAsString == null)
+            if (formatKey == null)
             {
                 return resultFeatureItem.FeatureTitle ?? defaultValue;
             }
 
             // The parameter is a resource key whose string is used as a format pattern with the
             // title as argument 0; an unknown key falls back to the bare title.
-            var resultCasted = Properties.Strings.ResourceManager.GetString(resultAsString);
+            var format = Properties.Strings.ResourceManager.GetString(formatKey);
 
-            if (resultCasted == null)
+            if (format == null)
             {
                 return resultFeatureItem.FeatureTitle ?? defaultValue;
             }
             else
             {
-                return string.Format(resultCasted, resultFeatureItem.FeatureTitle ?? defaultValue);
+                return string.Format(format, resultFeatureItem.FeatureTitle ?? defaultValue);
             }
         }
 
