@@ -397,7 +397,7 @@ namespace was.azure.applicationinsights
                         // The flush is skipped when the ping fails, and the configuration is still
                         // disposed, so buffered items are dropped in that case. The token source
                         // is never cancelled here.
-                        var result = await _telementryClient.FlushAsync(_cancellationTokenSource.Token);
+                        await _telementryClient.FlushAsync(_cancellationTokenSource.Token);
                     }
                     _telemetryConfig?.Dispose();
                     _watchdogTimer?.Dispose();
