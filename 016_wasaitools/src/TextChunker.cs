@@ -17,7 +17,7 @@ public static class TextChunker
     /// <param name="maxWords">The maximum number of words per chunk. Must be greater than 0. Default is 250.</param>
     /// <param name="overlapWords">The number of words to overlap between consecutive chunks. Must be less than <paramref name="maxWords"/>. Default is 40.</param>
     /// <returns>An enumerable collection of text chunks, each containing up to the specified number of words.</returns>
-    public static IEnumerable<string> Chunk(string text, int maxWords = 250, int overlapWords = 40)
+    public static IEnumerable<string> Chunk(string text, int maxWords = TextChunkerOptions.DefaultMaxWords, int overlapWords = TextChunkerOptions.DefaultOverlapWords)
     {
         // The method is an iterator, so this check and all the splitting run only when the result
         // is enumerated.
