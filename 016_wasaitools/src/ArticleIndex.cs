@@ -13,13 +13,13 @@ public sealed class ArticleIndex
 		 if ( chunkIdsAndEmbeddings.Count == 0 )
 			return Array.Empty<ArticleSearchChunkResult>();
 
-		 var topExample = chunkIdsAndEmbeddings.Select( c => ( c, CosineSimilarity( queryEmbedding, c.Embedding ) ) )
+		 var topMatches = chunkIdsAndEmbeddings.Select( c => ( c, CosineSimilarity( queryEmbedding, c.Embedding ) ) )
 			 .OrderByDescending( x => x.Item2 )
 			 .Take( topK )
 			 .ToArray();
 
 		 var foundChunks = new List<ArticleSearchChunkResult>();
-		foreach ( var result in topExample )
+		foreach ( var result in topMatches )
 		{
 			// Chunks whose id no longer resolves are dropped, so fewer than topK results can come
 			// back.
