@@ -179,7 +179,7 @@ namespace was.std.adbwrapper
             });
         }
 
-        private double CheckADBConnectionAsync(string arguments)
+        private double CheckADBConnection(string arguments)
         {
             // 999 means the adb call failed or no "Permission denied" line came back, and 998
             // means the line was found but its number did not parse; callers treat anything above
@@ -408,7 +408,7 @@ namespace was.std.adbwrapper
         {
             return Task.Run(async () =>
             {
-                var pingTime = CheckADBConnectionAsync(StringTable.Lookup(6175));
+                var pingTime = CheckADBConnection(StringTable.Lookup(6175));
                 // A returned value of 999 or 998 means the check itself failed, not a measured
                 // time.
                 if (pingTime > 990)
