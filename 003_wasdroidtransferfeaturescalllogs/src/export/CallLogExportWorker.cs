@@ -149,7 +149,7 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
         ECopyStatus status = ECopyStatus.Ongoing;
         while (ItemQueue.Count > 0 && !RequestCancelOperation)
         {
-            string text = null;
+            string filePath = null;
             try
             {
                 // Counted before dequeue, so null or failing entries still advance progress.
@@ -182,22 +182,22 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
                 // The file name is DisplayName, "_", the shared text, then the exporter's
                 // FileExtension. GetSafeSavePath then resolves the final path in the folder.
                 string fileName = string.Concat(callLog.DisplayName.Trim(), "_", SingletonHolder123.GetText(), exporter.FileExtension);
-                text = FileSystemUtilities.GetSafeSavePath(options.OutputPath, fileName, options.OverwriteFileIfExists);
-                if (!await exporter.ExportAsync(callLog, text, options))
+                filePath = FileSystemUtilities.GetSafeSavePath(options.OutputPath, fileName, options.OverwriteFileIfExists);
+                if (!await exporter.ExportAsync(callLog, filePath, options))
                 {
                     FailureCount++;
                     status = ECopyStatus.Fail;
                 }
                 else
                 {
-                    ECopyStatus copyStatus = ValidateCopySuccess(text);
+                    ECopyStatus copyStatus = ValidateCopySuccess(filePath);
                     if (copyStatus == ECopyStatus.Fail)
                     {
                         status = ECopyStatus.Fail;
                     }
                 }
                 // Cleared once the item is finished.
-                text = null;
+                filePath = null;
             }
             catch (Exception ex)
             {

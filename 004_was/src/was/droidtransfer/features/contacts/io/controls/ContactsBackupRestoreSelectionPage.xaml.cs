@@ -177,9 +177,9 @@ public sealed partial class ContactsBackupRestoreSelectionPage : Page, INotifyPr
 		{
 			_selectedIds.Add(item.ContactId);
 		}
-		foreach(VCardContent item2 in e.RemovedItems.OfType<VCardContent>())
+		foreach(VCardContent item in e.RemovedItems.OfType<VCardContent>())
 		{
-			_selectedIds.Remove(item2.ContactId);
+			_selectedIds.Remove(item.ContactId);
 		}
 		PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedContacts"));
 	}

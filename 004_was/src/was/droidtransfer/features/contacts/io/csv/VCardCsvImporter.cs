@@ -25,41 +25,41 @@ namespace was.droidtransfer.features.contacts.io.csv
 
                 // Array.IndexOf returns -1 for a column the header lacks; every reader below
                 // receives that -1 as it stands, so an absent column has to be tolerated there.
-                int out_2__first_name_index = Array.IndexOf(header, StringTable.Lookup(21123));
-                int out_2__middle_name_index = Array.IndexOf(header, StringTable.Lookup(21063));
-                int out_2__last_name_index = Array.IndexOf(header, StringTable.Lookup(21043));
-                int out_2__prefix_index = Array.IndexOf(header, StringTable.Lookup(21037));
-                int out_2__suffix_index = Array.IndexOf(header, StringTable.Lookup(21022));
-                int out_2__nickname_index = Array.IndexOf(header, StringTable.Lookup(21486));
-                int out_2__email_1_value_index = Array.IndexOf(header, StringTable.Lookup(21465));
-                int out_2__email_2_value_index = Array.IndexOf(header, StringTable.Lookup(21462));
-                int out_2__email_3_value_index = Array.IndexOf(header, StringTable.Lookup(21433));
-                int out_2__home_phone_1_index = Array.IndexOf(header, StringTable.Lookup(21416));
-                int out_2__home_phone_2_index = Array.IndexOf(header, StringTable.Lookup(21413));
-                int out_2__business_phone_1_index = Array.IndexOf(header, StringTable.Lookup(21392));
-                int out_2__business_phone_2_index = Array.IndexOf(header, StringTable.Lookup(21377));
-                int out_2__mobile_phone_index = Array.IndexOf(header, StringTable.Lookup(21360));
-                int out_2__other_phone_index = Array.IndexOf(header, StringTable.Lookup(21359));
-                int out_2__organization_1_title_index = Array.IndexOf(header, StringTable.Lookup(21339));
-                int out_2__organization_1_name_index = Array.IndexOf(header, StringTable.Lookup(21333));
-                int out_2__address_1_street_index = Array.IndexOf(header, StringTable.Lookup(21325));
-                int out_2__address_1_city = Array.IndexOf(header, StringTable.Lookup(21309));
-                int out_2__address_1_region = Array.IndexOf(header, StringTable.Lookup(21294));
-                int out_2__address_1_postal_code = Array.IndexOf(header, StringTable.Lookup(21279));
-                int out_2__address_1_country = Array.IndexOf(header, StringTable.Lookup(21250));
-                int out_2__address_2_street_index = Array.IndexOf(header, StringTable.Lookup(23786));
-                int out_2__address_2_city = Array.IndexOf(header, StringTable.Lookup(23782));
-                int out_2__address_2_region = Array.IndexOf(header, StringTable.Lookup(23760));
-                int out_2__address_2_postal_code = Array.IndexOf(header, StringTable.Lookup(23757));
-                int out_2__address_2_country = Array.IndexOf(header, StringTable.Lookup(23740));
-                int out_2__address_3_street_index = Array.IndexOf(header, StringTable.Lookup(23712));
-                int out_2__address_3_city = Array.IndexOf(header, StringTable.Lookup(23711));
-                int out_2__address_3_region = Array.IndexOf(header, StringTable.Lookup(23636));
-                int out_2__address_3_postal_code = Array.IndexOf(header, StringTable.Lookup(23595));
-                int out_2__address_3_country = Array.IndexOf(header, StringTable.Lookup(23904));
-                int out_2__website_1_value_index = Array.IndexOf(header, StringTable.Lookup(23895));
-                int out_2__note_index = Array.IndexOf(header, StringTable.Lookup(23865));
-                var output__result = new List<VCardContent>();
+                int firstNameIndex = Array.IndexOf(header, StringTable.Lookup(21123));
+                int middleNameIndex = Array.IndexOf(header, StringTable.Lookup(21063));
+                int lastNameIndex = Array.IndexOf(header, StringTable.Lookup(21043));
+                int prefixIndex = Array.IndexOf(header, StringTable.Lookup(21037));
+                int suffixIndex = Array.IndexOf(header, StringTable.Lookup(21022));
+                int nicknameIndex = Array.IndexOf(header, StringTable.Lookup(21486));
+                int email1Index = Array.IndexOf(header, StringTable.Lookup(21465));
+                int email2Index = Array.IndexOf(header, StringTable.Lookup(21462));
+                int email3Index = Array.IndexOf(header, StringTable.Lookup(21433));
+                int homePhone1Index = Array.IndexOf(header, StringTable.Lookup(21416));
+                int homePhone2Index = Array.IndexOf(header, StringTable.Lookup(21413));
+                int businessPhone1Index = Array.IndexOf(header, StringTable.Lookup(21392));
+                int businessPhone2Index = Array.IndexOf(header, StringTable.Lookup(21377));
+                int mobilePhoneIndex = Array.IndexOf(header, StringTable.Lookup(21360));
+                int otherPhoneIndex = Array.IndexOf(header, StringTable.Lookup(21359));
+                int organization1TitleIndex = Array.IndexOf(header, StringTable.Lookup(21339));
+                int organization1NameIndex = Array.IndexOf(header, StringTable.Lookup(21333));
+                int address1StreetIndex = Array.IndexOf(header, StringTable.Lookup(21325));
+                int address1CityIndex = Array.IndexOf(header, StringTable.Lookup(21309));
+                int address1RegionIndex = Array.IndexOf(header, StringTable.Lookup(21294));
+                int address1PostalCodeIndex = Array.IndexOf(header, StringTable.Lookup(21279));
+                int address1CountryIndex = Array.IndexOf(header, StringTable.Lookup(21250));
+                int address2StreetIndex = Array.IndexOf(header, StringTable.Lookup(23786));
+                int address2CityIndex = Array.IndexOf(header, StringTable.Lookup(23782));
+                int address2RegionIndex = Array.IndexOf(header, StringTable.Lookup(23760));
+                int address2PostalCodeIndex = Array.IndexOf(header, StringTable.Lookup(23757));
+                int address2CountryIndex = Array.IndexOf(header, StringTable.Lookup(23740));
+                int address3StreetIndex = Array.IndexOf(header, StringTable.Lookup(23712));
+                int address3CityIndex = Array.IndexOf(header, StringTable.Lookup(23711));
+                int address3RegionIndex = Array.IndexOf(header, StringTable.Lookup(23636));
+                int address3PostalCodeIndex = Array.IndexOf(header, StringTable.Lookup(23595));
+                int address3CountryIndex = Array.IndexOf(header, StringTable.Lookup(23904));
+                int website1Index = Array.IndexOf(header, StringTable.Lookup(23895));
+                int noteIndex = Array.IndexOf(header, StringTable.Lookup(23865));
+                var contacts = new List<VCardContent>();
 
                 while (true)
                 {
@@ -74,75 +74,75 @@ namespace was.droidtransfer.features.contacts.io.csv
                     // Blank rows are skipped but do not end the loop; only EndOfStream does.
                     if (!string.IsNullOrWhiteSpace(line))
                     {
-                        string[] element = CsvParser.SplitFields(line);
+                        string[] fields = CsvParser.SplitFields(line);
 
-                        var out_2__vcardcontent = new VCardContent
+                        var contact = new VCardContent
                         {
-                            N = new NDefinition(CsvParser.GetFieldOrEmpty(ref element, out_2__last_name_index), CsvParser.GetFieldOrEmpty(ref element, out_2__first_name_index))
+                            N = new NDefinition(CsvParser.GetFieldOrEmpty(ref fields, lastNameIndex), CsvParser.GetFieldOrEmpty(ref fields, firstNameIndex))
                             {
-                                AdditionalNames = CsvParser.GetFieldOrNull(ref element, out_2__middle_name_index),
-                                HonorificPrefixes = CsvParser.GetFieldOrNull(ref element, out_2__prefix_index),
-                                HonorificSuffixes = CsvParser.GetFieldOrNull(ref element, out_2__suffix_index),
+                                AdditionalNames = CsvParser.GetFieldOrNull(ref fields, middleNameIndex),
+                                HonorificPrefixes = CsvParser.GetFieldOrNull(ref fields, prefixIndex),
+                                HonorificSuffixes = CsvParser.GetFieldOrNull(ref fields, suffixIndex),
                             },
-                            Note = CsvParser.GetFieldOrNull(ref element, out_2__note_index),
-                            Role = CsvParser.GetFieldOrNull(ref element, out_2__organization_1_title_index),
-                            UrlString = CsvParser.GetFieldOrNull(ref element, out_2__website_1_value_index),
+                            Note = CsvParser.GetFieldOrNull(ref fields, noteIndex),
+                            Role = CsvParser.GetFieldOrNull(ref fields, organization1TitleIndex),
+                            UrlString = CsvParser.GetFieldOrNull(ref fields, website1Index),
                         };
 
-                        string nickname = CsvParser.GetFieldOrNull(ref element, out_2__nickname_index);
+                        string nickname = CsvParser.GetFieldOrNull(ref fields, nicknameIndex);
                         if (nickname != null)
-                            out_2__vcardcontent.Nickname = new List<string> { nickname };
+                            contact.Nickname = new List<string> { nickname };
 
                         // Up to three e-mail columns are read in this order, and each non-null
                         // value is appended, so the list keeps the spreadsheet's column order.
-                        AddEmail(ref element, out_2__email_1_value_index, out_2__vcardcontent);
-                        AddEmail(ref element, out_2__email_2_value_index, out_2__vcardcontent);
-                        AddEmail(ref element, out_2__email_3_value_index, out_2__vcardcontent);
+                        AddEmail(ref fields, email1Index, contact);
+                        AddEmail(ref fields, email2Index, contact);
+                        AddEmail(ref fields, email3Index, contact);
 
-                        AddTelephone(ref element, out_2__home_phone_1_index, out_2__vcardcontent, Location.Home, false);
-                        AddTelephone(ref element, out_2__home_phone_2_index, out_2__vcardcontent, Location.Home, false);
-                        AddTelephone(ref element, out_2__business_phone_1_index, out_2__vcardcontent, Location.Work, false);
-                        AddTelephone(ref element, out_2__business_phone_2_index, out_2__vcardcontent, Location.Work, false);
+                        AddTelephone(ref fields, homePhone1Index, contact, Location.Home, false);
+                        AddTelephone(ref fields, homePhone2Index, contact, Location.Home, false);
+                        AddTelephone(ref fields, businessPhone1Index, contact, Location.Work, false);
+                        AddTelephone(ref fields, businessPhone2Index, contact, Location.Work, false);
                         // The mobile column is the only phone stored with the cell flag set, and
                         // it is filed under Home.
-                        AddTelephone(ref element, out_2__mobile_phone_index, out_2__vcardcontent, Location.Home, true);
-                        AddTelephone(ref element, out_2__other_phone_index, out_2__vcardcontent, Location.Home, false);
+                        AddTelephone(ref fields, mobilePhoneIndex, contact, Location.Home, true);
+                        AddTelephone(ref fields, otherPhoneIndex, contact, Location.Home, false);
 
-                        string organization = CsvParser.GetFieldOrNull(ref element, out_2__organization_1_name_index);
+                        string organization = CsvParser.GetFieldOrNull(ref fields, organization1NameIndex);
                         if (organization != null)
-                            out_2__vcardcontent.Org = new List<string> { organization };
+                            contact.Org = new List<string> { organization };
 
                         // The first address is filed as Work and the second and third as Home, so
                         // swapping these calls changes the location each address gets.
-                        AddAddress(ref element,
-                            out_2__address_1_street_index,
-                            out_2__address_1_city,
-                            out_2__address_1_region,
-                            out_2__address_1_postal_code,
-                            out_2__address_1_country,
-                            out_2__vcardcontent, Location.Work);
+                        AddAddress(ref fields,
+                            address1StreetIndex,
+                            address1CityIndex,
+                            address1RegionIndex,
+                            address1PostalCodeIndex,
+                            address1CountryIndex,
+                            contact, Location.Work);
 
-                        AddAddress(ref element,
-                            out_2__address_2_street_index,
-                            out_2__address_2_city,
-                            out_2__address_2_region,
-                            out_2__address_2_postal_code,
-                            out_2__address_2_country,
-                            out_2__vcardcontent, Location.Home);
+                        AddAddress(ref fields,
+                            address2StreetIndex,
+                            address2CityIndex,
+                            address2RegionIndex,
+                            address2PostalCodeIndex,
+                            address2CountryIndex,
+                            contact, Location.Home);
 
-                        AddAddress(ref element,
-                            out_2__address_3_street_index,
-                            out_2__address_3_city,
-                            out_2__address_3_region,
-                            out_2__address_3_postal_code,
-                            out_2__address_3_country,
-                            out_2__vcardcontent, Location.Home);
+                        AddAddress(ref fields,
+                            address3StreetIndex,
+                            address3CityIndex,
+                            address3RegionIndex,
+                            address3PostalCodeIndex,
+                            address3CountryIndex,
+                            contact, Location.Home);
 
 
                         // Rows whose derived contact name is blank are dropped, so a row with only
                         // phones or e-mails and no name produces no card.
-                        if (!string.IsNullOrWhiteSpace(out_2__vcardcontent.ContactName))
-                            output__result.Add(out_2__vcardcontent);
+                        if (!string.IsNullOrWhiteSpace(contact.ContactName))
+                            contacts.Add(contact);
                     }
 
                     // Checked after the row is handled, so the last line is still processed when
@@ -151,7 +151,7 @@ namespace was.droidtransfer.features.contacts.io.csv
                         break;
                 }
 
-                return output__result;
+                return contacts;
             }
         }
 
@@ -159,10 +159,10 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// Appends one e-mail, always tagged Home, when the column yields a non-null value; the
         /// list is created on first use, so a contact without e-mails keeps Email as null.
         /// </summary>
-        static void AddEmail(ref string[] output, int index, VCardContent output_contact)
+        static void AddEmail(ref string[] fields, int index, VCardContent output_contact)
         {
-            string telephoneBase64 = CsvParser.GetFieldOrNull(ref output, index);
-            if (telephoneBase64 == null)
+            string emailAddress = CsvParser.GetFieldOrNull(ref fields, index);
+            if (emailAddress == null)
                 return;
 
             VCardContent contact = output_contact;
@@ -173,7 +173,7 @@ namespace was.droidtransfer.features.contacts.io.csv
                 new EmailDefinition
                 {
                     LocationType = Location.Home,
-                    EmailAddress = telephoneBase64
+                    EmailAddress = emailAddress
                 });
         }
 
@@ -181,10 +181,10 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// Appends one phone with the given location and cell flag when the column yields a
         /// non-null value; Tel stays null until the first number is added.
         /// </summary>
-        static void AddTelephone(ref string[] output, int index, VCardContent output_contact, Location location = Location.Home, bool isCell = false)
+        static void AddTelephone(ref string[] fields, int index, VCardContent output_contact, Location location = Location.Home, bool isCell = false)
         {
-            string telephoneBase64 = CsvParser.GetFieldOrNull(ref output, index);
-            if (telephoneBase64 == null)
+            string telephoneNumber = CsvParser.GetFieldOrNull(ref fields, index);
+            if (telephoneNumber == null)
                 return;
 
             VCardContent contact = output_contact;
@@ -195,7 +195,7 @@ namespace was.droidtransfer.features.contacts.io.csv
                 new TelDefinition
                 {
                     LocationType = location,
-                    TelephoneNumber = telephoneBase64,
+                    TelephoneNumber = telephoneNumber,
                     IsCell = isCell
                 });
         }
@@ -204,20 +204,20 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// Builds the address from five columns and adds it only if at least one of street, city,
         /// region, postal code or country is non-blank.
         /// </summary>
-        static void AddAddress(ref string[] output, int index_street, int index_city, int index_region, int index_postal_code, int index_country, VCardContent output_contact, Location location = Location.Home)
+        static void AddAddress(ref string[] fields, int streetIndex, int cityIndex, int regionIndex, int postalCodeIndex, int countryIndex, VCardContent output_contact, Location location = Location.Home)
         {
             var adrDefinition = new AdrDefinition(
                 string.Empty,
                 DeliveryTypeGeo.None,
                 DeliveryTypePhysical.None,
                 string.Empty,
-                CsvParser.GetFieldOrEmpty(ref output, index_city),
+                CsvParser.GetFieldOrEmpty(ref fields, cityIndex),
                 location,
                 string.Empty,
-                CsvParser.GetFieldOrEmpty(ref output, index_postal_code),
-                CsvParser.GetFieldOrEmpty(ref output, index_region),
-                CsvParser.GetFieldOrEmpty(ref output, index_street),
-                CsvParser.GetFieldOrEmpty(ref output, index_country)
+                CsvParser.GetFieldOrEmpty(ref fields, postalCodeIndex),
+                CsvParser.GetFieldOrEmpty(ref fields, regionIndex),
+                CsvParser.GetFieldOrEmpty(ref fields, streetIndex),
+                CsvParser.GetFieldOrEmpty(ref fields, countryIndex)
                 );
 
             // An all-blank address is discarded, so missing address columns never add an empty

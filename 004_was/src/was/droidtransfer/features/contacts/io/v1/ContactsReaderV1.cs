@@ -59,8 +59,8 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
 
     private async Task ParseContactBoxAsync(Int64 position, Int32 length, DataStream stream, CancellationToken cancellationToken)
     {
-        Int32 num = await stream.ReadInt32Async(cancellationToken);
-        ContactBox contact = new ContactBox(num, position, length);
+        Int32 id = await stream.ReadInt32Async(cancellationToken);
+        ContactBox contact = new ContactBox(id, position, length);
         // A repeated contact id makes the file invalid, rather than letting a later block silently
         // replace an earlier one.
         if (_contacts.ContainsKey(contact.Id))
@@ -71,20 +71,20 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         {
             // Each field is a four-character tag followed by an Int32 length; the absolute file
             // offset is passed so the string is decrypted against its real position in the file.
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             // A zero or negative length means the field has no payload, so the loop moves to the
             // next tag without reading or skipping anything.
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(18882))
+            if (tag == StringTable.Lookup(18882))
             {
                 // Only the last display name in a block is kept; repeated tags overwrite earlier
                 // values, unlike the list fields below, which accumulate.
                 contact.DisplayName = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18873))
+            else if (tag == StringTable.Lookup(18873))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
@@ -94,42 +94,42 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
                     contact.Organization = await ParseOrganizationAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken);
                 }
             }
-            else if (text == StringTable.Lookup(18876))
+            else if (tag == StringTable.Lookup(18876))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.PhoneNumbers.Add(await ParsePhoneNumberAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.Lookup(18837))
+            else if (tag == StringTable.Lookup(18837))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.EmailAddresses.Add(await ParseEmailAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.Lookup(18818))
+            else if (tag == StringTable.Lookup(18818))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.Addresses.Add(await ParseAddressAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.Lookup(18809))
+            else if (tag == StringTable.Lookup(18809))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.Websites.Add(await ParseWebsiteAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken));
                 }
             }
-            else if (text == StringTable.Lookup(18812))
+            else if (tag == StringTable.Lookup(18812))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
                     contact.Nickname = await ParseNicknameAsync((Int32)(position + stream.Position) - length, length, datastream, cancellationToken);
                 }
             }
-            else if (text == StringTable.Lookup(18803))
+            else if (tag == StringTable.Lookup(18803))
             {
                 contact.Note = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -149,32 +149,32 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         organization.LabelType = await stream.ReadInt32Async(cancellationToken);
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(19017))
+            if (tag == StringTable.Lookup(19017))
             {
                 organization.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(19020))
+            else if (tag == StringTable.Lookup(19020))
             {
                 organization.Company = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(19011))
+            else if (tag == StringTable.Lookup(19011))
             {
                 organization.Department = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18968))
+            else if (tag == StringTable.Lookup(18968))
             {
                 organization.JobDescription = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(19451))
+            else if (tag == StringTable.Lookup(19451))
             {
                 organization.OfficeLocation = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(19454))
+            else if (tag == StringTable.Lookup(19454))
             {
                 organization.Title = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -192,40 +192,40 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         address.LabelType = await stream.ReadInt32Async(cancellationToken);
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(18475))
+            if (tag == StringTable.Lookup(18475))
             {
                 address.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18478))
+            else if (tag == StringTable.Lookup(18478))
             {
                 address.Street = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18469))
+            else if (tag == StringTable.Lookup(18469))
             {
                 address.Neighborhood = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18456))
+            else if (tag == StringTable.Lookup(18456))
             {
                 address.City = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18463))
+            else if (tag == StringTable.Lookup(18463))
             {
                 address.Country = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18450))
+            else if (tag == StringTable.Lookup(18450))
             {
                 address.Region = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18930))
+            else if (tag == StringTable.Lookup(18930))
             {
                 address.PostCode = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18921))
+            else if (tag == StringTable.Lookup(18921))
             {
                 address.FullAddress = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -243,16 +243,16 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         nickname.LabelType = await stream.ReadInt32Async(cancellationToken);
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(18774))
+            if (tag == StringTable.Lookup(18774))
             {
                 nickname.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18765))
+            else if (tag == StringTable.Lookup(18765))
             {
                 nickname.Name = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -270,16 +270,16 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         phoneNumber.LabelType = await stream.ReadInt32Async(cancellationToken);
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(19141))
+            if (tag == StringTable.Lookup(19141))
             {
                 phoneNumber.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(19128))
+            else if (tag == StringTable.Lookup(19128))
             {
                 phoneNumber.Number = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -297,16 +297,16 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         email.LabelType = await stream.ReadInt32Async(cancellationToken);
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(22277))
+            if (tag == StringTable.Lookup(22277))
             {
                 email.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(20719))
+            else if (tag == StringTable.Lookup(20719))
             {
                 email.Address = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -324,16 +324,16 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         webSite.LabelType = await stream.ReadInt32Async(cancellationToken);
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(19135))
+            if (tag == StringTable.Lookup(19135))
             {
                 webSite.Label = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(19091))
+            else if (tag == StringTable.Lookup(19091))
             {
                 webSite.Url = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
@@ -483,24 +483,24 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
 
     private async Task ParseGroupBoxAsync(Int64 position, Int32 length, DataStream stream, CancellationToken cancellationToken)
     {
-        Int32 num = await stream.ReadInt32Async(cancellationToken);
-        ContactGroupBox contactGroup = new ContactGroupBox(num, position, length);
+        Int32 id = await stream.ReadInt32Async(cancellationToken);
+        ContactGroupBox contactGroup = new ContactGroupBox(id, position, length);
         if (_groups.ContainsKey(contactGroup.Id))
         {
             throw new InvalidDataException(StringTable.Lookup(18867));
         }
         while (!stream.IsAtEnd)
         {
-            String text = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
+            String tag = await ParseStringAsync(stream, 4, (Int32)(position + stream.Position), cancellationToken);
             if ((length = await stream.ReadInt32Async(cancellationToken)) <= 0)
             {
                 continue;
             }
-            if (text == StringTable.Lookup(18824))
+            if (tag == StringTable.Lookup(18824))
             {
                 contactGroup.DisplayName = await ParseStringAsync(stream, length, (Int32)(position + stream.Position), cancellationToken);
             }
-            else if (text == StringTable.Lookup(18831))
+            else if (tag == StringTable.Lookup(18831))
             {
                 using (DataStream datastream = await stream.ReadDataAsync(length, cancellationToken))
                 {
@@ -528,27 +528,27 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
         {
             return Enumerable.Empty<Int32>();
         }
-        Byte[] array = await ParseDataAsync(stream, (Int32)stream.Length, offset, cancellationToken);
+        Byte[] idBytes = await ParseDataAsync(stream, (Int32)stream.Length, offset, cancellationToken);
         // Ids are packed Int32 values, so any length not a multiple of four is corrupt; for
         // example 12 bytes give three ids.
-        if (array.Length % 4 != 0)
+        if (idBytes.Length % 4 != 0)
         {
             throw new InvalidDataException(StringTable.Lookup(18806));
         }
-        HashSet<Int32> hashSet = new HashSet<Int32>();
-        for (Int32 i = 0; i < array.Length / 4; i++)
+        HashSet<Int32> ids = new HashSet<Int32>();
+        for (Int32 i = 0; i < idBytes.Length / 4; i++)
         {
             // BitConverter uses the machine's byte order, so the packed ids are read in that
             // order.
-            Int32 num = BitConverter.ToInt32(array, i * 4);
+            Int32 id = BitConverter.ToInt32(idBytes, i * 4);
             // Ids of contacts not present are dropped, and the set removes duplicates, so a group
             // only lists contacts that can be read, each once.
-            if (_contacts.ContainsKey(num))
+            if (_contacts.ContainsKey(id))
             {
-                hashSet.Add(num);
+                ids.Add(id);
             }
         }
-        return hashSet;
+        return ids;
     }
 
     private static ContactGroup ToContactGroup(ContactGroupBox group)
@@ -616,17 +616,17 @@ internal sealed class ContactsReaderV1 : BackupReader, IContactReader, IDisposab
             {
                 return null;
             }
-            Byte[] array = new Byte[value.DataBox.Size];
+            Byte[] photoData = new Byte[value.DataBox.Size];
             // Photo bytes are read lazily from the backing stream, so the position change happens
             // under the lock to keep concurrent readers from moving the shared stream between seek
             // and read.
             _stream.Position = value.DataBox.Position;
-            await _stream.ReadAsync(array.AsMemory(0, value.DataBox.Size), cancellationToken);
+            await _stream.ReadAsync(photoData.AsMemory(0, value.DataBox.Size), cancellationToken);
             // The key is applied with the thumbnail's absolute file position, the same kind of
             // offset the parsers pass alongside each read, so the decryption appears to depend on
             // where the bytes sit in the file and not only on the bytes themselves.
-            _cryptoKey.Decrypt(ref array, (Int32)value.DataBox.Position);
-            return array;
+            _cryptoKey.Decrypt(ref photoData, (Int32)value.DataBox.Position);
+            return photoData;
         }
         catch (Exception e)
         {
