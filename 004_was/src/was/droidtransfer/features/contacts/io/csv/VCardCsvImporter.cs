@@ -159,13 +159,12 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// Appends one e-mail, always tagged Home, when the column yields a non-null value; the
         /// list is created on first use, so a contact without e-mails keeps Email as null.
         /// </summary>
-        static void AddEmail(ref string[] fields, int index, VCardContent output_contact)
+        static void AddEmail(ref string[] fields, int index, VCardContent contact)
         {
             string emailAddress = CsvParser.GetFieldOrNull(ref fields, index);
             if (emailAddress == null)
                 return;
 
-            VCardContent contact = output_contact;
             if (contact.Email == null)
                 contact.Email = new List<EmailDefinition>();
 
@@ -181,13 +180,12 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// Appends one phone with the given location and cell flag when the column yields a
         /// non-null value; Tel stays null until the first number is added.
         /// </summary>
-        static void AddTelephone(ref string[] fields, int index, VCardContent output_contact, Location location = Location.Home, bool isCell = false)
+        static void AddTelephone(ref string[] fields, int index, VCardContent contact, Location location = Location.Home, bool isCell = false)
         {
             string telephoneNumber = CsvParser.GetFieldOrNull(ref fields, index);
             if (telephoneNumber == null)
                 return;
 
-            VCardContent contact = output_contact;
             if (contact.Tel == null)
                 contact.Tel = new List<TelDefinition>();
 
@@ -204,7 +202,7 @@ namespace was.droidtransfer.features.contacts.io.csv
         /// Builds the address from five columns and adds it only if at least one of street, city,
         /// region, postal code or country is non-blank.
         /// </summary>
-        static void AddAddress(ref string[] fields, int streetIndex, int cityIndex, int regionIndex, int postalCodeIndex, int countryIndex, VCardContent output_contact, Location location = Location.Home)
+        static void AddAddress(ref string[] fields, int streetIndex, int cityIndex, int regionIndex, int postalCodeIndex, int countryIndex, VCardContent contact, Location location = Location.Home)
         {
             var adrDefinition = new AdrDefinition(
                 string.Empty,
@@ -231,7 +229,6 @@ namespace was.droidtransfer.features.contacts.io.csv
                 )
                 return;
 
-            VCardContent contact = output_contact;
             if (contact.Adr == null)
                 contact.Adr = new List<AdrDefinition>();
 
