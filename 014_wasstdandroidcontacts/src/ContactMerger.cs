@@ -9,122 +9,122 @@ namespace was.std.android.contacts
         /// Collapses entries sharing a name key into the first one seen, then refills the caller's
         /// list with the survivors only.
         /// </summary>
-        public static void MergeDuplicates(List<VCardContent> l_all_vcards)
+        public static void MergeDuplicates(List<VCardContent> contacts)
         {
-            if (l_all_vcards.Count == 0) return;
+            if (contacts.Count == 0) return;
 
-            Dictionary<string, VCardContent> dict_rmv = [];
-            foreach (var item in l_all_vcards)
+            Dictionary<string, VCardContent> survivors = [];
+            foreach (var item in contacts)
             {
-                string v_n_key = GetVCardName(item);
-                if (!dict_rmv.ContainsKey(v_n_key))
+                string nameKey = GetVCardName(item);
+                if (!survivors.ContainsKey(nameKey))
                 {
-                    dict_rmv.Add(v_n_key, item);
+                    survivors.Add(nameKey, item);
                     continue;
                 }
                 // A repeated entry is folded into the survivor only when it has no nicknames.
                 if (item.Nickname == null || item.Nickname.Count == 0)
                 {
-                    MergeVCard(item, dict_rmv[v_n_key]);
+                    MergeVCard(item, survivors[nameKey]);
                 }
             }
-            l_all_vcards.Clear();
-            l_all_vcards.AddRange(dict_rmv.Values);
+            contacts.Clear();
+            contacts.AddRange(survivors.Values);
         }
 
         static string GetVCardName(VCardContent item)
         {
             // The key is the lowercased given name followed by the family name, e.g. "Ann" + "Lee"
             // gives "annlee".
-            var v_n_key = (string.IsNullOrWhiteSpace(item.N.GivenName) ? string.Empty : item.N.GivenName.ToLower())
+            var nameKey = (string.IsNullOrWhiteSpace(item.N.GivenName) ? string.Empty : item.N.GivenName.ToLower())
                             + (string.IsNullOrWhiteSpace(item.N.FamilyName) ? string.Empty : item.N.FamilyName.ToLower());
-            if (string.IsNullOrWhiteSpace(v_n_key))
+            if (string.IsNullOrWhiteSpace(nameKey))
             {
                 if (item.Nickname != null && item.Nickname.Count > 0 && item.Nickname[0] != null && !string.IsNullOrWhiteSpace(item.Nickname[0]))
-                    v_n_key = item.Nickname[0].ToLower();
+                    nameKey = item.Nickname[0].ToLower();
                 else
-                    v_n_key = DateTime.Now.Ticks.ToString();
+                    nameKey = DateTime.Now.Ticks.ToString();
             }
             // Whitespace is stripped so that "Ann Lee" and "AnnLee" produce the same key.
-            return new string([.. v_n_key.Where(a => !char.IsWhiteSpace(a))]);
+            return new string([.. nameKey.Where(a => !char.IsWhiteSpace(a))]);
         }
 
-        static void MergeVCard(VCardContent v_item, VCardContent v_dict)
+        static void MergeVCard(VCardContent duplicate, VCardContent survivor)
         {
-            MergeVCardTels(v_item, v_dict);
-            MergeVCardAdrs(v_item, v_dict);
-            MergeVCardEmails(v_item, v_dict);
-            MergeVCardNickName(v_item, v_dict);
-            MergeVCardOther(v_item, v_dict);
+            MergeVCardTels(duplicate, survivor);
+            MergeVCardAdrs(duplicate, survivor);
+            MergeVCardEmails(duplicate, survivor);
+            MergeVCardNickName(duplicate, survivor);
+            MergeVCardOther(duplicate, survivor);
         }
 
         /// <summary>
         /// Appends the items of inv that are not already present by IEquatable equality, then
         /// always empties inv.
         /// </summary>
-        static void MergeItems<T>(List<T> inv, List<T> inv_dict) where T : IEquatable<T>
+        static void MergeItems<T>(List<T> inv, List<T> target) where T : IEquatable<T>
         {
             if (inv == null || inv.Count == 0) return;
-            if (inv_dict == null) inv_dict = [];
+            if (target == null) target = [];
 
             try
             {
                 // An empty target takes everything as is, so duplicates within inv itself stay at
                 // this step.
-                if (inv_dict.Count == 0)
+                if (target.Count == 0)
                 {
-                    inv_dict.AddRange(inv);
+                    target.AddRange(inv);
                     return;
                 }
                 foreach (var item in inv)
                 {
-                    if (inv_dict.Any(i => i.Equals(item))) continue;
-                    inv_dict.Add(item);
+                    if (target.Any(i => i.Equals(item))) continue;
+                    target.Add(item);
                 }
             }
             finally { inv.Clear(); }
         }
 
-        static void MergeVCardTels(VCardContent v_item, VCardContent v_dict)
+        static void MergeVCardTels(VCardContent duplicate, VCardContent survivor)
         {
-            if (v_item.Tel == null || v_item.Tel.Count == 0) return;
+            if (duplicate.Tel == null || duplicate.Tel.Count == 0) return;
             // The ??= stores the new list on the survivor first, so the merge writes into the
             // survivor's own list.
-            MergeItems(v_item.Tel, v_dict.Tel ??= new List<TelDefinition>());
-            v_item.Tel = null;
+            MergeItems(duplicate.Tel, survivor.Tel ??= new List<TelDefinition>());
+            duplicate.Tel = null;
         }
 
-        static void MergeVCardAdrs(VCardContent v_item, VCardContent v_dict)
+        static void MergeVCardAdrs(VCardContent duplicate, VCardContent survivor)
         {
-            if (v_item.Adr == null || v_item.Adr.Count == 0) return;
-            MergeItems(v_item.Adr, v_dict.Adr ??= new List<AdrDefinition>());
-            v_item.Adr = null;
+            if (duplicate.Adr == null || duplicate.Adr.Count == 0) return;
+            MergeItems(duplicate.Adr, survivor.Adr ??= new List<AdrDefinition>());
+            duplicate.Adr = null;
         }
 
-        static void MergeVCardEmails(VCardContent v_item, VCardContent v_dict)
+        static void MergeVCardEmails(VCardContent duplicate, VCardContent survivor)
         {
-            if (v_item.Email == null || v_item.Email.Count == 0) return;
-            MergeItems(v_item.Email, v_dict.Email ??= new List<EmailDefinition>());
-            v_item.Email = null;
+            if (duplicate.Email == null || duplicate.Email.Count == 0) return;
+            MergeItems(duplicate.Email, survivor.Email ??= new List<EmailDefinition>());
+            duplicate.Email = null;
         }
 
-        static void MergeVCardNickName(VCardContent v_item, VCardContent v_dict)
+        static void MergeVCardNickName(VCardContent duplicate, VCardContent survivor)
         {
-            if (v_item.Nickname == null || v_item.Nickname.Count == 0) return;
-            MergeItems(v_item.Nickname, v_dict.Nickname ??= new List<string>());
-            v_item.Nickname = null;
+            if (duplicate.Nickname == null || duplicate.Nickname.Count == 0) return;
+            MergeItems(duplicate.Nickname, survivor.Nickname ??= new List<string>());
+            duplicate.Nickname = null;
         }
 
-        static void MergeVCardOther(VCardContent v_item, VCardContent v_dict)
+        static void MergeVCardOther(VCardContent duplicate, VCardContent survivor)
         {
             // Revision, PictureData and AndroidCustomFields are taken only when the survivor's value is
             // zero, null or empty.
-            if (string.IsNullOrEmpty(v_dict.Revision) && !string.IsNullOrEmpty(v_item.Revision)) v_dict.Revision = v_item.Revision;
-            if (v_dict.PictureData == null && v_item.PictureData != null) v_dict.PictureData = v_item.PictureData;
+            if (string.IsNullOrEmpty(survivor.Revision) && !string.IsNullOrEmpty(duplicate.Revision)) survivor.Revision = duplicate.Revision;
+            if (survivor.PictureData == null && duplicate.PictureData != null) survivor.PictureData = duplicate.PictureData;
             // Distinct sounds are joined with ';', e.g. "a.wav" then "b.wav" gives "a.wav;b.wav";
             // a case-insensitive match is skipped.
-            if (!string.IsNullOrEmpty(v_item.Sound) && !string.Equals(v_item.Sound, v_dict.Sound, StringComparison.OrdinalIgnoreCase)) v_dict.Sound = string.IsNullOrEmpty(v_dict.Sound) ? v_item.Sound : $"{v_dict.Sound};{v_item.Sound}";
-            if (!string.IsNullOrEmpty(v_item.AndroidCustomFields) && string.IsNullOrEmpty(v_dict.AndroidCustomFields)) v_dict.AndroidCustomFields = v_item.AndroidCustomFields;
+            if (!string.IsNullOrEmpty(duplicate.Sound) && !string.Equals(duplicate.Sound, survivor.Sound, StringComparison.OrdinalIgnoreCase)) survivor.Sound = string.IsNullOrEmpty(survivor.Sound) ? duplicate.Sound : $"{survivor.Sound};{duplicate.Sound}";
+            if (!string.IsNullOrEmpty(duplicate.AndroidCustomFields) && string.IsNullOrEmpty(survivor.AndroidCustomFields)) survivor.AndroidCustomFields = duplicate.AndroidCustomFields;
         }
     }
 }

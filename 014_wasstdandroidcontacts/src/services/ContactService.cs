@@ -32,74 +32,74 @@ namespace was.std.android.contacts.services
         /// Removes repeated phones, emails and addresses within one contact; null lists are
         /// skipped.
         /// </summary>
-        public static void ProcessAllDefinitions(VCardContent v_item)
+        public static void ProcessAllDefinitions(VCardContent contact)
         {
-            if (v_item.Tel != null)
-                NormalizeTelDefinitionList(v_item.Tel);
-            if (v_item.Email != null)
-                NormalizeEmailDefinitionList(v_item.Email);
-            if (v_item.Adr != null)
-                NormalizeAdrDefinitionList(v_item.Adr);
+            if (contact.Tel != null)
+                NormalizeTelDefinitionList(contact.Tel);
+            if (contact.Email != null)
+                NormalizeEmailDefinitionList(contact.Email);
+            if (contact.Adr != null)
+                NormalizeAdrDefinitionList(contact.Adr);
         }
 
-        private static void NormalizeTelDefinitionList(List<TelDefinition> v_list)
+        private static void NormalizeTelDefinitionList(List<TelDefinition> definitions)
         {
             // Zero or one item cannot contain a repeat.
-            if (v_list.Count < 2)
+            if (definitions.Count < 2)
                 return;
 
             // Holds the items kept so far, so the first occurrence wins and later matches are
-            // removed from v_list in place.
-            List<TelDefinition> v_new_list = new(v_list.Count);
-            for (int i = 0; i < v_list.Count; ++i)
+            // removed from definitions in place.
+            List<TelDefinition> kept = new(definitions.Count);
+            for (int i = 0; i < definitions.Count; ++i)
             {
-                var v_item = v_list[i];
-                if (v_new_list.Find((a) => ContactsService.NumberStringsAreEqual(a.TelephoneNumber, v_item.TelephoneNumber)) != null)
+                var definition = definitions[i];
+                if (kept.Find((a) => ContactsService.NumberStringsAreEqual(a.TelephoneNumber, definition.TelephoneNumber)) != null)
                 {
                     // The decrement makes the loop revisit the index now held by the next item
                     // after the removal shifts it.
-                    v_list.RemoveAt(i--);
+                    definitions.RemoveAt(i--);
                     continue;
                 }
-                v_new_list.Add(v_item);
+                kept.Add(definition);
             }
             return;
         }
 
-        private static void NormalizeEmailDefinitionList(List<EmailDefinition> v_list)
+        private static void NormalizeEmailDefinitionList(List<EmailDefinition> definitions)
         {
-            if (v_list.Count < 2)
+            if (definitions.Count < 2)
                 return;
 
-            List<EmailDefinition> v_new_list = new(v_list.Count);
-            for (int i = 0; i < v_list.Count; ++i)
+            List<EmailDefinition> kept = new(definitions.Count);
+            for (int i = 0; i < definitions.Count; ++i)
             {
-                var v_item = v_list[i];
-                if (v_new_list.Find((a) => string.Equals(a.EmailAddress, v_item.EmailAddress, StringComparison.OrdinalIgnoreCase)) != null)
+                var definition = definitions[i];
+                if (kept.Find((a) => string.Equals(a.EmailAddress, definition.EmailAddress, StringComparison.OrdinalIgnoreCase)) != null)
                 {
-                    v_list.RemoveAt(i--);
+                    definitions.RemoveAt(i--);
                     continue;
                 }
-                v_new_list.Add(v_item);
+                kept.Add(definition);
             }
             return;
         }
 
-        private static void NormalizeAdrDefinitionList(List<AdrDefinition> v_list)
+        private static void NormalizeAdrDefinitionList(List<AdrDefinition> definitions)
         {
-            if (v_list.Count < 2)
+            if (definitions.Count < 2)
                 return;
 
-            List<AdrDefinition> v_new_list = new(v_list.Count);
-            for (int i = 0; i < v_list.Count; ++i)
+            List<AdrDefinition> kept = new(definitions.Count);
+            for (int i = 0; i < definitions.Count; ++i)
             {
-                var v_item = v_list[i];
-                if (v_new_list.Find((a) => IsAdrEqual(a, v_item)) != null)
+                var definition = definitions[i];
+                if (kept.Find((a) => IsAdrEqual(a, definition)) != null)
                 {
-                    v_list.RemoveAt(i--);
+                    definitions.RemoveAt(i--);
                     continue;
                 }
-                v_new_list.Add(v_item);
+                kept.Add(definition);
             }
             return;
         }
