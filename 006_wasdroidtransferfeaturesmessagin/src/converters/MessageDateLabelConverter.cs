@@ -74,9 +74,8 @@ namespace was.droidtransfer.features.messaging.converters
     }
 
     /// <summary>
-    /// The label formats and separators the date label is built from. The first commit gives the values of
-    /// Label_0094 and Template_0113 beside their uses; the other three are not in it, so their values here are
-    /// placeholders.
+    /// The label formats and separators the date label is built from. The values of Label_0094 and
+    /// Template_0113 stand beside their uses; the other three are placeholders.
     /// </summary>
     internal static class Wz
     {
