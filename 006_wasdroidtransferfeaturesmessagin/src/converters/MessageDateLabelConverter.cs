@@ -22,30 +22,30 @@ namespace was.droidtransfer.features.messaging.converters
                     // With no participant, the label falls back to date and time only.
                     if (participant is null)
                     {
-                        return $"{prefix}{string.Format(Wz.Label_0094 /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                        return $"{prefix}{string.Format(DateLabelFormats.DateAtTime /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
                     }
 
                     // Prefers the display name, appending the contact name when the setting allows
                     // it and the two differ; with no display name, the contact name alone is used,
                     // else null.
-                    var displayName = !string.IsNullOrWhiteSpace(participant.Name) ? (!MessagingSettingsPage.ShowContactAddress || string.IsNullOrWhiteSpace(participant.Address) || participant.Name == participant.Address) ? participant.Name : participant.Name + Wz.Literal_0070 + participant.Address + Wz.Literal_0039 : (!string.IsNullOrWhiteSpace(participant.Address)) ? participant.Address : null;
+                    var displayName = !string.IsNullOrWhiteSpace(participant.Name) ? (!MessagingSettingsPage.ShowContactAddress || string.IsNullOrWhiteSpace(participant.Address) || participant.Name == participant.Address) ? participant.Name : participant.Name + DateLabelFormats.AddressOpening + participant.Address + DateLabelFormats.AddressClosing : (!string.IsNullOrWhiteSpace(participant.Address)) ? participant.Address : null;
 
                     if (displayName is null)
                     {
-                        return $"{prefix}{string.Format(Wz.Label_0094 /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                        return $"{prefix}{string.Format(DateLabelFormats.DateAtTime /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
                     }
 
-                    return $"{prefix}{string.Format(Wz.Template_0113 /* "{0} at {1} from {2}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString(), displayName)}";
+                    return $"{prefix}{string.Format(DateLabelFormats.DateAtTimeFromSender /* "{0} at {1} from {2}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString(), displayName)}";
                 // Transmit, status and any other direction all use the owner-side format.
                 default:
                     var label = MessagingSettingsPage.CustomDetailStringForSentMessages;
 
                     if (label != null)
                     {
-                        return $"{prefix}{label}{StringResources.GetString(14655)}{string.Format(Wz.Label_0091, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                        return $"{prefix}{label}{StringResources.GetString(14655)}{string.Format(DateLabelFormats.SentDateAtTime, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
                     }
 
-                    return $"{prefix}{string.Format(Wz.Label_0091, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                    return $"{prefix}{string.Format(DateLabelFormats.SentDateAtTime, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
             }
         }
 
@@ -74,15 +74,15 @@ namespace was.droidtransfer.features.messaging.converters
     }
 
     /// <summary>
-    /// The label formats and separators the date label is built from. The values of Label_0094 and
-    /// Template_0113 stand beside their uses; the other three are placeholders.
+    /// The label formats and separators the date label is built from. The values of DateAtTime and
+    /// DateAtTimeFromSender stand beside their uses; the other three are placeholders.
     /// </summary>
-    internal static class Wz
+    internal static class DateLabelFormats
     {
-        internal const string Label_0094 = "{0} at {1}";
-        internal const string Template_0113 = "{0} at {1} from {2}";
-        internal const string Label_0091 = "{0} at {1}";
-        internal const string Literal_0070 = " (";
-        internal const string Literal_0039 = ")";
+        internal const string DateAtTime = "{0} at {1}";
+        internal const string DateAtTimeFromSender = "{0} at {1} from {2}";
+        internal const string SentDateAtTime = "{0} at {1}";
+        internal const string AddressOpening = " (";
+        internal const string AddressClosing = ")";
     }
 }
