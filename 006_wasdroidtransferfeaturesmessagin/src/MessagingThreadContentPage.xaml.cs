@@ -208,7 +208,7 @@ public sealed partial class MessagingThreadContentPage : Page, INotifyPropertyCh
                 return new MessagePreviewImage(content);
             case MessageContentType.Video:
                 var targetFilePath = await StorageFileHelper.CreateFileAndGetPathAsync(content.FileName);
-                return targetFilePath is null ? null : new MessagePreviewImage2(content, targetFilePath);
+                return targetFilePath is null ? null : new MessageFilePreviewImage(content, targetFilePath);
             default:
                 return null;
         }

@@ -9,10 +9,10 @@ namespace was.droidtransfer.features.messaging.data
     /// Wraps one message attachment for preview, downloading it to a fixed target path on demand
     /// and forwarding the content's download progress as its own.
     /// </summary>
-    sealed class MessagePreviewImage2 : IPreviewImage, IReportProgress
+    sealed class MessageFilePreviewImage : IPreviewImage, IReportProgress
     {
         public event ProgressEventHandler Progressed;
-        const string Literal_0314 /* "Unsupported file type." */ = "Unsupported file type.";
+        const string UnsupportedFileTypeText /* "Unsupported file type." */ = "Unsupported file type.";
         readonly IMessageContent MessageContent;
         readonly string TargetFilePath;
         public DateTime? FileDate { get; }
@@ -22,7 +22,7 @@ namespace was.droidtransfer.features.messaging.data
         public bool IsVideo { get; }
         public string ErrorText { get; private set; }
 
-        public MessagePreviewImage2(IMessageContent fileContent, string targetFilePath)
+        public MessageFilePreviewImage(IMessageContent fileContent, string targetFilePath)
         {
             MessageContent = fileContent;
             TargetFilePath = targetFilePath;
@@ -51,7 +51,7 @@ namespace was.droidtransfer.features.messaging.data
                     if (!MediaFileExtensions.IsSupportedVideoExtension(Path.GetExtension(fileContent.FileName)))
                     {
                         IsVideo = false;
-                        ErrorText = Literal_0314 /* "Unsupported file type." */;
+                        ErrorText = UnsupportedFileTypeText /* "Unsupported file type." */;
                         return;
                     }
 
@@ -65,7 +65,7 @@ namespace was.droidtransfer.features.messaging.data
 
                 if (!MediaFileExtensions.IsSupportedImageExtension(Path.GetExtension(fileContent.FileName)))
                 {
-                    ErrorText = Literal_0314 /* "Unsupported file type." */;
+                    ErrorText = UnsupportedFileTypeText /* "Unsupported file type." */;
                 }
 
                 return;
@@ -74,7 +74,7 @@ namespace was.droidtransfer.features.messaging.data
             /*
              * Unsupported file type (not media or video)
              */
-            ErrorText = Literal_0314 /* "Unsupported file type." */;
+            ErrorText = UnsupportedFileTypeText /* "Unsupported file type." */;
         }
 
         /// <summary>
