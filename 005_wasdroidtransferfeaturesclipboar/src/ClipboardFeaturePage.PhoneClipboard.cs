@@ -149,15 +149,15 @@ public sealed partial class ClipboardFeaturePage
         }
         else
         {
-            var cbc = Clipboard.GetContent();
+            var content = Clipboard.GetContent();
             // Enterprise data protection can block clipboard access; anything but Allowed aborts
             // silently.
-            if (cbc == null || (await cbc.RequestAccessAsync() != ProtectionPolicyEvaluationResult.Allowed))
+            if (content == null || (await content.RequestAccessAsync() != ProtectionPolicyEvaluationResult.Allowed))
                 return;
-            var hasText = cbc.AvailableFormats.Contains(StandardDataFormats.Text);
+            var hasText = content.AvailableFormats.Contains(StandardDataFormats.Text);
             if (hasText)
             {
-                text = await cbc.GetTextAsync();
+                text = await content.GetTextAsync();
                 hasText = text != null;
             }
 
@@ -166,12 +166,12 @@ public sealed partial class ClipboardFeaturePage
             {
                 return;
             }
-            if (cbc.AvailableFormats.Contains(StandardDataFormats.Html))
+            if (content.AvailableFormats.Contains(StandardDataFormats.Html))
             {
-                var ct = await cbc.GetHtmlFormatAsync();
-                hasText = ct != null;
-                if (hasText && !string.IsNullOrWhiteSpace(ct))
-                    html = GetHtmlFragment(ct);
+                var htmlFormat = await content.GetHtmlFormatAsync();
+                hasText = htmlFormat != null;
+                if (hasText && !string.IsNullOrWhiteSpace(htmlFormat))
+                    html = GetHtmlFragment(htmlFormat);
             }
         }
 

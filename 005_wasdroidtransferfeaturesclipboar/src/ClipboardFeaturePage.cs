@@ -269,16 +269,16 @@ namespace was.droidtransfer.features.clipboard
                 {
                     if (e.CopyStatus == ECopyStatus.OK)
                     {
-                        var ccsender = sender as ClipboardExportWorker;
+                        var worker = sender as ClipboardExportWorker;
                         if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
                         {
                             var dialog = new CopyCompleteContentDialog(XamlRoot, false)
                             {
                                 DestinationSaveLocation = e.DestinationPath,
                             };
-                            if (ccsender != null)
+                            if (worker != null)
                             {
-                                var msg = FeaturePage.CreateCopyCompleteMessage(ccsender, Strings.ClipboardItem, Strings.ClipboardItems);
+                                var msg = FeaturePage.CreateCopyCompleteMessage(worker, Strings.ClipboardItem, Strings.ClipboardItems);
                                 if (msg != null)
                                     dialog.CopyCompleteMessage = msg;
                             }
@@ -287,7 +287,7 @@ namespace was.droidtransfer.features.clipboard
 
                         // A rating request is made only for a completed copy with at least one
                         // success and no failures.
-                        if (e.CopyStatus != ECopyStatus.Cancelled && ccsender != null && ccsender.SuccessCount > 0 && ccsender.FailureCount == 0)
+                        if (e.CopyStatus != ECopyStatus.Cancelled && worker != null && worker.SuccessCount > 0 && worker.FailureCount == 0)
                         {
                             await StoreRatings.RequestUserRatingAsync();
                         }
@@ -465,9 +465,9 @@ namespace was.droidtransfer.features.clipboard
         {
             // Selection is mirrored into each item's own check state; items whose container is not
             // realised are skipped.
-            foreach (var removed in e.AddedItems.OfType<ClipboardData>())
+            foreach (var added in e.AddedItems.OfType<ClipboardData>())
             {
-                var listViewItem = ClipboardListView.ContainerFromItem(removed) as ListViewItem;
+                var listViewItem = ClipboardListView.ContainerFromItem(added) as ListViewItem;
                 if (listViewItem == null)
                     continue;
                 var dataItem = listViewItem.ContentTemplateRoot as ClipboardDataListViewItem;

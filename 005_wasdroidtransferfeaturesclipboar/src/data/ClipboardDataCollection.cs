@@ -63,14 +63,14 @@ public class ClipboardDataCollection : IEnumerable<IGrouping<ClipboardDataGroupT
     }
     public bool Remove(ClipboardData data)
     {
-        var rlt = _collection.Remove(data);
-        if (rlt)
+        var removed = _collection.Remove(data);
+        if (removed)
         {
             CollectionChanged?.Invoke(this,
                 new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, data));
         }
 
-        return rlt;
+        return removed;
     }
 
     public void ClearAll()

@@ -18,7 +18,7 @@ namespace was.droidtransfer.features.clipboard.export {
         }
 
         internal Task ExportAsync(string path) {
-            ClipboardData? d = null;
+            ClipboardData? item = null;
 
             async Task CopyItems() {
                 // An empty or blank path raises only an item error and returns early, so no
@@ -42,7 +42,7 @@ namespace was.droidtransfer.features.clipboard.export {
                             // Incremented before dequeuing, so ItemIndex is 1-based; the second of
                             // five items reports 2 of 5.
                             NumberOfItemsCopied++;
-                            d = ItemQueue.Dequeue();
+                            item = ItemQueue.Dequeue();
 
                             CopyEventArgs e = new(path) {
                                 MaximumItemIndex = TotalItemCount,
@@ -58,16 +58,16 @@ namespace was.droidtransfer.features.clipboard.export {
                                 break;
                             }
 
-                            string fn = isSingleItemCopy ? Path.GetFileName(path) : BuildFileName(d);
+                            string fileName = isSingleItemCopy ? Path.GetFileName(path) : BuildFileName(item);
 
                             // A single item always overwrites because the exact file name came
                             // from the caller; batch items overwrite only when the user setting
                             // allows it.
-                            string? safeSavePath = FileSystemUtilities.GetSafeSavePath(isSingleItemCopy ? (Path.GetDirectoryName(path) ?? path) : path, fn, isSingleItemCopy || SettingsCopyToPCPage.OverwriteExistingFiles);
+                            string? safeSavePath = FileSystemUtilities.GetSafeSavePath(isSingleItemCopy ? (Path.GetDirectoryName(path) ?? path) : path, fileName, isSingleItemCopy || SettingsCopyToPCPage.OverwriteExistingFiles);
 
                             using (FileStream fileStream = new(safeSavePath, FileMode.Create, FileAccess.Write, FileShare.Read, 4096, true)) {
                                 using (StreamWriter writer = new(fileStream, System.Text.Encoding.UTF8)) {
-                                    await writer.WriteAsync(GetClipboardText(d));
+                                    await writer.WriteAsync(GetClipboardText(item));
 
                                     // Checked after writing but before the writer is disposed, so
                                     // this confirms that the file exists, not that its content was
