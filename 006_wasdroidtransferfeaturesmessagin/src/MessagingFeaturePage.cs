@@ -582,7 +582,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             // Trial mode is forwarded so the worker can apply its own limits.
             var isTrialMode = !DetermineLicenseValid();
 
-            var op = new MessagingExportOptions(androidClient, operationStartTime)
+            var options = new MessagingExportOptions(androidClient, operationStartTime)
             {
                 AllowsOverwrite = SettingsCopyToPCPage.OverwriteExistingFiles,
                 Format = exportFormat,
@@ -593,7 +593,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                 FileName = exportedFileName
             };
 
-            CopyExportSettings(op);
+            CopyExportSettings(options);
 
             // When the thread view has finished loading and shows messages, the already loaded
             // thread is handed to the worker.
@@ -603,7 +603,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
                 if (selectedThread is not null && selectedThread.Messages.Count > 0)
                 {
-                    op.CachedMessageThread = selectedThread;
+                    options.CachedMessageThread = selectedThread;
                 }
             }
 
@@ -625,7 +625,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             // If the device disconnects mid-export, the worker is cancelled. The handler is
             // removed in the finally block so it cannot act on a later export.
             androidClient.OnDeviceConnectionLostEvent += AndroidClient_OnDeviceConnectionLost;
-            op.DirectoryPath = directoryPath;
+            options.DirectoryPath = directoryPath;
 
             try
             {
@@ -636,7 +636,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
                     await androidClient.SendAsync(new AndroidRequest(Opt_SetFlagThreadRunning_Key, new object[] { Some_MessagingExportWorker_Thread_Active_Key, true }));
                 }
 
-                await MessagingExportWorker.ExportAsync(directoryPath, MessagesRetriever, op);
+                await MessagingExportWorker.ExportAsync(directoryPath, MessagesRetriever, options);
             }
             finally
             {
@@ -774,7 +774,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
         // Printing exports HTML into the app's temporary folder and always overwrites, so repeated
         // prints reuse the same file.
-        var op = new MessagingExportOptions(AndroidClient)
+        var options = new MessagingExportOptions(AndroidClient)
         {
             AllowsOverwrite = true,
             Format = MessagingExportFormat.HTML,
@@ -785,7 +785,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             FileName = StringResources.GetString(30508)
         };
 
-        CopyExportSettings(op);
+        CopyExportSettings(options);
 
         if (FindName(StringResources.GetString(30633)) is MessagingThreadContentPage threadPage && !threadPage.IsLoading)
         {
@@ -793,7 +793,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
 
             if (selectedThread is not null && selectedThread.Messages.Count > 0)
             {
-                op.CachedMessageThread = selectedThread;
+                options.CachedMessageThread = selectedThread;
             }
         }
 
@@ -814,7 +814,7 @@ public partial class MessagingFeaturePage : FeaturePage, INotifyPropertyChanged
             }
 
             // The trace below records Complete whenever the copy returns without throwing.
-            await MessagingExportWorker.ExportAsync(exportTempFolder, MessagesRetriever, op);
+            await MessagingExportWorker.ExportAsync(exportTempFolder, MessagesRetriever, options);
 
             ApplicationInsights.TrackTrace(MessagingPage_InitiatePrint_Print_Key, SeverityLevel.Information, new Dictionary<string, string>
             {

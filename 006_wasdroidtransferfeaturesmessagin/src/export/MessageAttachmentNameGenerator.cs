@@ -27,12 +27,12 @@ namespace was.droidtransfer.features.messaging.export
                 return increment.ToString("0000");
             }
 
-            var md = MessageDetail;
-            var dt = md?.Date ?? default;
+            var detail = MessageDetail;
+            var date = detail?.Date ?? default;
 
             // With a known date the name becomes, for example, "0003. IMG_20240115_093012"; a
             // missing detail or default date falls back to the bare counter.
-            return dt != default ? $"{increment:0000}. IMG_{dt:yyyyMMdd_HHmmss}" : increment.ToString("0000");
+            return date != default ? $"{increment:0000}. IMG_{date:yyyyMMdd_HHmmss}" : increment.ToString("0000");
         }
         #endregion
     }

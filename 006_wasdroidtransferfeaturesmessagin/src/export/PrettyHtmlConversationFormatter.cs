@@ -92,34 +92,34 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
             }
             else if (thread.HasAttachments)
             {
-                string value = Path.GetFileNameWithoutExtension(savePath);
-                string text = value + global::StringResources.GetString(20545) + MediaFolderSuffix;
+                string baseName = Path.GetFileNameWithoutExtension(savePath);
+                string mediaFolderName = baseName + global::StringResources.GetString(20545) + MediaFolderSuffix;
                 // If the combined path would pass 247 characters, the folder name is cut to the
                 // first three characters of the file name. For example, "Family chat" becomes
                 // "Fam". Names of three or fewer characters are only trimmed.
-                if (Path.Combine(directoryInfo.FullName + Path.DirectorySeparatorChar, text).Length > 247)
+                if (Path.Combine(directoryInfo.FullName + Path.DirectorySeparatorChar, mediaFolderName).Length > 247)
                 {
-                    if (value.Length <= 3)
+                    if (baseName.Length <= 3)
                     {
-                        text = (value + global::StringResources.GetString(20545) + MediaFolderSuffix).Trim();
+                        mediaFolderName = (baseName + global::StringResources.GetString(20545) + MediaFolderSuffix).Trim();
                     }
-                    else if (value.Length > 3)
+                    else if (baseName.Length > 3)
                     {
-                        text = (Path.GetFileNameWithoutExtension(savePath).Substring(0, 3).Trim() + global::StringResources.GetString(20545) + MediaFolderSuffix).Trim();
+                        mediaFolderName = (Path.GetFileNameWithoutExtension(savePath).Substring(0, 3).Trim() + global::StringResources.GetString(20545) + MediaFolderSuffix).Trim();
                     }
                 }
                 // This is checked before CreateSubdirectory, because afterwards the folder always
                 // exists and a new folder could not be told apart from one that already existed.
-                if (!Directory.Exists(Path.Combine(directoryInfo.FullName, text)))
+                if (!Directory.Exists(Path.Combine(directoryInfo.FullName, mediaFolderName)))
                 {
                     directoryIsNew = true;
                 }
-                DirectoryInfo directoryInfo2 = directoryInfo.CreateSubdirectory(text);
-                if (!directoryInfo2.Exists)
+                DirectoryInfo mediaDirectory = directoryInfo.CreateSubdirectory(mediaFolderName);
+                if (!mediaDirectory.Exists)
                 {
-                    directoryInfo2.Create();
+                    mediaDirectory.Create();
                 }
-                options.MediaExportPath = directoryInfo2.FullName;
+                options.MediaExportPath = mediaDirectory.FullName;
             }
             using StreamWriter streamWriter = new StreamWriter(savePath, false, Encoding.UTF8)
             {
@@ -192,28 +192,28 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
     {
         cancellationToken.ThrowIfCancellationRequested();
         IMessageConversation conversation = thread.Conversation;
-        double val;
+        double fontScale;
         // Font scale by size: Smallest 0.8, Small 0.9, Medium 1.0, Large 1.2, Largest 1.5. Unknown
         // values fall back to 1.0.
         switch (options.FontSizeStyle)
         {
             case MessageFontSizeStyle.Smallest:
-                val = 0.8;
+                fontScale = 0.8;
                 break;
             case MessageFontSizeStyle.Small:
-                val = 0.9;
+                fontScale = 0.9;
                 break;
             case MessageFontSizeStyle.Medium:
-                val = 1.0;
+                fontScale = 1.0;
                 break;
             case MessageFontSizeStyle.Large:
-                val = 1.2;
+                fontScale = 1.2;
                 break;
             case MessageFontSizeStyle.Largest:
-                val = 1.5;
+                fontScale = 1.5;
                 break;
             default:
-                val = 1.0;
+                fontScale = 1.0;
                 break;
         }
         await writer.WriteLineAsync(global::StringResources.GetString(21516));
@@ -225,7 +225,7 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
         await writer.WriteLineAsync(global::StringResources.GetString(23212));
         // Invariant formatting keeps the decimal point as "." under every culture. The scale 0.8
         // is written as 0.8, not 0,8.
-        await writer.WriteLineAsync(FormattableString.Invariant(FormattableStringFactory.Create(global::StringResources.GetString(23370), val)));
+        await writer.WriteLineAsync(FormattableString.Invariant(FormattableStringFactory.Create(global::StringResources.GetString(23370), fontScale)));
         await writer.WriteLineAsync(global::StringResources.GetString(23307));
         await writer.WriteLineAsync(global::StringResources.GetString(23539));
         await writer.WriteLineAsync(global::StringResources.GetString(22634));
@@ -353,14 +353,14 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
         await writer.FlushAsync(cancellationToken);
     }
 
-    private static async Task WriteMessagesAsync(StreamWriter writer, List<IMessageDetail> date, MessagingExportOptions options, CancellationToken cancellationToken)
+    private static async Task WriteMessagesAsync(StreamWriter writer, List<IMessageDetail> messages, MessagingExportOptions options, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
         // Date separators are dropped before anything is counted or
         // sorted.
-        date = date.Where((IMessageDetail c) => !c.IsDateSeparator).ToList();
+        messages = messages.Where((IMessageDetail c) => !c.IsDateSeparator).ToList();
         // An empty list writes a placeholder block and no date headings.
-        if (date.Count == 0)
+        if (messages.Count == 0)
         {
             await writer.WriteLineAsync(global::StringResources.GetString(11279));
             await writer.WriteLineAsync(global::StringResources.GetString(11463) + Messages.MessagingExport_NoCommunicationsFoundInThread + global::StringResources.GetString(11506));
@@ -372,17 +372,17 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
         // example, dates 3, 3, 1, 2 find 1 first, so they become 3, 3, 2, 1. When all timestamps
         // are equal, nothing is sorted. List.Sort is not stable, so messages that share a
         // timestamp may swap places.
-        for (int i = 1; i < date.Count; i++)
+        for (int i = 1; i < messages.Count; i++)
         {
-            if (date[0].Date != date[i].Date)
+            if (messages[0].Date != messages[i].Date)
             {
-                if (date[0].Date < date[i].Date)
+                if (messages[0].Date < messages[i].Date)
                 {
-                    date.Sort(Comparer<IMessageDetail>.Create((IMessageDetail e, IMessageDetail u) => e.Date.CompareTo(u.Date)));
+                    messages.Sort(Comparer<IMessageDetail>.Create((IMessageDetail e, IMessageDetail u) => e.Date.CompareTo(u.Date)));
                 }
                 else
                 {
-                    date.Sort(Comparer<IMessageDetail>.Create((IMessageDetail e, IMessageDetail u) => u.Date.CompareTo(e.Date)));
+                    messages.Sort(Comparer<IMessageDetail>.Create((IMessageDetail e, IMessageDetail u) => u.Date.CompareTo(e.Date)));
                 }
                 break;
             }
@@ -395,7 +395,7 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
         // heading. After that, a heading is written each time the calendar day changes, in either
         // sort order.
         DateTime time = default(DateTime);
-        foreach (IMessageDetail item in date)
+        foreach (IMessageDetail item in messages)
         {
             cancellationToken.ThrowIfCancellationRequested();
             if (time.Year != item.Date.Year || time.Month != item.Date.Month || time.Day != item.Date.Day)
@@ -429,31 +429,31 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
     private static async Task WriteMessageHeaderAsync(StreamWriter writer, IMessageDetail message, MessagingExportOptions options, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        string text = WebUtility.HtmlEncode(MessageDateLabelConverter.BuildDateLabel(message));
+        string dateLabel = WebUtility.HtmlEncode(MessageDateLabelConverter.BuildDateLabel(message));
         // Directions other than Transmit, Receive and Status write no header line, but the body is
         // still written.
         switch (message.Direction)
         {
             case MessageDirection.Transmit:
-                await writer.WriteLineAsync(global::StringResources.GetString(21811) + (options.IncludeMessageNumbering ? options.GetMessageNumberingPrefix() : string.Empty) + text + global::StringResources.GetString(23155));
+                await writer.WriteLineAsync(global::StringResources.GetString(21811) + (options.IncludeMessageNumbering ? options.GetMessageNumberingPrefix() : string.Empty) + dateLabel + global::StringResources.GetString(23155));
                 await writer.WriteLineAsync(global::StringResources.GetString(23160));
                 break;
             case MessageDirection.Receive:
                 {
-                    await writer.WriteLineAsync(global::StringResources.GetString(23067) + (options.IncludeMessageNumbering ? options.GetMessageNumberingPrefix() : string.Empty) + text + global::StringResources.GetString(23155));
+                    await writer.WriteLineAsync(global::StringResources.GetString(23067) + (options.IncludeMessageNumbering ? options.GetMessageNumberingPrefix() : string.Empty) + dateLabel + global::StringResources.GetString(23155));
                     if (options.DisplayContactImages)
                     {
                         IMessageParticipant messageParticipant = message.Participant;
                         if (messageParticipant != null)
                         {
-                            byte[] array = messageParticipant.PictureData;
+                            byte[] pictureData = messageParticipant.PictureData;
                             // A participant with avatar bytes refers to the avatar written in the
                             // page head by its length. Without bytes, its initials are shown
                             // instead.
-                            if (array != null && array.Length != 0)
+                            if (pictureData != null && pictureData.Length != 0)
                             {
-                                string text2 = global::StringResources.GetString(23103) + array.Length;
-                                await writer.WriteLineAsync(global::StringResources.GetString(23082) + text2 + global::StringResources.GetString(23288));
+                                string avatarReference = global::StringResources.GetString(23103) + pictureData.Length;
+                                await writer.WriteLineAsync(global::StringResources.GetString(23082) + avatarReference + global::StringResources.GetString(23288));
                             }
                             else
                             {
@@ -490,14 +490,14 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
         {
             // The body is HTML-encoded before the replacements and before ReplaceLinks, so the
             // markup they insert is not escaped.
-            string text3 = WrapText(WebUtility.HtmlEncode(message.MessageText).Replace(global::StringResources.GetString(24548), global::StringResources.GetString(24511)).Replace(global::StringResources.GetString(23554), global::StringResources.GetString(23556))
+            string messageText = WrapText(WebUtility.HtmlEncode(message.MessageText).Replace(global::StringResources.GetString(24548), global::StringResources.GetString(24511)).Replace(global::StringResources.GetString(23554), global::StringResources.GetString(23556))
                 .Trim('\n')
                 .Replace(global::StringResources.GetString(23566), global::StringResources.GetString(23607)));
-            if (EmojiValidation.IsEmojiOnly(text3, 3))
+            if (EmojiValidation.IsEmojiOnly(messageText, 3))
             {
-                text3 = global::StringResources.GetString(23610) + text3 + global::StringResources.GetString(23767);
+                messageText = global::StringResources.GetString(23610) + messageText + global::StringResources.GetString(23767);
             }
-            await writer.WriteLineAsync(global::StringResources.GetString(23923) + ReplaceLinks(text3, false));
+            await writer.WriteLineAsync(global::StringResources.GetString(23923) + ReplaceLinks(messageText, false));
         }
         if (options.DisplayContactImages && message.Participant != null)
         {
@@ -512,17 +512,17 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
     /// </summary>
     private static string GetInitials(IMessageParticipant source)
     {
-        string text = (!string.IsNullOrWhiteSpace(source.Name)) ? source.Name : (string.IsNullOrWhiteSpace(source.Address) ? string.Empty : source.Address);
-        if (text.Length == 0)
+        string name = (!string.IsNullOrWhiteSpace(source.Name)) ? source.Name : (string.IsNullOrWhiteSpace(source.Address) ? string.Empty : source.Address);
+        if (name.Length == 0)
         {
             return global::StringResources.GetString(24482);
         }
-        string[] array = text.Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
-        if (array.Length == 1)
+        string[] words = name.Split(' ', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        if (words.Length == 1)
         {
-            return array[0].Substring(0, 1).ToUpperInvariant();
+            return words[0].Substring(0, 1).ToUpperInvariant();
         }
-        return array[0].Substring(0, 1).ToUpperInvariant() + array[^1].Substring(0, 1).ToUpperInvariant();
+        return words[0].Substring(0, 1).ToUpperInvariant() + words[^1].Substring(0, 1).ToUpperInvariant();
     }
 
     private static async Task WriteMessageBodyAsync(StreamWriter writer, IMessageDetail message, MessagingExportOptions options, CancellationToken cancellationToken)
@@ -613,10 +613,10 @@ internal class PrettyHtmlConversationFormatter : IMessageExporter
             {
                 break;
             }
-            string text2 = (stripWebpageParameters ? (global::StringResources.GetString(17809) + match.Value + global::StringResources.GetString(17851)) : (global::StringResources.GetString(16997) + match.Value + global::StringResources.GetString(17897) + match.Value + global::StringResources.GetString(17898)));
-            int num = match.Index + match.Value.Length;
-            text = ((num < text.Length) ? (text.Substring(0, match.Index) + text2 + text.Substring(num)) : (text.Substring(0, match.Index) + text2));
-            i = match.Index + text2.Length;
+            string replacement = (stripWebpageParameters ? (global::StringResources.GetString(17809) + match.Value + global::StringResources.GetString(17851)) : (global::StringResources.GetString(16997) + match.Value + global::StringResources.GetString(17897) + match.Value + global::StringResources.GetString(17898)));
+            int matchEnd = match.Index + match.Value.Length;
+            text = ((matchEnd < text.Length) ? (text.Substring(0, match.Index) + replacement + text.Substring(matchEnd)) : (text.Substring(0, match.Index) + replacement));
+            i = match.Index + replacement.Length;
         }
         return text;
     }

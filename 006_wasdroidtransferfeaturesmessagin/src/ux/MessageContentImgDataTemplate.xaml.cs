@@ -294,10 +294,10 @@ namespace was.droidtransfer.features.messaging.ux
             var control = sender as FrameworkElement;
             if (control != null)
             {
-                var s = control.Tag as IMessageContent;
-                if (s != null)
+                var content = control.Tag as IMessageContent;
+                if (content != null)
                 {
-                    OnRequestPreviewVideoInMessageContent?.Invoke(this, s);
+                    OnRequestPreviewVideoInMessageContent?.Invoke(this, content);
                 }
             }
         }
@@ -307,10 +307,10 @@ namespace was.droidtransfer.features.messaging.ux
             var control = sender as FrameworkElement;
             if (control != null)
             {
-                var s = control.Tag as IMessageContent;
-                if (s != null)
+                var content = control.Tag as IMessageContent;
+                if (content != null)
                 {
-                    OnRequestSaveVideoFromMessageContent?.Invoke(this, s);
+                    OnRequestSaveVideoFromMessageContent?.Invoke(this, content);
                 }
             }
         }
@@ -352,10 +352,10 @@ namespace was.droidtransfer.features.messaging.ux
             var control = sender as Button;
             if (control != null)
             {
-                var s = control.DataContext as IMessageContent;
-                if (s != null)
+                var content = control.DataContext as IMessageContent;
+                if (content != null)
                 {
-                    OnRequestSaveVideoFromMessageContent?.Invoke(this, s);
+                    OnRequestSaveVideoFromMessageContent?.Invoke(this, content);
                 }
             }
         }

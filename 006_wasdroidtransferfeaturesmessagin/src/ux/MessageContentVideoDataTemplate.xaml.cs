@@ -73,8 +73,8 @@ namespace was.droidtransfer.features.messaging.ux
             AnimateProgressLine(ProgressIndicator);
 
             var value = args.NewValue;
-            var op = value as IMessageContent;
-            if(op is null || op.ContentType != MessageContentType.Video)
+            var messageContent = value as IMessageContent;
+            if(messageContent is null || messageContent.ContentType != MessageContentType.Video)
             {
                 VideoPreviewContainer.Visibility = Visibility.Visible;
                 StopProgressLineAnimation(ProgressIndicator);
@@ -105,9 +105,9 @@ namespace was.droidtransfer.features.messaging.ux
             // whole video cached locally before anything is shown. The thumbnail is requested at
             // 256, and the call is not cancellable, so a slow phone keeps this handler suspended
             // until it returns.
-            if (op.HasPreview && AndroidClient.HelperVersion >= 5.11)
+            if (messageContent.HasPreview && AndroidClient.HelperVersion >= 5.11)
             {
-                var data = await op.DownloadThumbnailAsync(256, CancellationToken.None);
+                var data = await messageContent.DownloadThumbnailAsync(256, CancellationToken.None);
                 if (data is null || data.Length == 0)
                 {
                     VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -136,12 +136,12 @@ namespace was.droidtransfer.features.messaging.ux
                 // The cache lookup and the save both key on the same file name from
                 // ContentFileNamer, so a file saved here is found by the lookup on the next data
                 // context change and is not read from the phone again.
-                var localFile = await StorageFileHelper.GetExistingFilePathAsync(op.FileName);
+                var localFile = await StorageFileHelper.GetExistingFilePathAsync(messageContent.FileName);
                 if (localFile is null)
                 {
                     // An empty byte array is treated like null: both show the fallback preview
                     // instead of handing an empty file to the player.
-                    var content = await op.GetContentAsync(2, CancellationToken.None) as byte[];
+                    var content = await messageContent.GetContentAsync(2, CancellationToken.None) as byte[];
                     if (content is null || content.Length == 0)
                     {
                         VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -149,7 +149,7 @@ namespace was.droidtransfer.features.messaging.ux
                         return;
                     }
 
-                    var savedFile = await StorageFileHelper.WriteBytesToFileAsync(content, op.FileName);
+                    var savedFile = await StorageFileHelper.WriteBytesToFileAsync(content, messageContent.FileName);
                     if (savedFile is null)
                     {
                         VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -223,8 +223,8 @@ namespace was.droidtransfer.features.messaging.ux
                     VideoOverlayProgressIndicatorLine.Visibility = Visibility.Collapsed;
                     ProgressIndicator.Visibility = Visibility.Collapsed;
                     var value = grid.DataContext;
-                    var op = value as IMessageContent;
-                    if (op is null || op.ContentType != MessageContentType.Video)
+                    var messageContent = value as IMessageContent;
+                    if (messageContent is null || messageContent.ContentType != MessageContentType.Video)
                     {
                         VideoOverlayProgressContainer.Visibility = Visibility.Collapsed;
                         VideoOverlayProgressIndicatorLine.Visibility = Visibility.Visible;
@@ -248,10 +248,10 @@ namespace was.droidtransfer.features.messaging.ux
                     // First a cached file is looked for. If there is none, a target path is
                     // resolved and the content is downloaded into it; a null at either step shows
                     // the progress indicator line again and leaves the player empty.
-                    var localFile = await StorageFileHelper.GetExistingFilePathAsync(op.FileName);
+                    var localFile = await StorageFileHelper.GetExistingFilePathAsync(messageContent.FileName);
                     if (localFile is null)
                     {
-                        localFile = await StorageFileHelper.CreateFileAndGetPathAsync(op.FileName);
+                        localFile = await StorageFileHelper.CreateFileAndGetPathAsync(messageContent.FileName);
                         if (localFile is null)
                         {
                             VideoOverlayProgressContainer.Visibility = Visibility.Collapsed;
@@ -259,7 +259,7 @@ namespace was.droidtransfer.features.messaging.ux
                             return;
                         }
 
-                        var progressItem = op as IReportProgress;
+                        var progressItem = messageContent as IReportProgress;
                         if (progressItem != null)
                         {
                             // Progress updates are only shown when the content implements
@@ -302,7 +302,7 @@ namespace was.droidtransfer.features.messaging.ux
                             // Any exception from the download counts as a failure, so the UI
                             // returns to its idle overlay state instead of the async void handler
                             // ending in an unhandled exception.
-                            downloaded = await op.DownloadToFileAsync(localFile, CancellationToken.None);
+                            downloaded = await messageContent.DownloadToFileAsync(localFile, CancellationToken.None);
                         }
                         catch (Exception)
                         {

@@ -37,8 +37,8 @@ internal static class AudioHtmlContentWriter
 			await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 			return;
 		}
-		byte[] array = (await content.GetContentAsync(2, cancellationToken)) as byte[];
-		if (array == null || array.Length == 0)
+		byte[] audioData = (await content.GetContentAsync(2, cancellationToken)) as byte[];
+		if (audioData == null || audioData.Length == 0)
 		{
 			await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 			return;
@@ -46,15 +46,15 @@ internal static class AudioHtmlContentWriter
 		cancellationToken.ThrowIfCancellationRequested();
 		// Recomputed from the MIME type so the same extension check serves both the embed and save
 		// branches.
-		bool flag = StringResources.GetString(19365).Contains(FileSystemUtilities.GetExtensionForMimeType(content.MimeType));
+		bool isSupportedType = StringResources.GetString(19365).Contains(FileSystemUtilities.GetExtensionForMimeType(content.MimeType));
 		if (options.EmbedMedia)
 		{
-			if (!flag)
+			if (!isSupportedType)
 			{
 				await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 				return;
 			}
-			using (MemoryStream memoryStream = new MemoryStream(array))
+			using (MemoryStream memoryStream = new MemoryStream(audioData))
 			{
 				using (IRandomAccessStream input = memoryStream.AsRandomAccessStream())
 				{
@@ -98,21 +98,21 @@ internal static class AudioHtmlContentWriter
 					return;
 				}
 			}
-			string text = string.Concat(options.AttachmentNameGenerator.Generate(), FileSystemUtilities.GetExtensionForMimeType(content.MimeType));
-			string fss = Path.Combine(options.MediaExportPath, text);
+			string fileName = string.Concat(options.AttachmentNameGenerator.Generate(), FileSystemUtilities.GetExtensionForMimeType(content.MimeType));
+			string filePath = Path.Combine(options.MediaExportPath, fileName);
 			// The file is written before the extension check, so an unsupported type still leaves
 			// its file on disk.
-			await File.WriteAllBytesAsync(fss, array, cancellationToken);
+			await File.WriteAllBytesAsync(filePath, audioData, cancellationToken);
 			cancellationToken.ThrowIfCancellationRequested();
 
-			if (!flag)
+			if (!isSupportedType)
 			{
 				await VideoHtmlContentWriter.WriteUnavailableAsync(writer);
 				return;
 			}
 
 			// The reference is relative: the folder's last name plus the file name.
-			await was.droidtransfer.features.extensions.StreamWriterExtensions.WriteLineFormatAsync(writer, StringResources.GetString(18641), new object[1] { $"{Path.GetFileNameWithoutExtension(options.MediaExportPath)}{Path.DirectorySeparatorChar}{Path.GetFileName(fss)}" });
+			await was.droidtransfer.features.extensions.StreamWriterExtensions.WriteLineFormatAsync(writer, StringResources.GetString(18641), new object[1] { $"{Path.GetFileNameWithoutExtension(options.MediaExportPath)}{Path.DirectorySeparatorChar}{Path.GetFileName(filePath)}" });
 		}
 		cancellationToken.ThrowIfCancellationRequested();
 		await writer.FlushAsync();

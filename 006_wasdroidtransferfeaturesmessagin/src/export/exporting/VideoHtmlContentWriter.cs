@@ -56,17 +56,17 @@ internal static class VideoHtmlContentWriter
                     var folder = await ApplicationData.Current.TemporaryFolder.CreateFolderAsync("dtblkdsfjaskdljfkl", CreationCollisionOption.OpenIfExists);
                     // ReplaceExisting overwrites a leftover file of the same name, for example
                     // from an earlier interrupted export.
-                    var files = await folder.CreateFileAsync(content.FileName, CreationCollisionOption.ReplaceExisting);
+                    var tempFile = await folder.CreateFileAsync(content.FileName, CreationCollisionOption.ReplaceExisting);
 
                     try
                     {
-                        await FileIO.WriteBytesAsync(files, rawData);
+                        await FileIO.WriteBytesAsync(tempFile, rawData);
 
                         cancellationToken.ThrowIfCancellationRequested();
 
                         // 400 is the requested thumbnail size; a null thumbnail writes the notice
                         // and leaves an empty img tag unwritten.
-                        using (var thumbnail = await files.GetThumbnailAsync(ThumbnailMode.VideosView, 400, ThumbnailOptions.UseCurrentScale))
+                        using (var thumbnail = await tempFile.GetThumbnailAsync(ThumbnailMode.VideosView, 400, ThumbnailOptions.UseCurrentScale))
                         {
                             if (thumbnail == null)
                             {
@@ -89,7 +89,7 @@ internal static class VideoHtmlContentWriter
                     {
                         // The temporary copy is deleted even when writing or cancellation throws,
                         // so no video data stays behind in the temp folder.
-                        await files.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                        await tempFile.DeleteAsync(StorageDeleteOption.PermanentDelete);
                     }
                 }
                 else
@@ -162,11 +162,11 @@ internal static class VideoHtmlContentWriter
             else
             {
                 var folder = await ApplicationData.Current.TemporaryFolder.CreateFolderAsync("dtblkdsfjaskdljfkl", CreationCollisionOption.OpenIfExists);
-                var files = await folder.CreateFileAsync(content.FileName, CreationCollisionOption.ReplaceExisting);
+                var tempFile = await folder.CreateFileAsync(content.FileName, CreationCollisionOption.ReplaceExisting);
 
                 try
                 {
-                    if (!await content.DownloadToFileAsync(files.Path, cancellationToken))
+                    if (!await content.DownloadToFileAsync(tempFile.Path, cancellationToken))
                     {
                         await WriteUnavailableAsync(html);
                         return;
@@ -174,9 +174,9 @@ internal static class VideoHtmlContentWriter
 
                     cancellationToken.ThrowIfCancellationRequested();
 
-                    using (var storageFile = await files.OpenAsync(FileAccessMode.Read))
+                    using (var fileStream = await tempFile.OpenAsync(FileAccessMode.Read))
                     {
-                        if (storageFile == null)
+                        if (fileStream == null)
                         {
                             await WriteUnavailableAsync(html);
                             return;
@@ -188,14 +188,14 @@ internal static class VideoHtmlContentWriter
                         await html.WriteAsync(WebUtility.HtmlEncode(content.MimeType));
                         await html.WriteAsync(";base64,");
 
-                        await html.WriteBase64StreamInChunksAsync(storageFile, cancellationToken: cancellationToken);
+                        await html.WriteBase64StreamInChunksAsync(fileStream, cancellationToken: cancellationToken);
 
                         await html.WriteAsync("\" style=\"width: 40%;\"></video>");
                     }
                 }
                 finally
                 {
-                    await files.DeleteAsync(StorageDeleteOption.PermanentDelete);
+                    await tempFile.DeleteAsync(StorageDeleteOption.PermanentDelete);
                 }
             }
         }
