@@ -20,7 +20,7 @@ internal class DataGroupCountConverter : IValueConverter
         {
             0 => string.Empty,
             1 => Common_History_HistoryGroupHeader_Single,
-            _ => String.Format(Common_History_HistoryGroupHeader_Multi, (object)group.Items.Count)
+            _ => String.Format(Common_History_HistoryGroupHeader_Multi, group.Items.Count)
         };
     }
 

@@ -12,8 +12,6 @@ namespace was.droidtransfer.features.messaging.converters
         /// </summary>
         public static string BuildDateLabel(IMessageDetail message)
         {
-            string prefix = "";
-
             switch (message.Direction)
             {
                 case MessageDirection.Receive:
@@ -22,7 +20,7 @@ namespace was.droidtransfer.features.messaging.converters
                     // With no participant, the label falls back to date and time only.
                     if (participant is null)
                     {
-                        return $"{prefix}{string.Format(DateLabelFormats.DateAtTime /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                        return $"{string.Format(DateLabelFormats.DateAtTime /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
                     }
 
                     // Prefers the display name, appending the contact name when the setting allows
@@ -32,20 +30,20 @@ namespace was.droidtransfer.features.messaging.converters
 
                     if (displayName is null)
                     {
-                        return $"{prefix}{string.Format(DateLabelFormats.DateAtTime /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                        return $"{string.Format(DateLabelFormats.DateAtTime /* "{0} at {1}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
                     }
 
-                    return $"{prefix}{string.Format(DateLabelFormats.DateAtTimeFromSender /* "{0} at {1} from {2}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString(), displayName)}";
+                    return $"{string.Format(DateLabelFormats.DateAtTimeFromSender /* "{0} at {1} from {2}" */, message.Date.ToShortDateString(), message.Date.ToShortTimeString(), displayName)}";
                 // Transmit, status and any other direction all use the owner-side format.
                 default:
                     var label = MessagingSettingsPage.CustomDetailStringForSentMessages;
 
                     if (label != null)
                     {
-                        return $"{prefix}{label}{StringResources.GetString(14655)}{string.Format(DateLabelFormats.SentDateAtTime, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                        return $"{label}{StringResources.GetString(14655)}{string.Format(DateLabelFormats.SentDateAtTime, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
                     }
 
-                    return $"{prefix}{string.Format(DateLabelFormats.SentDateAtTime, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
+                    return $"{string.Format(DateLabelFormats.SentDateAtTime, message.Date.ToShortDateString(), message.Date.ToShortTimeString())}";
             }
         }
 

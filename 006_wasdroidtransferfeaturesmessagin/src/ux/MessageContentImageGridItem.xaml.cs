@@ -145,8 +145,7 @@ public sealed partial class MessageContentImageGridItem : UserControl
                 {
                     await memoryStream.CopyToAsync(fileStream);
                 }
-                var thumbnail = await tempFile.GetScaledImageAsThumbnailAsync(ThumbnailMode.SingleItem, 220, ThumbnailOptions.None);
-                return thumbnail;
+                return await tempFile.GetScaledImageAsThumbnailAsync(ThumbnailMode.SingleItem, 220, ThumbnailOptions.None);
             }
             finally
             {

@@ -25,12 +25,12 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
     {
         TextBlock textBlock = sender as TextBlock;
         if (textBlock == null) return;
-        if (((FrameworkElement)textBlock).Tag == null && ((FrameworkElement)textBlock).DataContext is IMessageContent content)
-            ((FrameworkElement)textBlock).Tag = new MessageContentLoader(content);
-        MessageContentLoader loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
+        if (textBlock.Tag == null && textBlock.DataContext is IMessageContent content)
+            textBlock.Tag = new MessageContentLoader(content);
+        MessageContentLoader loader = textBlock.Tag as MessageContentLoader;
         if (loader == null) return;
         string text = (await loader.LoadContentAsync()) as string;
-        if (text != null && (object)((FrameworkElement)textBlock).Tag == (object)loader)
+        if (text != null && textBlock.Tag == loader)
         {
             textBlock.Text = text;
         }
@@ -40,32 +40,32 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
     {
         TextBlock textBlock = sender as TextBlock;
         if (textBlock == null) return;
-        IMessageContent content = ((FrameworkElement)textBlock).DataContext as IMessageContent;
+        IMessageContent content = textBlock.DataContext as IMessageContent;
         MessageContentLoader loader;
         if (content == null)
         {
-            MessageContentLoader previousLoader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
+            MessageContentLoader previousLoader = textBlock.Tag as MessageContentLoader;
             if (previousLoader != null)
             {
                 previousLoader.Dispose();
-                ((FrameworkElement)textBlock).Tag = null;
+                textBlock.Tag = null;
             }
         }
         else
         {
-            loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader;
+            loader = textBlock.Tag as MessageContentLoader;
             if (loader != null)
             {
-                if ((object)loader.Content == (object)content) return;
+                if (loader.Content == content) return;
                 loader.Dispose();
                 loader = new MessageContentLoader(content);
                 textBlock.Text = string.Empty;
-                ((FrameworkElement)textBlock).Tag = loader;
+                textBlock.Tag = loader;
             }
             else
             {
                 textBlock.Text = string.Empty;
-                ((FrameworkElement)textBlock).Tag = new MessageContentLoader(content);
+                textBlock.Tag = new MessageContentLoader(content);
             }
         }
     }
@@ -74,16 +74,16 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
     {
         TextBlock textBlock = sender as TextBlock;
         MessageContentLoader loader;
-        if ((textBlock == null) || ((loader = ((FrameworkElement)textBlock).Tag as MessageContentLoader) == null) || loader.IsDisposed) return;
+        if ((textBlock == null) || ((loader = textBlock.Tag as MessageContentLoader) == null) || loader.IsDisposed) return;
         loader.Dispose();
-        ((FrameworkElement)textBlock).Tag = null;
+        textBlock.Tag = null;
     }
 
     private void OnBorderLoaded(object sender, RoutedEventArgs args)
     {
         Border border = sender as Border;
         if (border == null) return;
-        Storyboard storyboard = ((FrameworkElement)border).Tag as Storyboard;
+        Storyboard storyboard = border.Tag as Storyboard;
         if (storyboard != null)
         {
             if (storyboard.GetCurrentState() == ClockState.Active)
@@ -99,14 +99,14 @@ public class MessageContentTextDataTemplate : ResourceDictionary, IComponentConn
         }
         Storyboard newStoryboard = LoadingAnimations.CreatePulseAnimation(border);
         newStoryboard.Begin();
-        ((FrameworkElement)border).Tag = newStoryboard;
+        border.Tag = newStoryboard;
     }
 
     private void OnBorderUnloaded(object sender, RoutedEventArgs args)
     {
         Border border = sender as Border;
         if (border == null) return;
-        Storyboard storyboard = ((FrameworkElement)border).Tag as Storyboard;
+        Storyboard storyboard = border.Tag as Storyboard;
         if (storyboard == null) return;
         if (storyboard.GetCurrentState() != ClockState.Stopped) storyboard.Stop();
     }
