@@ -6,7 +6,7 @@ namespace was.droidtransfer.features.music;
 /// </summary>
 internal static class Const
 {
-    // The phone's names for this request and its parameter are not in the first commit: these two
+    // The phone's names for this request and its parameter are not known: these two
     // values are placeholders spelled after the constants' names.
     public const string DroidTransferFsRemoteFeaturesTopic = "DroidTransferFsRemoteFeatures";
     public const string DroidTransferFsRemoteFeaturesIsSingleFileTransferParam = "IsSingleFileTransfer";

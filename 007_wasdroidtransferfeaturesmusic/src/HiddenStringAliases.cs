@@ -1,9 +1,9 @@
 /// <summary>
 /// The artist pages read hidden strings through two more accessors keyed by 64-bit ids:
-/// <c>Localisation.Root.t(id).t</c> and <c>StringTable.ct.h(id, check)</c>. They stay calls into the table the first
-/// commit has (003's <c>StringTable</c>, linked in by the project file). These ids belong to another table whose keys
+/// <c>Localisation.Root.t(id).t</c> and <c>StringTable.ct.h(id, check)</c>. They stay calls into the string
+/// table (003's <c>StringTable</c>, linked in by the project file). These ids belong to another table whose keys
 /// are not in this tree, so like the call proxies they ask for <see cref="HiddenStringProxy.KeyNotInTree"/>. The
-/// table's embedded resource is absent, so a lookup throws (DESIGN.md section 5).
+/// table's embedded resource is absent, so a lookup throws.
 /// </summary>
 internal sealed class Localisation
 {

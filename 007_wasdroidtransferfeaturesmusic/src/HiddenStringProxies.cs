@@ -1,9 +1,9 @@
 /// <summary>
 /// The obfuscator's call proxies that hand back text (the unknown artist, album and title labels, the sync progress
 /// texts, the track-metadata defaults). They stand for hidden strings: their meaning comes from the call sites, the key
-/// each one hands to the string table is not in this tree. They stay lookups in the table the first commit has (003's
+/// each one hands to the string table is not in this tree. They stay lookups in the string table (003's
 /// <c>StringTable</c>, linked in by the project file) and ask it for <see cref="KeyNotInTree"/>. The table's embedded
-/// resource is absent, so like every hidden-string lookup they throw (DESIGN.md section 5).
+/// resource is absent, so like every hidden-string lookup they throw.
 /// </summary>
 internal static class HiddenStringProxy
 {

@@ -1,5 +1,5 @@
 // The resource class the code reads as Resources; its .resx beside it holds only the keys the code
-// reads, each value the plain words of its key (DESIGN.md section 6).
+// reads, each value the plain words of its key.
 namespace was.droidtransfer.features.music.Properties
 {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "18.0.0.0")]
