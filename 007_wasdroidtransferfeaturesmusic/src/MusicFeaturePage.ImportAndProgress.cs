@@ -29,9 +29,8 @@ namespace was.droidtransfer.features.music
     {
         private async void LoadArtists(MusicContentArtistsPage page)
         {
-            MusicContentArtistsPage artistsPage = page;
             IEnumerable<Artist> artists = await GetArtists();
-            artistsPage.DisplayArtists(artists);
+            page.DisplayArtists(artists);
 
             OnListCompleted();
         }

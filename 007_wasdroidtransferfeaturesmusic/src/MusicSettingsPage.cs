@@ -296,9 +296,7 @@ namespace was.droidtransfer.features.music
 			trackTestDetail.TrackName   = EMusicFilePathComponent.SongName.ToString();
 			trackTestDetail.Year        = (uint)DateTime.Now.Year;
 
-			var theTest = trackTestDetail;
-
-			ExamplePath.Text = ExportFileStructure.CreatePath( string.Empty, theTest );
+			ExamplePath.Text = ExportFileStructure.CreatePath( string.Empty, trackTestDetail );
 		}
 
 		/// <summary>

@@ -141,10 +141,9 @@ public class AlbumArtworkImageRetreiver
             return "";
         }
         System.Text.StringBuilder builder = new System.Text.StringBuilder(text.Length);
-        string text2 = text;
-        for (int i = 0; i < text2.Length; i++)
+        for (int i = 0; i < text.Length; i++)
         {
-            char c = text2[i];
+            char c = text[i];
             builder.Append(InvalidChars.Contains(c) ? ' ' : char.ToLower(c));
         }
         return builder.ToString();

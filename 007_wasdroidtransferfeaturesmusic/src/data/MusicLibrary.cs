@@ -211,8 +211,7 @@ internal static class MusicLibrary
 			{
 				foreach (var artistAudio in artistQuery)
 				{
-					var tmp = new Artist(artistAudio);
-					artists.Add(tmp);
+					artists.Add(new Artist(artistAudio));
 				}
 			}
 			return artists;

@@ -191,8 +191,7 @@ namespace was.droidtransfer.features.music.sync
 
                 try
                 {
-                    var result = await operation(cancellationToken);
-                    return result;
+                    return await operation(cancellationToken);
                 }
                 catch (OperationCanceledException)
                 {

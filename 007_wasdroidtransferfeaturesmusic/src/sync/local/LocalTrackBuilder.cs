@@ -30,16 +30,15 @@ internal sealed class LocalTrackBuilder : TrackPair<WindowsMusicItem, was.androi
 		track.Album = item.Album ?? "";
 		track.AlbumArtist = item.AlbumArtist ?? "";
 		track.TrackNumber = item.TrackNumber;
-		MusicTrack result = track;
 		// Blank paths skip this step and the track gets no extension set.
 		if (!string.IsNullOrWhiteSpace(item.Path))
 		{
 			// Invalid file-name characters are joined out before taking the extension, so
 			// Path.GetExtension works on a cleaned name.
 			string arg = string.Join(StringTable.Lookup(26705), item.Path.Split(Path.GetInvalidFileNameChars()));
-			result.Extension = Path.GetExtension(arg);
+			track.Extension = Path.GetExtension(arg);
 		}
-		return result;
+		return track;
 	}
 
 	protected override MusicTrack CreateTrack(was.android.connect.common.media.AudioMediaEntry entry)
