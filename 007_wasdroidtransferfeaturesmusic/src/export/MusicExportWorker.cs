@@ -29,24 +29,24 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
 {
     private readonly AndroidClient _client;
 
-    public MusicExportWorker(AndroidClient e, IEnumerable<MusicExportContainer> x)
+    public MusicExportWorker(AndroidClient client, IEnumerable<MusicExportContainer> containers)
     {
-        _client = e;
-        ItemQueue = new Queue(x);
+        _client = client;
+        ItemQueue = new Queue(containers);
         // Total counts tracks, not containers: containers with 3 and 4 tracks give 7.
-        TotalItemCount = x.Sum(container => container.Count);
+        TotalItemCount = containers.Sum(container => container.Count);
         NumberOfItemsCopied = 0;
     }
 
-    public async Task ExportAllAsync(string e, MusicExportOptions x)
+    public async Task ExportAllAsync(string destinationPath, MusicExportOptions options)
     {
         // Reset status
         SuccessCount = 0;
         FailureCount = 0;
-        DestinationPath = e;
+        DestinationPath = destinationPath;
         // A blank destination marks the run cancelled up front, so the final event reports
         // Cancelled whatever happens below.
-        RequestCancelOperation = string.IsNullOrWhiteSpace(e);
+        RequestCancelOperation = string.IsNullOrWhiteSpace(destinationPath);
         var copyStatus = ECopyStatus.Ongoing;
 
         try
@@ -58,11 +58,11 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                 await _client.SendAsync(new AndroidRequest(BackgroundMode, new object[] { "enabled", true }));
 
                 // Process each container
-                copyStatus = await export(ensureDirectoryExists(e), x) == ECopyStatus.Fail ? ECopyStatus.Fail : ECopyStatus.Ongoing;
+                copyStatus = await ExportContainersAsync(ensureDirectoryExists(destinationPath), options) == ECopyStatus.Fail ? ECopyStatus.Fail : ECopyStatus.Ongoing;
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
-                ApplicationInsights.TrackException(exception2);
+                ApplicationInsights.TrackException(exception);
                 copyStatus = ECopyStatus.Fail;
             }
         }
@@ -82,25 +82,25 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         NumberOfItemsCopied = TotalItemCount;
 
         OnAllCopyingComplete(this,
-                             new CopyEventArgs(e)
+                             new CopyEventArgs(destinationPath)
                              {
                                  CopyStatus = RequestCancelOperation ? ECopyStatus.Cancelled : copyStatus,
-                                 DestinationPath = e
+                                 DestinationPath = destinationPath
                              });
     }
 
-    private static string ensureDirectoryExists(string e)
+    private static string ensureDirectoryExists(string path)
     {
         // Ensure the destination folder exists
-        if (!Directory.Exists(e))
+        if (!Directory.Exists(path))
         {
-            Directory.CreateDirectory(e);
+            Directory.CreateDirectory(path);
         }
 
-        return e;
+        return path;
     }
 
-    private async Task<ECopyStatus> export(string e, MusicExportOptions x)
+    private async Task<ECopyStatus> ExportContainersAsync(string destinationPath, MusicExportOptions options)
     {
         var copyStatus = ECopyStatus.OK;
 
@@ -118,13 +118,13 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                 {
                     // A false result ends this container only. The while condition stops the run
                     // when a cancel was requested.
-                    if (RequestCancelOperation || !export(trackDetail, e))
+                    if (RequestCancelOperation || !StartTrack(trackDetail, destinationPath))
                     {
                         break;
                     }
 
                     // Export track
-                    if (await export(_client, e, safeFolderName, trackDetail, x) == ECopyStatus.Fail)
+                    if (await ExportTrackAsync(_client, destinationPath, safeFolderName, trackDetail, options) == ECopyStatus.Fail)
                     {
                         FailureCount++;
                         copyStatus = ECopyStatus.Fail;
@@ -135,10 +135,10 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
                     }
                 }
             }
-            catch (Exception exception2)
+            catch (Exception exception)
             {
                 // An exception here ends the whole run, not just this container.
-                ApplicationInsights.TrackException(exception2);
+                ApplicationInsights.TrackException(exception);
                 return ECopyStatus.Fail;
             }
         }
@@ -146,15 +146,15 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         return copyStatus;
     }
 
-    private bool export(TrackDetail e, string x)
+    private bool StartTrack(TrackDetail track, string destinationPath)
     {
         try
         {
             // Set item start and show status
             NumberOfItemsCopied++;
-            CopyEventArgs copyEventArgs = new(x)
+            CopyEventArgs copyEventArgs = new(destinationPath)
             {
-                Title = e.TrackName ?? "Unknown",
+                Title = track.TrackName ?? "Unknown",
                 ItemIndex = NumberOfItemsCopied,
                 MaximumItemIndex = TotalItemCount
             };
@@ -178,14 +178,14 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         }
     }
 
-    private static async Task<ECopyStatus> export(AndroidClient client, string destinationPath, string safeFolderPath, TrackDetail trackDetail,
-                                                  MusicExportOptions exportOptions)
+    private static async Task<ECopyStatus> ExportTrackAsync(AndroidClient client, string destinationPath, string safeFolderPath, TrackDetail trackDetail,
+                                                            MusicExportOptions exportOptions)
     {
         // Verify destination folder exists or can be created
-        (string? safeFolderPath1, string name) = exportOptions.ExportFileStructure.DeterminePathComponents(destinationPath, trackDetail, safeFolderPath);
+        (string? folderPath, string name) = exportOptions.ExportFileStructure.DeterminePathComponents(destinationPath, trackDetail, safeFolderPath);
 
-        if (!Directory.Exists(safeFolderPath1) &&
-            !Directory.CreateDirectory(safeFolderPath1).Exists)
+        if (!Directory.Exists(folderPath) &&
+            !Directory.CreateDirectory(folderPath).Exists)
         {
             MusicExportHistory.SetExportStatus(trackDetail.DatabaseId, EMusicExportStatus.ExportFailed);
             return ECopyStatus.Fail;
@@ -201,7 +201,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         }
 
         // Copy media
-        var destinationPath1 = Path.Combine(safeFolderPath1, exportOptions.AllowsOverwrite ? name : FileSystemUtilities.GetUniqueSafeFileName(name, safeFolderPath1));
+        var filePath = Path.Combine(folderPath, exportOptions.AllowsOverwrite ? name : FileSystemUtilities.GetUniqueSafeFileName(name, folderPath));
 
         // Retrieve Media
         AudioMediaEntry audioMediaEntry = new()
@@ -220,7 +220,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
         // Retrieve music
         try
         {
-            if (!await MediaNetworkStream.StreamFromClient(audioMediaEntry, destinationPath1, client))
+            if (!await MediaNetworkStream.StreamFromClient(audioMediaEntry, filePath, client))
             {
                 return ECopyStatus.Fail;
             }
@@ -230,7 +230,7 @@ internal class MusicExportWorker : CollectionOperationWorker<MusicExportContaine
             {
                 // Artwork errors are swallowed, so they never fail a track that has already been
                 // copied.
-                await RetrieveMusicArtwork(client, audioMediaEntry, safeFolderPath1);
+                await RetrieveMusicArtwork(client, audioMediaEntry, folderPath);
             }
 
             return ECopyStatus.OK;
