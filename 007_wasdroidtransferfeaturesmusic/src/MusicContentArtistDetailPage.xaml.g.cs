@@ -80,7 +80,7 @@ namespace was.droidtransfer.features.music
                 {
                     return;
                 }
-                global::Microsoft.UI.Xaml.Controls.GridViewItem item = ((global::Microsoft.UI.Xaml.Controls.GridView)AlbumList.FindName("AlbumGrid")).ContainerFromItem((object)lastSelectedAlbum) as global::Microsoft.UI.Xaml.Controls.GridViewItem;
+                global::Microsoft.UI.Xaml.Controls.GridViewItem item = ((global::Microsoft.UI.Xaml.Controls.GridView)AlbumList.FindName("AlbumGrid")).ContainerFromItem(lastSelectedAlbum) as global::Microsoft.UI.Xaml.Controls.GridViewItem;
                 if (item == null)
                 {
                     return;

@@ -135,9 +135,9 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     /// </summary>
     private void SetTrackSort(ETrackSort value)
     {
-        (this.songsSortBox as Selector)!.SelectionChanged -= OnTrackSortSelectionChanged;
-        (this.songsSortBox as Selector)!.SelectedIndex = (int) value;
-        (this.songsSortBox as Selector)!.SelectionChanged += OnTrackSortSelectionChanged;
+        this.songsSortBox.SelectionChanged -= OnTrackSortSelectionChanged;
+        this.songsSortBox.SelectedIndex = (int) value;
+        this.songsSortBox.SelectionChanged += OnTrackSortSelectionChanged;
     }
     /// <summary>
     /// Falls back to index 0 when the value has no container in the list, including null. Index 0
@@ -146,22 +146,22 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     private void ApplySearchSuggestion(string? value)
     {
         searchBox.Text = value ?? "";
-        (this.artistsSortBox as Selector)!.SelectionChanged -= OnSearchSuggestionSelected;
+        this.artistsSortBox.SelectionChanged -= OnSearchSuggestionSelected;
         var index = 0;
         var dependency = (this.artistsSortBox as ItemsControl)!.ContainerFromItem(value);
         if(dependency != null)
         {
             index = (this.artistsSortBox as ItemsControl)!.IndexFromContainer(dependency);
         }
-        (this.artistsSortBox as Selector)!.SelectedIndex = index;
-        (this.artistsSortBox as Selector)!.SelectionChanged += OnSearchSuggestionSelected;
+        this.artistsSortBox.SelectedIndex = index;
+        this.artistsSortBox.SelectionChanged += OnSearchSuggestionSelected;
     }
     private void OnSearchSuggestionSelected(object sender, SelectionChangedEventArgs args)
     {
         // Index 0 always means no filter, so null is passed on and the search box is emptied.
-        string? value = (this.artistsSortBox as Selector)!.SelectedIndex == 0
+        string? value = this.artistsSortBox.SelectedIndex == 0
             ? null
-            : (this.artistsSortBox as Selector)!.SelectedValue as string;
+            : this.artistsSortBox.SelectedValue as string;
             
         searchBox.Text = value ?? "";
         if (this.contentFrame.Content is MusicContentPage page)
@@ -213,9 +213,9 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
     /// </summary>
     private void SetAlbumSort(EAlbumSort value)
     {
-        (this.albumsSortBox as Selector)!.SelectionChanged -= OnAlbumSortSelectionChanged;
-        (this.albumsSortBox as Selector)!.SelectedIndex = (int) value;
-        (this.albumsSortBox as Selector)!.SelectionChanged += OnAlbumSortSelectionChanged;
+        this.albumsSortBox.SelectionChanged -= OnAlbumSortSelectionChanged;
+        this.albumsSortBox.SelectedIndex = (int) value;
+        this.albumsSortBox.SelectionChanged += OnAlbumSortSelectionChanged;
     }
     
     private void OnAlbumSortSelectionChanged(object sender, SelectionChangedEventArgs args)
