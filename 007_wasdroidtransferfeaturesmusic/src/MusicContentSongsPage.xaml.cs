@@ -123,37 +123,37 @@ namespace was.droidtransfer.features.music {
     /// grouped and sorted as strings, descending, so keys "2021", "1999" and "Unknown" come out as
     /// "Unknown", "2021", "1999".
     /// </summary>
-    private static IEnumerable<TrackGroup> GetTrackGroups(IEnumerable<TrackDetail> e, ETrackSort x) {
-      IEnumerable<TrackGroup> g;
-      switch (x) {
+    private static IEnumerable<TrackGroup> GetTrackGroups(IEnumerable<TrackDetail> tracks, ETrackSort sort) {
+      IEnumerable<TrackGroup> groups;
+      switch (sort) {
         case ETrackSort.Artist:
-          g = e.GroupBy(t => (t.Artist ?? "Unknown artist"))
+          groups = tracks.GroupBy(t => (t.Artist ?? "Unknown artist"))
                 .OrderBy(a => a.Key)
                 .Select(p1 => new TrackGroup(p1));
           break;
         case ETrackSort.Album:
-          g = e.GroupBy(t => (t.Album ?? "Unknown album"))
+          groups = tracks.GroupBy(t => (t.Album ?? "Unknown album"))
                 .OrderBy(a => a.Key)
                 .Select(p1 => new TrackGroup(p1));
           break;
         case ETrackSort.Year:
-          g = e.GroupBy(t => (t.Year > 0 ? t.Year.ToString() : "Unknown"))
+          groups = tracks.GroupBy(t => (t.Year > 0 ? t.Year.ToString() : "Unknown"))
                 .OrderByDescending(a => a.Key)
                 .Select(p1 => new TrackGroup(p1));
           break;
         case ETrackSort.Genre:
-          g = e.GroupBy(t => (t.Genre ?? "Unknown genre"))
+          groups = tracks.GroupBy(t => (t.Genre ?? "Unknown genre"))
                 .OrderBy(a => a.Key)
                 .Select(p1 => new TrackGroup(p1));
           break;
         case ETrackSort.Duration:
           // Duration mode yields a single aggregate group, not one group per key.
-          g = new TrackGroup[] { new TrackGroup(TimeSpan.FromMilliseconds(e.Sum(t => (double)t.Duration)), e) };
+          groups = new TrackGroup[] { new TrackGroup(TimeSpan.FromMilliseconds(tracks.Sum(t => (double)t.Duration)), tracks) };
           break;
         // Groups by the upper-cased first letter of the title. A null or empty title falls under '
         // ', which sorts before letters and digits.
         default:
-          g = e.GroupBy(t => char.ToUpper(t.TrackName?.FirstOrDefault() ?? ' '))
+          groups = tracks.GroupBy(t => char.ToUpper(t.TrackName?.FirstOrDefault() ?? ' '))
                 .OrderBy(a => a.Key)
                 .Select(p1 => new TrackGroup(p1));
           break;
@@ -161,7 +161,7 @@ namespace was.droidtransfer.features.music {
 
       // The sequence is lazy and is only evaluated when DisplayTracks copies it into an
       // ObservableCollection.
-      return g;
+      return groups;
     }
 
     private void ShowNoTracks() {
@@ -540,24 +540,24 @@ namespace was.droidtransfer.features.music {
 
     private void TracksShuffleAll_OnClick(object sender, RoutedEventArgs e) => TracksShuffleAll_OnClick();
 
-    private void Events_OnPlaybackTrackFinished(object e, TrackDetail x) {
+    private void Events_OnPlaybackTrackFinished(object sender, TrackDetail track) {
       // Playback events may arrive off the UI thread, so container access is marshalled to the
       // page's DispatcherQueue.
-      DispatcherQueueHandler b = () => {
-                                   if (GetIndexContainer(x) is { } t) {
+      DispatcherQueueHandler updateIcon = () => {
+                                   if (GetIndexContainer(track) is { } t) {
                                      ((FontIcon)((Grid)((Border)t.ContentTemplateRoot).Child).FindName("PlayIcon")).Glyph =
                                        string.Empty; // Remove icon if not playing
                                    }
                                  };
       try {
-        DispatcherQueue.TryEnqueue(b);
+        DispatcherQueue.TryEnqueue(updateIcon);
       }
       catch (TaskCanceledException) { }
     }
 
-    private void Events_OnPlaybackStarted(object e, TrackDetail x) {
-      DispatcherQueueHandler b = () => {
-                                   if (GetIndexContainer(x) is { } t) {
+    private void Events_OnPlaybackStarted(object sender, TrackDetail track) {
+      DispatcherQueueHandler updateIcon = () => {
+                                   if (GetIndexContainer(track) is { } t) {
                                      FontIcon icon = (FontIcon)((Grid)((Border)t.ContentTemplateRoot).Child).FindName("PlayIcon");
                                      // A row under the pointer still shows the hover play glyph
                                      // and switches to the hover glyph for a playing track. Any
@@ -567,12 +567,12 @@ namespace was.droidtransfer.features.music {
                                    }
                                  };
       try {
-        DispatcherQueue.TryEnqueue(b);
+        DispatcherQueue.TryEnqueue(updateIcon);
       }
       catch (TaskCanceledException) { }
     }
 
-    private void Events_OnPropertyChange(object e, PropertyChangedEventArgs x) {
+    private void Events_OnPropertyChange(object sender, PropertyChangedEventArgs args) {
       void UpdateHighlightIcon() {
         // Captures the current track when the event fires, before the enqueued update runs.
         if (MusicPlayback.LoadedTrack is not { } newTrack) return;
@@ -601,11 +601,11 @@ namespace was.droidtransfer.features.music {
 
       // Only playback state changes refresh the icon. Other property changes on the player are
       // ignored.
-      if (x.PropertyName == nameof(MusicPlayback.PlaybackState))
+      if (args.PropertyName == nameof(MusicPlayback.PlaybackState))
         UpdateHighlightIcon();
     }
 
-    private void Events_OnExportStatusChange(object e, (long, EMusicExportStatus) x) {
+    private void Events_OnExportStatusChange(object sender, (long, EMusicExportStatus) args) {
       // no-op
     }
   }

@@ -182,14 +182,14 @@ public sealed partial class MusicFeaturePage: FeaturePage, IFeaturePage, INotify
         searchBox.TextChanged += MusicSearch_TextChanged;
         searchBox.QuerySubmitted += OnSearchQuerySubmitted;
     }
-    private void OnSearchQuerySubmitted(AutoSuggestBox e, AutoSuggestBoxQuerySubmittedEventArgs x)
+    private void OnSearchQuerySubmitted(AutoSuggestBox sender, AutoSuggestBoxQuerySubmittedEventArgs args)
     {
         if (this.contentFrame.Content is not MusicContentPage page)
         {
             return;
         }
 
-        page.SearchQuery = x.QueryText;
+        page.SearchQuery = args.QueryText;
         RefreshContent();
     }
     private void OnTrackSortSelectionChanged(object sender, SelectionChangedEventArgs args)

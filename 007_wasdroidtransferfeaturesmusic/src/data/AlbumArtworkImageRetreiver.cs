@@ -110,17 +110,17 @@ public class AlbumArtworkImageRetreiver
                     GetUsedCacheSize();
                 }
             }
-            catch (Exception x2)
+            catch (Exception exception)
             {
-                ApplicationInsights.TrackException(x2, null);
+                ApplicationInsights.TrackException(exception, null);
             }
             // The path is returned even when the write failed, so callers can get a path to a file
             // that is not there.
             return path;
         }
-        catch (Exception x)
+        catch (Exception exception)
         {
-            ApplicationInsights.TrackException(x, null);
+            ApplicationInsights.TrackException(exception, null);
             return null;
         }
     }

@@ -114,16 +114,16 @@ public partial class ITunesWrapper
                 ?.OpenSubKey("Classes", false)
                 ?.OpenSubKey("CLSID", false)
                 ?.GetValue("LocalServer32") as string;
-            string text;
+            string iTunesExePath;
             // Without a registered server path, the 64-bit Program Files folder is tried before
             // the process's own Program Files folder.
             if (string.IsNullOrWhiteSpace(value))
             {
-                text = Path.Combine(Environment.ExpandEnvironmentVariables("%ProgramW6432%"), "iTunes", "iTunes.exe");
-                if (!File.Exists(text))
+                iTunesExePath = Path.Combine(Environment.ExpandEnvironmentVariables("%ProgramW6432%"), "iTunes", "iTunes.exe");
+                if (!File.Exists(iTunesExePath))
                 {
-                    text = Path.Combine(Environment.ExpandEnvironmentVariables("%ProgramFiles%"), "iTunes", "iTunes.exe");
-                    if (!File.Exists(text))
+                    iTunesExePath = Path.Combine(Environment.ExpandEnvironmentVariables("%ProgramFiles%"), "iTunes", "iTunes.exe");
+                    if (!File.Exists(iTunesExePath))
                     {
                         return null;
                     }
@@ -131,7 +131,7 @@ public partial class ITunesWrapper
             }
             else
             {
-                text = Path.Combine(value, "iTunes.exe");
+                iTunesExePath = Path.Combine(value, "iTunes.exe");
             }
 
             // The runas verb needs UseShellExecute, and it raises a UAC prompt; a declined prompt
@@ -142,7 +142,7 @@ public partial class ITunesWrapper
                 {
                     Verb = "runas",
                     UseShellExecute = true,
-                    FileName = text,
+                    FileName = iTunesExePath,
                     Arguments = "/regserver"
                 }
             };
@@ -168,7 +168,7 @@ public partial class ITunesWrapper
 
             // If the class still cannot be created, a helper next to the executable is taken as
             // proof enough that iTunes is installed.
-            if (File.Exists(text.Replace("iTunes.exe", "iTunesHelper.exe")))
+            if (File.Exists(iTunesExePath.Replace("iTunes.exe", "iTunesHelper.exe")))
             {
                 return true;
             }
