@@ -266,7 +266,7 @@ namespace was.droidtransfer.features.music {
     // Returns all non-export-excluded tracks for playback, which excludes group headers
     // If a track is specified, also returns the index of that track in the full track list
     // Otherwise, returns the index of the first selected track or zero if none are selected
-    private (IEnumerable<TrackDetail>, int) GetTracksForPlayback(TrackDetail e) {
+    private (IEnumerable<TrackDetail>, int) GetTracksForPlayback(TrackDetail track) {
       IEnumerable<TrackDetail> source = TrackData.Source is IEnumerable<TrackGroup> groups
         ? groups.SelectMany(g => g)
         : TrackData.Source as IEnumerable<TrackDetail> ?? Enumerable.Empty<TrackDetail>();
@@ -279,8 +279,8 @@ namespace was.droidtransfer.features.music {
         return ([], 0);
       }
 
-      if (e is not null)
-        return (list, list.IndexOf(e));
+      if (track is not null)
+        return (list, list.IndexOf(track));
       else {
         // Starts at the first available selected track, in selection order, not list order.
         TrackDetail t = TrackListView.SelectedItems.OfType<TrackDetail>()
@@ -317,15 +317,15 @@ namespace was.droidtransfer.features.music {
         TextBlock trackNum = (TextBlock)container.FindName("TrackNum");
 
         trackNum.Visibility = ShowTrackNumbers ? Visibility.Visible : Visibility.Collapsed;
-        TrackDetail e = (TrackDetail)args.Item;
+        TrackDetail item = (TrackDetail)args.Item;
         FontIcon playIcon = (FontIcon)container.FindName("PlayIcon");
         TrackDetail track = MusicPlayback.LoadedTrack;
         // Make sure to explictly overwrite tool tip when not used, or it can persist from a previous item
-        if (track is not null && e.DatabaseId == track.DatabaseId) {
+        if (track is not null && item.DatabaseId == track.DatabaseId) {
           playIcon.Glyph = MusicPlayback.PlaybackState != MusicPlaybackState.Paused ? "\ue39b" : "\ue77c";
           ToolTipService.SetToolTip(playIcon, null);
         }
-        else if (!e.IsAbleToPerformOperations) {
+        else if (!item.IsAbleToPerformOperations) {
           playIcon.Glyph = "\ue8d6";
           ToolTipService.SetToolTip(playIcon,
                                     "This track is not available for playback or export as its location was not" +
@@ -339,7 +339,7 @@ namespace was.droidtransfer.features.music {
         // Success, failure and unexported states each set both glyph and foreground, so a recycled
         // container never keeps another track's status.
         FontIcon iTunesExportStatusIcon = (FontIcon)container.FindName("ITunesExportStatusIcon");
-        (Brush background, string glyph) = MusicExportHistory.GetExportStatus(e) switch {
+        (Brush background, string glyph) = MusicExportHistory.GetExportStatus(item) switch {
           EMusicExportStatus.ExportFailed => (FailureTextBrush, "\ue865"),
           EMusicExportStatus.ExportedLocal => (SuccessTextBrush, "\ue73e"),
           EMusicExportStatus.ExportedITunes => (SuccessTextBrush, "\ue73e"),
@@ -347,7 +347,7 @@ namespace was.droidtransfer.features.music {
         };
         iTunesExportStatusIcon.Foreground = background;
         iTunesExportStatusIcon.Glyph = glyph;
-        ToolTipService.SetToolTip(iTunesExportStatusIcon, MusicExportHistory.GetExportStatus(e) switch {
+        ToolTipService.SetToolTip(iTunesExportStatusIcon, MusicExportHistory.GetExportStatus(item) switch {
           EMusicExportStatus.ExportFailed => "The export to iTunes failed.",
           EMusicExportStatus.ExportedLocal => "The track was exported to {ExportPath}.",
           EMusicExportStatus.ExportedITunes => "The track was exported to {ExportPath}.",
@@ -362,22 +362,22 @@ namespace was.droidtransfer.features.music {
     /// The fallback looks the track up by Id in the current source and still returns null if that
     /// row is not realized.
     /// </summary>
-    private ListViewItem GetIndexContainer(TrackDetail e) {
-      ListViewItem container = TrackListView.ContainerFromItem(e) as ListViewItem;
+    private ListViewItem GetIndexContainer(TrackDetail track) {
+      ListViewItem container = TrackListView.ContainerFromItem(track) as ListViewItem;
       if (container is null) {
-        return GetIndexContainer(e.DatabaseId);
+        return GetIndexContainer(track.DatabaseId);
       }
       return container;
     }
 
-    private ListViewItem GetIndexContainer(long e) {
+    private ListViewItem GetIndexContainer(long databaseId) {
       if (TrackData.Source is IEnumerable<TrackDetail> l) {
-        TrackDetail track = l.FirstOrDefault(t => t.DatabaseId == e);
+        TrackDetail track = l.FirstOrDefault(t => t.DatabaseId == databaseId);
         if (track is not null)
           return TrackListView.ContainerFromItem(track) as ListViewItem;
       }
       else if (TrackData.Source is IEnumerable<TrackGroup> sl) {
-        TrackDetail track = sl.SelectMany(i => i).FirstOrDefault(t => t.DatabaseId == e);
+        TrackDetail track = sl.SelectMany(i => i).FirstOrDefault(t => t.DatabaseId == databaseId);
         if (track is not null)
           return TrackListView.ContainerFromItem(track) as ListViewItem;
       }

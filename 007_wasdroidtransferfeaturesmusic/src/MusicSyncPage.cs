@@ -57,7 +57,7 @@ namespace was.droidtransfer.features.music
 
         readonly ProgressNotifier m_progressNotifier;
 
-        IMusicSyncService m_result;
+        IMusicSyncService m_syncService;
         bool m_canceled;
         long m_localSize;
 
@@ -103,9 +103,9 @@ namespace was.droidtransfer.features.music
         ~MusicSyncPage()
         {
             TrackItem.SelectionChanged -= HandleTrackSelectionChanged;
-            if (m_result != null)
+            if (m_syncService != null)
             {
-                m_result.DidSyncTrack -= HandleSyncCompleted;
+                m_syncService.DidSyncTrack -= HandleSyncCompleted;
             }
         }
 
@@ -161,9 +161,9 @@ namespace was.droidtransfer.features.music
         /// </summary>
         void CancelOrFinish()
         {
-            if (m_result != null && m_result.CurrentOperation != MusicSyncOperationType.None)
+            if (m_syncService != null && m_syncService.CurrentOperation != MusicSyncOperationType.None)
             {
-                m_result?.CancelOperation();
+                m_syncService?.CancelOperation();
                 return;
             }
 
@@ -236,21 +236,21 @@ namespace was.droidtransfer.features.music
 
                 // Detaches the handler from the previous service before replacing it, so a stale
                 // service cannot raise DidSyncTrack through this page.
-                if (m_result != null)
+                if (m_syncService != null)
                 {
-                    m_result.DidSyncTrack -= HandleSyncCompleted;
+                    m_syncService.DidSyncTrack -= HandleSyncCompleted;
                 }
-                m_result = syncClient;
-                m_result.DidSyncTrack += HandleSyncCompleted;
+                m_syncService = syncClient;
+                m_syncService.DidSyncTrack += HandleSyncCompleted;
 
                 // Initialize runs on the thread pool. The await resumes on the UI thread, which
                 // UpdateStatus and ProcessResult need because they touch controls.
-                var syncResult = await Task.Run(async () => await m_result.DetermineTracksToSyncAsync(androidEntries));
+                var syncResult = await Task.Run(async () => await m_syncService.DetermineTracksToSyncAsync(androidEntries));
 
                 switch (syncResult)
                 {
                     case MusicSyncOperationResult.Completed:
-                        UpdateStatus(m_result);
+                        UpdateStatus(m_syncService);
                         break;
                     // A canceled initialisation closes the page instead of showing an error.
                     case MusicSyncOperationResult.Cancelled:
@@ -644,13 +644,13 @@ namespace was.droidtransfer.features.music
 
         void ShowSyncSettingsClicked(object sender, RoutedEventArgs e)
         {
-            if (m_result == null)
+            if (m_syncService == null)
             {
                 this.RaiseFinished();
                 return;
             }
 
-            UpdateStatus(m_result);
+            UpdateStatus(m_syncService);
         }
 
         void SelectAllClicked(object sender, RoutedEventArgs e)
@@ -727,7 +727,7 @@ namespace was.droidtransfer.features.music
         {
             ApplicationInsights.TrackEvent("Music_Sync_ToDevice");
 
-            if (m_result == null)
+            if (m_syncService == null)
             {
                 this.RaiseFinished();
                 return;
@@ -735,7 +735,7 @@ namespace was.droidtransfer.features.music
 
             // The permission request is given the size of the whole managed-app list, not a
             // selection.
-            var permission = new SyncPermissionEventArgs(m_result.SourceTracksToSync.Count());
+            var permission = new SyncPermissionEventArgs(m_syncService.SourceTracksToSync.Count());
             this.SyncPermissionRequested?.Invoke(this, permission);
             if (!permission.HasPermission)
             {
@@ -754,7 +754,7 @@ namespace was.droidtransfer.features.music
                 var syncResult = await Task.Run(() => CopyTracksToDevice());
                 if (syncResult == MusicSyncOperationResult.Completed)
                 {
-                    UpdateStatus(m_result);
+                    UpdateStatus(m_syncService);
                 }
                 else if (syncResult == MusicSyncOperationResult.Cancelled)
                 {
@@ -776,13 +776,13 @@ namespace was.droidtransfer.features.music
         {
             ApplicationInsights.TrackEvent("Music_Sync_ToComputer");
 
-            if (m_result == null)
+            if (m_syncService == null)
             {
                 this.RaiseFinished();
                 return;
             }
 
-            var permission = new SyncPermissionEventArgs(m_result.AndroidTracksToSync.Count());
+            var permission = new SyncPermissionEventArgs(m_syncService.AndroidTracksToSync.Count());
             this.SyncPermissionRequested?.Invoke(this, permission);
             if (!permission.HasPermission)
             {
@@ -804,7 +804,7 @@ namespace was.droidtransfer.features.music
                 var syncResult = await Task.Run(() => CopyTracksToComputer());
                 if (syncResult == MusicSyncOperationResult.Completed)
                 {
-                    UpdateStatus(m_result);
+                    UpdateStatus(m_syncService);
                 }
                 else if (syncResult == MusicSyncOperationResult.Cancelled)
                 {
@@ -826,20 +826,20 @@ namespace was.droidtransfer.features.music
         {
             ApplicationInsights.TrackEvent("Music_Sync_Review");
 
-            if (m_result == null)
+            if (m_syncService == null)
             {
                 this.RaiseFinished();
                 return;
             }
 
-            await LoadTracks(m_result);
+            await LoadTracks(m_syncService);
         }
 
         async void SyncSelectedClicked(object sender, RoutedEventArgs e)
         {
             ApplicationInsights.TrackEvent("Music_Sync_Selected");
 
-            if (m_result == null)
+            if (m_syncService == null)
             {
                 this.RaiseFinished();
                 return;
@@ -888,22 +888,22 @@ namespace was.droidtransfer.features.music
                 // the device. A mix goes through SyncTracksAsync in both directions.
                 if (selected.All(m => m.TrackType == TrackSource.AndroidDevice))
                 {
-                    syncResult = await Task.Run(async () => await m_result.SyncAndroidTracksToSourceAsync(selected.Select(m => m.Track)));
+                    syncResult = await Task.Run(async () => await m_syncService.SyncAndroidTracksToSourceAsync(selected.Select(m => m.Track)));
                 }
                 else if (selected.All(m => m.TrackType != TrackSource.AndroidDevice))
                 {
-                    syncResult = await Task.Run(async () => await m_result.SyncSourceTracksToAndroidAsync(selected.Select(m => m.Track)));
+                    syncResult = await Task.Run(async () => await m_syncService.SyncSourceTracksToAndroidAsync(selected.Select(m => m.Track)));
                 }
                 else
                 {
-                    syncResult = await Task.Run(async () => await m_result.SyncTracksAsync(selected.Select(m => m.Track)));
+                    syncResult = await Task.Run(async () => await m_syncService.SyncTracksAsync(selected.Select(m => m.Track)));
                 }
 
                 if (syncResult == MusicSyncOperationResult.Completed)
                 {
                     // After success the review list is reloaded rather than showing the summary,
                     // so tracks that were synced drop out of the lists.
-                    await LoadTracks(m_result);
+                    await LoadTracks(m_syncService);
                 }
                 else if (syncResult == MusicSyncOperationResult.Cancelled)
                 {
@@ -973,12 +973,12 @@ namespace was.droidtransfer.features.music
 
         async Task<MusicSyncOperationResult> CopyTracksToDevice()
         {
-            return await m_result.SyncSourceTracksToAndroidAsync(null);
+            return await m_syncService.SyncSourceTracksToAndroidAsync(null);
         }
 
         async Task<MusicSyncOperationResult> CopyTracksToComputer()
         {
-            return await m_result.SyncAndroidTracksToSourceAsync(null);
+            return await m_syncService.SyncAndroidTracksToSourceAsync(null);
         }
     }
 }

@@ -174,19 +174,19 @@ namespace was.droidtransfer.features.music.audio
             }
         }
 
-        private void ClearCacheItem(TrackDetail e)
+        private void ClearCacheItem(TrackDetail track)
         {
-            if (this.DeleteCachedItem(e))
+            if (this.DeleteCachedItem(track))
             {
-                this.cache.Remove(e);
+                this.cache.Remove(track);
             }
         }
 
-        private bool DeleteCachedItem(TrackDetail e)
+        private bool DeleteCachedItem(TrackDetail track)
         {
             try
             {
-                var filePath = e?.LocalCopyPath;
+                var filePath = track?.LocalCopyPath;
                 if (!string.IsNullOrWhiteSpace(filePath) && File.Exists(filePath))
                 {
                     File.Delete(filePath);
@@ -320,7 +320,7 @@ namespace was.droidtransfer.features.music.audio
             }
         }
 
-        private string CachedItemFilePath(TrackDetail e)
+        private string CachedItemFilePath(TrackDetail track)
         {
             try
             {
@@ -332,7 +332,7 @@ namespace was.droidtransfer.features.music.audio
 
                 // The name comes from the current tick count plus the track's extension, for
                 // example 638400000000000000.mp3.
-                var destinationFilePath = Path.Combine(this.CachePath, $"{DateTime.Now.Ticks}{Path.GetExtension(e.Path)}");
+                var destinationFilePath = Path.Combine(this.CachePath, $"{DateTime.Now.Ticks}{Path.GetExtension(track.Path)}");
                 var maxAttempt = 3;
                 // Up to three attempts, half a second apart, to delete a file already at that
                 // name; after three failures the path is returned anyway.

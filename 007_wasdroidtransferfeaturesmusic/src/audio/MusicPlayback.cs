@@ -288,7 +288,7 @@ namespace was.droidtransfer.features.music.audio
             }
 		}
 
-		private static string? GetTrackPath(TrackDetail e)
+		private static string? GetTrackPath(TrackDetail track)
 		{
 			try
 			{
@@ -297,7 +297,7 @@ namespace was.droidtransfer.features.music.audio
 
                 // The cache file name comes from the current tick count plus the source extension,
                 // so each load gets its own file.
-                var file = Path.Combine(path, $"{DateTime.Now.Ticks}{Path.GetExtension(e.Path)}");
+                var file = Path.Combine(path, $"{DateTime.Now.Ticks}{Path.GetExtension(track.Path)}");
 				// Deleting an existing file with the same name is tried up to 3 times, 500 ms
 				// apart. If all tries fail, the path is still returned.
 				int retryCount = 3;
