@@ -38,15 +38,15 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         if (!AreFileOperationsAvailable)
             return;
 
-        var mc = this.contentFrame.Content as MusicContentPage;
-        if (mc == null)
+        var contentPage = this.contentFrame.Content as MusicContentPage;
+        if (contentPage == null)
             return;
 
         var androidClient = this.AndroidClient;
         if (androidClient == null)
             return;
 
-        var exportContainers = await mc.GetContainersForCopying(true);
+        var exportContainers = await contentPage.GetContainersForCopying(true);
         var tracks = exportContainers.SelectMany(c => c).ToList();
 
         if (tracks.Count == 0)
@@ -152,11 +152,11 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
 
     private async Task<IEnumerable<Artist>> GetArtists()
     {
-        var mc = this.contentFrame.Content as MusicContentArtistsPage;
-        if (mc == null)
+        var contentPage = this.contentFrame.Content as MusicContentArtistsPage;
+        if (contentPage == null)
             return Enumerable.Empty<Artist>();
 
-        var artists = await MusicLibrary.LoadArtistsAsync(mc.GenreFilter, mc.SearchQuery);
+        var artists = await MusicLibrary.LoadArtistsAsync(contentPage.GenreFilter, contentPage.SearchQuery);
 
         if (artists == null)
             return Enumerable.Empty<Artist>();
@@ -181,8 +181,8 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         if (client == null || !client.IsConnected)
             return;
 
-        var mc = this.contentFrame.Content as MusicContentPage;
-        if (mc == null)
+        var contentPage = this.contentFrame.Content as MusicContentPage;
+        if (contentPage == null)
         {
             // A missing music content page is logged together with the actual page type name, or
             // an empty string if the frame is empty.
@@ -191,7 +191,7 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
                     new Dictionary<string, string>() { { nameof(this.contentFrame.Content), this.contentFrame.Content?.GetType().Name ?? string.Empty } });
             return;
         }
-        var exportContainers = await mc.GetContainersForCopying(false);
+        var exportContainers = await contentPage.GetContainersForCopying(false);
 
         // Nothing is copied when there are no containers or none of them has a media list.
         if (!exportContainers.Any() || exportContainers.All(t => t.IsEmpty))

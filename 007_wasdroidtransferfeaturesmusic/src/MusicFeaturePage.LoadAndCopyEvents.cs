@@ -192,7 +192,7 @@ namespace was.droidtransfer.features.music
             {
                 if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
                 {
-                    var d = new CopyCompleteContentDialog(XamlRoot, e.CopyStatus == global::was.droidtransfer.features.copying.ECopyStatus.Cancelled)
+                    var dialog = new CopyCompleteContentDialog(XamlRoot, e.CopyStatus == global::was.droidtransfer.features.copying.ECopyStatus.Cancelled)
                     {
                         DestinationSaveLocation = e.DestinationPath
                     };
@@ -205,11 +205,11 @@ namespace was.droidtransfer.features.music
 
                         if (copyCompleteMessage != null)
                         {
-                            d.CopyCompleteMessage = copyCompleteMessage;
+                            dialog.CopyCompleteMessage = copyCompleteMessage;
                         }
                     }
 
-                    await ContentDialogManager.TryShowAsync(d);
+                    await ContentDialogManager.TryShowAsync(dialog);
                 }
 
                 // Only suggest reviews when the entire batch was successful
