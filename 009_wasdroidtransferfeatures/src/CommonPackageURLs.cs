@@ -2,7 +2,7 @@ namespace was.droidtransfer.features;
 
 /// <summary>
 /// Help pages that PriorActivationCodeEnteredControl opens. The code does not spell their URLs out,
-/// so they stay empty (DESIGN.md section 6) and the buttons open nothing.
+/// so they stay empty and the buttons open nothing.
 /// </summary>
 public static class CommonPackageURLs
 {

@@ -2,8 +2,8 @@ using System.Resources;
 
 /// <summary>
 /// This assembly's hidden-string calls name the obfuscator's table <c>ResourceStrings</c> (<c>cxg</c>, <c>Get</c>).
-/// The table the first commit has is 003's <c>StringTable</c>, linked into this assembly by the project file;
-/// these are aliases of its lookup. Its embedded resource is absent, so a lookup throws (DESIGN.md section 5).
+/// The table in this tree is 003's <c>StringTable</c>, linked into this assembly by the project file;
+/// these are aliases of its lookup. Its embedded resource is absent, so a lookup throws.
 /// </summary>
 internal static class ResourceStrings
 {
