@@ -157,19 +157,19 @@ namespace was.droidtransfer.features.calendars
         {
             try
             { 
-                IList<DateTimeOffset> dto = sender.SelectedDates;
+                IList<DateTimeOffset> selectedDates = sender.SelectedDates;
 
                 // The event also fires when a date is deselected, which leaves the selection
                 // empty; in that case the previous date is kept.
-                if (dto.Count == 0)
+                if (selectedDates.Count == 0)
                 {
                     return;
                 }
 
-                DateTimeOffset dres = dto.First();
+                DateTimeOffset firstSelectedDate = selectedDates.First();
                 // Only the date part is kept, so the range always starts at midnight of the chosen
                 // day.
-                _selectedDate = dres.DateTime.Date; 
+                _selectedDate = firstSelectedDate.DateTime.Date; 
 
                 UpdateCalendarsList(_selectedDate);
             }
@@ -270,16 +270,16 @@ namespace was.droidtransfer.features.calendars
                 return;
             }
 
-            string destPath = await CreateOutputFileName();
+            string destPath = await GetOutputFolderPath();
 
             if (destPath == null)
             {
                 return;
             }
 
-            CalendarExporter ose = CreateCalendarExporter(destPath);
+            CalendarExporter exporter = CreateCalendarExporter(destPath);
 
-            if (ose == null)
+            if (exporter == null)
             {
                 return;
             }
@@ -318,7 +318,7 @@ namespace was.droidtransfer.features.calendars
                     // block, so a lost connection cancels only the export that is running.
                     aClient.OnDeviceConnectionLostEvent += CancelFileCopy;
 
-                    await ose.ExportAsync(selectedCalendars,
+                    await exporter.ExportAsync(selectedCalendars,
                                           aExportFormat,
                                           dtEarliest,
                                           viewMode,
@@ -335,7 +335,7 @@ namespace was.droidtransfer.features.calendars
                 // next export is not blocked.
                 aClient.OnDeviceConnectionLostEvent -= CancelFileCopy;
 
-                DestroyCalendarExporter(ose);
+                DestroyCalendarExporter(exporter);
 
                 if (aClient.IsConnected)
                 {
@@ -426,7 +426,7 @@ namespace was.droidtransfer.features.calendars
         #endregion
 
         #region File Export
-        private async Task<string> CreateOutputFileName()
+        private async Task<string> GetOutputFolderPath()
         {
             string result;
 
@@ -463,7 +463,7 @@ namespace was.droidtransfer.features.calendars
                 };
 
                 _calendarExporter.OnStartCopyingItem += ProgressItemCopying;
-                _calendarExporter.OnAllItemsCopied += CopycatOnAllItemsCopied;
+                _calendarExporter.OnAllItemsCopied += ExporterOnAllItemsCopied;
 
                 return _calendarExporter;
             }
@@ -474,7 +474,7 @@ namespace was.droidtransfer.features.calendars
             lock (_exporterLock)
             {
                 aCalendarExporter.OnStartCopyingItem -= ProgressItemCopying;
-                aCalendarExporter.OnAllItemsCopied -= CopycatOnAllItemsCopied;
+                aCalendarExporter.OnAllItemsCopied -= ExporterOnAllItemsCopied;
 
                 // The field is cleared only if it still refers to this exporter, so a newer
                 // exporter is never dropped by mistake.
@@ -506,7 +506,7 @@ namespace was.droidtransfer.features.calendars
                 });
         }
 
-        private void CopycatOnAllItemsCopied(object sender, CopyEventArgs e)
+        private void ExporterOnAllItemsCopied(object sender, CopyEventArgs e)
         {
             _ = DispatcherQueue.TryEnqueue(
                 async () =>
@@ -526,7 +526,7 @@ namespace was.droidtransfer.features.calendars
 
                                 if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
                                 {
-                                    CopyCompleteContentDialog cpcm = new (XamlRoot, false)
+                                    CopyCompleteContentDialog copyCompleteDialog = new (XamlRoot, false)
                                     {
                                         DestinationSaveLocation = e.DestinationPath
                                     };
@@ -539,11 +539,11 @@ namespace was.droidtransfer.features.calendars
 
                                         if (msg != null)
                                         {
-                                            cpcm.CopyCompleteMessage = msg;
+                                            copyCompleteDialog.CopyCompleteMessage = msg;
                                         }
                                     }
 
-                                    _ = await ContentDialogManager.TryShowAsync(cpcm).ConfigureAwait(true);
+                                    _ = await ContentDialogManager.TryShowAsync(copyCompleteDialog).ConfigureAwait(true);
                                 }
 
                                 // A rating is requested only after a complete export with at least
@@ -708,7 +708,7 @@ namespace was.droidtransfer.features.calendars
             // thread, which must not touch the list control.
             List<Calendar> selectedCalendars = SelectedCalendars.ToList();
 
-            IReadOnlyList<CalendarItemGroup> cvxdc = 
+            IReadOnlyList<CalendarItemGroup> itemGroups = 
                 await Task.Run(() =>
                     CalendarHelper.
                                 GroupEventsByDate(selectedCalendars,
@@ -719,14 +719,14 @@ namespace was.droidtransfer.features.calendars
             // Clearing the source before assigning the new collection makes the grouped view
             // rebuild even when the new list has the same shape as the old one.
             _calendarItemGroups.Source = null;
-            _calendarItemGroups.Source = new ObservableCollection<CalendarItemGroup>(cvxdc);
+            _calendarItemGroups.Source = new ObservableCollection<CalendarItemGroup>(itemGroups);
 
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("CalendarsCollectionSource"));
             // Raising this event refreshes the export buttons, whose enabled state follows the
             // calendar selection.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("IsExportAvailable"));
 
-            if (cvxdc.SelectMany(x => x).Any())
+            if (itemGroups.SelectMany(x => x).Any())
             {
                 GridNoEntries.Visibility = Visibility.Collapsed;
                 CalendarEventList.Visibility = Visibility.Visible;
