@@ -15,10 +15,10 @@ namespace was.droidtransfer.features.calendars.export
     {
         internal async Task ExportAsync(
             IList<Ical.Net.Calendar> calendarsTosave,
-            ExportFormat saveDestination,
+            ExportFormat exportFormat,
             DateTime fromDate,
             CalendarEventViewMode calendarEventViewMode,
-            Func<Task<(DateTime, CalendarEventViewMode)?>> viewModeChanged)
+            Func<Task<(DateTime, CalendarEventViewMode)?>> promptEmptyExport)
         {
             // Copied once so every calendar in this run is filtered against the same start date.
             DateTime initialSinceDate;
@@ -41,7 +41,7 @@ namespace was.droidtransfer.features.calendars.export
 
                 // Choosing the writer once up front means an unknown format throws before any file
                 // is written or progress is raised.
-                ICalendarExporter recurrenceIeCalendarProvider = saveDestination switch
+                ICalendarExporter calendarWriter = exportFormat switch
                 {
                     ExportFormat.Full => new CalendarIcsExporter(),
                     ExportFormat.Partial => new CalendarIcsExporter(),
@@ -70,7 +70,7 @@ namespace was.droidtransfer.features.calendars.export
 
                         List<CalendarEvent> EventsToSave(DateTime sinceDate, CalendarEventViewMode viewMode)
                         {
-                            if (saveDestination == ExportFormat.Partial)
+                            if (exportFormat == ExportFormat.Partial)
                             {
                                 // Only a partial export expands recurrences from the start date; a
                                 // full export keeps each event as stored.
@@ -78,7 +78,7 @@ namespace was.droidtransfer.features.calendars.export
                                         new[] { calendar },
                                         sinceDate,
                                         viewMode,
-                                        saveDestination == ExportFormat.Partial)
+                                        exportFormat == ExportFormat.Partial)
                                     .SelectMany(x => x)
                                     .ToList();
                             }
@@ -97,7 +97,7 @@ namespace was.droidtransfer.features.calendars.export
                         {
                             // Nothing to export: the page answers with the range to export instead,
                             // or null to skip this calendar.
-                            if (await viewModeChanged() is not (DateTime sinceDate, CalendarEventViewMode viewMode))
+                            if (await promptEmptyExport() is not (DateTime sinceDate, CalendarEventViewMode viewMode))
                             {
                                 continue;
                             }
@@ -113,7 +113,7 @@ namespace was.droidtransfer.features.calendars.export
                             calendarCopy.AddProperty(property);
                         }
 
-                        saveSuccessful = recurrenceIeCalendarProvider.Export(calendarCopy, destinationPath);
+                        saveSuccessful = calendarWriter.Export(calendarCopy, destinationPath);
                         if (!saveSuccessful)
                         {
                             exportFailed = true;
