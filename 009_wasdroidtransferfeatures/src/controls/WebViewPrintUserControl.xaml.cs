@@ -294,17 +294,15 @@ public sealed partial class WebViewPrintUserControl : UserControl
                 if (!File.Exists(htmlFile))
                     File.WriteAllText(htmlFile, "<html><head></head><body>&nbsp;</body></html>", Encoding.UTF8);
 
-                // use original control for navigation
-                var n = w;
                 // Navigation and Close are queued, so they run after the control has been removed
                 // from the grid and the field cleared.
-                _ = n.DispatcherQueue.TryEnqueue(() =>
+                _ = w.DispatcherQueue.TryEnqueue(() =>
                 {
-                    n.Source = new Uri(htmlFile, UriKind.Absolute);
-                    n?.Close();
+                    w.Source = new Uri(htmlFile, UriKind.Absolute);
+                    w?.Close();
                 });
 
-                printWebViewGrid.Children.Remove(n);
+                printWebViewGrid.Children.Remove(w);
                 printWebViewControl = null;
             }
             finally

@@ -172,9 +172,8 @@ namespace was.droidtransfer.features.data
 			}
 
 			MemoryStream fileStream = new MemoryStream(bytes);
-			IRandomAccessStream randomAccessStream = fileStream.AsRandomAccessStream();
 
-			return randomAccessStream;
+			return fileStream.AsRandomAccessStream();
 		}
 
 		/// <summary>

@@ -397,9 +397,7 @@ public static class SQLiteUtilities
             {
                 List<string> columnNames = ColumnNamesInReader(reader);
                 // List.Contains is ordinal and case-sensitive.
-                bool contains = columnNames.Contains(fieldName);
-
-                return contains;
+                return columnNames.Contains(fieldName);
             }
         }
     }

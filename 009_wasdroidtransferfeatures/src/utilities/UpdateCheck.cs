@@ -139,8 +139,7 @@ namespace was.droidtransfer.features.utilities
                     var response = await client.GetAsync(url);
                     if (response.IsSuccessStatusCode)
                     {
-                        string result = await response.Content.ReadAsStringAsync();
-                        return result;
+                        return await response.Content.ReadAsStringAsync();
                     }
                 }
                 // Reached only when the status was not a success, because the success path returns

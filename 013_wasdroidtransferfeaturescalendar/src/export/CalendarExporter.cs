@@ -20,9 +20,6 @@ namespace was.droidtransfer.features.calendars.export
             CalendarEventViewMode calendarEventViewMode,
             Func<Task<(DateTime, CalendarEventViewMode)?>> promptEmptyExport)
         {
-            // Copied once so every calendar in this run is filtered against the same start date.
-            DateTime initialSinceDate;
-            initialSinceDate = fromDate;
             this.SuccessCount = 0;
             this.FailureCount = 0;
             this.NumberOfItemsCopied = 0;
@@ -92,7 +89,7 @@ namespace was.droidtransfer.features.calendars.export
                             }
                         }
 
-                        List<CalendarEvent> eventsToSave = EventsToSave(initialSinceDate, calendarEventViewMode);
+                        List<CalendarEvent> eventsToSave = EventsToSave(fromDate, calendarEventViewMode);
                         if (eventsToSave.Count == 0)
                         {
                             // Nothing to export: the page answers with the range to export instead,
