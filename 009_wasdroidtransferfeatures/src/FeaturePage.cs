@@ -135,10 +135,10 @@ namespace was.droidtransfer.features {
     #region Constructor & Members
 
     public FeaturePage() {
-      var pn = new ProgressNotifier();
-      pn.IsIndeterminate = true;
-      pn.DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
-      _progressNotifier = pn;
+      var progressNotifier = new ProgressNotifier();
+      progressNotifier.IsIndeterminate = true;
+      progressNotifier.DispatcherQueue = Microsoft.UI.Dispatching.DispatcherQueue.GetForCurrentThread();
+      _progressNotifier = progressNotifier;
       TrialModeMediaCopyLimitReachedFormat =
           @"The app is running in trial mode. It will only copy up to {0} items for testing purposes. On completion, the app's main window shall display a license dialog to obtain a full license.";
       DataContext = this;
@@ -237,19 +237,19 @@ namespace was.droidtransfer.features {
           }
           var windowHandle = WindowNative.GetWindowHandle(window);
           InitializeWithWindow.Initialize(savePicker, windowHandle);
-          var savePath = await savePicker.PickSaveFileAsync();
-          if (savePath is null) return null;
+          var saveFile = await savePicker.PickSaveFileAsync();
+          if (saveFile is null) return null;
 
           // The picked save target is deleted when it already exists, so the caller gets a
           // location it can write fresh; a failed delete is ignored and the file is still
           // returned.
-          if (savePath.IsAvailable) {
+          if (saveFile.IsAvailable) {
             try {
-              await savePath.DeleteAsync();
+              await saveFile.DeleteAsync();
             } catch (Exception) {
             }
           }
-          return savePath;
+          return saveFile;
         } finally {
           FileDialogGate.Release();
         }

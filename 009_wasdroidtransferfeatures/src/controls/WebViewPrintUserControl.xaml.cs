@@ -142,10 +142,10 @@ public sealed partial class WebViewPrintUserControl : UserControl
                         return false;
                     }
 
-                    var q = w.DispatcherQueue;
+                    var dispatcherQueue = w.DispatcherQueue;
                     // Source has to be set on the web view's own dispatcher thread, since this
                     // code runs on the pool.
-                    if (!q.TryEnqueue(() =>
+                    if (!dispatcherQueue.TryEnqueue(() =>
                     {
                         // load as Source suppported unicoder whereas NavigateToString doesn't
                         w.Source = new Uri(htmlFile, UriKind.Absolute);
@@ -347,7 +347,7 @@ public sealed partial class WebViewPrintUserControl : UserControl
         {
             return;
         }
-        catch (Exception e2)
+        catch (Exception)
         {
             return;
         }

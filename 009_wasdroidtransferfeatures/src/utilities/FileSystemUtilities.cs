@@ -97,18 +97,18 @@ public class FileSystemUtilities
 
         // Trailing separators are trimmed so the paths built below contain exactly one separator.
         directory = directory.TrimEnd(Path.DirectorySeparatorChar);
-        var num = 1;
+        var counter = 1;
 
         if (string.IsNullOrWhiteSpace(intendedName))
         {
             // For a blank name the result is a bare number with no extension, the first one not
             // yet taken.
-            while (File.Exists(string.Format(ResourceStrings.cxg(12747), directory, Path.DirectorySeparatorChar, num)))
+            while (File.Exists(string.Format(ResourceStrings.cxg(12747), directory, Path.DirectorySeparatorChar, counter)))
             {
-                num++;
+                counter++;
             }
 
-            return num.ToString();
+            return counter.ToString();
         }
 
         var safeName = GetSafeFileName(intendedName);
@@ -123,12 +123,12 @@ public class FileSystemUtilities
 
         // The counter goes between stem and extension, so "photo.jpg" becomes "photo-1.jpg", then
         // "photo-2.jpg", and so on.
-        while (File.Exists($"{directory}{Path.DirectorySeparatorChar}{bareName}-{num}{extension}"))
+        while (File.Exists($"{directory}{Path.DirectorySeparatorChar}{bareName}-{counter}{extension}"))
         {
-            num++;
+            counter++;
         }
 
-        return $"{bareName}-{num}{extension}";
+        return $"{bareName}-{counter}{extension}";
     }
     
     public static string GetSafeSavePath(string directory, string filename, bool allowOverwrite)
@@ -198,16 +198,16 @@ public class FileSystemUtilities
         }
 
         directory = directory.TrimEnd(Path.DirectorySeparatorChar);
-        var num = 1;
+        var counter = 1;
 
         if (string.IsNullOrWhiteSpace(intendedName))
         {
-            while (Directory.Exists($"{directory}{Path.DirectorySeparatorChar}{num}"))
+            while (Directory.Exists($"{directory}{Path.DirectorySeparatorChar}{counter}"))
             {
-                num++;
+                counter++;
             }
 
-            return num.ToString();
+            return counter.ToString();
         }
 
         var safeName = GetSafeFileName(intendedName);
@@ -219,12 +219,12 @@ public class FileSystemUtilities
 
         // Directories get the suffix at the very end, since they have no extension: "Photos-1",
         // "Photos-2".
-        while (Directory.Exists($"{directory}{Path.DirectorySeparatorChar}{safeName}-{num}"))
+        while (Directory.Exists($"{directory}{Path.DirectorySeparatorChar}{safeName}-{counter}"))
         {
-            num++;
+            counter++;
         }
 
-        return $"{safeName}-{num}";
+        return $"{safeName}-{counter}";
     }
 
     public static void SetCreationDate(string path, DateTime date)
