@@ -89,9 +89,9 @@ namespace was.droidtransfer.features.calendars
 
             CalendarsList.Loaded += LoadedCalendars;
 
-            foreach (ComboBoxItem cbti in ComboBoxViewMode.Items.OfType<ComboBoxItem>())
+            foreach (ComboBoxItem comboBoxItem in ComboBoxViewMode.Items.OfType<ComboBoxItem>())
             {
-                cbti.Content = (cbti.Content as string)?.ToLower();
+                comboBoxItem.Content = (comboBoxItem.Content as string)?.ToLower();
             }
         }
         #endregion
@@ -522,7 +522,7 @@ namespace was.droidtransfer.features.calendars
                         switch (e.CopyStatus)
                         {
                             case ECopyStatus.OK:
-                                CalendarExporter exp = sender as CalendarExporter;
+                                CalendarExporter exporter = sender as CalendarExporter;
 
                                 if (SettingsCopyToPCPage.DisplayCopyCompleteMessage)
                                 {
@@ -531,9 +531,9 @@ namespace was.droidtransfer.features.calendars
                                         DestinationSaveLocation = e.DestinationPath
                                     };
 
-                                    if (exp != null)
+                                    if (exporter != null)
                                     {
-                                        string msg = CreateCopyCompleteMessage<CalendarEvent>(exp,
+                                        string msg = CreateCopyCompleteMessage<CalendarEvent>(exporter,
                                                                                               "calendarEventSingular".ResourceString(),
                                                                                               "calendarEventPlural".ResourceString());
 
@@ -549,9 +549,9 @@ namespace was.droidtransfer.features.calendars
                                 // A rating is requested only after a complete export with at least
                                 // one success and no failures.
                                 if ((e.CopyStatus != ECopyStatus.Cancelled) && 
-                                    (exp != null) &&
-                                    (exp.SuccessCount > 0) &&
-                                    (exp.FailureCount == 0))
+                                    (exporter != null) &&
+                                    (exporter.SuccessCount > 0) &&
+                                    (exporter.FailureCount == 0))
                                 {
                                     await StoreRatings.RequestUserRatingAsync().ConfigureAwait(true);
                                 }
@@ -637,22 +637,22 @@ namespace was.droidtransfer.features.calendars
             {
                 try
                 {
-                    List<Calendar> cal = await CalendarFetcher.GetCalendarsAsync(aClient);
+                    List<Calendar> calendars = await CalendarFetcher.GetCalendarsAsync(aClient);
 
-                    if (cal == null)
+                    if (calendars == null)
                     {
                         FeatureLoadStatus = EFeatureLoadStatus.Error;
                         return;
                     }
 
-                    if (cal.Count == 0)
+                    if (calendars.Count == 0)
                     {
                         FeatureLoadStatus = EFeatureLoadStatus.EmptyData;
                         return;
                     }
 
                     IEnumerable<CalendarGroup> grouped
-                        = from c in cal
+                        = from c in calendars
                           group c by c.Properties.FirstOrDefault(x => x.Name.Equals("CALID"))?.Value into cg
                           orderby cg.Key
                           select new CalendarGroup(cg) { Key = cg.Key };

@@ -101,13 +101,13 @@ internal static class CalendarHelper
                             // Caps how many candidate steps the evaluator may try without a match,
                             // so sparse or odd rules cannot loop for long.
                             options.MaxUnmatchedIncrementsLimit = 1000;
-                            var occ = evt.GetOccurrences(new CalDateTime(fromDateTimeStart.ToUniversalTime(), false), options);
+                            var occurrences = evt.GetOccurrences(new CalDateTime(fromDateTimeStart.ToUniversalTime(), false), options);
                             // Occurrences are taken in order and evaluation stops at the first one
                             // at or past the window end.
-                            occ = occ.TakeWhile(o => o.Period.StartTime.Value < calMaxDateTime);
+                            occurrences = occurrences.TakeWhile(o => o.Period.StartTime.Value < calMaxDateTime);
                             // Without all occurrences, only the next one inside the window is
                             // shown per recurring event.
-                            var items = includeAllOccurrences ? occ : occ.Take(1);
+                            var items = includeAllOccurrences ? occurrences : occurrences.Take(1);
                             foreach (var item in items)
                             {
                                 var newEvent = GetCalendarEvent(item, evt);
@@ -140,11 +140,11 @@ internal static class CalendarHelper
                 }))
             {
                 // Within each day, all-day events come first, then the rest by start time.
-                CalendarItemGroup region = new(group.OrderBy(o => !o.IsAllDay).ThenBy(o => o.DtStart))
+                CalendarItemGroup sortedGroup = new(group.OrderBy(o => !o.IsAllDay).ThenBy(o => o.DtStart))
                 {
                     Key = group.Key,
                 };
-                events.Add(region);
+                events.Add(sortedGroup);
             }
 
             return events;
