@@ -29,8 +29,7 @@ namespace was.droidtransfer.features.calendars.export
             {
                 CalendarSerializer serializer = new CalendarSerializer();
 
-                // This name is not cleaned, unlike the CSV exporter, so its characters reach the
-                // path as they are.
+                // GetSafeSavePath below replaces the characters a file name can't hold.
                 string fileName = calendar.Properties["NAME"] != null
                     ? $"{calendar.Properties["NAME"]?.Value}.ics"
                     : "Calendar.ics";
