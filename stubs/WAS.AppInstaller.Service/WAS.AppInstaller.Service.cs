@@ -1,4 +1,4 @@
-// Replaces the maker's library WAS.AppInstaller.Service: only the update check that 009
+// Replaces the maker's library WAS.AppInstaller.Service: only the update check that was.droidtransfer.features
 // SettingsUpdatePage calls. It asks Windows' App Installer about the running package; no update
 // server is named here.
 using Windows.ApplicationModel;

@@ -1,5 +1,5 @@
 // A plain stand-in for adb, the Android Debug Bridge: the outside program that talks to a phone
-// over USB. 010's AndroidDebugWrapper runs it as Tools/adb.exe beside its own assembly. It reaches
+// over USB. was.std.adbwrapper's AndroidDebugWrapper runs it as Tools/adb.exe beside its own assembly. It reaches
 // no USB device, so "devices" lists none attached (adb's header line, then the empty list); the
 // server and port-forwarding commands (forward, reverse) succeed; any other command needs a device
 // and fails as adb does when none is attached.

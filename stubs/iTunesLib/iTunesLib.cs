@@ -1,4 +1,4 @@
-// Replaces iTunes' COM type libraries (iTunesLib, iTunesAdminLib), which 007 ITunesWrapper drives.
+// Replaces iTunes' COM type libraries (iTunesLib, iTunesAdminLib), which was.droidtransfer.features.music ITunesWrapper drives.
 // iTunes is a host program and can't be had here: this is a plain stand-in for it, holding one
 // library in memory for the process (as the one running iTunes holds its own), with the interfaces
 // and members the code calls. AddFile adds a track read from the file's tags, or its name.

@@ -1,5 +1,5 @@
 // Replaces the obfuscator's runtime stream helpers that the hidden-string tables call
-// (001 StringResources: StreamDecorator.Decorate; 003 StringTable: du.bcd).
+// (was.droidtransfer.features.files StringResources: StreamDecorator.Decorate; was.droidtransfer.features.calllogs StringTable: du.bcd).
 // They decode nothing: each hands the stream on unchanged.
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Replaces the maker's property-list reader was.apple.plist (PlistReader, PlistElement), which 007
+// Replaces the maker's property-list reader was.apple.plist (PlistReader, PlistElement), which was.droidtransfer.features.music
 // ITunesWrapper uses to read iTunes' preference plists. A thin adapter over the NuGet package
 // plist-cil: dictionaries come as PlistElement holding a Hashtable, arrays as PlistElement holding an
 // ArrayList; strings, numbers, booleans and dates as their CLR values; data as its base64 text.

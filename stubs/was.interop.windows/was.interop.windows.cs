@@ -1,5 +1,5 @@
 // Replaces the maker's library was.interop.windows (namespace was.interop.windows.native): only
-// InteropManager.Restart, which 007 ITunesWrapper calls after a COM server failed to start.
+// InteropManager.Restart, which was.droidtransfer.features.music ITunesWrapper calls after a COM server failed to start.
 using System.Runtime.InteropServices;
 
 namespace was.interop.windows.native;

@@ -1,4 +1,4 @@
-// Replaces the maker's shared text resources (was.resources.text, read by 009 ImagePreviewPage
+// Replaces the maker's shared text resources (was.resources.text, read by was.droidtransfer.features ImagePreviewPage
 // through the alias `ristext`): only the keys the code reads, each value the plain words of its key.
 namespace was.resources;
 

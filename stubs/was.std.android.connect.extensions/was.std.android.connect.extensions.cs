@@ -1,5 +1,5 @@
 // Replaces the maker's library was.std.android.connect (namespace was.std.android.connect.extensions):
-// only the stream writers 009 BackupWriter calls. Numbers are written little-endian; text as UTF-8.
+// only the stream writers was.droidtransfer.features BackupWriter calls. Numbers are written little-endian; text as UTF-8.
 using System.Buffers.Binary;
 using System.Text;
 

@@ -1,5 +1,5 @@
 // Replaces the maker's library was.std.common (namespace was.std.common.extensions):
-// only the attribute that 006's enums carry to name their members for display.
+// only the attribute that was.droidtransfer.features.messaging's enums carry to name their members for display.
 namespace was.std.common.extensions;
 
 [AttributeUsage(AttributeTargets.Field)]

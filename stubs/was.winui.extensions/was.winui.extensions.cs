@@ -1,4 +1,4 @@
-// Replaces the maker's library was.winui.extensions: only the disposal helper 009 BackupWriter calls.
+// Replaces the maker's library was.winui.extensions: only the disposal helper was.droidtransfer.features BackupWriter calls.
 namespace was.winui.extensions;
 
 public static class DisposableExtensions

@@ -4,7 +4,7 @@ using Xunit;
 namespace Tests.AdbWrapper;
 
 /// <summary>
-/// The connection page's USB watch (010): the wrapper finds adb beside its own assembly and polls it
+/// The connection page's USB watch (was.std.adbwrapper): the wrapper finds adb beside its own assembly and polls it
 /// for devices, of which none is attached here.
 /// </summary>
 public class AndroidDebugWrapperTests

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests.Clipboard;
 
 /// <summary>
-/// Clipboard (005): the phone's clipboard history loaded as ClipboardFeaturePage loads it, entries
+/// Clipboard (was.droidtransfer.features.clipboard): the phone's clipboard history loaded as ClipboardFeaturePage loads it, entries
 /// saved by ClipboardExportWorker, the CF_HTML text for the PC clipboard, and the helper-version gate.
 /// </summary>
 [Collection("StandInPhone")]

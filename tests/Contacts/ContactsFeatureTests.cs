@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests.Contacts;
 
 /// <summary>
-/// The contacts feature (004) against the stand-in phone: the jobs ContactsFeaturePage starts.
+/// The contacts feature (was.droidtransfer.features.contacts) against the stand-in phone: the jobs ContactsFeaturePage starts.
 /// No contact has a website, and names are shown first name first: the other paths read the
 /// hidden string table, which throws on this machine.
 /// </summary>
@@ -163,9 +163,9 @@ public class ContactsFeatureTests
     }
 
     /// <summary>
-    /// The backup the backup/restore page writes, in the block format of 009's BackupWriter. Reading
+    /// The backup the backup/restore page writes, in the block format of was.droidtransfer.features's BackupWriter. Reading
     /// it back for a restore goes through ContactsReaderV1, whose tags and key are hidden strings
-    /// (they throw here), so the file is read back block by block through 009's BackupReader instead.
+    /// (they throw here), so the file is read back block by block through was.droidtransfer.features's BackupReader instead.
     /// </summary>
     [Fact]
     public async Task BackupHoldsEveryContactAndPhotoInFourCharacterBlocks()

@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests.Messaging;
 
 /// <summary>
-/// Messaging (006, 008): the device's conversations read through MessagesReader, exported by
+/// Messaging (was.droidtransfer.features.messaging, was.droidtransfer.features.messaging.messages): the device's conversations read through MessagesReader, exported by
 /// MessagingExportWorker, searched and date-filtered, against the stand-in phone.
 /// </summary>
 [Collection("StandInPhone")]

@@ -1,9 +1,0 @@
-namespace was.droidtransfer.features.utilities;
-
-/// <summary>
-/// The call-log page's name for 009's packaged-app check.
-/// </summary>
-internal static class GraphicsUtilities
-{
-    internal static bool is_run_in_msix() => PackageUtilities.IsPackaged;
-}

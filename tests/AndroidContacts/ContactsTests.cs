@@ -1,0 +1,87 @@
+using System.Text.Json;
+using was.android.connect.common.contact;
+using was.std.android.contacts.data;
+using was.std.android.contacts.services;
+using Xunit;
+
+namespace Tests.AndroidContacts;
+
+/// <summary>
+/// The contacts library: the address book read from the stand-in phone. Its vCard writer and
+/// reader are tested through the contacts feature's export and upload (Tests.Contacts).
+/// No contact here has a website: setting VCardContent.UrlString reads the hidden string table,
+/// which throws on this machine.
+/// </summary>
+[Collection("StandInPhone")]
+public class ContactsTests
+{
+    private static ContactDetail Anna() => new()
+    {
+        Id = 1,
+        DisplayName = "Anna Maria Berg",
+        Note = "Met at the fair",
+        Nickname = new ContactNickname { Name = "Annie" },
+        Organization = new ContactOrganization { Company = "Acme", Title = "Engineer" },
+        PhoneNumbers =
+        [
+            new ContactPhone { Number = "+1 (555) 123-4567", Type = (int)ContactPhoneType.WorkMobile },
+            // The same number in another form: dropped when the address book is loaded.
+            new ContactPhone { Number = "555-123-4567", Type = (int)ContactPhoneType.Home },
+        ],
+        EMails = [new ContactEmail { Address = "anna@example.org", Type = (int)ContactEmailType.Work }],
+        Addresses =
+        [
+            new ContactAddress { Street = "1 Main St", City = "Springfield", Region = "IL", PostCode = "62701", Country = "USA", Type = (int)ContactAddressType.Work }
+        ],
+    };
+
+    [Fact]
+    public async Task ContactsAreListedAndDetailedFromThePhone()
+    {
+        var folder = Directory.CreateTempSubdirectory("phone014-");
+        try
+        {
+            List<ContactDetail> phoneContacts =
+            [
+                new() { Id = 3, DisplayName = "Zed" },
+                Anna(),
+                new() { Id = 4, DisplayName = "  " },
+                new() { Id = 5, DisplayName = "Bob Adams", EMails = [new ContactEmail { Address = "bob@example.org", Type = (int)ContactEmailType.Home }] },
+                // A second entry under Anna's name is folded into hers.
+                new() { Id = 6, DisplayName = "Anna Maria Berg", PhoneNumbers = [new ContactPhone { Number = "030 1234", Type = (int)ContactPhoneType.Work }] },
+            ];
+            File.WriteAllText(Path.Combine(folder.FullName, "contacts.json"), JsonSerializer.Serialize(phoneContacts));
+            var client = await StandInPhone.ConnectAsync(folder.FullName);
+            VCardContent.DisplayNameOrder = VCardContent.SortOrder = VCardNameOrder.FirstThenLast;
+
+            Assert.True(await ContactsService.LoadContactsFromDeviceAsync(client));
+
+            // The nameless entry is dropped, the duplicate merged, the rest sorted by name.
+            Assert.Equal(["Anna Maria Berg", "Bob Adams", "Zed"], ContactsService.Contacts.Select(c => c.DisplayName));
+            var anna = ContactsService.Contacts[0];
+            Assert.Equal(1, anna.ContactId);
+            Assert.Equal(("Anna", "Maria", "Berg"), (anna.N.GivenName, anna.N.AdditionalNames, anna.N.FamilyName));
+            Assert.Equal(["+1 (555) 123-4567", "030 1234"], anna.Tel.Select(t => t.TelephoneNumber));
+            Assert.True(anna.Tel[0].IsCell);
+            Assert.Equal([Location.Work, Location.Work], anna.Tel.Select(t => t.LocationType));
+            Assert.Equal("anna@example.org", Assert.Single(anna.Email).EmailAddress);
+            var address = Assert.Single(anna.Adr);
+            Assert.Equal(("1 Main St", "Springfield", "IL", "62701", "USA", Location.Work),
+                (address.StreetAddress, address.Locality, address.Region, address.PostCode, address.Country, address.LocationType));
+            Assert.Equal(["Acme"], anna.Org);
+            Assert.Equal("Engineer", anna.Role);
+            Assert.Equal(["Annie"], anna.Nickname);
+            Assert.Equal("Met at the fair", anna.Note);
+
+            // Call logs and messages find a contact by any form of its number, or by e-mail.
+            Assert.Same(anna, await ContactsService.GetContactWithAddressAsync("(555) 123 4567"));
+            Assert.Equal("Bob Adams", (await ContactsService.GetContactWithAddressAsync("bob@example.org"))?.DisplayName);
+            Assert.Null(await ContactsService.GetContactWithAddressAsync("555 000 0000"));
+        }
+        finally
+        {
+            await ContactsService.ClearContactsAsync();
+            folder.Delete(true);
+        }
+    }
+}
