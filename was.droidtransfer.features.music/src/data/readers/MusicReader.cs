@@ -63,14 +63,7 @@ public class MusicReader
 			// Filtering happens only when those system sounds outnumber the rest; for example 10
 			// entries with 6 of them system sounds leaves 4 against 6, so the list is filtered.
 			if (musicList.Count - notificationCount - uiCount < notificationCount + uiCount)
-			{
-				if (notificationCount == 0)
-					musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
-				else if (uiCount == 0)
-					musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
-				else
-					musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
-			}
+				musicList = musicList.Where(e => !e.DataPath.StartsWith("/system/media/audio/", StringComparison.OrdinalIgnoreCase)).ToList();
 
 			// Load all genres
 			response = await _androidClient.SendAsync(new AndroidRequest(AndroidRequest.GET_GENRES), new(RequestLevel.ONLY_SUCCESSFUL, TimeSpan.FromMinutes(1)));
