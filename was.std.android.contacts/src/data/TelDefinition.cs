@@ -79,13 +79,8 @@ namespace was.std.android.contacts.data
 
             // Whitespace is removed and leading and trailing '+' trimmed, so "+49 30 1234" equals
             // "49301234".
-            var cleanThis =
-                string.Concat(
-                    TelephoneNumber?.Where(c => c is not (' ' or '\n' or '\r' or '\t') && !char.IsWhiteSpace(c)) ?? "").Trim('+');
-            var cleanOther =
-                string.Concat(
-                    other.TelephoneNumber?.Where(c => !char.IsWhiteSpace(c) && c is not (' ' or '\n' or '\r' or '\t')) ??
-                    "").Trim('+');
+            var cleanThis = NormalizedNumber(TelephoneNumber);
+            var cleanOther = NormalizedNumber(other.TelephoneNumber);
             // Other separators such as '-' or parentheses are kept, so "030-1234" differs from
             // "0301234".
             return cleanThis == cleanOther;
@@ -101,8 +96,10 @@ namespace was.std.android.contacts.data
         /// <summary>
         /// Hash of the normalized number, so equal entries hash alike in hashed collections.
         /// </summary>
-        public override int GetHashCode() =>
-            string.Concat(TelephoneNumber?.Where(c => !char.IsWhiteSpace(c)) ?? "").Trim('+').GetHashCode();
+        public override int GetHashCode() => NormalizedNumber(TelephoneNumber).GetHashCode();
+
+        private static string NormalizedNumber(string? number) =>
+            string.Concat(number?.Where(c => !char.IsWhiteSpace(c)) ?? "").Trim('+');
 
         #endregion
     }
