@@ -33,7 +33,7 @@ namespace was.droidtransfer.features.contacts.io.csv {
 				// skips it.
 				string? line = await reader.ReadLineAsync() ?? string.Empty;
 				// A quoted field may span several physical lines; keep reading until quotes balance.
-				while (line.Count(c => c == '"') % 2 != 0 && !reader.EndOfStream) line += "\n" + await reader.ReadLineAsync();
+				while (CsvParser.HasOpenQuote(line) && !reader.EndOfStream) line += "\n" + await reader.ReadLineAsync();
 				if (!string.IsNullOrWhiteSpace(line)) {
 					string[] values = CsvParser.SplitFields(line);
 					// Every lookup passes the column index from the map. An index of -1 means the

@@ -66,6 +66,21 @@ namespace was.droidtransfer.features.contacts.io.csv {
             }
             return array[index];
         }
+
+        /// <summary>
+        /// Returns true when the text holds an odd number of quote characters, meaning a quoted
+        /// field is still open at the end of the text.
+        /// </summary>
+        public static bool HasOpenQuote(string text)
+        {
+            int count = 0;
+            foreach (char c in text)
+            {
+                if (c == '"')
+                    count++;
+            }
+            return count % 2 != 0;
+        }
         #endregion
     }
 }

@@ -68,7 +68,7 @@ namespace was.droidtransfer.features.contacts.io.csv
                     line = await reader.ReadLineAsync() ?? string.Empty;
 
                     // A quoted field may span several physical lines; keep reading until quotes balance.
-                    while (HasOpenQuote(line) && !reader.EndOfStream)
+                    while (CsvParser.HasOpenQuote(line) && !reader.EndOfStream)
                         line += "\n" + await reader.ReadLineAsync();
 
                     // Blank rows are skipped but do not end the loop; only EndOfStream does.
@@ -233,21 +233,6 @@ namespace was.droidtransfer.features.contacts.io.csv
                 contact.Adr = new List<AdrDefinition>();
 
             contact.Adr.Add(adrDefinition);
-        }
-
-        /// <summary>
-        /// Returns true when the text holds an odd number of quote characters, meaning a quoted
-        /// field is still open at the end of the text.
-        /// </summary>
-        private static bool HasOpenQuote(string text)
-        {
-            int count = 0;
-            foreach (char c in text)
-            {
-                if (c == '"')
-                    count++;
-            }
-            return count % 2 != 0;
         }
     }
 }
