@@ -527,16 +527,7 @@ namespace droid_transfer.DeviceContent
             if ((contentPage.FeatureLoadStatus != EFeatureLoadStatus.Loaded) &&
                 (featureLoadInfoBar = contentPage.FeatureLoadInfoBar) != null)
             {
-                if (existingInfoBar != featureLoadInfoBar)
-                {
-                    if (existingInfoBar != null) gridFeatureContent.Children.Remove(existingInfoBar);
-                    gridFeatureContent.Children.Add(featureLoadInfoBar);
-                }
-
-                featureLoadInfoBar.HorizontalAlignment = HorizontalAlignment.Center;
-                featureLoadInfoBar.VerticalAlignment = VerticalAlignment.Bottom;
-                featureLoadInfoBar.Margin = new Thickness(20, 20, 20, 20);
-                featureLoadInfoBar.IsOpen = _canShowFeatureLoadInfoBar;
+                _showFeatureLoadInfoBar(featureLoadInfoBar);
             }
             else if (existingInfoBar != null)
             {
@@ -621,18 +612,24 @@ namespace droid_transfer.DeviceContent
             // Only the selected feature's bar is shown, and only until its data has loaded.
             if (contentPage.FeatureType == SelectedFeature && contentPage.FeatureLoadStatus != EFeatureLoadStatus.Loaded)
             {
-                var existingInfoBar = _featureLoadInfoBar;
-                if (existingInfoBar != featureLoadInfoBar)
-                {
-                    if (existingInfoBar != null) gridFeatureContent.Children.Remove(existingInfoBar);
-                    gridFeatureContent.Children.Add(featureLoadInfoBar);
-                }
-
-                featureLoadInfoBar.HorizontalAlignment = HorizontalAlignment.Center;
-                featureLoadInfoBar.VerticalAlignment = VerticalAlignment.Bottom;
-                featureLoadInfoBar.Margin = new Thickness(20, 20, 20, 20);
-                featureLoadInfoBar.IsOpen = _canShowFeatureLoadInfoBar;
+                _showFeatureLoadInfoBar(featureLoadInfoBar);
             }
+        }
+
+        // Puts the bar in place of any other feature's bar, at the bottom centre of the content.
+        private void _showFeatureLoadInfoBar(InfoBar featureLoadInfoBar)
+        {
+            var existingInfoBar = _featureLoadInfoBar;
+            if (existingInfoBar != featureLoadInfoBar)
+            {
+                if (existingInfoBar != null) gridFeatureContent.Children.Remove(existingInfoBar);
+                gridFeatureContent.Children.Add(featureLoadInfoBar);
+            }
+
+            featureLoadInfoBar.HorizontalAlignment = HorizontalAlignment.Center;
+            featureLoadInfoBar.VerticalAlignment = VerticalAlignment.Bottom;
+            featureLoadInfoBar.Margin = new Thickness(20, 20, 20, 20);
+            featureLoadInfoBar.IsOpen = _canShowFeatureLoadInfoBar;
         }
 
         private void _deviceIntroductionPage_OnFeatureSelected(object sender, FeatureListViewItemData e)
