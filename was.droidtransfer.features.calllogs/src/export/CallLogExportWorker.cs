@@ -144,9 +144,8 @@ internal class CallLogExportWorker : CollectionOperationWorker<CallLog>
         {
             return ECopyStatus.Fail;
         }
-        // Stays Ongoing when every item succeeds, and that value reaches the completion event as
-        // it is. Failure is sticky once set.
-        ECopyStatus status = ECopyStatus.Ongoing;
+        // Stays OK when every item succeeds. Failure is sticky once set.
+        ECopyStatus status = ECopyStatus.OK;
         while (ItemQueue.Count > 0 && !RequestCancelOperation)
         {
             string filePath = null;
