@@ -41,11 +41,22 @@ public sealed partial class MessageContentContactDataTemplate : ResourceDictiona
             }
             catch { }
 
-            // On an unreadable card the buttons keep their template default of disabled, so
-            // neither handler can fire without a parsed card.
+            // A recycled item goes back to the generic icon; the avatar below shows again only for
+            // a card with initials.
+            mainContainer.Children[1].Visibility = Visibility.Collapsed;
+            mainContainer.Children[0].Visibility = Visibility.Visible;
+
+            // On an unreadable card the texts are cleared and the buttons disabled without a card,
+            // so a recycled item keeps nothing of an earlier card and neither handler can fire.
             if (vCard == null)
             {
                 textBlock.Text = string.Empty;
+                ((TextBlock)stackParent.Children[1]).Text = string.Empty;
+                foreach (Button button in ((StackPanel)stackParent.Children[2]).Children)
+                {
+                    button.IsEnabled = false;
+                    button.Tag = null;
+                }
                 return;
             }
 
