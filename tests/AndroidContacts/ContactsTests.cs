@@ -1,6 +1,7 @@
 using System.Text.Json;
 using was.android.connect.common.contact;
 using was.std.android.contacts.data;
+using was.std.android.contacts.extensions;
 using was.std.android.contacts.services;
 using Xunit;
 
@@ -83,5 +84,27 @@ public class ContactsTests
             await ContactsService.ClearContactsAsync();
             folder.Delete(true);
         }
+    }
+
+    [Fact]
+    public async Task AMainNumberComesBackAsAMainNumberThroughAVCard()
+    {
+        var contact = new ContactDetail
+        {
+            Id = 2,
+            DisplayName = "Bob Adams",
+            PhoneNumbers =
+            [
+                new ContactPhone { Number = "555 0100", Type = (int)ContactPhoneType.MainNumber },
+                new ContactPhone { Number = "555 0101", Type = (int)ContactPhoneType.OtherFax },
+            ],
+        };
+
+        var vCard = VCardWriter.CreateString(contact.AsVCardContent());
+        var back = Assert.Single(await VCardReader.ReadAsync(vCard)).AsContactDetail();
+
+        // The main number is written as a callable number, not as a fax, and comes back as it was.
+        Assert.DoesNotContain("FAX", vCard.Split("\r\n").Single(line => line.EndsWith("555 0100")));
+        Assert.Equal([("555 0100", (int)ContactPhoneType.MainNumber), ("555 0101", (int)ContactPhoneType.OtherFax)], back!.PhoneNumbers.Select(p => (p.Number, p.Type)));
     }
 }

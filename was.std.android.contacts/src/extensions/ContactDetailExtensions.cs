@@ -244,11 +244,11 @@ namespace was.std.android.contacts.extensions
                         telephone.IsCell = true;
                         break;
 
-                    // MainNumber is written as a home fax, which the reverse mapping turns into
-                    // OtherFax.
+                    // MainNumber is written as a voice number without a location, which the
+                    // reverse mapping turns back into MainNumber.
                     case ContactPhoneType.MainNumber:
-                        telephone.LocationType = Location.Home;
-                        telephone.IsFax = true;
+                        telephone.LocationType = Location.None;
+                        telephone.IsVoice = true;
                         break;
 
                     case ContactPhoneType.Pager:

@@ -399,7 +399,7 @@ namespace was.std.android.contacts.extensions
                         }
                         else
                         {
-                            android.Type = (int)ContactPhoneType.Unknown;
+                            android.Type = (int)(tel.IsVoice ? ContactPhoneType.MainNumber : ContactPhoneType.Unknown);
                             android.Label = CommonResources.Label_Other;
                         }
                         break;
