@@ -294,7 +294,7 @@ namespace was.droidtransfer.features.photos
             }
 
             PhotosExportGroupItem.SelectionChanged += OnItemSelectionChanged;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsSelectionAvailable)));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsExportAvailable)));
         }
         #endregion Items-Selection-Handling
 
