@@ -148,6 +148,7 @@ namespace was.droidtransfer.features.photos.upload
             }
 
             HashSet<string> filesFailed = new HashSet<string>();
+            bool queueSeenEmpty = false;
             try
             {
                 try
@@ -213,6 +214,7 @@ namespace was.droidtransfer.features.photos.upload
                             }
                         }
                     }
+                    queueSeenEmpty = true;
                 }
                 catch (OperationCanceledException) 
                 {
@@ -221,18 +223,29 @@ namespace was.droidtransfer.features.photos.upload
             } 
             finally
             {
+                bool drainAgain;
                 // Resetting under the lock lets the next enqueue create a fresh token and start a
                 // new run; items still queued after a cancel stay in the queue for that run.
                 lock (CancellationLock)
                 {
                     progressArg = null;
                     isUploading = false;
-                    cancellation?.Dispose();
-                    cancellation = null;
+                    // Items enqueued after the loop saw an empty queue found the flag still set and
+                    // were left to this run: a new run drains them with the same token.
+                    drainAgain = queueSeenEmpty && filesToUpload.Count > 0 && !cancelToken.IsCancellationRequested;
+                    if (!drainAgain)
+                    {
+                        cancellation?.Dispose();
+                        cancellation = null;
+                    }
                 }
                 // UploadCompleted fires on success, cancel and early return, with a copy of the
                 // failed set.
                 UploadCompleted?.Invoke(this, new StringList(Enumerable.ToHashSet(filesFailed)));
+                if (drainAgain)
+                {
+                    await StartFileUploadQueueAsync(client, cancelToken);
+                }
             }
         }
 
