@@ -187,11 +187,16 @@ public class ContactsFeatureTests
             Assert.True(await writer.WriteContactGroupAsync(new ContactGroup { Id = 2, Title = "Family", ContactIds = [1, 5] }));
         }
 
+        // A backup marked read-only is still checked and read: both only read it.
+        File.SetAttributes(path, FileAttributes.ReadOnly);
         Assert.Equal(1, await BackupFileValidator.GetMajorFileVersionAsync(path, ContactBackupWriter.FormatIdentifier));
+        Assert.True(BackupFileValidator.IsFileValid(path, ContactBackupWriter.FormatIdentifier, out var versionMajor, out _));
+        Assert.Equal(1, versionMajor);
         using var lister = new BlockLister(path);
         await lister.OpenAsync();
         Assert.Equal(34, lister.DeviceVersion);
         Assert.Equal([("CONT", 1, "NAME Anna Maria Berg"), ("IMAG", 11, null), ("PIXL", 0, null), ("CONT", 5, "NAME Bob Adams"), ("CONT", 7, "NAME Zoe Quinn"), ("GROU", 0, null)], lister.Blocks);
+        File.SetAttributes(path, FileAttributes.Normal);
     }
 
     [Fact]

@@ -40,7 +40,7 @@ namespace was.droidtransfer.features.backup
                 return false;
             }
             // open the file
-            using (DataStream stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true))
+            using (DataStream stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true))
             {
                 // check the file's contents
                 try
@@ -103,7 +103,7 @@ namespace was.droidtransfer.features.backup
                 throw new FileNotFoundException(ResourceStrings.Get(4168), path);
             }
             // open the file
-            using (DataStream stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true))
+            using (DataStream stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true))
             {
                 // make sure the file can be read
                 if (stream == null || !stream.CanRead)

@@ -26,7 +26,7 @@ public abstract class BackupReader : IDisposable {
     }
     _cryptoKey = cryptoKey;
     _formatIdentifier = formatIdentifier;
-    _stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.Read, 4096, true);
+    _stream = DataStream.OpenStream(path, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, true);
   }
 
   public async Task OpenAsync(CancellationToken cancellationToken = new()) {
