@@ -212,8 +212,7 @@ namespace was.droidtransfer.features.files
             // Check we have valid event data
             if (e.OriginalSource is FrameworkElement element && element.DataContext is DeviceFolder folder)
             {
-                var entries = new List<IDeviceEntry> { folder };
-                await DownloadToPC_TransferPaths_Core(entries);
+                NavigateToFolder(folder);
             }
         }
     }
