@@ -118,6 +118,23 @@ public class FilesTests
     }
 
     [Fact]
+    public async Task AFileAddedToAListedFolderIsReachedByItsPhonePath()
+    {
+        var (storage, client) = await PhoneAsync();
+        var dcim = await Child<DeviceFolder>(await RootAsync(client), "DCIM");
+        var pc = Directory.CreateTempSubdirectory("pc001-").FullName;
+        File.WriteAllText(Path.Combine(pc, "new.txt"), "new");
+        Assert.True(await dcim.RetrieveChildrenAsync());
+
+        Assert.True(await dcim.AddFileAsync(Path.Combine(pc, "new.txt")));
+        var added = Assert.IsType<DeviceFile>(dcim.Children.Single(e => e.Name == "new.txt"));
+
+        // A later device operation on the new entry reaches the uploaded file.
+        Assert.True(await added.DeleteAsync());
+        Assert.False(File.Exists(Path.Combine(storage, "sdcard", "DCIM", "new.txt")));
+    }
+
+    [Fact]
     public async Task DeletedEntriesLeaveThePhoneAndTheirFolder()
     {
         var (storage, client) = await PhoneAsync();
