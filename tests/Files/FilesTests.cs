@@ -59,6 +59,24 @@ public class FilesTests
     }
 
     [Fact]
+    public async Task ACopyToAFolderThatCannotBeMadeEndsWithAnError()
+    {
+        var (_, client) = await PhoneAsync();
+        var dcim = await Child<DeviceFolder>(await RootAsync(client), "DCIM");
+        var pc = Directory.CreateTempSubdirectory("pc001-").FullName;
+        // A file stands where the chosen folder's parent should be, so the folder can't be made.
+        File.WriteAllText(Path.Combine(pc, "Backup"), "");
+
+        var operation = new FileTransferOperation();
+        FilesOperationEventArgs? finished = null;
+        operation.OnOperationFinished += (_, e) => finished = e;
+        await operation.StartTransfer([dcim], Path.Combine(pc, "Backup", "Phone"));
+
+        Assert.Equal(FilesOperationStatus.FinishedWithError, finished?.Status);
+        Assert.Equal(0, operation.ProcessedCount);
+    }
+
+    [Fact]
     public async Task ACancelledCopyStopsBeforeTheNextFile()
     {
         var (_, client) = await PhoneAsync();

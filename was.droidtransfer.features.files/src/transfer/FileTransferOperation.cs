@@ -85,7 +85,7 @@ internal class FileTransferOperation : IFilesOperation
 
             // An empty target is rejected. A missing target folder is created, and the transfer
             // stops with an error if that fails.
-            if (string.IsNullOrWhiteSpace(destinationPath) || (!Directory.Exists(destinationPath) && Directory.CreateDirectory(destinationPath)?.Exists != true))
+            if (string.IsNullOrWhiteSpace(destinationPath) || (!Directory.Exists(destinationPath) && !TryCreateDirectory(destinationPath)))
             {
                 status = FilesOperationStatus.FinishedWithError;
                 errors = Strings.LocalizedText09;
@@ -245,6 +245,22 @@ internal class FileTransferOperation : IFilesOperation
 
         var fullPath = Path.GetFullPath(path);
         return fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase);
+    }
+
+    /// <summary>
+    /// Directory.CreateDirectory throws when the folder can't be made (no write access, a file in
+    /// its place); that counts as false here, so the caller reports the failure.
+    /// </summary>
+    private static bool TryCreateDirectory(string path)
+    {
+        try
+        {
+            return Directory.CreateDirectory(path).Exists;
+        }
+        catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+        {
+            return false;
+        }
     }
 
     private static async Task<IEnumerable<DirectoryListing>> GroupByFolder(IEnumerable<IDeviceEntry> entries)
