@@ -77,6 +77,26 @@ public class FilesTests
     }
 
     [Fact]
+    public async Task ASubfolderThatCannotBeMadeSkipsOnlyItsFiles()
+    {
+        var (_, client) = await PhoneAsync();
+        var dcim = await Child<DeviceFolder>(await RootAsync(client), "DCIM");
+        var pc = Directory.CreateTempSubdirectory("pc001-").FullName;
+        // A file named like the phone's Camera folder already sits where that folder goes.
+        Directory.CreateDirectory(Path.Combine(pc, "DCIM"));
+        File.WriteAllText(Path.Combine(pc, "DCIM", "Camera"), "");
+
+        var operation = new FileTransferOperation();
+        FilesOperationEventArgs? finished = null;
+        operation.OnOperationFinished += (_, e) => finished = e;
+        await operation.StartTransfer([dcim], pc);
+
+        Assert.Equal(FilesOperationStatus.FinishedWithError, finished?.Status);
+        Assert.Equal(1, operation.FailedCount);
+        Assert.Equal("notes", File.ReadAllText(Path.Combine(pc, "DCIM", "notes.txt")));
+    }
+
+    [Fact]
     public async Task ACancelledCopyStopsBeforeTheNextFile()
     {
         var (_, client) = await PhoneAsync();

@@ -155,7 +155,7 @@ internal class FileTransferOperation : IFilesOperation
 
                     // Creates the nested subfolder the file needs. If that fails, only this file
                     // is skipped.
-                    if (targetDirectory != null && !Directory.Exists(targetDirectory) && !Directory.CreateDirectory(targetDirectory).Exists)
+                    if (targetDirectory != null && !Directory.Exists(targetDirectory) && !TryCreateDirectory(targetDirectory))
                     {
                         var failedName = group.FolderPath.Length > 0 && file.Path.Length > group.FolderPath.Length
                             ? file.Path.Substring(group.FolderPath.Length).Replace('/', '\\')
