@@ -15,9 +15,8 @@ namespace was.droidtransfer.features.files
     public sealed partial class FilesFeaturePage : FeaturePage, IFeaturePage, global::System.ComponentModel.INotifyPropertyChanged
     {
         /// <summary>
-        /// Runs on every drag-over, so a drop of the same items can start once per pointer move;
-        /// the active-operation check below is what keeps a second copy from starting while one
-        /// runs.
+        /// Despite its name, the folder tree item's Drop handler (OnTreeDragOver answers its
+        /// drag-over): a drop starts one upload, and CreateEntriesAsync starts none while one runs.
         /// </summary>
         private async void DeviceFolders_DragOver(object sender, Microsoft.UI.Xaml.DragEventArgs e)
         {
