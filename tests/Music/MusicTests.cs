@@ -219,4 +219,16 @@ public class MusicTests
 
         Assert.Equal(Path.Combine("Artist", "Album", "2 - SongName"), structure.CreatePath(string.Empty, example));
     }
+
+    /// <summary>
+    /// With no file name slot set the title alone names the file: a '/' in it stays in the name,
+    /// as in the slots, and makes no folder.
+    /// </summary>
+    [Fact]
+    public void ExportPathOfATitleWithASlashWithNoFileNameSlotsStaysInItsFolder()
+    {
+        var track = new TrackDetail("Music/one.mp3") { TrackName = "Blue/Red" };
+
+        Assert.Equal(Path.Combine("pc", "Blue_Red.mp3"), new MusicExportFileStructure().CreatePath("pc", track));
+    }
 }

@@ -156,7 +156,7 @@ namespace was.droidtransfer.features.music.export
 
             // With no usable tags the song name or its fallback is used. For example, tags Artist
             // and SongName give "Artist - Song".
-            var fileName = fileNameComponents.Count > 0 ? string.Join(" - ", fileNameComponents) : (track.TrackName ?? Holder122.hyg());
+            var fileName = fileNameComponents.Count > 0 ? string.Join(" - ", fileNameComponents) : FileSystemUtilities.GetSafeFileName(track.TrackName ?? Holder122.hyg());
 
             // The extension is added after the join so it is never separated by " - ".
             fileName += mediaType;
