@@ -2,6 +2,7 @@ using was.android.connect.common.media;
 using was.droidtransfer.features.copying;
 using was.droidtransfer.features.music;
 using was.droidtransfer.features.music.audio;
+using was.droidtransfer.features.music.converters;
 using was.droidtransfer.features.music.data;
 using was.droidtransfer.features.music.data.readers;
 using was.droidtransfer.features.music.export;
@@ -200,6 +201,17 @@ public class MusicTests
         using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(10));
 
         Assert.True(await ITunesWrapper.Instance.AddTrackAsync(file, "One", "Ann", "Blue", timeout.Token));
+    }
+
+    /// <summary>
+    /// An album's playback info names the album where its template asks for the album name.
+    /// </summary>
+    [Fact]
+    public void AlbumPlaybackInfoFillsTheAlbumNameWithTheAlbumsName()
+    {
+        var album = new Album { Name = "Blue", AlbumArtist = "Ann" };
+
+        Assert.Equal("Blue by Ann", new AlbumToPlaybackInfoConverter().Convert(album, typeof(string), "{ALBUMNAME} by {ARTISTNAME}", string.Empty));
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ public class AlbumToPlaybackInfoConverter : Microsoft.UI.Xaml.Data.IValueConvert
 					sb.Replace(name, album.AlbumArtist ?? DroidTransfer_Resources.UnknownArtist);
 					break;
 				case "{albumname}":
-					sb.Replace(name, album.AlbumArtist ?? DroidTransfer_Resources.UnknownArtist);
+					sb.Replace(name, album.Name ?? Properties.Resources.UnknownAlbum);
 					break;
 				case "{genre}":
 					sb.Replace(name, album.Genre ?? DroidTransfer_Resources.UnknownGenre);
