@@ -129,10 +129,10 @@ namespace was.droidtransfer.features.music.sync.iTunes
                         // Alternative lookup for Album Artist
                         if (!string.IsNullOrWhiteSpace(itlTrack.AlbumArtist) && itlTrack.AlbumArtist != itlTrack.Artist)
                         {
-                            // The second key puts AlbumArtist in the middle position. On a hit the
+                            // The second key puts AlbumArtist in the artist position. On a hit the
                             // iTunes track joins that Android entry and is not added as
                             // iTunes-only.
-                            var altKey = StringNormalization.CreateLibraryKey(itlTrack.Title, itlTrack.AlbumArtist, itlTrack.Artist);
+                            var altKey = StringNormalization.CreateLibraryKey(itlTrack.Title, itlTrack.Album, itlTrack.AlbumArtist);
                             if (androidTracksLookup.ContainsKey(altKey))
                             {
                                 androidTracksLookup[altKey].SetFirstSource(itlTrack);
