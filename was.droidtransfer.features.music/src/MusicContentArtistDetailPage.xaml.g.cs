@@ -251,7 +251,17 @@ namespace was.droidtransfer.features.music
 
         private void SortButton_Click(object sender, global::Microsoft.UI.Xaml.RoutedEventArgs e)
         {
-            OpenPlayerPage();
+            // The album sort choices, in EAlbumSort order as the feature page's album sort box lists them.
+            var flyout = new global::Microsoft.UI.Xaml.Controls.MenuFlyout();
+            string[] labels = { SortOptionLabels.AlbumSortOption1, SortOptionLabels.AlbumSortOption2, SortOptionLabels.AlbumSortOption3, SortOptionLabels.AlbumSortOption4 };
+            for (int i = 0; i < labels.Length; i++)
+            {
+                var item = new global::Microsoft.UI.Xaml.Controls.MenuFlyoutItem { Text = labels[i] };
+                var sort = (global::was.droidtransfer.features.music.data.EAlbumSort)i;
+                item.Click += (s, args) => AlbumSort = sort;
+                flyout.Items.Add(item);
+            }
+            flyout.ShowAt(SortButton);
         }
 
         private void OpenPlayerPage()
