@@ -239,9 +239,8 @@ namespace was.droidtransfer.features.music
 
 			UpdateTextBlock();
 
-			PropertyChanged += OnPropertyChanged;
 			// Keeps the combo boxes in step when the structure is changed from somewhere else.
-			ExportFileStructure.PropertyChanged += ( s, e ) =>
+			PropertyChangedEventHandler onStructureChanged = ( s, e ) =>
 			{
 				if( !(s is MusicExportFileStructure) )
 				{
@@ -274,6 +273,19 @@ namespace was.droidtransfer.features.music
 						ASMComponent3.SelectedIndex = (int)((MusicExportFileStructure)s).FileNameComponentC;
 						break;
 				}
+			};
+			// Both events outlive the page, so it is attached to them only while it is shown.
+			Loaded += ( s, e ) =>
+			{
+				PropertyChanged -= OnPropertyChanged;
+				PropertyChanged += OnPropertyChanged;
+				ExportFileStructure.PropertyChanged -= onStructureChanged;
+				ExportFileStructure.PropertyChanged += onStructureChanged;
+			};
+			Unloaded += ( s, e ) =>
+			{
+				PropertyChanged -= OnPropertyChanged;
+				ExportFileStructure.PropertyChanged -= onStructureChanged;
 			};
 		}
 
