@@ -39,6 +39,16 @@ public class FilesTests
         return Assert.IsType<T>(folder.Children.Single(e => e.Name == name));
     }
 
+    /// <summary>Copies the entry into the PC folder as the page's copy does, keeping the finished report.</summary>
+    private static async Task<(FileTransferOperation Operation, FilesOperationEventArgs? Finished)> CopyAsync(IDeviceEntry entry, string destinationPath)
+    {
+        var operation = new FileTransferOperation();
+        FilesOperationEventArgs? finished = null;
+        operation.OnOperationFinished += (_, e) => finished = e;
+        await operation.StartTransfer([entry], destinationPath);
+        return (operation, finished);
+    }
+
     [Fact]
     public async Task AFolderTreeIsCopiedToThePc()
     {
@@ -46,10 +56,7 @@ public class FilesTests
         var dcim = await Child<DeviceFolder>(await RootAsync(client), "DCIM");
         var pc = Directory.CreateTempSubdirectory("pc001-").FullName;
 
-        var operation = new FileTransferOperation();
-        FilesOperationEventArgs? finished = null;
-        operation.OnOperationFinished += (_, e) => finished = e;
-        await operation.StartTransfer([dcim], pc);
+        var (operation, finished) = await CopyAsync(dcim, pc);
 
         Assert.Equal(FilesOperationStatus.Finished, finished?.Status);
         Assert.Equal(pc, finished?.Path);
@@ -67,10 +74,7 @@ public class FilesTests
         // A file stands where the chosen folder's parent should be, so the folder can't be made.
         File.WriteAllText(Path.Combine(pc, "Backup"), "");
 
-        var operation = new FileTransferOperation();
-        FilesOperationEventArgs? finished = null;
-        operation.OnOperationFinished += (_, e) => finished = e;
-        await operation.StartTransfer([dcim], Path.Combine(pc, "Backup", "Phone"));
+        var (operation, finished) = await CopyAsync(dcim, Path.Combine(pc, "Backup", "Phone"));
 
         Assert.Equal(FilesOperationStatus.FinishedWithError, finished?.Status);
         Assert.Equal(0, operation.ProcessedCount);
@@ -86,10 +90,7 @@ public class FilesTests
         Directory.CreateDirectory(Path.Combine(pc, "DCIM"));
         File.WriteAllText(Path.Combine(pc, "DCIM", "Camera"), "");
 
-        var operation = new FileTransferOperation();
-        FilesOperationEventArgs? finished = null;
-        operation.OnOperationFinished += (_, e) => finished = e;
-        await operation.StartTransfer([dcim], pc);
+        var (operation, finished) = await CopyAsync(dcim, pc);
 
         Assert.Equal(FilesOperationStatus.FinishedWithError, finished?.Status);
         Assert.Equal(1, operation.FailedCount);
