@@ -362,15 +362,15 @@ namespace was.droidtransfer.features.calllogs
             {
                 client.OnDeviceConnectionLostEvent -= this.OnCopyOperationCancelation;
                 if (client.IsConnected) await client.SendAsync(new(FileCopyRequest.FILE_COPY_REQUEST, [FileCopyRequest.PREVENT_DEVICE_SLEEP, false]));
+                // The handlers are detached again here because OnCopyOperationCompletion, which
+                // also detaches them, may not run on every path; removing a handler twice is
+                // harmless.
+                this.copyOperation.OnStartCopyingItem -= this.OnCopyOperationStartCopyingItem;
+                this.copyOperation.OnAllItemsCopied -= this.OnCopyOperationCompletion;
+                // Clearing the slot re-enables export and print, which both return early while a
+                // worker exists; it is cleared here so that a throw does not keep them disabled.
+                this.copyOperation = null;
             }
-
-            // The handlers are detached again here because OnCopyOperationCompletion, which also
-            // detaches them, may not run on every path; removing a handler twice is harmless.
-            this.copyOperation.OnStartCopyingItem -= this.OnCopyOperationStartCopyingItem;
-            this.copyOperation.OnAllItemsCopied -= this.OnCopyOperationCompletion;
-            // Clearing the slot re-enables export and print, which both return early while a
-            // worker exists.
-            this.copyOperation = null;
         }
 
         // Exports the selected call logs as HTML
