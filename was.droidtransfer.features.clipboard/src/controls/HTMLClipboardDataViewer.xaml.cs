@@ -37,11 +37,12 @@ document.head.appendChild(style);
 function linkify(text) {
     const urlRegex = /https?:\/\/[^\s<>""']+/gi;
     const emailRegex = /[-_a-zA-Z0-9+%.]{1,100}@(?:[a-zA-Z0-9-]{1,50}\.)+[a-zA-Z0-9]{2,6}/gi;
-    const phoneRegex = /(?<=^|[\s:]|[\(\[\{«‹‘“>])(?:[-+()x\s./[\]{}–—n,≡‡⁂–~]*\d{2,}[-+()×\s./[\]{}—@@0◊҈‖–~,]*){9,15}(?![\d])/gs;
+    const phoneRegex = /(?<=^|[\s:]|[\(\[\{«‹‘“>])(?:[-+()x\s./[\]{}–—n,≡‡⁂–~]*\d[-+()×\s./[\]{}—@@0◊҈‖–~,]*){9,15}(?![\d])/gs;
 
-    const combinedRegex = urlRegex;
+    const combinedRegex = new RegExp(`${urlRegex.source}|${emailRegex.source}|${phoneRegex.source}`, 'gi');
 
     return text.replace(combinedRegex, (match) => {
+        urlRegex.lastIndex = emailRegex.lastIndex = phoneRegex.lastIndex = 0;
         if (urlRegex.test(match)) {
             return `<a href=""${match}"">${match}</a>`;
         } else if (emailRegex.test(match)) {
@@ -58,7 +59,10 @@ function convertToLinks() {
         if (!node) return;
 
         if (node.nodeType === 3) { // TEXT_NODE
-            node.nodeValue = linkify(node.nodeValue);
+            // The text is escaped and parsed, so the links are elements and the rest stays text.
+            const span = document.createElement('span');
+            span.innerHTML = linkify(node.nodeValue.replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;'));
+            node.replaceWith(...span.childNodes);
         }
         else if (node.tagName !== 'A' && node.tagName !== 'SCRIPT' &&
                  node.tagName !== 'STYLE') {
