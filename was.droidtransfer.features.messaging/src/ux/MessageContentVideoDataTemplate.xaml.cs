@@ -108,6 +108,8 @@ namespace was.droidtransfer.features.messaging.ux
             if (messageContent.HasPreview && AndroidClient.HelperVersion >= 5.11)
             {
                 var data = await messageContent.DownloadThumbnailAsync(256, CancellationToken.None);
+                // A recycled container that got another item meanwhile is left to that item's run.
+                if (sender.DataContext != value) return;
                 if (data is null || data.Length == 0)
                 {
                     VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -121,6 +123,7 @@ namespace was.droidtransfer.features.messaging.ux
                 // declaration keeps it alive until the method returns, which is after
                 // SetSourceAsync completes.
                 await image.SetSourceAsync(stream.AsRandomAccessStream());
+                if (sender.DataContext != value) return;
 
                 // The thumbnail path shows VideoContainer and never sets VideoPlayer.FilePath, so
                 // the video itself is only loaded later when the container is tapped.
@@ -142,6 +145,7 @@ namespace was.droidtransfer.features.messaging.ux
                     // An empty byte array is treated like null: both show the fallback preview
                     // instead of handing an empty file to the player.
                     var content = await messageContent.GetContentAsync(2, CancellationToken.None) as byte[];
+                    if (sender.DataContext != value) return;
                     if (content is null || content.Length == 0)
                     {
                         VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -150,6 +154,7 @@ namespace was.droidtransfer.features.messaging.ux
                     }
 
                     var savedFile = await StorageFileHelper.WriteBytesToFileAsync(content, messageContent.FileName);
+                    if (sender.DataContext != value) return;
                     if (savedFile is null)
                     {
                         VideoPreviewContainer.Visibility = Visibility.Visible;
@@ -160,6 +165,7 @@ namespace was.droidtransfer.features.messaging.ux
                     localFile = savedFile;
                 }
 
+                if (sender.DataContext != value) return;
                 // The player receives the path with AutoPlay still false from the reset above, so
                 // it loads without starting playback.
                 VideoPlayer.FilePath = localFile;
