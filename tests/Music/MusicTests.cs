@@ -215,6 +215,19 @@ public class MusicTests
     }
 
     /// <summary>
+    /// On an artist's page every album has the artist: the search keeps the albums whose name holds it.
+    /// </summary>
+    [Fact]
+    public void ArtistPageSearchKeepsTheAlbumsWhoseNameHoldsTheQuery()
+    {
+        List<Album> albums = [new() { Name = "Kind of Blue", AlbumArtist = "Miles" }, new() { Name = "Sketches of Spain", AlbumArtist = "Miles" }];
+
+        albums.RemoveAll(new MusicContentArtistDetailPage.AlbumFilter { SearchQuery = "blue" }.MismatchesSearchQuery);
+
+        Assert.Equal(["Kind of Blue"], albums.Select(album => album.Name));
+    }
+
+    /// <summary>
     /// The settings page's example track has no file extension: its example path ends with the name.
     /// </summary>
     [Fact]

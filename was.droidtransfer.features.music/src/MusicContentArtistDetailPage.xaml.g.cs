@@ -292,7 +292,7 @@ namespace was.droidtransfer.features.music
 
             internal bool MismatchesSearchQuery(global::was.droidtransfer.features.music.data.Album song)
             {
-                return song.AlbumArtist == null || !song.AlbumArtist.Contains(SearchQuery, global::System.StringComparison.OrdinalIgnoreCase);
+                return song.Name == null || !song.Name.Contains(SearchQuery, global::System.StringComparison.OrdinalIgnoreCase);
             }
 
             public string SearchQuery;
