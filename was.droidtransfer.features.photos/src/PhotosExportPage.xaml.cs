@@ -52,7 +52,9 @@ namespace was.droidtransfer.features.photos
             {
                 photosReader = value;
                 // A new reader starts a search only when the page is visible or auto-search is on.
-                // Otherwise the search is delayed until the page is shown.
+                // Otherwise the search is delayed until the page is shown: the last searched
+                // destination is forgotten, so showing the page searches again.
+                lastExportDestinationDir = string.Empty;
                 if (Visibility == Visibility.Visible || PhotosSettingsPage.AutoSearchNewPhotos)
                 {
                     _ = DetermineTargetPathAndInformUserIfRequired();
@@ -120,7 +122,8 @@ namespace was.droidtransfer.features.photos
             if (Visibility == Visibility.Visible)
             {
                 // Showing the page searches again only when the destination differs from the last
-                // one searched. Reopening it with an unchanged folder keeps the current results.
+                // one searched, or a new reader came in. Reopening it with an unchanged folder and
+                // reader keeps the current results.
                 if (PhotosSettingsPage.ExportDirectoryPath != lastExportDestinationDir)
                 {
                     _ = DetermineTargetPathAndInformUserIfRequired();
@@ -412,6 +415,9 @@ namespace was.droidtransfer.features.photos
                 catch (Exception exception)
                 {
                     ApplicationInsights.TrackException(exception, null);
+                    // The worker's completion did not come, so the page finishes the export as
+                    // failed: the copy state ends and the user is told.
+                    OnFinishedExportOperation(photosExportDataSource, new CopyEventArgs(exportDestination) { CopyStatus = ECopyStatus.Fail });
                 }
             }
             finally
