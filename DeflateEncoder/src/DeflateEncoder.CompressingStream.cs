@@ -158,7 +158,10 @@ internal sealed partial class DeflateEncoder
         this.writer.WriteEmptyBlock(false, true);
     }
 
-    void IDisposable.Dispose()
+    /// <summary>
+    /// Close, Dispose and a using block all come here, so the final block is written once.
+    /// </summary>
+    protected override void Dispose(bool disposing)
     {
       if (isOpen)
       {
@@ -172,7 +175,7 @@ internal sealed partial class DeflateEncoder
         }
         isOpen = false;
       }
-      this.Dispose();
+      base.Dispose(disposing);
     }
   }
 }
