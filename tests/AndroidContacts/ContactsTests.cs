@@ -50,6 +50,8 @@ public class ContactsTests
                 new() { Id = 5, DisplayName = "Bob Adams", EMails = [new ContactEmail { Address = "bob@example.org", Type = (int)ContactEmailType.Home }] },
                 // A second entry under Anna's name is folded into hers.
                 new() { Id = 6, DisplayName = "Anna Maria Berg", PhoneNumbers = [new ContactPhone { Number = "030 1234", Type = (int)ContactPhoneType.Work }] },
+                // One with a nickname too: its number and nickname go to Bob.
+                new() { Id = 7, DisplayName = "Bob Adams", Nickname = new ContactNickname { Name = "Bobby" }, PhoneNumbers = [new ContactPhone { Number = "040 5678", Type = (int)ContactPhoneType.Home }] },
             ];
             File.WriteAllText(Path.Combine(folder.FullName, "contacts.json"), JsonSerializer.Serialize(phoneContacts));
             var client = await StandInPhone.ConnectAsync(folder.FullName);
@@ -76,7 +78,8 @@ public class ContactsTests
 
             // Call logs and messages find a contact by any form of its number, or by e-mail.
             Assert.Same(anna, await ContactsService.GetContactWithAddressAsync("(555) 123 4567"));
-            Assert.Equal("Bob Adams", (await ContactsService.GetContactWithAddressAsync("bob@example.org"))?.DisplayName);
+            var bob = await ContactsService.GetContactWithAddressAsync("bob@example.org");
+            Assert.Equal(("040 5678", "Bobby"), (Assert.Single(bob!.Tel).TelephoneNumber, Assert.Single(bob.Nickname)));
             Assert.Null(await ContactsService.GetContactWithAddressAsync("555 000 0000"));
         }
         finally
@@ -107,4 +110,5 @@ public class ContactsTests
         Assert.DoesNotContain("FAX", vCard.Split("\r\n").Single(line => line.EndsWith("555 0100")));
         Assert.Equal([("555 0100", (int)ContactPhoneType.MainNumber), ("555 0101", (int)ContactPhoneType.OtherFax)], back!.PhoneNumbers.Select(p => (p.Number, p.Type)));
     }
+
 }

@@ -22,11 +22,8 @@ namespace was.std.android.contacts
                     survivors.Add(nameKey, item);
                     continue;
                 }
-                // A repeated entry is folded into the survivor only when it has no nicknames.
-                if (item.Nickname == null || item.Nickname.Count == 0)
-                {
-                    MergeVCard(item, survivors[nameKey]);
-                }
+                // A repeated entry is folded into the survivor, nicknames included.
+                MergeVCard(item, survivors[nameKey]);
             }
             contacts.Clear();
             contacts.AddRange(survivors.Values);
