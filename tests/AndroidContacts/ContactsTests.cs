@@ -111,4 +111,15 @@ public class ContactsTests
         Assert.Equal([("555 0100", (int)ContactPhoneType.MainNumber), ("555 0101", (int)ContactPhoneType.OtherFax)], back!.PhoneNumbers.Select(p => (p.Number, p.Type)));
     }
 
+    [Fact]
+    public async Task AVCardKeepsANoteOfSeveralLinesAndEachCategory()
+    {
+        var card = new ContactDetail { Id = 3, DisplayName = "Zoe Quinn", Note = "Gate code 4411\nRing twice" }.AsVCardContent();
+        card.Categories = ["Family", "Work"];
+
+        var back = Assert.Single(await VCardReader.ReadAsync(VCardWriter.CreateString(card)));
+
+        Assert.Equal("Gate code 4411\nRing twice", back.Note);
+        Assert.Equal(["Family", "Work"], back.Categories);
+    }
 }

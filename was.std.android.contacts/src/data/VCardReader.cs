@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace was.std.android.contacts.data;
@@ -78,12 +79,10 @@ public static class VCardReader
                 {
                     for (var i = 0; i < values.Length; i++)
                     {
-                        // The escape character is restored first, then comma and semicolon.
-                        // Reordering these replacements can change how adjacent encoded sequences
-                        // decode.
-                        values[i] = values[i].Replace(VCFConstants.ENCODED_ESCAPE_CHAR, VCFConstants.ESCAPE_CHAR)
-                            .Replace(VCFConstants.ENCODED_COMMA, VCFConstants.COMMA)
-                            .Replace(VCFConstants.ENCODED_SEMICOLON, VCFConstants.SEMICOLON);
+                        // Backslash, comma and semicolon escapes, and "\n" as a line break, are
+                        // restored in one pass, so an escaped backslash before an 'n' stays a
+                        // backslash.
+                        values[i] = Regex.Replace(values[i], @"\\([\\,;nN])", escape => escape.Groups[1].Value is "n" or "N" ? "\n" : escape.Groups[1].Value);
                     }
                 }
                 catch (Exception e)
@@ -113,15 +112,15 @@ public static class VCardReader
                             break;
 
                         // Each CATEGORIES line replaces any earlier list instead of adding to it,
-                        // so only the last such line on a card is kept. Every ';'-separated
-                        // component becomes one category.
+                        // so only the last such line on a card is kept. The list is
+                        // comma-separated, and each ';'-separated component is split on commas.
                         case VCFConstants.CATEGORIES:
                             if (content != null && values.Length > 0)
                             {
                                 try
                                 {
                                     content.Categories = new List<string>();
-                                    content.Categories.AddRange(values);
+                                    content.Categories.AddRange(values.SelectMany(value => value.Split(',')));
                                 }
                                 catch (Exception e)
                                 {

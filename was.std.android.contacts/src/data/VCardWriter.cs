@@ -284,13 +284,13 @@ public static class VCardWriter
     }
     /// <summary>
     /// Colons are removed, not escaped, and backslashes are doubled before the other escapes are
-    /// added so the new backslashes are not doubled again. For example "a;b:c" gives "a\;bc". Null
-    /// or empty input gives an empty string.
+    /// added so the new backslashes are not doubled again. For example "a;b:c" gives "a\;bc". A line
+    /// break becomes "\n", so the value stays on its line. Null or empty input gives an empty string.
     /// </summary>
     private static string EncodeVCValue(string input)
     {
         return !string.IsNullOrEmpty(input)
-            ? input.Replace(":", "").Replace(@"\", @"\\").Replace(";", "\\;").Replace(",", @"\,")
+            ? input.Replace(":", "").Replace(@"\", @"\\").Replace(";", "\\;").Replace(",", @"\,").Replace("\r\n", "\n").Replace("\n", @"\n")
             : string.Empty;
     }
 
@@ -302,7 +302,7 @@ public static class VCardWriter
     private static string EncodeVCParamValue(string input, char splitter)
     {
         return !string.IsNullOrEmpty(input)
-            ? input.Replace(":", "").Replace(@"\", @"\\").Replace(";", "\\;").Replace(",", @"\,") + splitter
+            ? input.Replace(":", "").Replace(@"\", @"\\").Replace(";", "\\;").Replace(",", @"\,").Replace("\r\n", "\n").Replace("\n", @"\n") + splitter
             : string.Empty;
     }
     /// <summary>
