@@ -28,8 +28,8 @@ public class CalendarsTests
             {
                 new PhoneEvent { Title = "Standup", Timezone = "UTC", DateStart = Ms(1, 7, 9), DateEnd = Ms(1, 7, 10), ReccuringRule = "FREQ=DAILY;COUNT=3", HasAlarm = true },
                 new PhoneEvent { Title = "Offsite", Timezone = "UTC", DateStart = Ms(1, 9), DateEnd = Ms(1, 10), IsAllDay = true },
-                // No end: the end comes from the duration.
-                new PhoneEvent { Title = "Review", Timezone = "UTC", DateStart = Ms(1, 10, 14), Duration = "P3600S", Location = "Room 2" },
+                // No end: the end comes from the duration, thirty minutes and 1800 seconds.
+                new PhoneEvent { Title = "Review", Timezone = "UTC", DateStart = Ms(1, 10, 14), Duration = "PT30M1800S", Location = "Room 2" },
                 // No start: left out.
                 new PhoneEvent { Title = "Broken", Timezone = "UTC" },
             }

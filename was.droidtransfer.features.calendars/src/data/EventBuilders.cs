@@ -193,6 +193,7 @@ internal static class CalendarHelper
             return result;
 
         string numStr = "";
+        int timePart = stringDateTime.IndexOf('T');
 
         for (int i = 1; i < stringDateTime.Length; i++)
         {
@@ -206,8 +207,8 @@ internal static class CalendarHelper
                 if (numStr.Length > 0 && int.TryParse(numStr, out var num))
                 {
                     // Each number applies to the letter that follows it; "P1DT2H" adds one day
-                    // then two hours. 'M' always means months, never minutes, and W and T are
-                    // skipped.
+                    // then two hours. 'M' means months before the 'T' and minutes after it,
+                    // and 'W' means weeks.
                     switch (chr)
                     {
                         case 'Y':
@@ -215,7 +216,11 @@ internal static class CalendarHelper
                             break;
 
                         case 'M':
-                            result = result.AddMonths(num);
+                            result = timePart >= 0 && i > timePart ? result.AddMinutes(num) : result.AddMonths(num);
+                            break;
+
+                        case 'W':
+                            result = result.AddDays(7 * num);
                             break;
 
                         case 'D':
