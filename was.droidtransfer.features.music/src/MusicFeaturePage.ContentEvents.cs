@@ -176,8 +176,10 @@ namespace was.droidtransfer.features.music
             {
                 return;
             }
-            // Waits for the library load without blocking the UI thread.
-            await loadTask;
+            // Waits for the library load without blocking the UI thread. A load that threw, which
+            // LoadFeatureData has logged, leaves the page empty.
+            try { await loadTask; }
+            catch (Exception) { return; }
             IEnumerable<TrackDetail> tracks = await GetSortedTracksAsync();
             songsPage.DisplayTracks(tracks, MusicSortSettings.TrackSort, false);
             OnListCompleted();

@@ -100,6 +100,9 @@ namespace was.droidtransfer.features.music
             catch (Exception ex)
             {
                 ApplicationInsights.TrackException(ex, null);
+                // A throw before the upload ran leaves no UploadFinished to release importSource,
+                // so the page ends the import here with every file failed.
+                OnTrackListChanged(uploader, new StringSequenceHolder(files));
             }
         }
 

@@ -123,8 +123,10 @@ public sealed partial class MusicFeaturePage : FeaturePage, IFeaturePage, INotif
         catch (OperationCanceledException) { }
         catch (Exception e)
         {
-            // Failures are logged only; cancellation is swallowed without a log entry.
+            // Failures are logged; cancellation is swallowed without a log entry. RemoveTracksAsync
+            // catches its own errors, so a throw came before it: the page ends the removal here.
             ApplicationInsights.TrackException(e);
+            OnTrackSelectionChanged(removal, new StringSequenceHolder());
         }
     }
 

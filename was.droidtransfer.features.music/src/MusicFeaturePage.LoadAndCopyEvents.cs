@@ -44,15 +44,15 @@ namespace was.droidtransfer.features.music
                 songsSortBox.DispatcherQueue.TryEnqueue(InitializeSortOptions);
                 albumsSortBox.DispatcherQueue.TryEnqueue(InitializeFilterOptions);
 
-                // If this task throws, the exception escapes an async void method and
-                // FeatureLoadStatus stays Loading.
                 loadTask = HandleMusicAppTypeAvailabilityAsync();
 
                 var isMusicAvailableOnTheDevice = false;
 
+                // A query that throws is logged and counts as a library that could not be read.
                 if (loadTask != null)
                 {
-                    isMusicAvailableOnTheDevice = await loadTask;
+                    try { isMusicAvailableOnTheDevice = await loadTask; }
+                    catch (Exception ex) { ApplicationInsights.TrackException(ex); }
                 }
 
                 // Reports a failed load when the library could not be read, and an empty page when
@@ -73,7 +73,7 @@ namespace was.droidtransfer.features.music
         /// <summary>
         /// Turns a device-side setting on for the duration of the library and genre queries and
         /// always turns it back off in the finally block, even when a query throws. The exception
-        /// still propagates to OnLoaded after the off request is sent.
+        /// still propagates to LoadFeatureData after the off request is sent.
         /// </summary>
         private async Task<bool> HandleMusicAppTypeAvailabilityAsync()
         {
