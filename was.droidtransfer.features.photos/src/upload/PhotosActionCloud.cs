@@ -225,9 +225,10 @@ namespace was.droidtransfer.features.photos.upload
             {
                 bool drainAgain;
                 // Resetting under the lock lets the next enqueue create a fresh token and start a
-                // new run; items still queued after a cancel stay in the queue for that run.
+                // new run; items still queued after a cancel are dropped with it.
                 lock (CancellationLock)
                 {
+                    if (cancelToken.IsCancellationRequested) filesToUpload.Clear();
                     progressArg = null;
                     isUploading = false;
                     // Items enqueued after the loop saw an empty queue found the flag still set and
